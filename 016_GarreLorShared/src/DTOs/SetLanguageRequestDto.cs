@@ -1,0 +1,3 @@
+namespace GarreLor.Shared.DTOs;
+
+public sealed record SetLanguageRequestDto(string Language);

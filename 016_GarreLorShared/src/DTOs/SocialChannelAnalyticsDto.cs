@@ -1,0 +1,30 @@
+namespace GarreLor.Shared.DTOs;
+
+/// <summary>One channel connection's dashboard row, already merged to the DTO shape (null fields where the metric simply hasn't been synced).</summary>
+public sealed record SocialChannelAnalyticsDto(
+    int ConnectionId,
+    string Network,
+    string Locale,
+    string Status,
+    bool Active,
+    bool SilentlySkipped,
+    string AccountName,
+    DateTime? LastUsedUtc,
+    DateTime? LastErrorUtc,
+    string? LastErrorMessage,
+    DateTime? LatestSnapshotUtc,
+    int? Followers,
+    int? Following,
+    int? PostCount,
+    int? FollowerGrowth,
+    DateTime? GrowthSinceUtc,
+    string InsightsAvailability,
+    string? InsightsUnavailableReason,
+    long? Impressions,
+    long? Reach,
+    long? ProfileViews,
+    long? Engagements,
+    int PostsPosted,
+    int PostsFailed,
+    int PostsSkipped,
+    int ShortLinkClicks);

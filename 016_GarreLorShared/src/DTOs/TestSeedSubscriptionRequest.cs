@@ -1,0 +1,6 @@
+namespace GarreLor.Shared.DTOs;
+
+/// <summary>
+/// Test-only request to seed a subscription for the given email.
+/// </summary>
+public sealed record TestSeedSubscriptionRequest(string Email);

@@ -1,0 +1,5 @@
+namespace GarreLor.Shared.DTOs;
+
+public sealed record TimeZoneOptionDto(
+    string Id,
+    string DisplayName);

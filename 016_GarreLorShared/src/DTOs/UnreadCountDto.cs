@@ -1,0 +1,3 @@
+namespace GarreLor.Shared.DTOs;
+
+public record UnreadCountDto(int Count);

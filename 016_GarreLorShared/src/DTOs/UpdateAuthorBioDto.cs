@@ -1,0 +1,3 @@
+namespace GarreLor.Shared.DTOs;
+
+public record UpdateAuthorBioDto(string Bio);

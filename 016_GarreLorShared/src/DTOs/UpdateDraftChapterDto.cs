@@ -1,0 +1,3 @@
+namespace GarreLor.Shared.DTOs;
+
+public record UpdateDraftChapterDto(string Title, string ContentHtml);

@@ -1,0 +1,14 @@
+namespace GarreLor.App.Shared.Components.StaffDashboard;
+
+/// <summary>Render state for a single dashboard tile.</summary>
+public enum DashboardCardState
+{
+    /// <summary>Background fetch in flight; show shimmer placeholder.</summary>
+    Loading,
+
+    /// <summary>Data has arrived; show the tile content.</summary>
+    Loaded,
+
+    /// <summary>Fetch returned null; show "Unavailable" placeholder.</summary>
+    Failed,
+}

@@ -1,0 +1,86 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using GarreLor.App.Shared.Resources;
+using GarreLor.App.Shared.Services;
+using GarreLor.Domain.Entities.Support;
+
+namespace GarreLor.App.Shared.Pages.Help;
+
+public partial class Category
+{
+    [Inject] private IShareUrlService ShareUrls { get; set; } = default!;
+    [Inject] private IStringLocalizer<HelpResource> H { get; set; } = default!;
+    [Inject] private IAuthState AuthState { get; set; } = default!;
+    [Inject] private IGarreLorApiClient ApiClient { get; set; } = default!;
+    [Inject] private NavigationManager Navigation { get; set; } = default!;
+    [Parameter] public string Slug { get; set; } = "";
+
+    private HelpCategoryWithArticlesResponse? _data;
+    private bool _loading = true;
+    private bool _denied;
+    private RequiredAudience _deniedAudience = RequiredAudience.Creative;
+    // SSR hydration paints the same component twice (once during prerender,
+    // once after hydration). URL-anchored network work would fire twice on
+    // a cold cache, so pin the work to the slug we already fetched.
+    private string? _publicFetchedSlug;
+
+    protected override async Task OnParametersSetAsync()
+    {
+        // Parameters are set again on hydration and re-renders; the same slug must not refetch.
+        if (_publicFetchedSlug == Slug)
+        {
+            return;
+        }
+        _publicFetchedSlug = Slug;
+        _loading = true;
+        // Clear a denial from the previous slug so it cannot hide the new category.
+        _denied = false;
+
+        // Try the public path first — without this, every prerender of a
+        // category page for a logged-out visitor would 401.
+        _data = await ApiClient.GetHelpCategoryArticlesAsync(Slug);
+        if (_data is not null)
+        {
+            _loading = false;
+            return;
+        }
+
+        // Public path returned null. If the user is not logged in the slug
+        // is genuinely not findable from the public surface — flip the
+        // host's 404 signal so SSR can emit a real 404 for crawlers.
+        if (!AuthState.IsLoggedIn)
+        {
+            _loading = false;
+            Navigation.NotFound();
+        }
+    }
+
+    /// <summary>
+    /// Staff lookup runs only after the first interactive render, so prerender never calls it. It
+    /// is skipped once public data exists. Later renders never retry, so a slug change that misses
+    /// publicly stays on the skeleton or not-found state.
+    /// </summary>
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (!firstRender || _data is not null)
+        {
+            return;
+        }
+        if (AuthState.IsLoggedIn)
+        {
+            try
+            {
+                _data = await ApiClient.GetStaffHelpCategoryArticlesAsync(Slug);
+            }
+            catch (HelpAccessDeniedException)
+            {
+                // A denied staff lookup replaces the whole page with the no-access notice; _data
+                // stays null.
+                _denied = true;
+                _deniedAudience = RequiredAudience.Creative;
+            }
+        }
+        _loading = false;
+        StateHasChanged();
+    }
+}

@@ -1,0 +1,29 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using GarreLor.App.Shared.Resources;
+using GarreLor.App.Shared.Services;
+
+namespace GarreLor.App.Shared.Pages.LegalPages;
+
+/// <summary>
+/// Revenue Share legal page at /legal/revenue-share.
+/// </summary>
+[Route("/legal/revenue-share")]
+public partial class RevenueShare : ComponentBase
+{
+    /// <summary>
+    /// Builds the absolute page URL for the share preview tags.
+    /// </summary>
+    [Inject]
+    private IShareUrlService ShareUrls { get; set; } = default!;
+
+    [Inject]
+    private IStringLocalizer<RevenueShareResource> L { get; set; } = default!;
+
+    /// <summary>
+    /// Computed on every render from the current UTC clock, so the shown month tracks today rather
+    /// than a fixed revision date; the month name follows CurrentUICulture.
+    /// </summary>
+    private string LastUpdated =>
+        L["RevenueShare_LastUpdatedFormat", DateTime.UtcNow.ToString("MMMM yyyy", System.Globalization.CultureInfo.CurrentUICulture)];
+}
