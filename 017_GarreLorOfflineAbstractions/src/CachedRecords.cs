@@ -19,6 +19,52 @@ public enum OfflineCacheSource
 }
 
 /// <summary>
+/// One cached story: the whole <c>StoryDetailDto</c> as JSON, keyed by StoryId, with the source
+/// that put it there and the last-read time LRU eviction ranks auto entries by.
+/// </summary>
+public sealed record CachedStoryRecord(
+    int StoryId,
+    string Slug,
+    string Language,
+    string PayloadJson,
+    OfflineCacheSource Source,
+    bool IsPinned,
+    DateTimeOffset StoredAt,
+    DateTimeOffset LastReadAtUtc);
+
+/// <summary>
+/// One chapter row of a local draft. LocalChapterId is negative for chapters created offline;
+/// ServerChapterId is null until the chapter exists on the server. Deleted marks a soft delete
+/// still to be replayed against the server.
+/// </summary>
+public sealed record LocalDraftChapterRecord(
+    int LocalId,
+    int LocalChapterId,
+    int? ServerChapterId,
+    string Title,
+    string ContentHtml,
+    int OrderIndex,
+    bool Deleted);
+
+/// <summary>
+/// One downloaded chapter's audio; the bytes sit at <see cref="OfflineAudioPolicy.BlobPathFor"/>,
+/// Bytes is their size on disk.
+/// </summary>
+public sealed record DownloadedAudioRecord(
+    int StoryId,
+    int ChapterId,
+    long Bytes,
+    DateTimeOffset DownloadedAtUtc);
+
+/// <summary>
+/// The last confirmed premium status for an account, keyed by Sub.
+/// </summary>
+public sealed record CachedEntitlementRecord(
+    string Sub,
+    bool IsPremium,
+    DateTimeOffset LastConfirmedUtc);
+
+/// <summary>
 /// ServerId is null until the draft has been created on the server and remapped via
 /// RemapDraftServerIdAsync.
 /// </summary>
