@@ -32,9 +32,14 @@ public static class BlgGuardrailOverrideFlags
   {
     flagKey = string.Empty;
 
-    // flagKey stays empty on failure, because TryGetValue sets it to null for a missing key and
-    // the method returns false.
-    return !string.IsNullOrWhiteSpace(code)
-      && FlagKeyByCode.TryGetValue(code, out flagKey!);
+    // flagKey stays empty on failure: the lookup writes a separate variable, since TryGetValue
+    // sets its out value to null for a missing key.
+    if (string.IsNullOrWhiteSpace(code) || !FlagKeyByCode.TryGetValue(code, out var key))
+    {
+      return false;
+    }
+
+    flagKey = key;
+    return true;
   }
 }

@@ -1,5 +1,3 @@
-using GarreLor.Domain.Common;
-
 namespace GarreLor.Domain.Entities;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using GarreLor.Domain.Moderation;
-
 namespace GarreLor.Domain.Entities;
 
 /// <summary>

@@ -1,0 +1,6 @@
+namespace GarreLor.Domain.Entities;
+
+/// <summary>A cloned voice held by an author.</summary>
+public class AuthorVoice : BaseEntity
+{
+}

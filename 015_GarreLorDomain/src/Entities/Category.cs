@@ -1,0 +1,6 @@
+namespace GarreLor.Domain.Entities;
+
+/// <summary>A story category.</summary>
+public class Category : BaseEntity
+{
+}

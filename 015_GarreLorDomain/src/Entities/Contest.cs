@@ -1,0 +1,6 @@
+namespace GarreLor.Domain.Entities;
+
+/// <summary>A writing contest.</summary>
+public class Contest : BaseEntity
+{
+}

@@ -1,0 +1,6 @@
+namespace GarreLor.Domain.Entities;
+
+/// <summary>A notification sent to one or more recipients.</summary>
+public class Notification : BaseEntity
+{
+}

@@ -1,0 +1,8 @@
+namespace GarreLor.Domain.Entities;
+
+/// <summary>State of a guardian verification request.</summary>
+public enum ParentalConsentStatus
+{
+    Pending,
+    Verified,
+}

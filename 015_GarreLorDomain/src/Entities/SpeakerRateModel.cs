@@ -1,0 +1,8 @@
+namespace GarreLor.Domain.Entities;
+
+/// <summary>How a speaker prices work.</summary>
+public enum SpeakerRateModel
+{
+    PerWord,
+    PerChapter,
+}

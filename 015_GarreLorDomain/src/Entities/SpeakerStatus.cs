@@ -1,0 +1,10 @@
+namespace GarreLor.Domain.Entities;
+
+/// <summary>Listing state of a professional speaker.</summary>
+public enum SpeakerStatus
+{
+    Draft,
+    Active,
+    Inactive,
+    Suspended,
+}

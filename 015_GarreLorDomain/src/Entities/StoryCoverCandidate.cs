@@ -1,0 +1,6 @@
+namespace GarreLor.Domain.Entities;
+
+/// <summary>A generated cover offered for a story.</summary>
+public class StoryCoverCandidate : BaseEntity
+{
+}
