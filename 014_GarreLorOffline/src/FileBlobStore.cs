@@ -156,14 +156,14 @@ public static class OfflineStoreSelfTest
             Directory.CreateDirectory(directoryPath);
 
             var probe = new Abstractions.CachedStoryRecord(
-                Id: ProbeStoryId,
-                Title: "sqlite-self-test",
-                LanguageCode: "en",
+                StoryId: ProbeStoryId,
+                Slug: "sqlite-self-test",
+                Language: "en",
                 PayloadJson: """{"probe":true}""",
-                Source: Abstractions.OfflineCacheSource.Digest,
-                IsSaved: false,
-                CachedAt: DateTimeOffset.UnixEpoch,
-                LastAccessedAt: DateTimeOffset.UnixEpoch);
+                Source: Abstractions.OfflineCacheSource.Auto,
+                IsPinned: false,
+                StoredAt: DateTimeOffset.UnixEpoch,
+                LastReadAtUtc: DateTimeOffset.UnixEpoch);
 
             // Close the connection before deleting the file (required on Windows,
             // good hygiene everywhere).

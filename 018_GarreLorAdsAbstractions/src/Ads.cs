@@ -90,7 +90,7 @@ public interface IStoryAttributableDisplayAdService
     /// <summary>
     /// Gets a banner for the given placement, attributing the resulting impression to <paramref name="storyId"/>.
     /// </summary>
-    Task<BannerAd> GetBannerAsync(AdPlacement placement, AdSize preferredSize, int storyId, CancellationToken ct = default);
+    Task<BannerAd?> GetBannerAsync(AdPlacement placement, AdSize preferredSize, int storyId, CancellationToken ct = default);
 }
 
 /// <summary>

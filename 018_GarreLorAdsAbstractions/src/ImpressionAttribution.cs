@@ -16,7 +16,7 @@ namespace GarreLor.Ads.Abstractions;
 /// </summary>
 public enum ImpressionAttribution
 {
-    /// <summary>Earns the story's <see cref="ImpressionPayload.AuthorUserId"/> a share.</summary>
+    /// <summary>Earns the author of the payload's <see cref="ImpressionPayload.StoryId"/> a share.</summary>
     Story,
 
     /// <summary>
