@@ -99,9 +99,9 @@ public sealed class VastAudioAdService : IAudioAdService
             return new AudioAd(
                 placement,
                 media.MediaFileUrl,
-                TitleText: null,
-                ClickTargetUrl: media.ClickThroughUrl ?? _options.FallbackClickUrl,
-                Label: "Advertisement",
+                CompanionImageUrl: null,
+                ClickUrl: media.ClickThroughUrl ?? _options.FallbackClickUrl,
+                AltText: "Advertisement",
                 ImpressionUrls: media.ImpressionUrls,
                 Network: VastAudioImpressionTracker.NetworkName);
         }

@@ -14,7 +14,7 @@ namespace GarreLor.Ads.Vast.Audio;
 /// </summary>
 /// <remarks>
 /// Each attribution signal stays a separate parameter (independent
-/// <c>IgnoreAfterFirst</c> dedup check).
+/// <c>HasStoryContext</c> attribution check).
 /// </remarks>
 public sealed class VastAudioImpressionTracker : IAudioAdImpressionTracker
 {
@@ -69,25 +69,25 @@ public sealed class VastAudioImpressionTracker : IAudioAdImpressionTracker
         // Nothing is forwarded when no reporter is registered or the resolver declines to
         // attribute this placement and story.
         if (_reporter is not null &&
-            ImpressionAttributionResolver.TryResolve(_logger, NetworkName, placement, storyId, out int? impressionId, out bool ignoreAfterFirst))
+            ImpressionAttributionResolver.TryResolve(_logger, NetworkName, placement, storyId, out int? storyIdToReport, out bool hasStoryContext))
         {
             // Network-agnostic forwarding; persistence is up to the host's
             // IRevenueShareImpressionReporter implementation.
             try
             {
-                // Price, currency, line item and campaign stay null because nothing in the VAST
+                // Revenue, currency, original revenue and external impression id stay null because nothing in the VAST
                 // response fills them.
                 await _reporter.ReportAsync(
                     new ImpressionPayload(
-                        ImpressionId: impressionId,
+                        StoryId: storyIdToReport,
                         Network: NetworkName,
                         Placement: placement,
                         RawNetworkPayload: rawNetworkPayload,
-                        PriceMicros: null,
-                        Currency: null,
-                        LineItemId: null,
-                        CampaignRef: null,
-                        IgnoreAfterFirst: ignoreAfterFirst),
+                        RevenueMicros: null,
+                        OriginalCurrencyCode: null,
+                        OriginalRevenueMicros: null,
+                        ExternalImpressionId: null,
+                        HasStoryContext: hasStoryContext),
                     ct);
             }
             catch (Exception ex)
