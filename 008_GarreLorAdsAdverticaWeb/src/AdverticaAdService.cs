@@ -69,8 +69,8 @@ public sealed class AdverticaAdService(
         // The operator tag rides verbatim (base64-encoded) inside ONE slot div that carries
         // the placement, story attribution and reserved height.
         var html = WrapTag(declaredString, placement, preferredSize, storyId);
-        // OpaqueHtml marks the content as prebuilt markup to be inserted as is.
-        return Task.FromResult<BannerAd?>(new BannerAd(placement, preferredSize, AdRenderKind.OpaqueHtml, HtmlContent: html));
+        // Html marks the content as prebuilt markup to be inserted as is.
+        return Task.FromResult<BannerAd?>(new BannerAd(placement, preferredSize, AdRenderKind.Html, Html: html));
     }
 
     /// <inheritdoc/>
