@@ -58,7 +58,7 @@ public sealed class HouseAdService(
 
         string html = BuildHtml(creative, placement, preferredSize, _absoluteOrigin);
         return Task.FromResult<BannerAd?>(new BannerAd(
-            placement, preferredSize, AdRenderKind.Banner, Html: html));
+            placement, preferredSize, AdRenderKind.Html, Html: html));
     }
 
     private void LogNoFill(AdPlacement placement, int cachedCount)

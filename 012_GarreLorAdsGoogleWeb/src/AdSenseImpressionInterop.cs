@@ -91,18 +91,14 @@ public sealed class AdSenseImpressionInterop : IAsyncDisposable
             // When attribution fails to resolve, nothing is reported.
             if (!ImpressionAttributionResolver.TryResolve(
                 _logger, "Google", parsed, storyId,
-                out var talentId, out var isEarningsEligible)) return;
+                out var resolvedStoryId, out var hasStoryContext)) return;
 
             await _reporter.ReportAsync(new ImpressionPayload(
-                TalentId: talentId,
-                ServedAdNetwork: "Google",
+                StoryId: resolvedStoryId,
+                Network: "Google",
                 Placement: parsed,
-                PlacementContextJson: placementContextJson,
-                EmittedAtUnixMs: null,
-                AppBundleId: null,           // web has no bundle id
-                StoryInstanceId: null,       // not known at the JS-callback layer
-                AttestationToken: null,
-                IsEarningsEligible: isEarningsEligible));
+                RawNetworkPayload: placementContextJson,
+                HasStoryContext: hasStoryContext));
         }
         catch (Exception ex)
         {

@@ -69,11 +69,10 @@ public sealed class GoogleAdSenseAdService : IDisplayAdService
         var ad = new BannerAd(
             Placement: placement,
             Size: preferredSize,
-            RenderKind: AdRenderKind.HtmlSnippet,
-            Url: null,
+            Kind: AdRenderKind.Html,
+            ImageUrl: null,
             ClickUrl: null,
-            Html: null,
-            HtmlSnippet: snippet);
+            Html: snippet);
 
         return Task.FromResult<BannerAd?>(ad);
     }
@@ -108,12 +107,11 @@ public sealed class GoogleAdSenseAdService : IDisplayAdService
 
         var ad = new InterstitialAd(
             Placement: placement,
-            RenderKind: AdRenderKind.HtmlSnippet,
-            Url: null,
+            Kind: AdRenderKind.Html,
+            ImageUrl: null,
             ClickUrl: null,
-            Html: null,
-            HtmlSnippet: snippet,
-            DurationSeconds: 5);
+            Html: snippet,
+            SkipAfterSeconds: 5);
 
         return Task.FromResult<InterstitialAd?>(ad);
     }
@@ -149,7 +147,7 @@ public sealed class GoogleAdSenseAdService : IDisplayAdService
 
         // The impression tracker keys off these attributes.
         sb.Append($" data-os-network=\"{NetworkName}\"");
-        // Placement enum name, e.g. "Interstitial"; the impression callback parses it back with
+        // Placement enum name, e.g. "ReaderInterstitial"; the impression callback parses it back with
         // Enum.TryParse, so names must stay in sync.
         sb.Append($" data-os-placement=\"{placement}\"");
 

@@ -26,7 +26,7 @@ public sealed class OptionsAdSenseRuntimeSource : IAdSenseRuntimeSource
         // Linear scan instead of the indexer: a dictionary rebuilt by configuration binding may
         // not keep the case-insensitive comparer.
         var raw = FindValueIgnoreCase(opts.SlotIds, placement.ToString());
-        if (string.IsNullOrWhiteSpace(raw) && placement == AdPlacement.Interstitial)
+        if (string.IsNullOrWhiteSpace(raw) && placement == AdPlacement.ReaderInterstitial)
         {
             raw = opts.InterstitialSlotId;
         }
