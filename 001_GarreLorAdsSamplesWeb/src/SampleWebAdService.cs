@@ -28,18 +28,18 @@ public sealed class SampleWebAdService : IDisplayAdService
         // returns null.
         var label = placement switch
         {
-            AdPlacement.Home => "Sample Home Banner",
-            AdPlacement.Inline => "Sample Inline Banner",
-            AdPlacement.Category => "Sample Category Banner",
-            AdPlacement.Dashboard => "Sample Dashboard Banner",
-            AdPlacement.Detail => "Sample Detail Banner",
+            AdPlacement.HomeTop => "Sample Home Banner",
+            AdPlacement.CategoryInGrid => "Sample Inline Banner",
+            AdPlacement.CategoryTop => "Sample Category Banner",
+            AdPlacement.MyStoriesTop => "Sample Dashboard Banner",
+            AdPlacement.StoryDetail => "Sample Detail Banner",
             _ => "Sample Banner",
         };
 
         var bannerResult = new BannerAd(
             placement,
             size,
-            AdRenderKind.Static,
+            AdRenderKind.Image,
             BuildSvgDataUrl(size.Width, size.Height, label),
             _options.ClickUrl,
             $"{label} ({size.Width}x{size.Height})");
@@ -53,11 +53,11 @@ public sealed class SampleWebAdService : IDisplayAdService
         // five seconds.
         var result = new InterstitialAd(
             placement,
-            AdRenderKind.Static,
+            AdRenderKind.Image,
             BuildSvgDataUrl(600, 800, "Sample Interstitial Ad"),
             _options.ClickUrl,
-            title: "Sample full-page advertisement",
-            skipAfterSeconds: 5);
+            AltText: "Sample full-page advertisement",
+            SkipAfterSeconds: 5);
 
         return Task.FromResult<InterstitialAd?>(result);
     }

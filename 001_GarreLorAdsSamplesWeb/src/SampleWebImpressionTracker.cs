@@ -37,11 +37,11 @@ public sealed class SampleWebImpressionTracker
             {
                 await _reporter.ReportAsync(
                     new ImpressionPayload(
-                        AnonActivePeriodId: anonActivePeriodId,
-                        NetworkName: NetworkName,
+                        StoryId: anonActivePeriodId,
+                        Network: NetworkName,
                         Placement: placement,
-                        ExtraJson: "{\"sample\":true}",
-                        FinishSuppressedAdAttribution: finishSuppressed),
+                        RawNetworkPayload: "{\"sample\":true}",
+                        HasStoryContext: finishSuppressed),
                     ct);
             }
             catch (Exception ex)
