@@ -44,12 +44,12 @@ public sealed class MetaAudienceNetworkAdService : IDisplayAdService, IDisposabl
             // The gate exists only with a bridge; without one, EnsureInitializedAsync resolves to
             // false and every request no-fills.
             _initGate = new MobileSdkInitGate(
-                sdkDisplayName: "Meta Audience Network",
+                sdkName: "Meta Audience Network",
                 async ct => await _bridge.InitializeAsync(_options.AppId, _options.TestMode, ct)
-                    ? MobileSdkInitOutcome.Initialized
+                    ? MobileSdkInitOutcome.Succeeded
                     : MobileSdkInitOutcome.Failed,
                 _logger,
-                underlyingCauseHint:
+                giveUpHint:
                     "The bridge logs the underlying cause; the usual ones are an app id the Audience " +
                     "Network does not recognise and a device Meta's SDK considers unsupported.",
                 3);
@@ -83,21 +83,18 @@ public sealed class MetaAudienceNetworkAdService : IDisplayAdService, IDisposabl
             // Impressions whose story cannot be resolved are dropped here, not reported with a
             // guessed story.
             if (!ImpressionAttributionResolver.TryResolve(
-                    _logger, NetworkName, args.Placement, args.StoryId, out var numericStoryId, out var anonymous))
+                    _logger, NetworkName, args.Placement, args.StoryId, out var numericStoryId, out var hasStoryContext))
             {
                 return;
             }
 
             await _impressionReporter.ReportAsync(new ImpressionPayload(
                 StoryId: numericStoryId,
-                NetworkName: NetworkName,
+                Network: NetworkName,
                 Placement: args.Placement,
                 RawNetworkPayload: args.RawNetworkPayload,
-                Store: null,
-                Notes: null,
-                ClientEpochMs: null,
-                ImpressionId: args.ImpressionId,
-                IsAnonymousViewer: anonymous));
+                ExternalImpressionId: args.ImpressionId,
+                HasStoryContext: hasStoryContext));
         }
         catch (Exception ex)
         {
