@@ -6,7 +6,7 @@ using GarreLor.Shared.DTOs;
 /// Social-channel snapshots for the digest; SnapshotsSince is null when no snapshot date is known.
 /// </summary>
 public sealed record AnalyticsDigestSocial(
-    IReadOnlyList<AnalyticsDigestSocialChannel> Channels,
+    IReadOnlyList<SocialChannelAnalyticsDto> Channels,
     DateOnly? SnapshotsSince);
 
 /// <summary>
@@ -34,6 +34,13 @@ public sealed record AnalyticsDigestChannels(
 }
 
 /// <summary>
+/// One metric row of the digest; Key is one of <see cref="AnalyticsDigestModel.Keys"/>.
+/// </summary>
+public sealed record AnalyticsDigestRow(
+    string Key,
+    long Value);
+
+/// <summary>
 /// Everything one traffic digest renders for a single window: the metric rows, the chart series,
 /// top stories and bot share, plus the optional verification, social and channel sections, which
 /// stay null when not supplied.
@@ -43,8 +50,8 @@ public sealed record AnalyticsDigestModel(
     DateTime WindowStartUtc,
     DateTime WindowEndUtc,
     IReadOnlyList<AnalyticsDigestRow> Rows,
-    IReadOnlyList<AnalyticsDigestChartPoint> Chart,
-    IReadOnlyList<AnalyticsDigestStory> TopStories,
+    IReadOnlyList<AnalyticsDailyPointDto> Chart,
+    IReadOnlyList<AnalyticsTopStoryDto> TopStories,
     double BotSharePercent,
     AnalyticsVerificationDto? Verification = null,
     AnalyticsDigestSocial? Social = null,

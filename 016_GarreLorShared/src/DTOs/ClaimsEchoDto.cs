@@ -1,20 +1,6 @@
 namespace GarreLor.Shared.DTOs;
 
 /// <summary>
-/// Mirror of the <c>{ isAuthenticated, name, email, scopes, provider }</c> shape
-/// produced by the composite principal (T2.6 claims controller). Held nullable on
-/// <see cref="ComposedPrincipalPersona"/> per D4 because <see cref="MockPrincipalPersona"/>
-/// short-circuits the HTTP path and never invokes <c>/api/me/claims</c> — there is no V1
-/// endpoint mock personas could call that would return a Mock-leg echo.
-/// </summary>
-public sealed record ClaimsEchoDto(
-    bool IsAuthenticated,
-    string? Name,
-    string? Email,
-    string[] Scopes,
-    string? Provider);
-
-/// <summary>
 /// Result envelope returned by <c>IApiClaimsFetcher.FetchAsync</c>. On a 200 the
 /// <see cref="Echo"/> is populated and <see cref="StatusCode"/> is 200. On any
 /// non-2xx response or transport error, <see cref="Echo"/> is null and

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GarreLor.Shared.Domain;
 
 namespace GarreLor.Shared.DTOs;
 

@@ -1,5 +1,3 @@
-using GarreLor.Shared.Placeholders;
-
 namespace GarreLor.Shared.DTOs;
 
 /// <summary>

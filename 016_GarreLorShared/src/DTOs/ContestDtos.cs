@@ -1,5 +1,3 @@
-using GarreLor.Shared.Tagging;
-
 namespace GarreLor.Shared.DTOs;
 
 /// <summary>

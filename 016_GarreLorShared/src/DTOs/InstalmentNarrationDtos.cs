@@ -1,3 +1,5 @@
+using GarreLor.Domain.Entities;
+
 namespace GarreLor.Shared.DTOs;
 
 public sealed record ChapterNarrationStatusDto(

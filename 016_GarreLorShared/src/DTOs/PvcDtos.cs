@@ -1,5 +1,3 @@
-using GarreLor.Shared.Pvc;
-
 namespace GarreLor.Shared.DTOs;
 
 /// <summary>

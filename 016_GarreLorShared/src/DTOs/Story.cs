@@ -1,4 +1,4 @@
-using GarreLor.Domain.Models;
+using GarreLor.Domain.Entities;
 
 namespace GarreLor.Shared.DTOs;
 
@@ -10,7 +10,7 @@ public record StoryBundle(
     Story Story,
     IEnumerable<(int AuditionOptionId, string AuditionOptionText, int TargetNodeId, string TargetNodeTitle, string TargetNodeContent)>? AuditionOptions = null,
     IEnumerable<StoryAudio>? StoryAudios = null,
-    IEnumerable<StoryAudioChunk>? StoryAudioChunks = null);
+    IEnumerable<StoryAudioSegment>? StoryAudioChunks = null);
 
 public record StoryMapNodeDto(
     int NodeId,
@@ -18,15 +18,6 @@ public record StoryMapNodeDto(
     int SiblingIndex,
     bool IsEnding,
     string? EndingMood);
-
-public record StoryDto(
-    int StoryId,
-    string Title,
-    string Slug,
-    string? Summary,
-    bool IsActive,
-    DateTime UpdatedUtc,
-    StoryAudioPublishStatus AudioStatus);
 
 /// <summary>
 /// Slug is set only when creation produced one; callers read StatusCode rather than Success alone
@@ -74,7 +65,7 @@ public record StoryDetailsDto(
     bool IsActive,
     bool IsPublished,
     bool IsPrivate,
-    StoryAudioPublishStatus AudioStatus,
+    StoryAudioStatus AudioStatus,
     string? MusicAssetId,
     double MusicVolume,
     double? MusicFadeInSeconds,

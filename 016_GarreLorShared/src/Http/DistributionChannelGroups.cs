@@ -1,28 +1,28 @@
-using GarreLor.Domain.Entities;
+using GarreLor.Domain.Entities.Legal;
 
 namespace GarreLor.Shared.Http;
 
 public static class DistributionChannelGroups
 {
-    public static DistributionChannelPolicyGroup GroupFor(string channel)
+    public static LegalContentPolicyGroup GroupFor(string channel)
     {
         if (string.IsNullOrWhiteSpace(channel))
         {
-            return DistributionChannelPolicyGroup.Web;
+            return LegalContentPolicyGroup.Web;
         }
 
         // Matching is case- and whitespace-insensitive; unknown channels, like empty ones, fall
         // back to Web.
         return channel.Trim().ToUpperInvariant() switch
         {
-            "GOOGLEPLAY" => DistributionChannelPolicyGroup.GooglePlay,
-            "IOS" or "IPADOS" => DistributionChannelPolicyGroup.AppleIos,
-            "MACCATALYST" => DistributionChannelPolicyGroup.AppleMac,
-            "WINDOWS" => DistributionChannelPolicyGroup.Windows,
-            "AMAZON" => DistributionChannelPolicyGroup.AmazonIap,
-            "SAMSUNG" => DistributionChannelPolicyGroup.NoPurchase,
-            "UPTODOWN" => DistributionChannelPolicyGroup.OpenAndroid,
-            _ => DistributionChannelPolicyGroup.Web,
+            "GOOGLEPLAY" => LegalContentPolicyGroup.GooglePlay,
+            "IOS" or "IPADOS" => LegalContentPolicyGroup.AppleIos,
+            "MACCATALYST" => LegalContentPolicyGroup.AppleMac,
+            "WINDOWS" => LegalContentPolicyGroup.Windows,
+            "AMAZON" => LegalContentPolicyGroup.AmazonIap,
+            "SAMSUNG" => LegalContentPolicyGroup.NoPurchase,
+            "UPTODOWN" => LegalContentPolicyGroup.OpenAndroid,
+            _ => LegalContentPolicyGroup.Web,
         };
     }
 }

@@ -15,7 +15,7 @@ namespace GarreLor.Shared.Messaging;
 /// <param name="VoiceName">The narrator voice the job was started for.</param>
 /// <param name="Language">The language the job was started for.</param>
 /// <param name="Provider">Narration provider; defaults to
-/// <see cref="DTOs.StoryAudioProvider.AzureSpeech"/>.</param>
+/// <see cref="GarreLor.Domain.Entities.StoryAudioProvider.AzureSpeech"/>.</param>
 /// <param name="Model">Provider model id, or <c>null</c>.</param>
 /// <param name="SharedVoiceUsageId">Target <c>SharedVoiceUsages.Id</c>, or
 /// <c>null</c>.</param>
@@ -29,7 +29,7 @@ public record AudioChapterMessage(
     int OrderIndex,
     string VoiceName,
     string Language,
-    DTOs.StoryAudioProvider Provider = DTOs.StoryAudioProvider.AzureSpeech,
+    GarreLor.Domain.Entities.StoryAudioProvider Provider = GarreLor.Domain.Entities.StoryAudioProvider.AzureSpeech,
     string? Model = null,
     int? SharedVoiceUsageId = null,
     int? PersonalNarrationId = null,

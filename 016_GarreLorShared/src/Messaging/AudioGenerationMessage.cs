@@ -10,7 +10,7 @@ public record AudioGenerationMessage(
     int StoryAudioId,
     string VoiceName,
     string Language,
-    DTOs.StoryAudioProvider Provider = DTOs.StoryAudioProvider.AzureSpeech,
+    GarreLor.Domain.Entities.StoryAudioProvider Provider = GarreLor.Domain.Entities.StoryAudioProvider.AzureSpeech,
     string? Model = null,
     int? SharedVoiceUsageId = null,
     int? PersonalNarrationId = null,

@@ -1,3 +1,4 @@
+using GarreLor.Domain.Entities;
 using GarreLor.Shared.DTOs;
 
 namespace GarreLor.Shared.Messaging;

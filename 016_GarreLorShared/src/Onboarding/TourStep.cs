@@ -11,4 +11,5 @@ public sealed record TourStep(
     string TitleKey,
     string BodyKey,
     TourPlacement Placement = TourPlacement.Auto,
-    bool Required = false);
+    bool Required = false,
+    bool HighContrast = false);

@@ -133,7 +133,7 @@ namespace GarreLor.Shared.Profile
             return viewer switch
             {
                 ViewerRelation.Follower => visibility is ProfileFieldVisibility.Public
-                    or ProfileFieldVisibility.Followers,
+                    or ProfileFieldVisibility.FollowersOnly,
                 _ => visibility == ProfileFieldVisibility.Public,
             };
         }

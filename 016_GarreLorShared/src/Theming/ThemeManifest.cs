@@ -1,8 +1,5 @@
 namespace GarreLor.Shared.Theming;
 
-/// <summary>Light / dark / system — the Default theme's axis. Named themes may expose only one mode.</summary>
-public enum ThemeMode { Light, Dark, System }
-
 /// <summary>
 /// Display metadata for one theme: its id, display name, description, default
 /// mode, the optional role gate that decides whether the theme is offered at all,

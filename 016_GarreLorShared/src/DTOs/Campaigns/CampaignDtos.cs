@@ -1,5 +1,4 @@
 using System.Text.Json;
-using GarreLor.Domain.Segmentation;
 
 namespace GarreLor.Shared.DTOs.Campaigns;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GarreLor.Domain.Costs;
 
 namespace GarreLor.Shared.DTOs.Finance;
 

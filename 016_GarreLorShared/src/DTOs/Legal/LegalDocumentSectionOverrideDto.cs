@@ -1,4 +1,4 @@
-using GarreLor.Shared.Http;
+using GarreLor.Domain.Entities.Legal;
 
 namespace GarreLor.Shared.DTOs.Legal;
 
@@ -7,7 +7,7 @@ namespace GarreLor.Shared.DTOs.Legal;
 /// when no save time is known.
 /// </summary>
 public record LegalDocumentSectionOverrideDto(
-    DistributionChannelPolicyGroup PolicyGroup,
+    LegalContentPolicyGroup PolicyGroup,
     string SectionKey,
     string BodyMarkdownDe,
     string BodyMarkdownEn,

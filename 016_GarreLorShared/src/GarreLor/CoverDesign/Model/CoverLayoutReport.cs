@@ -1,20 +1,6 @@
 namespace GarreLor.CoverDesign.Model;
 
 /// <summary>
-/// Fit metrics for one text layer as the overlay measured it.
-/// <paramref name="FitFontSizeCqw"/> is the font size the renderer chose, in container-width
-/// cqw units. <paramref name="Overflowed"/> is set when the text did not fit its box.
-/// </summary>
-/// <param name="ContentHeightPx">scrollHeight of the clipped text box, in overlay preview pixels.</param>
-/// <param name="BoxHeightPx">clientHeight of that box, in overlay preview pixels.</param>
-public sealed record CoverTextLayerMetrics(
-    string LayerId,
-    bool Overflowed,
-    double? FitFontSizeCqw,
-    double? ContentHeightPx,
-    double? BoxHeightPx);
-
-/// <summary>
 /// OverlapFraction is carried as measured; nothing here clamps or checks its range.
 /// </summary>
 public sealed record CoverLayerCollision(string LayerIdA, string LayerIdB, double OverlapFraction);

@@ -1,0 +1,10 @@
+namespace GarreLor.Shared.DTOs;
+
+/// <summary>
+/// Kind of issue a text check reports.
+/// </summary>
+public enum TextCheckIssueType
+{
+    Spelling,
+    Grammar,
+}
