@@ -65,13 +65,13 @@ public sealed class GoogleAdMobAdService : IDisplayAdService, IDisposable
 
         if (_bridge is not null)
         {
-            // The init delegate maps a false result from the bridge to LockoutExpected instead of
+            // The init delegate maps a false result from the bridge to Failed instead of
             // throwing.
             _initGate = new MobileSdkInitGate(
                 "AdMob",
                 async ct => await _bridge.InitializeAsync(_options.AndroidAppId, _options.IosAppId, ct)
-                    ? MobileSdkInitOutcome.Initialized
-                    : MobileSdkInitOutcome.LockoutExpected,
+                    ? MobileSdkInitOutcome.Succeeded
+                    : MobileSdkInitOutcome.Failed,
                 _logger,
                 "The bridge logs (and captures to Sentry) the underlying cause; on Fire OS the usual one is that "
                     + "the device ships no Google Play Services.",
@@ -140,7 +140,7 @@ public sealed class GoogleAdMobAdService : IDisplayAdService, IDisposable
 
             // When attribution cannot be resolved the impression is not reported at all.
             if (!ImpressionAttributionResolver.TryResolve(
-                    _logger, NetworkName, args.Placement, args.StoryId, out int? resolvedStoryId, out bool isChapterPage))
+                    _logger, NetworkName, args.Placement, args.StoryId, out int? resolvedStoryId, out bool hasStoryContext))
             {
                 return;
             }
@@ -155,7 +155,7 @@ public sealed class GoogleAdMobAdService : IDisplayAdService, IDisposable
                 OriginalRevenueMicros: originalRevenueMicros,
                 // The key minted at impression time makes the report safe to send twice.
                 ExternalImpressionId: args.ImpressionId,
-                IsChapterPage: isChapterPage));
+                HasStoryContext: hasStoryContext));
         }
         catch (Exception ex)
         {

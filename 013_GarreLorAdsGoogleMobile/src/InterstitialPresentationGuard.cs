@@ -396,12 +396,49 @@ public sealed partial class InterstitialPresentationGuard : IDisposable
         return new InterstitialGuardAction(
             Trigger: trigger,
             Dismiss: dismiss,
-            ReportToCrashTelemetry: report && first,
-            LeaveBreadcrumb: breadcrumb && first,
+            Report: report && first,
+            Breadcrumb: breadcrumb && first,
             EpisodeId: episode.Id,
             UnitId: episode.UnitId,
-            BreadcrumbData: breadcrumbData,
-            DashboardTags: dashboardTags);
+            Tags: dashboardTags,
+            Timings: breadcrumbData);
+    }
+
+    /// <summary>
+    /// The episode's timings (whole seconds since presentation, impression and end, as far as each
+    /// happened) and its low-cardinality tags (trigger and flags), kept apart so timings never
+    /// become dashboard tags.
+    /// </summary>
+    private (Dictionary<string, string> Timings, Dictionary<string, string> Tags) Describe(
+        Episode episode,
+        InterstitialGuardTrigger trigger,
+        bool dismiss)
+    {
+        DateTimeOffset now = _time.GetUtcNow();
+        var timings = new Dictionary<string, string>
+        {
+            ["seconds_since_presented"] = Seconds(now - episode.PresentedAt),
+        };
+        if (episode.ImpressionAt is { } impressionAt)
+        {
+            timings["seconds_since_impression"] = Seconds(now - impressionAt);
+        }
+
+        if (episode.EndedAt is { } endedAt)
+        {
+            timings["seconds_since_ended"] = Seconds(now - endedAt);
+        }
+
+        var tags = new Dictionary<string, string>
+        {
+            ["trigger"] = trigger.ToString(),
+            ["force_dismiss"] = Flag(dismiss),
+            ["impression_recorded"] = Flag(episode.ImpressionAt is not null),
+            ["clicked"] = Flag(episode.Clicked),
+            ["backgrounded"] = Flag(episode.BackgroundedDuringEpisode),
+        };
+
+        return (timings, tags);
     }
 
     private Episode? Live(long episodeId)
