@@ -60,13 +60,12 @@ public sealed class MediaNetAdService : IDisplayAdService
         var snippet = BuildMediaNetSnippet(tagId, preferredSize, placement, _options.TestMode);
 
         var ad = new BannerAd(
-            placement: placement,
-            size: preferredSize,
-            renderKind: AdRenderKind.FrameworkSnippet,
-            assetUrl: null,
-            clickThroughUrl: null,
-            impressionPixelUrl: null,
-            htmlSnippet: snippet);
+            Placement: placement,
+            Size: preferredSize,
+            Kind: AdRenderKind.Html,
+            ImageUrl: null,
+            ClickUrl: null,
+            Html: snippet);
 
         return Task.FromResult<BannerAd?>(ad);
     }
