@@ -26,10 +26,10 @@ public sealed class SampleAudioAdService : IAudioAdService
         return Task.FromResult(new AudioAd(
             Placement: placement,
             AudioUrl: _options.AudioAdUrl,
-            Artwork: null,
+            CompanionImageUrl: null,
             ClickUrl: _options.ClickUrl,
             AltText: "Sample between-chapter audio advertisement",
-            TrackingUrls: null,
-            NetworkName: "Sample"));
+            ImpressionUrls: null,
+            Network: "Sample"));
     }
 }

@@ -40,17 +40,17 @@ public sealed class SampleAudioImpressionTracker : IAudioAdImpressionTracker
                 NetworkName,
                 placement,
                 storyId,
-                out var organizationId,
-                out var removeAuthorAdsForProject))
+                out var resolvedStoryId,
+                out var hasStoryContext))
         {
             try
             {
                 await _reporter.ReportAsync(new ImpressionPayload(
-                    organizationId: organizationId,
-                    network: NetworkName,
-                    placement: placement,
-                    extraData: "{\"sample\":true,\"surface\":\"audio\"}",
-                    removeAuthorAdsForProject: removeAuthorAdsForProject), ct);
+                    StoryId: resolvedStoryId,
+                    Network: NetworkName,
+                    Placement: placement,
+                    RawNetworkPayload: "{\"sample\":true,\"surface\":\"audio\"}",
+                    HasStoryContext: hasStoryContext), ct);
             }
             catch (Exception ex)
             {
