@@ -34,7 +34,7 @@ public sealed class SampleMobileAdService : IDisplayAdService
         return Task.FromResult(new BannerAd(
             placement,
             size,
-            AdRenderKind.ImageUnit,
+            AdRenderKind.Image,
             BuildSvgDataUrl(size.Width, size.Height, label),
             _options.ClickUrl,
             $"{label} ({size.Width}x{size.Height})",
@@ -48,7 +48,7 @@ public sealed class SampleMobileAdService : IDisplayAdService
     {
         return Task.FromResult(new InterstitialAd(
             placement,
-            AdRenderKind.ImageUnit,
+            AdRenderKind.Image,
             BuildSvgDataUrl(600, 800, "Sample Mobile Interstitial"),
             _options.ClickUrl,
             "Sample mobile full-page advertisement",

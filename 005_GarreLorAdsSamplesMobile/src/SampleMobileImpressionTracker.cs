@@ -44,11 +44,7 @@ public sealed class SampleMobileImpressionTracker
                         NetworkName,
                         placement,
                         "{\"sample\":true,\"surface\":\"mobile\"}",
-                        AdNetworkId: null,
-                        AdNetworkName: null,
-                        AdFormatId: null,
-                        AdUnitId: null,
-                        hasStoryContext),
+                        HasStoryContext: hasStoryContext),
                     ct).ConfigureAwait(false);
             }
             catch (Exception ex)
