@@ -95,15 +95,15 @@ public sealed class UnityAdService : IDisplayAdService, IDisposable
 
             // Non-null here: the handler is only subscribed when a reporter was supplied.
             await _impressionReporter!.ReportAsync(new ImpressionPayload(
-                AdId: garreLorAdId,
+                StoryId: garreLorAdId,
                 Network: NetworkName,
                 Placement: args.Placement,
                 RawNetworkPayload: args.RawNetworkPayload,
-                EstimatedRevenueEurMicros: estimatedRevenueEurMicros,
-                OtherCurrencyIsoCode: otherCurrencyIsoCode,
-                EstimatedRevenueOtherMicros: estimatedRevenueOtherMicros,
-                ExternalId: args.ImpressionId,
-                AdIdIsEquivalent: adIdIsEquivalent));
+                RevenueMicros: estimatedRevenueEurMicros,
+                OriginalCurrencyCode: otherCurrencyIsoCode,
+                OriginalRevenueMicros: estimatedRevenueOtherMicros,
+                ExternalImpressionId: args.ImpressionId,
+                HasStoryContext: adIdIsEquivalent));
         }
         catch (Exception ex)
         {
@@ -211,13 +211,13 @@ public sealed class UnityAdService : IDisplayAdService, IDisposable
             _logger.LogError(
                 "Unity Ads: no Game ID is configured for this platform ({Key}). The SDK cannot be initialised, so no banner or interstitial can fill here.",
                 IsIos() ? $"{UnityAdsOptions.SectionName}:IosGameId" : $"{UnityAdsOptions.SectionName}:AndroidGameId");
-            return MobileSdkInitOutcome.CredentialMissingPermanent;
+            return MobileSdkInitOutcome.PermanentlyUnavailable;
         }
 
         // Non-null here: the gate that calls this is only created when a bridge exists.
         return await _bridge!.InitializeAsync(gameId, _options.TestMode, ct)
-            ? MobileSdkInitOutcome.Initialized
-            : MobileSdkInitOutcome.TransientInitFailure;
+            ? MobileSdkInitOutcome.Succeeded
+            : MobileSdkInitOutcome.Failed;
     }
 
     // Mac Catalyst uses the iOS Game ID.
