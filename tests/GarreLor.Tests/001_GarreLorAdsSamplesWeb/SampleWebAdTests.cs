@@ -9,16 +9,6 @@ namespace GarreLor.Tests.AdsSamplesWeb;
 
 public class SampleWebAdTests
 {
-    private sealed class TestReporter(bool fail = false) : IRevenueShareImpressionReporter
-    {
-        public List<ImpressionPayload> Payloads { get; } = [];
-        public Task ReportAsync(ImpressionPayload payload, CancellationToken cancellationToken = default)
-        {
-            if (fail) throw new HttpRequestException("down");
-            Payloads.Add(payload);
-            return Task.CompletedTask;
-        }
-    }
 
     private static SampleWebAdService Service() => new(Options.Create(new SampleWebAdsOptions()));
 
@@ -31,7 +21,7 @@ public class SampleWebAdTests
         var config = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["Ads:Samples:Web:ClickUrl"] = "/go/premium" })
             .Build();
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         var services = new ServiceCollection().AddLogging();
         services.AddSingleton<IRevenueShareImpressionReporter>(reporter);
         services.AddSampleWebAdProvider(config);
@@ -87,7 +77,7 @@ public class SampleWebAdTests
     [InlineData(AdPlacement.ReaderSidebarLeft, 7, 7, true)]
     public async Task Tracker_attributes_impressions_by_placement(AdPlacement placement, int storyId, int? expectedStory, bool hasStoryContext)
     {
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         await new SampleWebImpressionTracker(NullLogger<SampleWebImpressionTracker>.Instance, reporter).ReportAsync(storyId, placement);
 
         var payload = Assert.Single(reporter.Payloads);
@@ -98,11 +88,11 @@ public class SampleWebAdTests
     [Fact]
     public async Task Tracker_drops_unknown_placements_swallows_reporter_failures_and_needs_no_reporter()
     {
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         var logger = NullLogger<SampleWebImpressionTracker>.Instance;
 
         await new SampleWebImpressionTracker(logger, reporter).ReportAsync(1, (AdPlacement)999);
-        await new SampleWebImpressionTracker(logger, new TestReporter(fail: true)).ReportAsync(1, AdPlacement.StoryDetail);
+        await new SampleWebImpressionTracker(logger, new RecordingImpressionReporter(fail: true)).ReportAsync(1, AdPlacement.StoryDetail);
         await new SampleWebImpressionTracker(logger).ReportAsync(1, AdPlacement.StoryDetail);
 
         Assert.Empty(reporter.Payloads);

@@ -41,18 +41,8 @@ public class MetaAudienceNetworkAdServiceTests
         public void ClearBanner() { }
     }
 
-    private sealed class TestReporter : IRevenueShareImpressionReporter
-    {
-        public readonly List<ImpressionPayload> Reported = [];
 
-        public Task ReportAsync(ImpressionPayload payload, CancellationToken cancellationToken = default)
-        {
-            Reported.Add(payload);
-            return Task.CompletedTask;
-        }
-    }
-
-    private static ServiceProvider Build(TestBridge? bridge, TestReporter? reporter = null)
+    private static ServiceProvider Build(TestBridge? bridge, RecordingImpressionReporter? reporter = null)
     {
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
@@ -89,7 +79,7 @@ public class MetaAudienceNetworkAdServiceTests
     public async Task Forwards_sdk_impressions_to_the_reporter_until_the_scope_disposes_the_service()
     {
         var bridge = new TestBridge();
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         using var sp = Build(bridge, reporter);
         var scope = sp.CreateScope();
         scope.ServiceProvider.GetRequiredService<IDisplayAdService>();
@@ -100,7 +90,7 @@ public class MetaAudienceNetworkAdServiceTests
         scope.Dispose();
         bridge.Raise(new MobileImpressionEventArgs { Placement = AdPlacement.StoryDetail, StoryId = 8 });
 
-        var payload = Assert.Single(reporter.Reported);
+        var payload = Assert.Single(reporter.Payloads);
         Assert.Equal(new ImpressionPayload(7, MetaAudienceNetworkAdService.NetworkName, AdPlacement.StoryDetail, "{}",
             ExternalImpressionId: impressionId, HasStoryContext: true), payload);
     }

@@ -9,16 +9,6 @@ namespace GarreLor.Tests.AdsSamplesMobile;
 
 public class SampleMobileAdTests
 {
-    private sealed class TestReporter(bool fail = false) : IRevenueShareImpressionReporter
-    {
-        public List<ImpressionPayload> Payloads { get; } = [];
-        public Task ReportAsync(ImpressionPayload payload, CancellationToken cancellationToken = default)
-        {
-            if (fail) throw new HttpRequestException("down");
-            Payloads.Add(payload);
-            return Task.CompletedTask;
-        }
-    }
 
     private static SampleMobileAdService Service() => new(Options.Create(new SampleMobileAdsOptions()));
 
@@ -31,7 +21,7 @@ public class SampleMobileAdTests
         var config = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["Ads:Samples:Mobile:ClickUrl"] = "/go/premium" })
             .Build();
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         var services = new ServiceCollection().AddLogging();
         services.AddSingleton<IRevenueShareImpressionReporter>(reporter);
         services.AddSampleMobileAdProvider(config);
@@ -91,11 +81,11 @@ public class SampleMobileAdTests
     [Fact]
     public async Task Tracker_drops_unknown_placements_swallows_reporter_failures_and_needs_no_reporter()
     {
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         var logger = NullLogger<SampleMobileImpressionTracker>.Instance;
 
         await new SampleMobileImpressionTracker(logger, reporter).ReportAsync(1, (AdPlacement)999);
-        await new SampleMobileImpressionTracker(logger, new TestReporter(fail: true)).ReportAsync(1, AdPlacement.StoryDetail);
+        await new SampleMobileImpressionTracker(logger, new RecordingImpressionReporter(fail: true)).ReportAsync(1, AdPlacement.StoryDetail);
         await new SampleMobileImpressionTracker(logger).ReportAsync(1, AdPlacement.StoryDetail);
 
         Assert.Empty(reporter.Payloads);

@@ -43,18 +43,8 @@ public class UnityAdServiceTests
         public void ClearBanner() { }
     }
 
-    private sealed class TestReporter : IRevenueShareImpressionReporter
-    {
-        public readonly List<ImpressionPayload> Reported = [];
 
-        public Task ReportAsync(ImpressionPayload payload, CancellationToken cancellationToken = default)
-        {
-            Reported.Add(payload);
-            return Task.CompletedTask;
-        }
-    }
-
-    private static ServiceProvider Build(TestBridge? bridge, TestReporter? reporter = null, string gameId = "android-game-1")
+    private static ServiceProvider Build(TestBridge? bridge, RecordingImpressionReporter? reporter = null, string gameId = "android-game-1")
     {
         // Not iOS here, so the service picks the Android Game ID.
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -100,7 +90,7 @@ public class UnityAdServiceTests
         string? currency, long? eurMicros, string? otherCode, long? otherMicros)
     {
         var bridge = new TestBridge();
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         using var sp = Build(bridge, reporter);
         var scope = sp.CreateScope();
         Service(scope);
@@ -114,7 +104,7 @@ public class UnityAdServiceTests
         scope.Dispose();
         bridge.Raise(new MobileImpressionEventArgs { Placement = AdPlacement.StoryDetail, StoryId = 8 });
 
-        var payload = Assert.Single(reporter.Reported);
+        var payload = Assert.Single(reporter.Payloads);
         Assert.Equal(new ImpressionPayload(7, UnityAdService.NetworkName, AdPlacement.StoryDetail, "{}",
             eurMicros, otherCode, otherMicros, impressionId, HasStoryContext: true), payload);
     }

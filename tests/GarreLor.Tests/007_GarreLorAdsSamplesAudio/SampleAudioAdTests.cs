@@ -8,16 +8,6 @@ namespace GarreLor.Tests.AdsSamplesAudio;
 
 public class SampleAudioAdTests
 {
-    private sealed class TestReporter(bool fail = false) : IRevenueShareImpressionReporter
-    {
-        public List<ImpressionPayload> Payloads { get; } = [];
-        public Task ReportAsync(ImpressionPayload payload, CancellationToken cancellationToken = default)
-        {
-            if (fail) throw new HttpRequestException("down");
-            Payloads.Add(payload);
-            return Task.CompletedTask;
-        }
-    }
 
     private const string Raw = "{\"sample\":true,\"surface\":\"audio\"}";
 
@@ -33,7 +23,7 @@ public class SampleAudioAdTests
     [Fact]
     public async Task AddSampleAudioAdProvider_serves_the_configured_audio_ad_and_reports_its_playback()
     {
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         using var sp = Provider(new()
         {
             ["Ads:Samples:Audio:AudioAdUrl"] = "https://127.0.0.1/ad.mp3",
@@ -60,7 +50,7 @@ public class SampleAudioAdTests
     [Fact]
     public async Task Unbound_section_leaves_the_bundled_defaults_in_force()
     {
-        using var sp = Provider(new() { ["Ads:Samples:AudioAdUrl"] = "https://127.0.0.1/elsewhere.mp3" }, new TestReporter());
+        using var sp = Provider(new() { ["Ads:Samples:AudioAdUrl"] = "https://127.0.0.1/elsewhere.mp3" }, new RecordingImpressionReporter());
         using var scope = sp.CreateScope();
 
         var ad = await scope.ServiceProvider.GetRequiredService<IAudioAdService>().GetAudioAdAsync(AdPlacement.StoryDetail);
@@ -75,7 +65,7 @@ public class SampleAudioAdTests
     [InlineData(AdPlacement.HomeTop, 7, null, false)]            // platform inventory never carries the story
     public async Task ReportAsync_attributes_by_placement_and_story(AdPlacement placement, int storyId, int? expectedStory, bool storyContext)
     {
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         var tracker = new SampleAudioImpressionTracker(NullLogger<SampleAudioImpressionTracker>.Instance, reporter);
 
         await tracker.ReportAsync(storyId, placement);
@@ -87,12 +77,12 @@ public class SampleAudioAdTests
     [Fact]
     public async Task ReportAsync_skips_unknown_placements_and_swallows_reporter_failures()
     {
-        var reporter = new TestReporter();
+        var reporter = new RecordingImpressionReporter();
         await new SampleAudioImpressionTracker(NullLogger<SampleAudioImpressionTracker>.Instance, reporter)
             .ReportAsync(7, (AdPlacement)999);
         Assert.Empty(reporter.Payloads);
 
-        await new SampleAudioImpressionTracker(NullLogger<SampleAudioImpressionTracker>.Instance, new TestReporter(fail: true))
+        await new SampleAudioImpressionTracker(NullLogger<SampleAudioImpressionTracker>.Instance, new RecordingImpressionReporter(fail: true))
             .ReportAsync(7, AdPlacement.AudioInterstitial);
         await new SampleAudioImpressionTracker(NullLogger<SampleAudioImpressionTracker>.Instance)
             .ReportAsync(7, AdPlacement.AudioInterstitial);

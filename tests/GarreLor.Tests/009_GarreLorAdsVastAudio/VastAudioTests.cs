@@ -37,7 +37,7 @@ public class VastAudioTests
             "/imp/wrapper" => new HttpResponseMessage(HttpStatusCode.InternalServerError),
             _ => new HttpResponseMessage(HttpStatusCode.OK),
         });
-        var reporter = new RecordingReporter();
+        var reporter = new RecordingImpressionReporter();
         using var sp = Build(api, new() { ["Ads:Vast:AudioTagUrl"] = Tag }, s => s.AddSingleton<IRevenueShareImpressionReporter>(reporter));
         using var scope = sp.CreateScope();
 
@@ -134,15 +134,6 @@ public class VastAudioTests
         }
     }
 
-    private sealed class RecordingReporter : IRevenueShareImpressionReporter
-    {
-        public List<ImpressionPayload> Payloads { get; } = [];
-        public Task ReportAsync(ImpressionPayload payload, CancellationToken cancellationToken = default)
-        {
-            Payloads.Add(payload);
-            return Task.CompletedTask;
-        }
-    }
 
     private sealed class FixedSource(string? url, VastConsentSignal? consent) : IVastAudioRuntimeSource
     {

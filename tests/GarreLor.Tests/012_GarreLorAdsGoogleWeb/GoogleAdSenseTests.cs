@@ -94,7 +94,7 @@ public class GoogleAdSenseTests
     [Fact]
     public async Task Impression_callback_reports_resolved_attribution_with_slot_context()
     {
-        var reporter = new RecordingReporter();
+        var reporter = new RecordingImpressionReporter();
         var interop = new AdSenseImpressionInterop(new FakeJs(), NullLogger<AdSenseImpressionInterop>.Instance, reporter);
 
         await interop.ReportImpressionAsync(42, "storydetail", "123");
@@ -115,7 +115,7 @@ public class GoogleAdSenseTests
     [InlineData("99")]        // parses as a number but is no AdPlacement value
     public async Task Impression_callback_drops_unknown_placements(string placement)
     {
-        var reporter = new RecordingReporter();
+        var reporter = new RecordingImpressionReporter();
         var interop = new AdSenseImpressionInterop(new FakeJs(), NullLogger<AdSenseImpressionInterop>.Instance, reporter);
 
         await interop.ReportImpressionAsync(42, placement, "1");
@@ -126,7 +126,7 @@ public class GoogleAdSenseTests
     [Fact]
     public async Task Impression_callback_swallows_a_failing_reporter()
     {
-        var interop = new AdSenseImpressionInterop(new FakeJs(), NullLogger<AdSenseImpressionInterop>.Instance, new RecordingReporter { Fail = true });
+        var interop = new AdSenseImpressionInterop(new FakeJs(), NullLogger<AdSenseImpressionInterop>.Instance, new RecordingImpressionReporter(fail: true));
 
         await interop.ReportImpressionAsync(42, "StoryDetail", "1");
     }
@@ -139,7 +139,7 @@ public class GoogleAdSenseTests
         Assert.Empty(withoutReporter.Calls);
 
         var js = new FakeJs { FailImports = 1 };
-        await using var interop = new AdSenseImpressionInterop(js, NullLogger<AdSenseImpressionInterop>.Instance, new RecordingReporter());
+        await using var interop = new AdSenseImpressionInterop(js, NullLogger<AdSenseImpressionInterop>.Instance, new RecordingImpressionReporter());
         await interop.InitializeAsync();   // import throws: logged, not initialised
         await interop.InitializeAsync();   // retried and succeeds
         await interop.InitializeAsync();   // idempotent
@@ -157,18 +157,6 @@ public class GoogleAdSenseTests
         public bool? TestModeOverride => testMode;
     }
 
-    private sealed class RecordingReporter : IRevenueShareImpressionReporter
-    {
-        public bool Fail { get; init; }
-        public List<ImpressionPayload> Payloads { get; } = [];
-
-        public Task ReportAsync(ImpressionPayload payload, CancellationToken cancellationToken = default)
-        {
-            if (Fail) throw new HttpRequestException("down");
-            Payloads.Add(payload);
-            return Task.CompletedTask;
-        }
-    }
 
     private sealed class FakeJs : IJSRuntime, IJSObjectReference
     {
