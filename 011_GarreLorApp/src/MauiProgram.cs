@@ -18,6 +18,7 @@ using GarreLor.App.Shared.Services.Assistant;
 using GarreLor.App.Shared.Services.Ga4;
 using GarreLor.App.Shared.Services.Iap;
 using GarreLor.App.Shared.Services.Offline;
+using GarreLor.App.Shared.Services.Theming;
 using GarreLor.Ads.Abstractions;
 using GarreLor.Ads.Google.Mobile;
 using GarreLor.Offline;

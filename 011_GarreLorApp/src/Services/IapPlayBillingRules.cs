@@ -1,4 +1,5 @@
 using GarreLor.App.Shared.Services;
+using GarreLor.App.Shared.Services.Iap;
 
 namespace GarreLor.App.Services;
 

@@ -75,11 +75,11 @@ public sealed class MauiAppVersionService : IAppVersionService
         var snapshot = new AppVersionInfo(
             AppVersion: appVersion,
             AppBuild: appBuild,
-            Channel: channel,
+            Environment: channel,
             Platform: platform,
             RuntimeVersion: AppVersionInspector.ResolveRuntime(),
             OperatingSystem: operatingSystem,
-            BuildDate: null,
+            BuildTimestamp: null,
             Libraries: AppVersionInspector.EnumerateInterestingLibraries());
 
         // The cache is set before logging, so later calls skip this work even if logging throws.

@@ -15,7 +15,6 @@ using Sentry;
 using GarreLor.App.Shared.Services;
 using GarreLor.App.Shared.Services.Offline;
 using GarreLor.App.Shared.Auth;
-using GarreLor.Shared.Auth;
 using GarreLor.Shared.DTOs;
 
 namespace GarreLor.App.Services;
@@ -915,9 +914,9 @@ public class MauiAuth0StateService : IAuthState
 			Name: user.FindFirst("name")?.Value ?? user.FindFirst(ClaimTypes.Name)?.Value ?? "",
 			Email: user.FindFirst("email")?.Value ?? user.FindFirst(ClaimTypes.Email)?.Value ?? "",
 			Phone: user.FindFirst("phone_number")?.Value ?? "",
-			ProfileImageUrl: user.FindFirst("picture")?.Value ?? "",
-			PreferredLanguage: "",
-			PreferredTheme: "",
+			AvatarUrl: user.FindFirst("picture")?.Value ?? "",
+			Address: "",
+			City: "",
 			IsPremium: isPremium,
 			PremiumExpiry: ReadPremiumExpiryClaim(user),
 			AccessToken: accessToken,

@@ -40,21 +40,24 @@ public sealed class MauiOfflineDraftStore : IOfflineDraftStore
             Id: 0,
             Title: string.Empty,
             Slug: string.Empty,
-            Prompt: string.Empty,
-            ChapterCount: 0,
-            ImageUrl: string.Empty,
             AuthorName: string.Empty,
-            Status: string.Empty,
-            Rating: 0,
-            AverageRating: 0d,
-            Views: 0,
-            ReadCount: 0,
-            UpdatedAt: DateTime.UtcNow,
-            IsLocked: false,
+            AuthorId: 0,
+            CoverUrl: string.Empty,
+            Description: string.Empty,
+            Category: string.Empty,
+            CategoryId: 0,
+            Rating: 0d,
+            ReviewCount: 0,
+            ChapterCount: 0,
+            PublishedDate: default,
+            IsComplete: false,
             Language: "en",
-            Chapters: Array.Empty<ChapterDto>());
+            Chapters: Array.Empty<ChapterDto>())
+        {
+            UpdatedAt = DateTime.UtcNow,
+        };
         var payloadJson = JsonSerializer.Serialize(emptyDto);
-        return await store.InsertNewLocalDraftAsync(payloadJson, DraftSyncState.LocalOnly, DateTimeOffset.UtcNow, ct).ConfigureAwait(false);
+        return await store.InsertNewLocalDraftAsync(payloadJson, DraftSyncState.DirtyLocal, DateTimeOffset.UtcNow, ct).ConfigureAwait(false);
     }
 
     public async Task<StoryDetailDto?> GetLocalDraftAsync(int localOrServerId, CancellationToken ct = default)

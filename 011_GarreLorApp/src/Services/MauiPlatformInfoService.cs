@@ -22,7 +22,7 @@ internal sealed class MauiPlatformInfoService : IPlatformInfoService
         : ResolveCurrentPlatform();
 
     /// <summary>
-    /// AppId and both memory fields are always null here. The pixel sizes are truncated toward
+    /// The user agent and the window size are always null here. The pixel sizes are truncated toward
     /// zero, so 1080.6 becomes 1080.
     /// </summary>
     public Task<PlatformDebugInfo> GetDebugInfoAsync()
@@ -30,21 +30,21 @@ internal sealed class MauiPlatformInfoService : IPlatformInfoService
         var display = DeviceDisplay.MainDisplayInfo;
 
         return Task.FromResult(new PlatformDebugInfo(
-            AppId: null,
-            Platform: DeviceInfo.Platform.ToString(),
-            PlatformVersion: DeviceInfo.VersionString,
+            UserAgent: null,
+            Os: DeviceInfo.Platform.ToString(),
+            OsVersion: DeviceInfo.VersionString,
             AppVersion: AppInfo.VersionString,
-            BuildNumber: AppInfo.BuildString,
+            AppBuild: AppInfo.BuildString,
             RuntimeVersion: Environment.Version.ToString(),
-            DeviceManufacturer: DeviceInfo.Manufacturer,
-            DeviceModel: DeviceInfo.Model,
+            Manufacturer: DeviceInfo.Manufacturer,
+            Model: DeviceInfo.Model,
             DeviceType: DeviceInfo.DeviceType.ToString(),
-            DeviceIdiom: DeviceInfo.Idiom.ToString(),
-            ScreenWidthPx: (int)display.Width,
-            ScreenHeightPx: (int)display.Height,
-            TotalMemoryMb: null,
-            AvailableMemoryMb: null,
-            DensityDpi: (int)display.Density,
+            Idiom: DeviceInfo.Idiom.ToString(),
+            ScreenWidth: (int)display.Width,
+            ScreenHeight: (int)display.Height,
+            WindowWidth: null,
+            WindowHeight: null,
+            PixelRatio: (int)display.Density,
             Locale: System.Globalization.CultureInfo.CurrentUICulture.Name));
     }
 

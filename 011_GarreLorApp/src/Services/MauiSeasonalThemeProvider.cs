@@ -1,4 +1,5 @@
 using GarreLor.App.Shared.Services;
+using GarreLor.App.Shared.Services.Theming;
 using GarreLor.Shared.Theming;
 
 namespace GarreLor.App.Services;

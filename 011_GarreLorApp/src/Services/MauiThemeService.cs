@@ -2,6 +2,7 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using GarreLor.App.Shared.Services;
+using GarreLor.App.Shared.Services.Theming;
 using GarreLor.Shared.Theming;
 
 namespace GarreLor.App.Services;
@@ -36,7 +37,7 @@ public sealed class MauiThemeService : IThemeService
     /// </summary>
     private bool _isDarkResolved;
     private string _themeId = "default";
-    private ThemeMode _mode = ThemeMode.FollowSystem;
+    private ThemeMode _mode = ThemeMode.System;
 
     public MauiThemeService(IJSRuntime js, ILogger<MauiThemeService> logger, ISeasonalThemeProvider seasonalThemes)
     {
@@ -129,7 +130,7 @@ public sealed class MauiThemeService : IThemeService
     }
 
     /// <summary>
-    /// Flips against the resolved appearance. FollowSystem on a dark device therefore becomes an
+    /// Flips against the resolved appearance. System on a dark device therefore becomes an
     /// explicit Light.
     /// </summary>
     [Obsolete("Use SetThemeAsync(themeId, ThemeMode) for theme-aware callers.")]
@@ -192,9 +193,9 @@ public sealed class MauiThemeService : IThemeService
 
         if (snapshot.TryGetProperty("mode", out var modeProp) && modeProp.ValueKind == JsonValueKind.String)
         {
-            // An unparseable mode resets to FollowSystem here, whereas InitializeAsync keeps the
+            // An unparseable mode resets to System here, whereas InitializeAsync keeps the
             // current mode.
-            _mode = ThemeModeNames.TryParse(modeProp.GetString()) ?? ThemeMode.FollowSystem;
+            _mode = ThemeModeNames.TryParse(modeProp.GetString()) ?? ThemeMode.System;
         }
 
         if (snapshot.TryGetProperty("resolvedMode", out var resolvedProp) && resolvedProp.ValueKind == JsonValueKind.String)

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using GarreLor.App.Shared.Network;
 using GarreLor.Offline.Abstractions;
 
 namespace GarreLor.App.Shared.Services;

@@ -1,5 +1,6 @@
 #nullable enable
 using GarreLor.Shared.Http;
+using GarreLor.Domain.Entities.Legal;
 
 namespace GarreLor.App.Shared.Services;
 
@@ -11,7 +12,7 @@ public sealed class DistributionChannelProvider : IDistributionChannelProvider
     /// <summary>
     /// This is resolved once in the constructor and never changes afterwards.
     /// </summary>
-    public DistributionChannelPolicyGroup Group { get; }
+    public LegalContentPolicyGroup Group { get; }
 
     public DistributionChannelProvider(string channel)
     {

@@ -1,6 +1,7 @@
 #nullable enable
 using System;
 using GarreLor.Shared.DTOs;
+using GarreLor.Domain.Entities;
 // @patterns Singleton
 //
 // App-wide holder for the publish-sheet selections that have to survive the

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using GarreLor.App.Shared.Services.Iap;
 
 namespace GarreLor.App.Shared.Services;
 

@@ -1,20 +1,8 @@
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using GarreLor.App.Shared.Contracts;
 using GarreLor.Shared.DTOs;
-using GarreLor.Shared.DTOs.Analytics;
-using GarreLor.Shared.DTOs.ContentVersions;
-using GarreLor.Shared.DTOs.AudioPresets;
-using GarreLor.Shared.DTOs.Billing;
-using GarreLor.Shared.DTOs.Payments;
-using GarreLor.Shared.DTOs.Content;
-using GarreLor.Shared.DTOs.Ratings;
 using GarreLor.Shared.DTOs.RevenueShare;
-using GarreLor.Shared.DTOs.Stats;
-using GarreLor.Shared.DTOs.Storage;
-using GarreLor.Shared.DTOs.Stories;
-using GarreLor.Shared.DTOs.VoicingRoster;
 
 namespace GarreLor.App.Shared.Services;
 

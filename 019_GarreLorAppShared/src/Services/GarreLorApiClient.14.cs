@@ -153,7 +153,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     }
 
     public async Task<LegalAdminWriteResult<IReadOnlyList<LegalDocumentSectionOverrideDto>>> SaveLegalDocumentOverrideAsync(
-        int id, DistributionChannelPolicyGroup policyGroup, UpsertLegalDocumentSectionOverrideRequest req, CancellationToken ct = default)
+        int id, GarreLor.Domain.Entities.Legal.LegalContentPolicyGroup policyGroup, UpsertLegalDocumentSectionOverrideRequest req, CancellationToken ct = default)
     {
         return await LegalAdminWrite<IReadOnlyList<LegalDocumentSectionOverrideDto>>(
             () => httpClient.PutAsJsonAsync($"api/admin/legal/{id}/overrides/{policyGroup}", req, ct),
@@ -161,7 +161,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     }
 
     public async Task<LegalAdminWriteResult<bool>> DeleteLegalDocumentOverrideAsync(
-        int id, DistributionChannelPolicyGroup policyGroup, string? sectionKeyDe = null, string? sectionKeyEn = null,
+        int id, GarreLor.Domain.Entities.Legal.LegalContentPolicyGroup policyGroup, string? sectionKeyDe = null, string? sectionKeyEn = null,
         CancellationToken ct = default)
     {
         // The query string is sent only when at least one key is non-blank. Once sent, both

@@ -230,7 +230,6 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     /// Request body shape sent as JSON; the property name becomes the JSON field name.
     /// </summary>
     private sealed record SetTaxFormStatusBody(bool Completed);
-    private sealed partial record CloseSelfPayload(int ExpectStoryId, long ExpectVersion);
 
     /// <summary>
     /// Deletes one admin-owned cost subscription. Returns false on failure.

@@ -19,6 +19,7 @@ using GarreLor.Shared.DTOs.Social;
 using GarreLor.Shared.DTOs.Support;
 using GarreLor.Shared.DTOs.Trophies;
 using GarreLor.Shared.Authors;
+using StoryAudioProvider = GarreLor.Domain.Entities.StoryAudioProvider;
 
 namespace GarreLor.App.Shared.Services;
 
@@ -1887,14 +1888,14 @@ public interface IGarreLorApiClient
     /// distribution channel group.
     /// </summary>
     Task<LegalAdminWriteResult<IReadOnlyList<LegalDocumentSectionOverrideDto>>> SaveLegalDocumentOverrideAsync(
-        int id, GarreLor.Shared.Http.DistributionChannelPolicyGroup policyGroup,
+        int id, GarreLor.Domain.Entities.Legal.LegalContentPolicyGroup policyGroup,
         UpsertLegalDocumentSectionOverrideRequest req, CancellationToken ct = default);
     /// <summary>
     /// The section keys default to null and come in two languages, so a caller can target a section
     /// by its De key, its En key or both.
     /// </summary>
     Task<LegalAdminWriteResult<bool>> DeleteLegalDocumentOverrideAsync(
-        int id, GarreLor.Shared.Http.DistributionChannelPolicyGroup policyGroup,
+        int id, GarreLor.Domain.Entities.Legal.LegalContentPolicyGroup policyGroup,
         string? sectionKeyDe = null, string? sectionKeyEn = null, CancellationToken ct = default);
 
     // FAQ administration.
@@ -2470,7 +2471,7 @@ public interface IGarreLorApiClient
         GarreLor.Domain.Entities.BlgArticleStatus? status, string? language, int page, int pageSize, CancellationToken ct = default);
 
     /// <summary>Full detail for one source-hosted article.</summary>
-    Task<BlgArticleDetailResult?> GetBlgArticleAsync(long externalId, CancellationToken ct = default);
+    Task<BlgArticleDetailResult> GetBlgArticleAsync(long externalId, CancellationToken ct = default);
 
     /// <summary>
     /// Human moderator decision. <paramref name="reviewedContentHash"/> must echo the

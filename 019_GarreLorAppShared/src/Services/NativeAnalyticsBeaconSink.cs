@@ -3,7 +3,6 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using GarreLor.Shared.DTOs;
-using GarreLor.Shared.Services;
 
 namespace GarreLor.App.Shared.Services;
 

@@ -8,7 +8,7 @@ public sealed class PublishAudioStepState : IPublishAudioStepState
 {
     public int? DraftId { get; private set; }
     public bool AudioChecked { get; private set; }
-    public GarreLor.Shared.DTOs.StoryAudioProvider Provider { get; private set; }
+    public GarreLor.Domain.Entities.StoryAudioProvider Provider { get; private set; }
     public string? SelectedVoice { get; private set; }
     public string? Model { get; private set; }
     public bool UseMyVoice { get; private set; }
@@ -19,7 +19,7 @@ public sealed class PublishAudioStepState : IPublishAudioStepState
     /// <summary>
     /// Overwrites every field at once, so no value from an earlier save lingers.
     /// </summary>
-    public void Save(int draftId, bool audioChecked, GarreLor.Shared.DTOs.StoryAudioProvider provider, string? selectedVoice, string? model, bool useMyVoice, int? myVoiceId, int? marketplaceListingId, int marketplaceCreditsPerUse)
+    public void Save(int draftId, bool audioChecked, GarreLor.Domain.Entities.StoryAudioProvider provider, string? selectedVoice, string? model, bool useMyVoice, int? myVoiceId, int? marketplaceListingId, int marketplaceCreditsPerUse)
     {
         DraftId = draftId;
         AudioChecked = audioChecked;

@@ -1,4 +1,3 @@
-using GarreLor.Shared.Logging;
 
 namespace GarreLor.App.Shared.Services;
 
@@ -24,7 +23,7 @@ public sealed class ToastService : IToastService
         // else is an information breadcrumb.
         var level = toast.Type == "error"
             ? TelemetryLevel.Warning
-            : TelemetryLevel.Information;
+            : TelemetryLevel.Info;
         // Fire-and-forget: the breadcrumb task is never awaited, so Show never waits on telemetry
         // and its failures are not seen here.
         _ = _telemetry.AddBreadcrumbAsync(

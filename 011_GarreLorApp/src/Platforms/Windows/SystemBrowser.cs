@@ -16,7 +16,7 @@ namespace GarreLor.App.Platforms.Windows;
 /// If no callback arrives within <see cref="BrowserTimeout"/>, the flow ends with a timeout result.
 /// </para>
 /// </summary>
-public class SystemBrowser : IBrowser
+public class SystemBrowser : Duende.IdentityModel.OidcClient.Browser.IBrowser
 {
     private static readonly IReadOnlyList<int> PortCandidates = LoopbackCallbackPort.DefaultCandidates;
     // If no callback lands within this window, abort and surface an error

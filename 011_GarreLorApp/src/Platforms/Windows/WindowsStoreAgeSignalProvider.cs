@@ -7,8 +7,8 @@ namespace GarreLor.App.Platforms.Windows;
 /// Reads the Windows age-consent signal by checking whether the default
 /// <c>Windows.System.User</c> belongs to the child consent group.
 /// <list type="bullet">
-/// <item><c>Included</c> —> <see cref="StoreAgeBracket.Minor"/>.</item>
-/// <item><c>NotIncluded</c> —> <see cref="StoreAgeBracket.Adult"/>.</item>
+/// <item><c>Included</c> —> <see cref="StoreAgeBracket.Under13"/>.</item>
+/// <item><c>NotIncluded</c> —> <see cref="StoreAgeBracket.AgedUp"/>.</item>
 /// <item>Anything else (no user, exception, other results) —> <see cref="StoreAgeBracket.Unknown"/>.</item>
 /// </list>
 /// </summary>
@@ -26,17 +26,17 @@ public sealed class WindowsStoreAgeSignalProvider : IStoreAgeSignalProvider
         try
         {
             var user = global::Windows.System.User.GetDefault();
-            // No default user means no signal to read, which counts as Unknown, not Adult.
+            // No default user means no signal to read, which counts as Unknown, not AgedUp.
             if (user is null) return StoreAgeBracket.Unknown;
 
             var consent = await user.CheckUserAgeConsentGroupAsync(
                 global::Windows.System.UserAgeConsentGroup.Child).AsTask(ct);
-            // Only a definite answer maps to Minor or Adult. Every other result stays Unknown, so
-            // callers never treat an unclear check as adult.
+            // Only a definite answer maps to Under13 or AgedUp. Every other result stays Unknown, so
+            // callers never treat an unclear check as aged up.
             return consent switch
             {
-                global::Windows.System.UserAgeConsentResult.Included => StoreAgeBracket.Minor,
-                global::Windows.System.UserAgeConsentResult.NotIncluded => StoreAgeBracket.Adult,
+                global::Windows.System.UserAgeConsentResult.Included => StoreAgeBracket.Under13,
+                global::Windows.System.UserAgeConsentResult.NotIncluded => StoreAgeBracket.AgedUp,
                 _ => StoreAgeBracket.Unknown,
             };
         }

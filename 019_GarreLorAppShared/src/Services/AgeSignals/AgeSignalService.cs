@@ -2,7 +2,6 @@ using System.Net.Http.Headers;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using GarreLor.App.Shared.Configuration;
 using GarreLor.Ads.Google.Mobile;
 using GarreLor.Shared.DTOs;
 

@@ -38,6 +38,14 @@ public sealed record PushIdentityBindRequest(
     bool EnforceVerifiedIdentity,
     PushIdentityRetryPolicy Retry);
 
+/// <summary>What the bind did with the push identity: nothing, a login under the account's sub, or a logout.</summary>
+public enum PushIdentityBindAction
+{
+    None,
+    Login,
+    Logout,
+}
+
 public readonly record struct PushIdentityBindResult(
     PushIdentityBindAction Action,
     PushIdentityBindFailure Failure,

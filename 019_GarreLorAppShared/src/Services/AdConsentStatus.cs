@@ -1,0 +1,9 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum AdConsentStatus
+{
+    Unknown,
+    Required,
+    NotRequired,
+    Obtained,
+}

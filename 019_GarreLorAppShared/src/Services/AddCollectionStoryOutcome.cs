@@ -1,0 +1,10 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum AddCollectionStoryOutcome
+{
+    Added,
+    AlreadyInCollection,
+    CollectionNotFound,
+    StoryNotFound,
+    Failed,
+}

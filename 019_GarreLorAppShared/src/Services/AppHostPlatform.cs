@@ -1,0 +1,10 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum AppHostPlatform
+{
+    Other,
+    Windows,
+    Mac,
+    Ios,
+    Android,
+}

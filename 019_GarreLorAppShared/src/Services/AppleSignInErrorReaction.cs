@@ -1,0 +1,8 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum AppleSignInErrorReaction
+{
+    Cancelled,
+    SoftFailure,
+    HardFailure,
+}

@@ -1,0 +1,8 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum ChapterSaveOutcome
+{
+    Saved,
+    RedirectedToExistingDraft,
+    Failed,
+}

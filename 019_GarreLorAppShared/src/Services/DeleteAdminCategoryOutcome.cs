@@ -1,0 +1,10 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum DeleteAdminCategoryOutcome
+{
+    Deleted,
+    NotFound,
+    BlockedHasStories,
+    BlockedHasSubCategories,
+    Failed,
+}

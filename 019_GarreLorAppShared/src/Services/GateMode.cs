@@ -1,0 +1,7 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum GateMode
+{
+    ComingSoon,
+    Maintenance,
+}

@@ -1,0 +1,9 @@
+using GarreLor.Ads.Abstractions;
+
+namespace GarreLor.App.Shared.Services;
+
+public interface IAdvertisingConsent
+{
+    bool HasAdvertisingConsent { get; }
+    string? TcString { get; }
+}

@@ -1,0 +1,6 @@
+namespace GarreLor.App.Shared.Services;
+
+public interface IExternalCheckoutPolicy
+{
+    bool AllowExternalCheckout { get; }
+}

@@ -1,0 +1,6 @@
+namespace GarreLor.App.Shared.Services;
+
+public interface IExternalLinkOpener
+{
+    Task OpenAsync(string url);
+}

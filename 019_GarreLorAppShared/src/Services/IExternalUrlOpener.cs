@@ -1,0 +1,6 @@
+namespace GarreLor.App.Shared.Services;
+
+public interface IExternalUrlOpener
+{
+    Task OpenAsync(string url);
+}

@@ -1,0 +1,7 @@
+namespace GarreLor.App.Shared.Services;
+
+public interface IFormFactor
+{
+    string GetFormFactor();
+    string GetPlatform();
+}

@@ -1,0 +1,6 @@
+namespace GarreLor.App.Shared.Services;
+
+public interface IGateModeProvider
+{
+    GateMode? GetMode();
+}

@@ -1,0 +1,8 @@
+using GarreLor.Shared.Http;
+
+namespace GarreLor.App.Shared.Services;
+
+public interface IMarketplacePaymentPolicy
+{
+    bool AllowMarketplacePayment { get; }
+}

@@ -1,0 +1,8 @@
+namespace GarreLor.App.Shared.Services.Iap;
+
+public enum IapPurchaseOutcome
+{
+    Purchased,
+    Cancelled,
+    Unavailable,
+}

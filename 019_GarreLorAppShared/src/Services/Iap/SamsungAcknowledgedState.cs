@@ -1,0 +1,6 @@
+namespace GarreLor.App.Shared.Services.Iap;
+
+public enum SamsungAcknowledgedState
+{
+    Acknowledged,
+}

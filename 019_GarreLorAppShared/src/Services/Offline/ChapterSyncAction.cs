@@ -1,0 +1,8 @@
+namespace GarreLor.App.Shared.Services.Offline;
+
+public enum ChapterSyncAction
+{
+    Create,
+    Update,
+    Delete,
+}

@@ -1,0 +1,11 @@
+namespace GarreLor.App.Shared.Services.Offline;
+
+public enum DownloadOutcome
+{
+    Completed,
+    Cancelled,
+    Failed,
+    NotPremium,
+    NeedsUnmeteredNetwork,
+    OutOfSpace,
+}

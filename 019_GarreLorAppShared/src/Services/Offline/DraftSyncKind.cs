@@ -1,0 +1,9 @@
+namespace GarreLor.App.Shared.Services.Offline;
+
+public enum DraftSyncKind
+{
+    CreateOnServer,
+    PushUpdate,
+    Rebaseline,
+    Conflict,
+}

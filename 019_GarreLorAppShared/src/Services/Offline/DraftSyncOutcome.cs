@@ -1,0 +1,10 @@
+namespace GarreLor.App.Shared.Services.Offline;
+
+public enum DraftSyncOutcome
+{
+    Ok,
+    Synced,
+    Deferred,
+    Conflicted,
+    Failed,
+}

@@ -1,0 +1,6 @@
+namespace GarreLor.App.Shared.Services.Offline;
+
+public interface INetworkPolicy
+{
+    bool IsOnUnmeteredNetwork { get; }
+}

@@ -1,0 +1,6 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum PushPromptMoment
+{
+    FinishedReading,
+}

@@ -1,0 +1,9 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum ReorderCollectionStoriesOutcome
+{
+    Reordered,
+    CollectionNotFound,
+    IdSetMismatch,
+    Failed,
+}

@@ -1,0 +1,9 @@
+namespace GarreLor.App.Shared.Services;
+
+public enum ReviewTrigger
+{
+    FinishedReading,
+    FrequentUse,
+    HighRatingOrFavourite,
+    PublishedStory,
+}
