@@ -2,6 +2,7 @@ namespace GarreLor.Offline.Abstractions;
 
 public enum ConnectivityStatus
 {
+    Loading,
     Online,
     Offline,
 }
