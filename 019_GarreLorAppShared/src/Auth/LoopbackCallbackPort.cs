@@ -130,6 +130,9 @@ public sealed partial record LoopbackCallbackPortSelection(
     int? Port,
     IReadOnlyList<LoopbackCallbackPortAttempt> Attempts)
 {
+    /// <summary>True when a port was bound.</summary>
+    public bool Succeeded => Port is not null;
+
     /// <summary>Every port tried, in caller-specified order.</summary>
     public string PortsTried =>
         string.Join(",", Attempts.Select(a => a.Port));

@@ -8,4 +8,4 @@ namespace GarreLor.App.Shared.Services;
 public sealed record AdminUserDeletionResult(
     bool Success,
     AdminUserDeletionScheduledDto? Scheduled,
-    string? ErrorCode);
+    string? ErrorCode = null);

@@ -5,6 +5,7 @@ using GarreLor.Ads.Abstractions;
 using GarreLor.App.Shared.Services.Ga4;
 using GarreLor.App.Shared.Services.Offline;
 using GarreLor.Shared.DTOs;
+using StoryAudioStatus = GarreLor.Domain.Entities.StoryAudioStatus;
 using GarreLor.Shared.Media;
 
 namespace GarreLor.App.Shared.Services;
@@ -183,7 +184,7 @@ public class AudioPlayerState : IAudioPlayerState, IAsyncDisposable
         {
             try
             {
-                var ad = await _adService.GetAudioAdAsync(AdPlacement.AudioMidChapter);
+                var ad = await _adService.GetAudioAdAsync(AdPlacement.AudioInterstitial);
                 if (ad is not null && !string.IsNullOrEmpty(ad.AudioUrl))
                 {
                     // The flag is set before the ad loads, so the engine's play-start and

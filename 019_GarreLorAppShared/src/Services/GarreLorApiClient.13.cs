@@ -537,19 +537,21 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     {
         try
         {
-            // A JSON null body is replaced by the same two empty lists as the failure path, so
+            // A JSON null body is replaced by the same three empty lists as the failure path, so
             // callers never see null.
             return await httpClient.GetFromJsonAsync<StaffCategoriesResponse>(
                        "api/help/staff/categories", ct)
                    ?? new StaffCategoriesResponse(
+                       new List<HelpCategoryDto>(),
                        new List<HelpCategoryDto>(),
                        new List<HelpCategoryDto>());
         }
         catch (Exception ex)
         {
             logger.LogWarning(ex, "GetStaffHelpCategoriesAsync failed");
-            // The result always has two non-null lists, even on failure.
+            // The result always has three non-null lists, even on failure.
             return new StaffCategoriesResponse(
+                new List<HelpCategoryDto>(),
                 new List<HelpCategoryDto>(),
                 new List<HelpCategoryDto>());
         }

@@ -397,12 +397,12 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             parts.Add($"pageSize={pageSize}");
             var url = "api/admin/users?" + string.Join('&', parts);
             return await httpClient.GetFromJsonAsync<AdminUserListPageDto>(url, ct)
-                   ?? new AdminUserListPageDto { Items = new(), Total = 0, Page = page, PageSize = pageSize };
+                   ?? new AdminUserListPageDto { Page = page, PageSize = pageSize };
         }
         catch (Exception ex)
         {
             logger.LogWarning(ex, "ListAdminUsersAsync failed");
-            return new AdminUserListPageDto { Items = new(), Total = 0, Page = page, PageSize = pageSize };
+            return new AdminUserListPageDto { Page = page, PageSize = pageSize };
         }
     }
 

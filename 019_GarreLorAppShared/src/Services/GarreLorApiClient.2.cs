@@ -316,8 +316,8 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         var context = new IapDiagnosticContext(
             Provider: provider,
             ProductId: productId,
-            ReceiptCorrelation: IapTelemetryRedaction.Correlate(receipt),
-            Flow: "Subscription");
+            RequestId: IapTelemetryRedaction.Correlate(receipt),
+            Kind: "Subscription");
 
         // The trail entry is written before the send, so a post that later throws still leaves a
         // record that it was attempted.
@@ -332,7 +332,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
                 HttpMethod.Post,
                 path,
                 new IapRedemptionRequestDto(receipt, productId),
-                idempotencyNote: "IAP subscription redeem is idempotent on the store transaction id",
+                reason: "IAP subscription redeem is idempotent on the store transaction id",
                 ct);
 
             if (!response.IsSuccessStatusCode)

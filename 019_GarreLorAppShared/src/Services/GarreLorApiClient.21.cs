@@ -28,10 +28,10 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             if (response.IsSuccessStatusCode)
             {
                 // A 2xx response with a JSON null body deserialises to null. That case falls back
-                // to an Unknown outcome rather than returning null, so callers always get a result
+                // to a ProviderError outcome rather than returning null, so callers always get a result
                 // object.
                 var ok = await response.Content.ReadFromJsonAsync<BlgSocialShareDraftApproveResult>(ct);
-                return ok ?? new BlgSocialShareDraftApproveResult(BlgSocialShareDraftApproveOutcome.Unknown, null, null);
+                return ok ?? new BlgSocialShareDraftApproveResult(BlgSocialShareDraftApproveOutcome.ProviderError, null, null);
             }
 
             // On failure the body is read as text once and parsed twice, for the error code and
@@ -49,10 +49,10 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             var outcome = (status, errorCode) switch
             {
                 (404, _) => BlgSocialShareDraftApproveOutcome.NotFound,
-                (409, "wrong_status") => BlgSocialShareDraftApproveOutcome.WrongStatus,
-                (422, "no_connection") => BlgSocialShareDraftApproveOutcome.NoConnectionForChannel,
-                (502, "post_failed") => BlgSocialShareDraftApproveOutcome.PostFailed,
-                _ => BlgSocialShareDraftApproveOutcome.Unknown,
+                (409, "wrong_status") => BlgSocialShareDraftApproveOutcome.InvalidState,
+                (422, "no_connection") => BlgSocialShareDraftApproveOutcome.ProviderError,
+                (502, "post_failed") => BlgSocialShareDraftApproveOutcome.PublishFailed,
+                _ => BlgSocialShareDraftApproveOutcome.ProviderError,
             };
             // The failure result always carries a null second field. Only the reason parsed from
             // the body is passed back.
@@ -63,7 +63,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             // Any exception, including cancellation through ct, is turned into an Unknown outcome.
             // Callers never see a throw from this method.
             logger.LogWarning(ex, "ApproveAndPostBlgSocialShareDraftAsync threw draftId={DraftId} — returning Unknown", draftId);
-            return new BlgSocialShareDraftApproveResult(BlgSocialShareDraftApproveOutcome.Unknown, null, null);
+            return new BlgSocialShareDraftApproveResult(BlgSocialShareDraftApproveOutcome.ProviderError, null, null);
         }
     }
 
@@ -621,9 +621,9 @@ public partial class GarreLorApiClient : IGarreLorApiClient
                     Verified: false,
                     Charged: false,
                     InsufficientCredits: true,
-                    RequiredCredits: insufficientBody?.Required ?? 0,
+                    Required: insufficientBody?.Required ?? 0,
                     Balance: insufficientBody?.Balance ?? 0,
-                    ErrorMessage: insufficientBody?.Error);
+                    Error: insufficientBody?.Error);
             }
 
             // 422 = verification rejected — reported as not charged, with the server's error.
@@ -634,9 +634,9 @@ public partial class GarreLorApiClient : IGarreLorApiClient
                     Verified: errorBody?.Verified ?? false,
                     Charged: false,
                     InsufficientCredits: false,
-                    RequiredCredits: 0,
+                    Required: 0,
                     Balance: 0,
-                    ErrorMessage: errorBody?.Error);
+                    Error: errorBody?.Error);
             }
 
             if (!response.IsSuccessStatusCode)
@@ -653,9 +653,9 @@ public partial class GarreLorApiClient : IGarreLorApiClient
                 Verified: successBody?.Verified ?? true,
                 Charged: successBody?.Charged ?? false,
                 InsufficientCredits: false,
-                RequiredCredits: 0,
+                Required: 0,
                 Balance: 0,
-                ErrorMessage: null);
+                Error: null);
         }
         catch (Exception ex)
         {

@@ -605,7 +605,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
                 HttpMethod.Post,
                 $"api/authors/{authorId}/follow",
                 new { },
-                retryReason: "author follow is idempotent (AlreadyFollowing)",
+                reason: "author follow is idempotent (AlreadyFollowing)",
                 ct: ct),
             ct: ct);
     }
@@ -621,8 +621,8 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             sendAsync: () => SendRetryableAsync(
                 HttpMethod.Delete,
                 $"api/authors/{authorId}/follow",
-                content: null,
-                retryReason: "author unfollow is idempotent (Removed either way)",
+                jsonBody: null,
+                reason: "author unfollow is idempotent (Removed either way)",
                 ct: ct),
             ct: ct);
     }

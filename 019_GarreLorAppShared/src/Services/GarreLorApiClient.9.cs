@@ -22,8 +22,8 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             response = await SendRetryableAsync(
                 HttpMethod.Delete,
                 $"api/stories/drafts/{draftId}/chapters/{chapterId}",
-                content: null,
-                idempotencyNote: "chapter delete is idempotent on the server (AlreadyDeleted -> 204)",
+                jsonBody: null,
+                reason: "chapter delete is idempotent on the server (AlreadyDeleted -> 204)",
                 ct);
         }
         catch (Exception ex) when (!ct.IsCancellationRequested)
@@ -407,12 +407,12 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             // 429 = a generation limit was reached. Return an empty response instead of null
             // so the caller can tell the limit apart from a failure.
             if (response.StatusCode == System.Net.HttpStatusCode.TooManyRequests)
-                return new GenerateCoversResponseDto(System.Array.Empty<CoverCandidateDto>());
+                return new GenerateCoversResponseDto(System.Array.Empty<CoverCandidateDto>(), 0);
             // 409 = per-story cap reached; the response body carries the current gallery,
             // so surface it to the caller.
             if (response.StatusCode == System.Net.HttpStatusCode.Conflict)
                 return await response.Content.ReadFromJsonAsync<GenerateCoversResponseDto>(ct)
-                    ?? new GenerateCoversResponseDto(System.Array.Empty<CoverCandidateDto>());
+                    ?? new GenerateCoversResponseDto(System.Array.Empty<CoverCandidateDto>(), 0);
             // Any other non-success status, or an exception, gives null. An empty response means
             // the limit was reached, not a failure.
             if (!response.IsSuccessStatusCode) return null;
@@ -444,10 +444,9 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     {
         try
         {
-            // `Persist: false` keeps the gallery selection preview-only.
             var response = await httpClient.PostAsJsonAsync(
                 $"api/stories/drafts/{draftId}/select-cover",
-                new SelectCoverRequestDto(candidateId, Persist: false), ct);
+                new SelectCoverRequestDto(candidateId), ct);
             if (!response.IsSuccessStatusCode)
             {
                 // Log the status and body excerpt so a selection that fails is diagnosable

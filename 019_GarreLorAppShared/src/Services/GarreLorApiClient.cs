@@ -488,7 +488,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         return response?.Slug ?? string.Empty;
     }
 
-    public async Task<PagedResult<StoryDto>> GetStoriesByCategoryAsync(string categorySlug, int page = 1, int pageSize = 24, StorySortOrder sort = StorySortOrder.Date, CancellationToken ct = default, string? language = null, bool requireMultipleVersions = false, bool? includeAi = null, bool excludeImported = false)
+    public async Task<PagedResult<StoryDto>> GetStoriesByCategoryAsync(string categorySlug, int page = 1, int pageSize = 24, StorySortOrder sort = StorySortOrder.Newest, CancellationToken ct = default, string? language = null, bool requireMultipleVersions = false, bool? includeAi = null, bool excludeImported = false)
     {
         // Category slugs may hold several path segments, so each is escaped on its own instead of
         // escaping the whole slug. Optional filters are added only when set, which leaves the

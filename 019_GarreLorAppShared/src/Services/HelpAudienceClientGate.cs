@@ -13,12 +13,12 @@ namespace GarreLor.App.Shared.Services;
 public static class HelpAudienceClientGate
 {
     /// <summary>
-    /// Anyone short-circuits before the login check, so a signed-out client qualifies for Anyone
+    /// Public short-circuits before the login check, so a signed-out client qualifies for Public
     /// surfaces and nothing else.
     /// </summary>
     public static bool Qualifies(IAuthState authState, RequiredAudience audience)
     {
-        if (audience == RequiredAudience.Anyone)
+        if (audience == RequiredAudience.Public)
         {
             return true;
         }
@@ -32,12 +32,12 @@ public static class HelpAudienceClientGate
         // adding to each tier it should pass; unknown audience values never qualify.
         return audience switch
         {
-            RequiredAudience.AdminOrAbove => roles.Contains("Admin", StringComparer.Ordinal)
+            RequiredAudience.Management => roles.Contains("Admin", StringComparer.Ordinal)
                                              || roles.Contains("Developer", StringComparer.Ordinal),
-            RequiredAudience.ModeratorOrAbove => roles.Contains("Admin", StringComparer.Ordinal)
+            RequiredAudience.Moderation => roles.Contains("Admin", StringComparer.Ordinal)
                                                  || roles.Contains("Developer", StringComparer.Ordinal)
                                                  || roles.Contains("Moderator", StringComparer.Ordinal),
-            RequiredAudience.DeveloperOnly => roles.Contains("Developer", StringComparer.Ordinal),
+            RequiredAudience.Developer => roles.Contains("Developer", StringComparer.Ordinal),
             _ => false,
         };
     }

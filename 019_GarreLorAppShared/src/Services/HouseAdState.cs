@@ -168,7 +168,7 @@ public sealed class HouseAdState(
             _lastFailure = ColdCacheFailure.FromException(
                 ex,
                 _clock.GetUtcNow(),
-                isTimedOut: ex is OperationCanceledException && !ct.IsCancellationRequested);
+                timedOut: ex is OperationCanceledException && !ct.IsCancellationRequested);
             // Catches caller cancellation from the request as well; that case is logged and
             // swallowed, and the stale snapshot is returned.
             _logger.LogWarning(ex, "HouseAdState refresh failed; serving last-known-good ({Count} creative(s)).", _snapshot.Count);

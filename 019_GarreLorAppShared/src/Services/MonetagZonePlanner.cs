@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs.Ads;
+using GarreLor.Shared.Monetization;
 
 namespace GarreLor.App.Shared.Services;
 

@@ -326,8 +326,8 @@ public sealed class ReadingProgressService : IReadingProgressService, IDisposabl
                     LastReadCharacterOffset: entry.LastReadCharacterOffset,
                     AudioPercentComplete: entry.AudioPercentComplete,
                     IsAudioCompleted: entry.IsAudioCompleted,
-                    LastListenedAt: entry.IsAudioCompleted ? entry.LastListenedAt : null,
-                    LastListenedAtRaw: entry.LastListenedAt,
+                    AudioCompletedAt: entry.IsAudioCompleted ? entry.LastListenedAt : null,
+                    LastListenedAt: entry.LastListenedAt,
                     LastListenedChapterId: entry.LastListenedChapterId,
                     LastListenedPositionSeconds: entry.LastListenedPositionSeconds);
             })

@@ -178,7 +178,7 @@ public class ThemeService : IThemeService
             ?? "default";
 
         // Computed once so the setTheme call and the analytics payload carry the same wire string.
-        var modeWire = mode.ToWire();
+        var modeWire = ThemeModeNames.ToWire(mode);
 
         try
         {

@@ -120,7 +120,7 @@ public sealed class ThemeSyncService
             // The local theme id goes up as-is; it came from the ThemeService mirror, which only
             // holds registry ids or "default".
             var pushed = await _api.PutThemeAsync(
-                new UpdateThemeRequestDto(localTheme, localMode.ToWire()),
+                new UpdateThemeRequestDto(localTheme, ThemeModeNames.ToWire(localMode)),
                 ct);
             if (pushed)
             {

@@ -88,7 +88,7 @@ public static class VoiceLevelMath
         return new RecorderLevel(
             rmsDbfs,
             peakDbfs,
-            IsClipping: peakDbfs > ClippingThresholdDbfs,
+            Clipping: peakDbfs > ClippingThresholdDbfs,
             NoiseFloorDbfs: noiseFloorDbfs);
     }
 }

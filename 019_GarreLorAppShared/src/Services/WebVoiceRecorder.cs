@@ -136,7 +136,7 @@ public sealed class WebVoiceRecorder : INativeVoiceRecorder, IAsyncDisposable
             bytes.Length, payload.DurationSeconds, payload.SampleRate, payload.ContentType);
 
         return new RecordedSample(
-            AudioBytes: bytes,
+            Audio: bytes,
             ContentType: payload.ContentType,
             DurationSeconds: payload.DurationSeconds,
             SampleRate: payload.SampleRate,

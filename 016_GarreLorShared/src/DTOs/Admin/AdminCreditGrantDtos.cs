@@ -18,3 +18,6 @@ public sealed record AdminCreditGrantRequest(
 
 /// <summary>One role of the admin role catalogue, with the text the role editor shows.</summary>
 public sealed record AdminUserRoleDto(string Name, string? Description);
+
+/// <summary>The server's answer to a successful grant: the user's balance after it.</summary>
+public sealed record AdminCreditGrantResultDto(long Balance);

@@ -87,3 +87,9 @@ public class BlgOverrideFlagsDto
 {
     public IReadOnlyList<BlgOverrideFlagDto> Flags { get; set; } = Array.Empty<BlgOverrideFlagDto>();
 }
+
+/// <summary>Request body that flips one finding's override switch.</summary>
+public class BlgOverrideFlagUpdateDto
+{
+    public bool Enabled { get; set; }
+}

@@ -150,7 +150,7 @@ public sealed class AssistantProfileToolProvider
         // telling it the user still has to review and save keeps that sentence accurate.
         return Task.FromResult(new AssistantToolResult(
             Success: true,
-            Outcome: "Opened the account page — the user reviews the name and saves it themselves.",
+            Message: "Opened the account page — the user reviews the name and saves it themselves.",
             Data: null));
     }
 
@@ -166,14 +166,14 @@ public sealed class AssistantProfileToolProvider
             string allowed = string.Join(", ", Whitelist);
             return new AssistantToolResult(
                 Success: false,
-                Outcome: $"Cannot update '{field}'. Allowed fields: {allowed}.",
+                Message: $"Cannot update '{field}'. Allowed fields: {allowed}.",
                 Data: null);
         }
 
         // An empty string is rejected for every field, so this path can never clear the bio to "".
         if (string.IsNullOrEmpty(value))
         {
-            return new AssistantToolResult(Success: false, Outcome: "A value is required.", Data: null);
+            return new AssistantToolResult(Success: false, Message: "A value is required.", Data: null);
         }
 
         // bool.TryParse is case-insensitive and trims whitespace, so " TRUE " is accepted. The
@@ -182,7 +182,7 @@ public sealed class AssistantProfileToolProvider
         {
             return new AssistantToolResult(
                 Success: false,
-                Outcome: "newsletter_subscribed must be 'true' or 'false'.",
+                Message: "newsletter_subscribed must be 'true' or 'false'.",
                 Data: null);
         }
 
@@ -253,7 +253,7 @@ public sealed class AssistantProfileToolProvider
         // confirm/cancel buttons.
         return new AssistantToolResult(
             Success: true,
-            Outcome: "Confirmation shown to the user.",
+            Message: "Confirmation shown to the user.",
             Data: null);
     }
 
@@ -296,10 +296,10 @@ public sealed class AssistantProfileToolProvider
         Pending = null;
         _toast.Show(new ToastNotification(
             Id: $"assistant-profile-update-{DateTime.UtcNow.Ticks}",
-            Message: success ? _l["ProfileUpdateSuccess"] : _l["ProfileUpdateFailure"],
-            Href: "",
-            ImageUrl: null,
-            Notification: success ? "system" : "error"));
+            Title: success ? _l["ProfileUpdateSuccess"] : _l["ProfileUpdateFailure"],
+            Body: "",
+            ActionUrl: "",
+            Type: success ? "system" : "error"));
         // The event fires after the toast, so the panel closes only once the user has been told
         // the outcome.
         PendingChanged?.Invoke();
@@ -338,7 +338,7 @@ public sealed class AssistantProfileToolProvider
         {
             return Task.FromResult(new AssistantToolResult(
                 Success: false,
-                Outcome: "A summary is required.",
+                Message: "A summary is required.",
                 Data: null));
         }
 
@@ -350,7 +350,7 @@ public sealed class AssistantProfileToolProvider
 
         return Task.FromResult(new AssistantToolResult(
             Success: true,
-            Outcome: "Navigated to the prefilled support form — the user reviews and submits it.",
+            Message: "Navigated to the prefilled support form — the user reviews and submits it.",
             Data: null));
     }
 
@@ -363,7 +363,7 @@ public sealed class AssistantProfileToolProvider
         {
             return Task.FromResult(new AssistantToolResult(
                 Success: false,
-                Outcome: "Both a reference and a reason are required.",
+                Message: "Both a reference and a reason are required.",
                 Data: null));
         }
 
@@ -374,7 +374,7 @@ public sealed class AssistantProfileToolProvider
 
         return Task.FromResult(new AssistantToolResult(
             Success: true,
-            Outcome: "Navigated to the prefilled refund request form — the user reviews and submits it.",
+            Message: "Navigated to the prefilled refund request form — the user reviews and submits it.",
             Data: null));
     }
 
@@ -388,7 +388,7 @@ public sealed class AssistantProfileToolProvider
     }
 
     private static AssistantToolResult CouldNotLoad() =>
-        new(Success: false, Outcome: "Couldn't load that right now.", Data: null);
+        new(Success: false, Message: "Couldn't load that right now.", Data: null);
 
     private string FormatSubscribed(bool subscribed) =>
         subscribed ? _l["ValueOn"] : _l["ValueOff"];

@@ -137,7 +137,7 @@ public sealed class AssistantStaffToolProvider
             // Belt-and-suspenders: a staff page's own authorization is still the real wall.
             return Task.FromResult(new AssistantToolResult(
                 Success: false,
-                Outcome: "You don't have access to that tool.",
+                Message: "You don't have access to that tool.",
                 Data: null));
         }
 
@@ -152,7 +152,7 @@ public sealed class AssistantStaffToolProvider
             {
                 return Task.FromResult(new AssistantToolResult(
                     Success: false,
-                    Outcome: $"'{tool.Key}' doesn't support opening a specific item by id.",
+                    Message: $"'{tool.Key}' doesn't support opening a specific item by id.",
                     Data: null));
             }
 
@@ -160,7 +160,7 @@ public sealed class AssistantStaffToolProvider
             {
                 return Task.FromResult(new AssistantToolResult(
                     Success: false,
-                    Outcome: $"'{id}' is not a valid id for '{tool.Key}'.",
+                    Message: $"'{id}' is not a valid id for '{tool.Key}'.",
                     Data: null));
             }
 
@@ -172,7 +172,7 @@ public sealed class AssistantStaffToolProvider
         _navigation.NavigateTo(path);
         return Task.FromResult(new AssistantToolResult(
             Success: true,
-            Outcome: $"Opened {tool.Key}.",
+            Message: $"Opened {tool.Key}.",
             Data: null));
     }
 
@@ -204,7 +204,7 @@ public sealed class AssistantStaffToolProvider
             ? $"A tool is required. Available tools for your role: {availableText}."
             : $"Unknown tool '{toolKey}'. Available tools for your role: {availableText}.";
 
-        return new AssistantToolResult(Success: false, Outcome: outcome, Data: null);
+        return new AssistantToolResult(Success: false, Message: outcome, Data: null);
     }
 
     /// <summary>

@@ -81,8 +81,8 @@ public sealed class DiagnosticIapPurchaseBridge : IIapPurchaseBridge
         var context = new IapDiagnosticContext(
             Provider: _inner.StoreProvider,
             ProductId: productId,
-            Correlation: IapTelemetryRedaction.NewCorrelationId(),
-            Lane: kind.ToString());
+            RequestId: IapTelemetryRedaction.NewCorrelationId(),
+            Kind: kind.ToString());
 
         if (!_inner.IsAvailableFor(kind))
         {
@@ -393,8 +393,8 @@ public sealed class DiagnosticIapPurchaseBridge : IIapPurchaseBridge
     private static IapDiagnosticContext ContextFor(IapPurchaseResult purchase) => new(
         Provider: purchase.Provider,
         ProductId: purchase.ProductId,
-        Correlation: IapTelemetryRedaction.Correlate(purchase.Receipt),
-        Lane: purchase.Kind.ToString());
+        RequestId: IapTelemetryRedaction.Correlate(purchase.Receipt),
+        Kind: purchase.Kind.ToString());
 
     /// <summary>
     /// What was happening while a purchase request was outstanding: the app's

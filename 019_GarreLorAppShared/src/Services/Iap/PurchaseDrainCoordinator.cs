@@ -169,7 +169,7 @@ public sealed class PurchaseDrainCoordinator : IDisposable
                 _diagnostics.Trail(
                     "drain",
                     $"A {trigger} purchase drain was skipped because one is already running.",
-                    new IapDiagnosticContext(StoreProvider: _bridge.StoreProvider));
+                    new IapDiagnosticContext(Provider: _bridge.StoreProvider));
                 return;
             }
 
@@ -191,7 +191,7 @@ public sealed class PurchaseDrainCoordinator : IDisposable
                 _diagnostics.Trail(
                     "drain",
                     $"Draining unfinished purchases ({trigger}) for the signed-in user.",
-                    new IapDiagnosticContext(StoreProvider: _bridge.StoreProvider));
+                    new IapDiagnosticContext(Provider: _bridge.StoreProvider));
 
                 await platform.DrainUnfinishedAsync(ct).ConfigureAwait(false);
             }
@@ -217,7 +217,7 @@ public sealed class PurchaseDrainCoordinator : IDisposable
     private async Task ReportSkipAsync(string trigger, CancellationToken ct)
     {
         var pending = await CountPendingAsync(ct).ConfigureAwait(false);
-        var context = new IapDiagnosticContext(StoreProvider: _bridge.StoreProvider);
+        var context = new IapDiagnosticContext(Provider: _bridge.StoreProvider);
 
         // A null count means unknown, not zero, and gets its own wording.
         var queueState = pending switch

@@ -299,7 +299,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
                 {
                     // Added to a finished work — there is nowhere to put it.
                     await KeepUnappliedAsync(store, draft.LocalId, storyId, local, null,
-                        UnappliedChapterEditReason.StoryFinished, ct);
+                        UnappliedChapterEditReason.NotAppendable, ct);
                     skippedOther++;
                     continue;
                 }
@@ -312,7 +312,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
                     // The server redirected the chapter to another draft; the chapter goes to
                     // Unapplied Edits rather than surfacing as a raw API error.
                     await KeepUnappliedAsync(store, draft.LocalId, storyId, local, null,
-                        UnappliedChapterEditReason.RedirectedToExistingDraft, ct);
+                        UnappliedChapterEditReason.DraftVersionInFlight, ct);
                     skippedOther++;
                     continue;
                 }
@@ -357,7 +357,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
                 else
                 {
                     await KeepUnappliedAsync(store, draft.LocalId, storyId, local, null,
-                        UnappliedChapterEditReason.ChapterNoLongerExists, ct);
+                        UnappliedChapterEditReason.MissingOnServer, ct);
                     skippedOther++;
                 }
 
@@ -371,7 +371,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
                 if (local.Deleted || !SameAsServer(local, serverChapter))
                 {
                     await KeepUnappliedAsync(store, draft.LocalId, storyId, local, serverChapter,
-                        UnappliedChapterEditReason.ChapterAlreadyReleased, ct);
+                        UnappliedChapterEditReason.AlreadyReleased, ct);
                     skippedReleased++;
                 }
 
@@ -470,7 +470,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
             storyId, 0, null,
             string.IsNullOrWhiteSpace(server.Title) ? payload.Title ?? string.Empty : server.Title,
             context,
-            UnappliedChapterEditReason.StoryDetailsChanged,
+            UnappliedChapterEditReason.StoryDetails,
             DateTimeOffset.UtcNow), ct);
         return true;
     }
@@ -587,7 +587,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
             storyId, 0, null,
             string.IsNullOrWhiteSpace(server.Title) ? payload.Title ?? string.Empty : server.Title,
             kept.Serialize(),
-            UnappliedChapterEditReason.StoryDetailsChangedOnServer,
+            UnappliedChapterEditReason.OtherStoryDetails,
             DateTimeOffset.UtcNow), ct);
         return true;
     }
@@ -621,7 +621,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
         if (result.Outcome == ChapterSaveOutcome.RedirectedToExistingDraft)
         {
             await KeepUnappliedAsync(store, localId, storyId, local, serverChapter,
-                UnappliedChapterEditReason.RedirectedToExistingDraft, ct);
+                UnappliedChapterEditReason.DraftVersionInFlight, ct);
             return false;
         }
 
@@ -645,7 +645,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
             await store.RecordUnappliedChapterEditAsync(new UnappliedChapterEditRecord(
                 storyId, local.LocalChapterId, serverChapterId,
                 ChapterTitleFor(local, serverChapter), local.ContentHtml,
-                UnappliedChapterEditReason.MovedToAnotherDraft,
+                UnappliedChapterEditReason.SavedOnNewVersion,
                 DateTimeOffset.UtcNow), ct);
             return false;
         }
@@ -687,7 +687,7 @@ public sealed class DraftSyncEngine : IDraftSyncEngine
             };
 
         // The row is addressed under the draft's local id. Passing a null replacement removes it.
-        await store.TryReplaceLocalChapterAsync(local with { LocalDraftId = localId }, replacement, ct);
+        await store.TryReplaceLocalChapterAsync(local with { LocalId = localId }, replacement, ct);
     }
 
     /// <summary>

@@ -182,8 +182,8 @@ public static class DraftSyncPlanner
             MainCharacterNames: payload.MainCharacters.Select(m => m.Name).ToList(),
             Copyright: payload.Copyright,
             Chapters: steps,
-            KeepServerChapterIds: keepServerIds,
-            BookVisibility: string.Empty,
+            OrderedServerChapterIds: keepServerIds,
+            OfflineCopyTitle: string.Empty,
             // Full metadata so the update can carry name AND description.
             MainCharacterDetails: payload.MainCharacters
                 .Select(m => new MainCharacterInputDto(m.Name, m.Description, m.EstimatedAge)).ToList(),

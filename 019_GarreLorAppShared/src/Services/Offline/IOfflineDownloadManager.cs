@@ -8,4 +8,5 @@ public interface IOfflineDownloadManager
     bool IsSupported { get; }
     Task<DownloadOutcome> DownloadAsync(int storyId, DownloadOptions options, IProgress<DownloadProgress>? progress, CancellationToken ct);
     Task RemoveAsync(int storyId, CancellationToken ct);
+    Task CacheChapterOnPlayAsync(int storyId, int chapterId, StoryAudioDto? audio, CancellationToken ct);
 }

@@ -17,5 +17,5 @@ public sealed class NoOpOfflineEntitlementStore : IOfflineEntitlementStore
 
     /// <inheritdoc />
     public Task<OfflineEntitlementDecision> EvaluateAsync(string sub, bool liveIsPremium, CancellationToken ct = default)
-        => Task.FromResult(OfflineEntitlement.Evaluate(isSupported: true, liveIsPremium, null, DateTimeOffset.UtcNow));
+        => Task.FromResult(OfflineEntitlement.Evaluate(isOnline: true, liveIsPremium, null, DateTimeOffset.UtcNow));
 }

@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using GarreLor.Offline.Abstractions;
 using GarreLor.Shared.DTOs;
+using StoryAudioStatus = GarreLor.Domain.Entities.StoryAudioStatus;
 
 namespace GarreLor.App.Shared.Services.Offline;
 
@@ -103,7 +104,7 @@ public sealed class OfflineDownloadManager : IOfflineDownloadManager
             }
 
             // From here on, every exit other than success must roll back with evictTextRow set.
-            await _cache.SaveAsync(detail, OfflineCacheSource.Prefetch, ct: ct).ConfigureAwait(false);
+            await _cache.SaveAsync(detail, OfflineCacheSource.Explicit, ct: ct).ConfigureAwait(false);
             textSaved = true;
 
             await _coverStore.SaveCoverAsync(detail.Id, detail.CoverUrl, ct).ConfigureAwait(false);

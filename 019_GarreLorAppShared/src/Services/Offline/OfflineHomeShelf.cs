@@ -126,7 +126,7 @@ public sealed class OfflineHomeShelf
         Language: story.Language,
         MinAge: story.MinAge,
         AuthorSlug: story.AuthorSlug,
-        WordCount: 0,
+        CommentCount: 0,
         false,
         false)
     {

@@ -259,7 +259,7 @@ public sealed class OfflineStoryCache : IOfflineStoryCache, IAsyncDisposable
 
     /// <summary>
     /// Every story the user <b>committed to download</b> — those recorded as
-    /// <see cref="OfflineCacheSource.Downloaded"/> only.
+    /// <see cref="OfflineCacheSource.Explicit"/> only.
     ///
     /// <para>This deliberately does <em>not</em> return every cached story. The
     /// automatic cache accumulates a capped copy of each story the user reads,
@@ -278,10 +278,10 @@ public sealed class OfflineStoryCache : IOfflineStoryCache, IAsyncDisposable
 
             IReadOnlyList<CachedStoryRecord> all = await store.ListStoriesAsync(ct).ConfigureAwait(false);
             var results = new List<StoryDetailDto>();
-            // Only Downloaded rows are listed; Reader and Bundled rows are skipped here even when
+            // Only Explicit (downloaded) rows are listed; Auto and Bundled rows are skipped here even when
             // they decode.
             foreach (CachedStoryRecord record in all.Where(r =>
-                         r.Source == OfflineCacheSource.Downloaded))
+                         r.Source == OfflineCacheSource.Explicit))
             {
                 try
                 {

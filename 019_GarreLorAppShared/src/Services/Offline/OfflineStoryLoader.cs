@@ -131,7 +131,7 @@ public sealed class OfflineStoryLoader
 
         try
         {
-            await _cache.SaveAsync(story, OfflineCacheSource.Reader, ct);
+            await _cache.SaveAsync(story, OfflineCacheSource.Auto, ct);
 
             // The cover is saved under its own key alongside the story.
             await _coverStore.SaveCoverAsync(story.Id, story.CoverUrl, ct);

@@ -372,12 +372,12 @@ public sealed class PublishSyncGate : IDisposable
         catch
         {
             // A failed read must not unblock publish.
-            return DraftSyncState.SyncFailed;
+            return DraftSyncState.DirtyLocal;
         }
     }
 
     /// <summary>
-    /// A failed read maps to SyncFailed, which is not publishable, so read errors keep the gate
+    /// A failed read maps to DirtyLocal, which is not publishable, so read errors keep the gate
     /// blocked.
     /// </summary>
     private static bool IsPublishable(DraftSyncState? state) =>

@@ -92,7 +92,7 @@ public sealed class StarterSetRefresher(
 
                 foreach (var story in set)
                 {
-                    await cache.SaveAsync(story, OfflineCacheSource.Prefetched, ct);
+                    await cache.SaveAsync(story, OfflineCacheSource.Bundled, ct);
                     // An id is added to keep only after its save succeeds; a save that throws ends
                     // the run in the general catch before any eviction.
                     keep.Add(story.Id);
