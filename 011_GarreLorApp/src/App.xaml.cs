@@ -15,6 +15,8 @@ public partial class App : Application
         InitializeComponent();
     }
 
+    protected override Window CreateWindow(IActivationState? activationState) => new(new MainPage());
+
     // Warms one cold cache through the primer, or starts its refresh directly
     // when no primer is given.
     private static void Prime(

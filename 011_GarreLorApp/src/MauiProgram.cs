@@ -677,7 +677,7 @@ public static class MauiProgram
     /// Returns the configured API base URL, or a localhost default when it is empty
     /// or whitespace.
     /// </summary>
-    private static string ResolveApiBaseUrl(string? configured)
+    internal static string ResolveApiBaseUrl(string? configured)
     {
         const string loopbackPlaceholder = "https://localhost:7241";
         // A null, empty or whitespace value returns the placeholder; any other string, valid or
@@ -689,7 +689,7 @@ public static class MauiProgram
     /// True when the URL is unset or pointed at a localhost/loopback address; a
     /// syntactically garbled value returns false.
     /// </summary>
-    private static bool LooksLikeLocalhost(string? apiBaseUrl)
+    internal static bool LooksLikeLocalhost(string? apiBaseUrl)
     {
         if (string.IsNullOrWhiteSpace(apiBaseUrl))
         {
@@ -710,6 +710,6 @@ public static class MauiProgram
         return string.Equals(host, "localhost", StringComparison.OrdinalIgnoreCase)
             || string.Equals(host, "127.0.0.1", StringComparison.Ordinal)
             || string.Equals(host, "10.0.2.2", StringComparison.Ordinal)
-            || string.Equals(host, "::1", StringComparison.Ordinal);
+            || string.Equals(host, "[::1]", StringComparison.Ordinal);
     }
 }

@@ -14,9 +14,7 @@ global using global::Microsoft.AspNetCore.Components.Web.Virtualization;
 global using global::Microsoft.JSInterop;
 global using GarreLor.App.Shared;
 global using GarreLor.App.Shared.Layout;
-global using GarreLor.App.Shared.Models;
 global using GarreLor.App.Shared.Services;
-global using static GarreLor.App.Shared.Services.FormFactor;
-global using static GarreLor.App.Shared.Services.Platform;
 global using global::GarreLor.Shared.Localization;
-global using global::GarreLor.Shared.Security;
+// Usings of GarreLor.App.Shared.Models, GarreLor.Shared.Security and static Services.FormFactor/Platform
+// were dropped: those namespaces and types exist nowhere and nothing needs them.

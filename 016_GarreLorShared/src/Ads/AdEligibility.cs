@@ -16,4 +16,11 @@ public static class AdEligibility
     /// </summary>
     public static bool ShouldNoIndexAuthor(bool allWorksImported, bool importedStoriesIndexable, bool hasNoPublishedWorks) =>
         hasNoPublishedWorks || (allWorksImported && !importedStoriesIndexable);
+
+    /// <summary>
+    /// A category whose subtree holds no discoverable story; a count that is not populated (null)
+    /// never counts as empty.
+    /// </summary>
+    public static bool IsCategorySubtreeEmpty(int? discoverableStoryCount) =>
+        discoverableStoryCount is <= 0;
 }

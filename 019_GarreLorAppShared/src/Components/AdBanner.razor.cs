@@ -73,7 +73,7 @@ public class AdBanner : ComponentBase, IDisposable
         builder.AddAttribute(4, "aria-label", "Advertisement");
         builder.AddMarkupContent(6, "<span class=\"ad-banner__label\">Ad</span>");
 
-        if (_banner.Kind == AdRenderKind.ImageWithLink &&
+        if (_banner.Kind == AdRenderKind.Image &&
             !string.IsNullOrEmpty(_banner.ImageUrl))
         {
             builder.OpenElement(7, "a");
@@ -91,7 +91,7 @@ public class AdBanner : ComponentBase, IDisposable
             builder.CloseElement();
             builder.CloseElement();
         }
-        else if (_banner.Kind == AdRenderKind.ClientScript &&
+        else if (_banner.Kind == AdRenderKind.Html &&
                  !string.IsNullOrEmpty(_banner.Html))
         {
             // The provider's HTML is emitted as raw markup, without encoding.

@@ -21,10 +21,10 @@ public class AdInterstitial : ComponentBase, IAsyncDisposable
 {
     /// <summary>
     /// Which interstitial placement this instance loads. Defaults
-    /// to <see cref="AdPlacement.ChapterMidStory"/>.
+    /// to <see cref="AdPlacement.ReaderInterstitial"/>.
     /// </summary>
     [Parameter]
-    public AdPlacement Placement { get; set; } = AdPlacement.ChapterMidStory;
+    public AdPlacement Placement { get; set; } = AdPlacement.ReaderInterstitial;
 
     [Inject]
     private IStringLocalizer<GeneralResource> L { get; set; } = null!;
@@ -116,7 +116,7 @@ public class AdInterstitial : ComponentBase, IAsyncDisposable
         builder.AddContent(19, L["Ad_InterstitialLabel"].Value);
         builder.CloseElement();
 
-        if (_ad.Kind == AdRenderKind.ImageWithLink &&
+        if (_ad.Kind == AdRenderKind.Image &&
             !string.IsNullOrEmpty(_ad.ImageUrl))
         {
             builder.OpenElement(20, "a");
@@ -131,7 +131,7 @@ public class AdInterstitial : ComponentBase, IAsyncDisposable
             builder.CloseElement();
             builder.CloseElement();
         }
-        else if (_ad.Kind == AdRenderKind.ClientScript &&
+        else if (_ad.Kind == AdRenderKind.Html &&
                  !string.IsNullOrEmpty(_ad.Html))
         {
             builder.OpenElement(31, "div");

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Localization;
 using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.DTOs;
+using GarreLor.Domain.Entities;
 
 namespace GarreLor.App.Shared.Components;
 

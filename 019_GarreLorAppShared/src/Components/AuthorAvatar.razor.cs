@@ -69,7 +69,7 @@ public class AuthorAvatar : ComponentBase
             __builder.AddAttribute(5, "alt", Name);
             __builder.AddAttribute(6, "width", PixelSize);
             __builder.AddAttribute(7, "height", PixelSize);
-            __builder.AddAttribute(8, "onerror", EventCallback.Factory.Create<ErrorEventArgs>(this, HandleImageLoadError));
+            __builder.AddAttribute(8, "onerror", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.ErrorEventArgs>(this, HandleImageLoadError));
             __builder.AddAttribute(9, CssScope);
             __builder.CloseElement();
             return;

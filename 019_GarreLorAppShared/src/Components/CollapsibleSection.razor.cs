@@ -42,7 +42,7 @@ public class CollapsibleSection : ComponentBase
     public string? StatusChip { get; set; }
 
     [Parameter]
-    public CollapsibleChipTone ChipTone { get; set; } = CollapsibleChipTone.Default;
+    public CollapsibleChipTone ChipTone { get; set; } = CollapsibleChipTone.Neutral;
 
     [Parameter]
     public bool DefaultOpen { get; set; }

@@ -65,6 +65,11 @@ public partial class LibraryStoryRow : ComponentBase
         L["MyLibrary_Action_StartReading"].Value;
 
     /// <summary>
+    /// Listening counts as started once any audio progress or a listen timestamp is recorded.
+    /// </summary>
+    private bool HasListened => Row.AudioPercentComplete > 0 || Row.LastListenedAt is not null;
+
+    /// <summary>
     /// A finished audio track goes back to plain "listen" rather than "keep listening".
     /// </summary>
     private string ListenActionLabel =>

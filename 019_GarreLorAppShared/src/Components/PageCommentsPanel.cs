@@ -523,10 +523,10 @@ public class PageCommentsPanel : ComponentBase, IDisposable
         var result = await ApiClient.DeletePageCommentAsync(chapterId, commentId);
         // On failure the confirmation stays open so the user can try again or cancel.
         if (result == CommentDeleteResult.Failed) return;
-        // Removed drops the comment from the cache entirely. Any other non-failed result keeps it
+        // HardDeleted drops the comment from the cache entirely. Any other non-failed result keeps it
         // as a deleted placeholder. That presumably keeps existing replies attached, since lookup
         // by parent id still finds it.
-        if (result == CommentDeleteResult.Removed)
+        if (result == CommentDeleteResult.HardDeleted)
         {
             if (_byChapter.TryGetValue(chapterId, out var existing))
                 _byChapter[chapterId] = existing.Where(c => c.Id != commentId).ToList();

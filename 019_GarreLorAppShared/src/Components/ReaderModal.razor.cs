@@ -6,6 +6,10 @@ namespace GarreLor.App.Shared.Components;
 /// content.</summary>
 public sealed record ReaderChapter(int? ChapterId, string Title, string Content);
 
+/// <summary>Text the reader selected on the current page, with its page-local start and end
+/// offsets.</summary>
+public sealed record SelectedTextInfo(string Text, int PageStart, int PageEnd);
+
 /// <summary>
 /// Reader ornamentation: ids for the frame, chapter header, corners and
 /// dedication motif, the dedication text, an optional skin id, and the

@@ -235,9 +235,9 @@ public partial class ReportDialog : ComponentBase, IAsyncDisposable
             RootStoryId: RootStoryId,
             Reason: _reason,
             Comment: string.IsNullOrWhiteSpace(_comment) ? null : _comment.Trim(),
-            FirstName: AuthState.IsLoggedIn ? null : _firstName.Trim(),
-            LastName: AuthState.IsLoggedIn ? null : _lastName.Trim(),
-            Email: AuthState.IsLoggedIn ? null : _email.Trim());
+            ReporterFirstName: AuthState.IsLoggedIn ? null : _firstName.Trim(),
+            ReporterLastName: AuthState.IsLoggedIn ? null : _lastName.Trim(),
+            ReporterEmail: AuthState.IsLoggedIn ? null : _email.Trim());
 
         _isSubmitting = true;
         // Forces the spinner and disabled inputs to render before the network await, not after it
@@ -255,8 +255,8 @@ public partial class ReportDialog : ComponentBase, IAsyncDisposable
                     Id: $"report-error-{DateTime.UtcNow.Ticks}",
                     Title: L["Report_ToastError_Title"],
                     Body: L["Report_ToastError_Body"],
-                    ImageUrl: null,
-                    Category: "error"));
+                    ActionUrl: null,
+                    Type: "error"));
                 return;
             }
 
@@ -269,8 +269,8 @@ public partial class ReportDialog : ComponentBase, IAsyncDisposable
                 Id: $"report-ok-{DateTime.UtcNow.Ticks}",
                 Title: L["Report_ToastSuccess_Title"],
                 Body: body,
-                ImageUrl: null,
-                Category: "system"));
+                ActionUrl: null,
+                Type: "system"));
 
             // OnSubmitted fires before OnClose, so the parent sees the result while the dialog is
             // still visible.
@@ -284,8 +284,8 @@ public partial class ReportDialog : ComponentBase, IAsyncDisposable
                 Id: $"report-error-{DateTime.UtcNow.Ticks}",
                 Title: L["Report_ToastError_Title"],
                 Body: L["Report_ToastError_Body"],
-                ImageUrl: null,
-                Category: "error"));
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {

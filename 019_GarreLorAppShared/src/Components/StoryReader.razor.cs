@@ -271,8 +271,8 @@ public class StoryReader : ComponentBase, System.IAsyncDisposable
         builder.AddContent(111, RenderPageText(page.Text));
         builder.CloseElement();
 
-        // Inline dedication: rendered under the page text.
-        if (Ornamentation is { DedicationMode: DedicationRenderMode.Inline } ornamentation
+        // Footer dedication: rendered under the page text.
+        if (Ornamentation is { DedicationMode: DedicationRenderMode.Footer } ornamentation
             && (dedicationMotif.HasValue || ornamentation.DedicationText is not null))
         {
             builder.OpenElement(112, "div");
@@ -1105,7 +1105,7 @@ public class StoryReader : ComponentBase, System.IAsyncDisposable
     public Task OnTextSelectedFromJs(string text, int start, int end) =>
         GarreLor.App.Shared.Services.JsCallbackGuard.RunAsync(Logger, nameof(OnTextSelectedFromJs),
             () => OnTextSelected.InvokeAsync(new SelectedTextInfo(text, start, end)),
-            detail: $"selection length={text?.Length ?? 0} start={start} end={end}");
+            context: $"selection length={text?.Length ?? 0} start={start} end={end}");
 
     /// <summary>
     /// Highlight a character-range inside the active page's content without

@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using GarreLor.App.Shared.Resources;
-using GarreLor.App.Shared.Services.TeamRoster;
+using static GarreLor.App.Shared.Services.TeamRoster;
 
 namespace GarreLor.App.Shared.Components;
 

@@ -2,7 +2,7 @@ using GarreLor.Shared.DTOs;
 
 namespace GarreLor.App.Shared.Services;
 
-public interface ILiveNotificationClient
+public interface ILiveNotificationClient : IAsyncDisposable
 {
     bool IsConnected { get; }
     event Action<StoryActivityDto>? OnStoryActivity;

@@ -85,7 +85,7 @@ public class AssistantWidget : ComponentBase, IAsyncDisposable
             __builder.AddAttribute(18, "class", "assistant-widget__message");
             __builder.AddAttribute(19, "data-testid", "assistant-limit-reached");
             __builder.AddAttribute(20, "role", "status");
-            __builder.AddContent(22, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(L[nameof(Resources.AssistantResource.AnonLimitReached)]));
+            __builder.AddContent(22, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(L["AnonLimitReached"]));
             __builder.CloseElement();
         }
         else if (_state == GarreLor.App.Shared.Components.Assistant.AssistantWidget.WidgetState.Error)
@@ -95,15 +95,15 @@ public class AssistantWidget : ComponentBase, IAsyncDisposable
             __builder.AddAttribute(25, "data-testid", "assistant-error");
             __builder.AddAttribute(26, "role", "alert");
             __builder.AddContent(28, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_conversationFailed
-                        ? L[nameof(Resources.AssistantResource.AssistantConnectFailed)]
-                        : L[nameof(Resources.AssistantResource.AssistantError)]));
+                        ? L["AssistantConnectFailed"]
+                        : L["AssistantError"]));
             __builder.CloseElement();
             __builder.OpenElement(29, "button");
             __builder.AddAttribute(30, "type", "button");
             __builder.AddAttribute(31, "class", "assistant-widget__retry");
             __builder.AddAttribute(32, "data-testid", "assistant-retry");
             __builder.AddAttribute(33, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new global::System.Func<global::System.Threading.Tasks.Task>(HandleRetryAsync)));
-            __builder.AddContent(35, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(L[nameof(Resources.AssistantResource.AssistantRetry)]));
+            __builder.AddContent(35, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(L["AssistantRetry"]));
             __builder.CloseElement();
         }
         if (_state == GarreLor.App.Shared.Components.Assistant.AssistantWidget.WidgetState.Active && string.Equals(_session?.Mode, "chat", StringComparison.OrdinalIgnoreCase) && !AuthState.IsLoggedIn)

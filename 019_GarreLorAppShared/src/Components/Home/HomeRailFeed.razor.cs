@@ -4,9 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
-using GarreLor.App.Shared.Components.Ads;
-using GarreLor.App.Shared.Components.Common;
-using GarreLor.App.Shared.Components.Story;
+using GarreLor.App.Shared.Components;
 using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.Ads.Abstractions;
@@ -77,7 +75,7 @@ public class HomeRailFeed : ComponentBase, IAsyncDisposable
             if (rail.RailType == HomeRailType.AdSlot)
             {
                 builder.OpenComponent<AdBanner>(3);
-                builder.AddComponentParameter(4, "Placement", AdPlacement.HomeInline);
+                builder.AddComponentParameter(4, "Placement", AdPlacement.HomeBetweenSections);
                 builder.SetKey(RailKey(rail));
                 builder.CloseComponent();
                 continue;

@@ -342,5 +342,5 @@ public class PersonalizedHome : ComponentBase, IAsyncDisposable
     private string ComposeTitle(HomeRailDto rail) =>
         HomeRailTitles.Compose(rail, LR);
 
-    private static AdPlacement MapAd(HomeRailDto rail) => AdPlacement.Home;
+    private static AdPlacement MapAd(HomeRailDto rail) => AdPlacement.HomeBetweenSections;
 }

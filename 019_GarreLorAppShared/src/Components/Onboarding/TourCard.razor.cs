@@ -215,8 +215,8 @@ public class TourCard : ComponentBase
             {
                 TourPlacement.Above => $"--tour-bottom: {topAnchored}; --tour-left: {centerLeft};",
                 TourPlacement.Below => $"--tour-top: {bottomAnchored}; --tour-left: {centerLeft};",
-                TourPlacement.Left => $"--tour-right: {rightAnchored}; --tour-top: {centerTop};",
-                TourPlacement.Right => $"--tour-left: {leftAnchored}; --tour-top: {centerTop};",
+                TourPlacement.Start => $"--tour-right: {rightAnchored}; --tour-top: {centerTop};",
+                TourPlacement.End => $"--tour-left: {leftAnchored}; --tour-top: {centerTop};",
                 var other => throw new ArgumentOutOfRangeException(nameof(other), other, "Unresolved tour placement."),
             };
         }
@@ -255,8 +255,8 @@ public class TourCard : ComponentBase
         {
             TourPlacement.Above => TourPlacement.Below,
             TourPlacement.Below => TourPlacement.Above,
-            TourPlacement.Right => TourPlacement.Left,
-            TourPlacement.Left => TourPlacement.Right,
+            TourPlacement.End => TourPlacement.Start,
+            TourPlacement.Start => TourPlacement.End,
             _ => placement,
         };
         var oppositeOfCurrentPlacement = oppositeOfCurrent;
@@ -277,8 +277,8 @@ public class TourCard : ComponentBase
         {
             TourPlacement.Below => EffectiveViewportHeight - (shape.Y + shape.Height) - Gap >= AssumedHeight + 8d,
             TourPlacement.Above => shape.Y - Gap >= AssumedHeight + 8d,
-            TourPlacement.Left => shape.X - Gap >= AssumedWidth + 8d,
-            TourPlacement.Right => Rect.ViewportWidth <= 0 || Rect.ViewportWidth - (shape.X + shape.Width) - Gap >= AssumedWidth + 8d,
+            TourPlacement.Start => shape.X - Gap >= AssumedWidth + 8d,
+            TourPlacement.End => Rect.ViewportWidth <= 0 || Rect.ViewportWidth - (shape.X + shape.Width) - Gap >= AssumedWidth + 8d,
             _ => true,
         };
     }

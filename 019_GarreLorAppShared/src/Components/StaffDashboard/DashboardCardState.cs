@@ -9,6 +9,9 @@ public enum DashboardCardState
     /// <summary>Data has arrived; show the tile content.</summary>
     Loaded,
 
-    /// <summary>Fetch returned null; show "Unavailable" placeholder.</summary>
+    /// <summary>Fetch failed; show "Unavailable" placeholder.</summary>
     Failed,
+
+    /// <summary>Fetch returned null; the content branch renders with a blank body.</summary>
+    Empty,
 }

@@ -686,7 +686,7 @@ public partial class Index : ComponentBase, IDisposable
             "klassiker",
             1,
             FullRowDepth,
-            StorySortOrder.PopularAllTime,
+            StorySortOrder.TopRated,
             default,
             lang,
             false,
