@@ -8,6 +8,7 @@ namespace GarreLor.Tests.App;
 /// The Preferences-backed states, over a Preferences store installed through MAUI's own (non-public) SetDefault seam,
 /// as the host does: on plain net10.0 Preferences.Default otherwise throws.
 /// </summary>
+[Collection("MAUI Essentials")]
 public sealed class PreferencesStateTests : IDisposable
 {
     private readonly MemoryPreferences _store = new();

@@ -102,10 +102,12 @@ public sealed class LayoutRoutesTests : IAsyncLifetime
 
         cut.WaitForAssertion(() =>
         {
-            Assert.NotNull(cut.Find(".app-layout .app-sidebar"));
+            Assert.NotNull(cut.Find(".app-layout .app-sidebar .side-nav"));
+            Assert.NotNull(cut.Find(".app-main .top-header"));
+            Assert.NotNull(cut.Find(".app-main .bottom-nav"));
             Assert.NotNull(cut.Find("main#main-content [data-testid=home-page]"));
         });
-        File.WriteAllText("/tmp/019-markup.html", cut.Markup);
+        Assert.Contains(ApiPaths, p => p.StartsWith("/api/"));
     }
 
     private sealed class LocalApi(List<string> seen) : HttpMessageHandler

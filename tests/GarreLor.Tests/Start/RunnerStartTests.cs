@@ -1,0 +1,38 @@
+using GarreLor.App.Shared.Services;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GarreLor.Tests.Start;
+
+[Collection("MAUI Essentials")]
+public class RunnerStartTests
+{
+    // The app's appsettings.json points ApiBaseUrl at the API stand-in on 127.0.0.1:5180.
+    [Fact]
+    public async Task App_starts_against_the_api_stand_in_and_serves_its_page_on_127_0_0_1()
+    {
+        var data = Directory.CreateTempSubdirectory("garrelor-api-data-");
+        var appData = Directory.CreateTempSubdirectory("garrelor-runner-");
+        try
+        {
+            Directory.CreateDirectory(Path.Combine(data.FullName, "GET", "api"));
+            await File.WriteAllTextAsync(Path.Combine(data.FullName, "GET", "api", "home.json"),
+                """{"stories":[{"id":7,"title":"The Lantern Keeper"}],"trending":[7],"newReleases":[],"topRated":[],"completeStories":[]}""");
+            await using var api = GarreLor.Api.Stub.Program.Create(["--urls", "http://127.0.0.1:5180", "--data", data.FullName]);
+            await api.StartAsync();
+
+            await using var running = await GarreLor.App.Runner.Program.StartAsync(appData.FullName, "http://127.0.0.1:0");
+            using var http = new HttpClient { BaseAddress = running.Server.Address };
+            var page = await http.GetStringAsync("/home");
+            Assert.Contains("<div id=\"app\"><!--Blazor:{\"type\":\"server\"", page);
+
+            using var scope = running.MauiApp.Services.CreateScope();
+            var home = await scope.ServiceProvider.GetRequiredService<IGarreLorApiClient>().GetHomeCatalogueAsync("en");
+            Assert.Equal("The Lantern Keeper", Assert.Single(home!.Stories).Title);
+        }
+        finally
+        {
+            data.Delete(recursive: true);
+            appData.Delete(recursive: true);
+        }
+    }
+}
