@@ -6,19 +6,22 @@ namespace GarreLor.Tests.Start;
 [Collection("MAUI Essentials")]
 public class RunnerStartTests
 {
-    // The app's appsettings.json points ApiBaseUrl at the API stand-in on 127.0.0.1:5180.
+    // The app reads appsettings.Local.json from its package over appsettings.json: it points ApiBaseUrl at this
+    // test's API stand-in.
     [Fact]
     public async Task App_starts_against_the_api_stand_in_and_serves_its_page_on_127_0_0_1()
     {
         var data = Directory.CreateTempSubdirectory("garrelor-api-data-");
         var appData = Directory.CreateTempSubdirectory("garrelor-runner-");
+        var localSettings = Path.Combine(AppContext.BaseDirectory, "appsettings.Local.json");
         try
         {
             Directory.CreateDirectory(Path.Combine(data.FullName, "GET", "api"));
             await File.WriteAllTextAsync(Path.Combine(data.FullName, "GET", "api", "home.json"),
                 """{"stories":[{"id":7,"title":"The Lantern Keeper"}],"trending":[7],"newReleases":[],"topRated":[],"completeStories":[]}""");
-            await using var api = GarreLor.Api.Stub.Program.Create(["--urls", "http://127.0.0.1:5180", "--data", data.FullName]);
+            await using var api = GarreLor.Api.Stub.Program.Create(["--urls", "http://127.0.0.1:0", "--data", data.FullName]);
             await api.StartAsync();
+            await File.WriteAllTextAsync(localSettings, $$"""{"ApiBaseUrl":"{{api.Urls.First()}}"}""");
 
             await using var running = await GarreLor.App.Runner.Program.StartAsync(appData.FullName, "http://127.0.0.1:0");
             using var http = new HttpClient { BaseAddress = running.Server.Address };
@@ -31,6 +34,7 @@ public class RunnerStartTests
         }
         finally
         {
+            File.Delete(localSettings);
             data.Delete(recursive: true);
             appData.Delete(recursive: true);
         }
