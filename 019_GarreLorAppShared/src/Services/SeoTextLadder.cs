@@ -38,4 +38,18 @@ public static class SeoTextTruncation
 
     /// <summary>Drops a trailing separator a cut can leave ("Tales of love,", "Night -").</summary>
     public static string TrimDanglingTail(string text) => text.TrimEnd(DanglingTail);
+
+    private static readonly char[] ClauseEnds = ['.', '!', '?', ';', ':', ','];
+
+    /// <summary>
+    /// The text up to the last clause end (". ! ? ; : ,") inside the budget, without that mark; the
+    /// text itself when it fits; empty when no clause ends inside the budget.
+    /// </summary>
+    public static string ToCompleteClause(string text, int maxLen)
+    {
+        if (text.Length <= maxLen) return text;
+        if (maxLen <= 0) return string.Empty;
+        var end = text.LastIndexOfAny(ClauseEnds, maxLen);
+        return end <= 0 ? string.Empty : TrimDanglingTail(text[..end]);
+    }
 }

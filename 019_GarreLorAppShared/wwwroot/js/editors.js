@@ -169,8 +169,8 @@
             const inst = instances.get(id);
             if (!inst) return;
             inst.el.focus();
+            // execCommand raises "input", which reports the new content.
             document.execCommand(command, false, null);
-            emit(inst);
             formatState(inst);
         },
         insertHtml: (id, html) => {
@@ -178,7 +178,6 @@
             if (!inst) return;
             inst.el.focus();
             document.execCommand("insertHTML", false, html);
-            emit(inst);
         },
         insertSceneBreak: (id) => window.garreLorWysiwyg.insertHtml(id, '<hr class="scene-break"><p><br></p>'),
         setLocalisedStrings: (id, noSuggestions, ignore) => {
@@ -260,14 +259,12 @@
             restoreSelection(entry);
             document.execCommand("insertText", false, text || "");
             entry.saved = null;
-            richChanged(entry);
         },
         execRichText: (editorId, command) => {
             const entry = richEl(editorId);
             if (!entry) return;
             entry.el.focus();
             document.execCommand(command, false, null);
-            richChanged(entry);
         },
         // Block canvas: blocks (.block-card[data-block-index]) are dragged to reorder
         // (OnReorder(from, to)); palette buttons ([data-palette-type]) are dragged onto the canvas to

@@ -31,12 +31,20 @@
     function position() {
         return (queue ? offsetOf(segment) : 0) + (audio.currentTime || 0);
     }
+    // A refused play (no user gesture yet) leaves the player paused; an interrupted one (a new
+    // source was loaded) is no failure; anything else is reported as an error.
+    function startPlayback() {
+        return audio.play().catch((e) => {
+            if (e && e.name === "NotAllowedError") call(playerRef, "OnPlayStateChanged", false);
+            else if (!e || e.name !== "AbortError") call(playerRef, "OnError");
+        });
+    }
     function loadSegment(index, startAt, autoplay) {
         segment = index;
         pendingSeek = startAt > 0 ? startAt : null;
         audio.src = queue[index].url;
         audio.load();
-        if (autoplay) audio.play().catch(() => call(playerRef, "OnError"));
+        if (autoplay) startPlayback();
     }
 
     audio.addEventListener("timeupdate", () => call(playerRef, "OnTimeUpdate", position(), totalDuration()));
@@ -73,7 +81,7 @@
             queue = list;
             loadSegment(0, 0, false);
         },
-        play: () => audio.play().catch(() => call(playerRef, "OnError")),
+        play: () => startPlayback(),
         pause: () => audio.pause(),
         seek: (seconds) => {
             const target = Math.max(0, seconds || 0);

@@ -621,7 +621,7 @@ public class Complete : ComponentBase
                 Email: _email.Trim(),
                 AcceptTerms: _acceptTerms,
                 AcceptPrivacy: _acceptPrivacy,
-                SubscribeNewsletter: _subscribeNewsletter,
+                SubscribeToNewsletter: _subscribeNewsletter,
                 BirthDate: _birthDate,
                 Gender: _gender,
                 AddressLine1: NullIfBlank(_addressLine1),
@@ -798,6 +798,7 @@ public class Complete : ComponentBase
 
         var draft = new SignupDraft
         {
+            Version = SignupDraft.SchemaVersion,
             // Identity of whoever is on the form. The B2C ObjectId, not the
             // token: a token embeds nonce/iat/expiry and its signature differs
             // on every mint, so it could never validate a restore.

@@ -52,10 +52,10 @@ public partial class Detail
     {
         WinningCriterionCode.MostLikes => L["Contest_Criterion_MostLikes"],
         WinningCriterionCode.MostViews => L["Contest_Criterion_MostViews"],
-        WinningCriterionCode.MostFollowers => L["Contest_Criterion_MostFollowers"],
+        WinningCriterionCode.MostNewFollowers => L["Contest_Criterion_MostFollowers"],
         WinningCriterionCode.MostChaptersRead => L["Contest_Criterion_MostChaptersRead"],
         WinningCriterionCode.Jury => L["Contest_Criterion_Jury"],
-        WinningCriterionCode.HybridJuryAudience => L["Contest_Criterion_HybridJuryAudience"],
+        WinningCriterionCode.Hybrid => L["Contest_Criterion_HybridJuryAudience"],
         _ => string.Empty,
     };
 

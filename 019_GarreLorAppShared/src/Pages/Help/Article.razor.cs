@@ -30,7 +30,7 @@ public class Article : ComponentBase
     /// <summary>
     /// The denied audience is only ever set to AuthenticatedOnly in this code.
     /// </summary>
-    private RequiredAudience _deniedAudience = RequiredAudience.AuthenticatedOnly;
+    private RequiredAudience _deniedAudience = RequiredAudience.Management;
     /// <summary>
     /// This records the slug already fetched through the public path, so parameter updates with the
     /// same slug do not fetch again.
@@ -200,7 +200,7 @@ public class Article : ComponentBase
             catch (HelpAccessDeniedException)
             {
                 _denied = true;
-                _deniedAudience = RequiredAudience.AuthenticatedOnly;
+                _deniedAudience = RequiredAudience.Management;
             }
         }
 

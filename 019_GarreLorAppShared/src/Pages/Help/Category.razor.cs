@@ -18,7 +18,7 @@ public partial class Category
     private HelpCategoryWithArticlesResponse? _data;
     private bool _loading = true;
     private bool _denied;
-    private RequiredAudience _deniedAudience = RequiredAudience.Creative;
+    private RequiredAudience _deniedAudience = RequiredAudience.Management;
     // SSR hydration paints the same component twice (once during prerender,
     // once after hydration). URL-anchored network work would fire twice on
     // a cold cache, so pin the work to the slug we already fetched.
@@ -77,7 +77,7 @@ public partial class Category
                 // A denied staff lookup replaces the whole page with the no-access notice; _data
                 // stays null.
                 _denied = true;
-                _deniedAudience = RequiredAudience.Creative;
+                _deniedAudience = RequiredAudience.Management;
             }
         }
         _loading = false;

@@ -370,11 +370,11 @@ public class Contact : ComponentBase
         try
         {
             var request = new CreateSupportTicketRequest(
-                Topic: _form.Topic,
-                Subject: _form.Subject,
-                BodyMarkdown: _form.BodyMarkdown,
-                GuestEmail: _isAuthenticated ? null : _form.GuestEmail,
-                GuestName: _isAuthenticated ? null : _form.GuestName);
+                topic: _form.Topic,
+                subject: _form.Subject,
+                bodyMarkdown: _form.BodyMarkdown,
+                guestEmail: _isAuthenticated ? null : _form.GuestEmail,
+                guestName: _isAuthenticated ? null : _form.GuestName);
 
             var result = await ApiClient.CreateSupportTicketAsync(request);
             _submitted = result;

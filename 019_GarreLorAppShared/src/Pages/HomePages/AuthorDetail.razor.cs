@@ -5,7 +5,6 @@ using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.App.Shared.Services.Ga4;
 using GarreLor.Shared.DTOs;
-using GarreLor.Shared.DTOs.Common;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using GarreLor.Shared.DTOs.Profile;
@@ -507,7 +506,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
                     {
                         // Tracked only when this click turned a non-follow into a follow.
                         // Unfollows and no-op results send nothing.
-                        await Ga4.TrackFollowAuthorAsync(surface: "author-profile");
+                        await Ga4.TrackFollowAuthorAsync(source: "author-profile");
                     }
                 }
                 else
@@ -526,7 +525,8 @@ namespace GarreLor.App.Shared.Pages.HomePages
                         Id: $"author-follow-failed-{_author.Id}-{DateTime.UtcNow.Ticks}",
                         Title: L["Author_Follow_Toast_FailedTitle"],
                         Body: L["Author_Follow_Toast_FailedBody"],
-                        Level: "error"));
+                        ActionUrl: null,
+                        Type: "error"));
                 }
             }
             catch (Exception ex)
@@ -538,7 +538,8 @@ namespace GarreLor.App.Shared.Pages.HomePages
                     Id: $"author-follow-failed-{_author.Id}-{DateTime.UtcNow.Ticks}",
                     Title: L["Author_Follow_Toast_FailedTitle"],
                     Body: L["Author_Follow_Toast_FailedBody"],
-                    Level: "error"));
+                    ActionUrl: null,
+                    Type: "error"));
             }
             finally
             {

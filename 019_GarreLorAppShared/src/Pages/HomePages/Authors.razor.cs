@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using GarreLor.App.Shared.Extensions;
 using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.DTOs;
@@ -80,12 +79,12 @@ public partial class Authors : IDisposable
 
     /// <summary>
     /// The sort is sent with every page request (initial, load-more, reload), so all pages of one
-    /// list share an ordering. Last requests NameDesc and First requests NameAsc.
+    /// list share an ordering. Last requests ByLastName and First requests ByName.
     /// </summary>
     private GarreLor.Shared.Authors.AuthorSort CurrentSort =>
         _nameOrder == GarreLor.Shared.Authors.AuthorNameOrder.Last
-            ? GarreLor.Shared.Authors.AuthorSort.NameDesc
-            : GarreLor.Shared.Authors.AuthorSort.NameAsc;
+            ? GarreLor.Shared.Authors.AuthorSort.ByLastName
+            : GarreLor.Shared.Authors.AuthorSort.ByName;
 
     /// <summary>
     /// Compares the unfiltered list with the server total, so tab and AI filters never stop paging.

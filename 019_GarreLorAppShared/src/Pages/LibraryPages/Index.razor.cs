@@ -258,6 +258,9 @@ public partial class Index : ComponentBase, IDisposable
         _ => _progress
     };
 
+    /// <summary>A progress row that is finished neither as text nor as audio.</summary>
+    private static bool IsInProgress(StoryWithProgressDto row) => !row.IsCompleted && !row.IsAudioCompleted;
+
     private IReadOnlyList<StoryWithProgressDto> WithProgress(IReadOnlyList<StoryDto>? stories)
     {
         if (stories is null)
@@ -273,7 +276,7 @@ public partial class Index : ComponentBase, IDisposable
         // time.
         return stories.Select(story => byId.TryGetValue(story.Id, out var combined)
             ? combined with { Story = story }
-            : new StoryWithProgressDto(story, 0, false, System.DateTime.MinValue)).ToList();
+            : new StoryWithProgressDto(story, 0, false, System.DateTime.MinValue, null)).ToList();
     }
 
     /// <summary>

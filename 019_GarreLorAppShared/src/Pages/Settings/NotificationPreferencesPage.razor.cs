@@ -199,7 +199,7 @@ namespace GarreLor.App.Shared.Pages.Settings
                     prefs.Select(p => p.EventType),
                     _isPlatformStaff)
                 .Select(g => (
-                    g.SectionTitleKey,
+                    g.Section,
                     g.EventTypes.Where(rowByType.ContainsKey).Select(e => rowByType[e]).ToList()))
                 .Where(g => g.Item2.Count > 0)
                 .ToList();
@@ -261,7 +261,7 @@ namespace GarreLor.App.Shared.Pages.Settings
                     _newsletterWeekly = true;
                     _showOptInBanner = false;
                     await ConversionTracker.TrackAsync("Lead");
-                    await Ga4.TrackNewsletterSubscribeAsync("notification-preferences", page: null);
+                    await Ga4.TrackNewsletterSubscribeAsync("notification-preferences");
                     // Updating the baseline here stops a later form save from firing a second
                     // subscribe event for this same opt-in.
                     _newsletterSubscribedAtLoad = true;

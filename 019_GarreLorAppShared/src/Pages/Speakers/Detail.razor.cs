@@ -627,10 +627,10 @@ public class Detail : ComponentBase
             // SpecifyKind stamps it as UTC without shifting the value, so the calendar day the
             // user picked reaches the backend unchanged.
             var idOrNull = await ApiClient.CreateVoiceOfferAsync(new CreateVoiceOfferRequestDto(
-                StoryDraftId: DraftId.Value,
-                SpeakerProfileId: _speaker.Id,
-                Tone: string.IsNullOrWhiteSpace(_tone) ? null : _tone,
-                Deadline: _deadline is null ? null : DateTime.SpecifyKind(_deadline.Value, DateTimeKind.Utc)));
+                StoryId: DraftId.Value,
+                SpeakerId: _speaker.Id,
+                BriefTone: string.IsNullOrWhiteSpace(_tone) ? null : _tone,
+                TargetDeadlineUtc: _deadline is null ? null : DateTime.SpecifyKind(_deadline.Value, DateTimeKind.Utc)));
             // Only a positive id counts as success. A null or zero-or-negative result is treated
             // as a rejection and shown with the same generic error as an exception.
             if (idOrNull is not null && idOrNull > 0)

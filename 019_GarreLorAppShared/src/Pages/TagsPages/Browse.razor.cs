@@ -78,7 +78,7 @@ public partial class Browse : ComponentBase, IDisposable
                 page: 1,
                 pageSize: PageSize,
                 language: CurrentLanguage,
-                hideAiContent: AiFilter.HideAiContent ? false : null);
+                includeAi: AiFilter.HideAiContent ? false : null);
 
             _items = result.Items.ToList();
             _totalCount = result.TotalCount;

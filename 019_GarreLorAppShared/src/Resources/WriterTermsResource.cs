@@ -1,0 +1,4 @@
+namespace GarreLor.App.Shared.Resources;
+
+/// <summary>Marker class for IStringLocalizer&lt;WriterTermsResource&gt;.</summary>
+public class WriterTermsResource { }
