@@ -23,4 +23,32 @@ public static class AdEligibility
     /// </summary>
     public static bool IsCategorySubtreeEmpty(int? discoverableStoryCount) =>
         discoverableStoryCount is <= 0;
+
+    /// <summary>
+    /// A story's ads run when the story allows them and it is not replicated content, or when
+    /// replicated content is monetized.
+    /// </summary>
+    public static bool ShouldServeStoryAds(bool adsEnabled, string? importSource, bool isPublicDomainReproduction, bool importedStoriesMonetized) =>
+        adsEnabled && (importedStoriesMonetized || !IsReplicatedContent(importSource, isPublicDomainReproduction));
+
+    /// <summary>
+    /// The story page's robots directive: "noindex,follow" behind the age gate, for thin content,
+    /// and for replicated content while imported stories are not indexable; null (indexable) otherwise.
+    /// </summary>
+    public static string? ComposeStoryRobotsDirective(bool ageGated, string? importSource, bool isPublicDomainReproduction, bool importedStoriesIndexable, bool isThinContent) =>
+        ageGated || isThinContent || (!importedStoriesIndexable && IsReplicatedContent(importSource, isPublicDomainReproduction))
+            ? "noindex,follow"
+            : null;
+
+    /// <summary>
+    /// A category page's robots directive in the current language: "noindex,follow" when its
+    /// subtree holds no discoverable story, when it is thin, or when every discoverable story is
+    /// imported while imported stories are not indexable; null (indexable) otherwise.
+    /// </summary>
+    public static string? CategoryRobotsDirectiveForLanguage(int? discoverableStoryCount, int? discoverableImportedStoryCount, bool importedStoriesIndexable, bool isThin) =>
+        IsCategorySubtreeEmpty(discoverableStoryCount)
+        || isThin
+        || (!importedStoriesIndexable && discoverableStoryCount is > 0 && discoverableImportedStoryCount >= discoverableStoryCount)
+            ? "noindex,follow"
+            : null;
 }

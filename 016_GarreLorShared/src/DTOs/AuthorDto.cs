@@ -13,6 +13,8 @@ public record AuthorDto(int Id, string Name, string Slug, string? Role, string? 
     public DateTime? DeletionNoticeAt { get; init; } = null;
     public bool AllWorksImported { get; init; } = false;
     public bool HasNoPublishedWorks { get; init; } = false;
+    /// <summary>Whether the viewer may edit this author (and see its insights); set by the server.</summary>
+    public bool CanEdit { get; init; } = false;
 }
 
 /// <summary>

@@ -71,7 +71,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
     [Parameter] public EventCallback<IReadOnlyList<OrnamentPlacementDto>> OnPlacementsChanged { get; set; }
 
     /// <summary>The three slots a reader composes in the ornaments section — Dedication has its own section.</summary>
-    private static readonly OrnamentSlot[] OrnamentSlots = { OrnamentSlot.Border, OrnamentSlot.TopDecoration, OrnamentSlot.BottomDecoration };
+    private static readonly OrnamentSlot[] OrnamentSlots = { OrnamentSlot.Frame, OrnamentSlot.Header, OrnamentSlot.Corners };
 
     /// <summary>
     /// A missing key means None for that slot. A present key always holds a non-null id, because
@@ -431,7 +431,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
         {
             if (_selected.TryGetValue(slot, out var ornamentId) && ornamentId is not null)
             {
-                placements.Add(new OrnamentPlacementDto(slot.ToString(), ornamentId));
+                placements.Add(new OrnamentPlacementDto(slot.ToString(), ornamentId, string.Empty));
             }
         }
 
@@ -480,7 +480,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
         // format of the title like the motif and decoration.
         if (_skinId is not null)
         {
-            placements.Add(new OrnamentPlacementDto(OrnamentSlot.Skin.ToString(), _skinId));
+            placements.Add(new OrnamentPlacementDto(OrnamentSlot.Skin.ToString(), _skinId, string.Empty));
         }
 
         return placements;

@@ -28,4 +28,11 @@ public static class CategorySlugPath
 {
     public static string EscapeSegments(string categorySlug) =>
         string.Join('/', categorySlug.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.EscapeDataString));
+
+    /// <summary>The last segment of a category slug: "fantasy/urban" gives "urban".</summary>
+    public static string Leaf(string categorySlug)
+    {
+        var trimmed = categorySlug.TrimEnd('/');
+        return trimmed[(trimmed.LastIndexOf('/') + 1)..];
+    }
 }

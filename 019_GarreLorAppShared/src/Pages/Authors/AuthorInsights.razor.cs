@@ -25,7 +25,7 @@ public partial class AuthorInsights
     /// </summary>
     protected override async Task OnParametersSetAsync()
     {
-        if (AuthState.User is null)
+        if (AuthState.CurrentUser is null)
         {
             Navigation.NavigateTo("/login");
             return;
@@ -51,8 +51,8 @@ public partial class AuthorInsights
         }
 
         _loading = true;
-        var insightsResult = await Api.GetMyAuthorAnalyticsStoryInsightsAsync(author.UserId);
-        var earnings = await Api.GetMyAuthorEarningsAsync(author.UserId);
+        var insightsResult = await Api.GetAuthorInsightsAsync(author.Id);
+        var earnings = await Api.GetAuthorStoryEarningsAsync(author.Id);
         // ToDictionary throws on a duplicate StoryId, so the earnings list must hold at most one
         // row per story. A null response yields an empty map.
         _storyEarningsByStoryId = (earnings ?? [])

@@ -337,12 +337,12 @@ public partial class Index : ComponentBase, IDisposable
 
         return SchemaOrgBuilder.BuildCategoryDocument(
             name, slug, _items, ShareUrls, 50, offset,
-            globalTotal: _totalCount,
+            totalCount: _totalCount,
             // Slugs of the selected category levels.
-            level0: ResolveLevel0Slug(),
-            level1: ResolveLevel1Slug(),
-            level2: ResolveLevel2Slug(),
-            level3: ResolveLevel3Slug(),
+            level0Slug: ResolveLevel0Slug(),
+            level1Slug: ResolveLevel1Slug(),
+            level2Slug: ResolveLevel2Slug(),
+            level3Slug: ResolveLevel3Slug(),
             importedStoriesIndexable: Flags.ImportedStoriesIndexable);
     }
 
@@ -369,7 +369,7 @@ public partial class Index : ComponentBase, IDisposable
         AiFilter.OnChanged += HandleAiFilterChanged;
 
         // The AI filter must be initialised before the first fetch because HideAiContent decides
-        // the hideAiOverride sent with every story request.
+        // the includeAi override sent with every story request.
         await AiFilter.InitializeAsync();
 
         // Every slug and label lookup below reads _categories, so it must be filled before
@@ -406,7 +406,7 @@ public partial class Index : ComponentBase, IDisposable
             bool? hideAi = AiFilter.HideAiContent ? false : null;
             var home = await ApiClient.GetPersonalizedHomeAsync(
                 CurrentLanguage,
-                hideAiOverride: hideAi);
+                includeAi: hideAi);
             _topCategoryIds = home?.TopCategoryIds ?? [];
         }
         catch
@@ -500,7 +500,7 @@ public partial class Index : ComponentBase, IDisposable
             if (_activeLevel0 == _englishLabel)
             {
                 _isAllLanguageMode = true;
-                var all = await ApiClient.GetStoriesByLanguageAsync("en", hideAiOverride: aiOverride);
+                var all = await ApiClient.GetStoriesByLanguageAsync("en", includeAi: aiOverride);
                 _items = ApplyClientSortForLanguageMode(all).ToList();
                 _totalCount = _items.Count;
                 _totalPages = 1;
@@ -515,10 +515,10 @@ public partial class Index : ComponentBase, IDisposable
                     activeSlug,
                     page: _startPage,
                     pageSize: PageSize,
-                    order: order,
+                    sort: order,
                     language: CurrentLanguage,
-                    multipleVersionsOnly: MultipleVersions,
-                    hideAiOverride: aiOverride);
+                    requireMultipleVersions: MultipleVersions,
+                    includeAi: aiOverride);
 
                 _items = result.Items.ToList();
                 _totalCount = result.TotalCount;
@@ -740,10 +740,10 @@ public partial class Index : ComponentBase, IDisposable
                 activeSlug,
                 page: nextPage,
                 pageSize: PageSize,
-                order: order,
+                sort: order,
                 language: CurrentLanguage,
-                multipleVersionsOnly: MultipleVersions,
-                hideAiOverride: aiOverride);
+                requireMultipleVersions: MultipleVersions,
+                includeAi: aiOverride);
 
             if (result.Items.Count > 0)
                 _items.AddRange(result.Items);

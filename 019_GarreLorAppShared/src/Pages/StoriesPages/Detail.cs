@@ -17,6 +17,7 @@ using GarreLor.Shared.Ads;
 using GarreLor.Shared.Audio;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs;
+using GarreLor.Domain.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
@@ -2210,7 +2211,7 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
         }
 
         // Hard delete drops the row; a tombstoned comment stays in place as a deleted placeholder.
-        if (result == CommentDeleteResult.Hard)
+        if (result == CommentDeleteResult.HardDeleted)
         {
             _comments = _comments.Where(c => c.Id != commentId).ToList();
         }
@@ -2300,7 +2301,7 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
                 : null;
             // Requires the download UI to be shown as well, so hosts without download support
             // never report "Downloaded". Any failure in the try resets both flags to false.
-            _isDownloaded = ShowOfflineDownload && source == OfflineCacheSource.DownloadedByUser;
+            _isDownloaded = ShowOfflineDownload && source == OfflineCacheSource.Explicit;
         }
         catch
         {

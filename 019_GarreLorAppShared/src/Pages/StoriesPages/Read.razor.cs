@@ -78,7 +78,7 @@ public class Read : ComponentBase, IAsyncDisposable
         builder.OpenComponent<OpenGraphTags>(0);
         builder.AddComponentParameter(1, "Stylesheets", PageStylesheetSets.Reader);
         builder.AddComponentParameter(2, "RobotsDirective", _story is not null
-            ? AdEligibility.StoryRobotsDirective(
+            ? AdEligibility.ComposeStoryRobotsDirective(false,
                 _story.ImportSource,
                 _story.IsPublicDomainReproduction,
                 Flags.ImportedStoriesIndexable,
@@ -241,7 +241,7 @@ public class Read : ComponentBase, IAsyncDisposable
                 builder.AddAttribute(92, "aria-hidden", "false");
                 builder.AddAttribute(93, CssScope);
                 builder.OpenComponent<AdBanner>(94);
-                builder.AddComponentParameter(95, "Placement", AdPlacement.ReaderRailLeft);
+                builder.AddComponentParameter(95, "Placement", AdPlacement.ReaderSidebarLeft);
                 builder.AddComponentParameter(96, "Width", 160);
                 builder.AddComponentParameter(97, "Height", 600);
                 builder.AddComponentParameter(98, "StoryId", _story?.Id ?? 0);
@@ -253,7 +253,7 @@ public class Read : ComponentBase, IAsyncDisposable
                 builder.AddAttribute(102, "aria-hidden", "false");
                 builder.AddAttribute(103, CssScope);
                 builder.OpenComponent<AdBanner>(104);
-                builder.AddComponentParameter(105, "Placement", AdPlacement.ReaderRailRight);
+                builder.AddComponentParameter(105, "Placement", AdPlacement.ReaderSidebarRight);
                 builder.AddComponentParameter(106, "Width", 160);
                 builder.AddComponentParameter(107, "Height", 600);
                 builder.AddComponentParameter(108, "StoryId", _story?.Id ?? 0);
@@ -448,10 +448,10 @@ public class Read : ComponentBase, IAsyncDisposable
             paragraphStart, paragraphEndUnclamped, info.Text);
 
         Layout.SetPendingQuoteOnPanel(new PendingQuote(
-            ParagraphHash: paragraphHash,
+            ParagraphId: paragraphHash,
             Start: paragraphStart,
             End: paragraphEnd,
-            ServerText: serverText));
+            QuoteText: serverText));
     }
 
     // Mirrors the server's quote length cap; clamping here keeps the chip
@@ -591,7 +591,7 @@ public class Read : ComponentBase, IAsyncDisposable
         {
             // This call sits outside the try block, so a failure from Ga4 propagates and the page
             // and timestamp updates below are skipped.
-            await Ga4.TrackStoryCompleteAsync(_story.Id, _story.Category, _story.Language, cancellationToken: null);
+            await Ga4.TrackStoryCompleteAsync(_story.Id, _story.Category, _story.Language, dedupeKey: null);
         }
 
         // The next dwell is measured from this moment, for the page just entered.
@@ -614,7 +614,7 @@ public class Read : ComponentBase, IAsyncDisposable
             _story.Id,
             _story.Category,
             _story.Language,
-            cancellationToken: null);
+            dedupeKey: null);
     }
 
     // Engaged-view arming. The reader only counts as an engaged view once
@@ -695,7 +695,7 @@ public class Read : ComponentBase, IAsyncDisposable
             _story.Id,
             _story.Category,
             _story.Language,
-            cancellationToken: null);
+            dedupeKey: null);
     }
 
     public async ValueTask DisposeAsync()
@@ -805,7 +805,7 @@ public class Read : ComponentBase, IAsyncDisposable
 
             // The theme axis stores a reader-skin id, not an ornament, so it gets
             // its own skin-catalogue check before the generic slot check.
-            if (slot == GarreLor.Shared.Reader.OrnamentSlot.Theme)
+            if (slot == GarreLor.Shared.Reader.OrnamentSlot.Skin)
             {
                 if (GarreLor.Shared.Reader.ReaderSkinCatalogue.IsValid(p.OrnamentId))
                     skin = p.OrnamentId;
@@ -830,10 +830,10 @@ public class Read : ComponentBase, IAsyncDisposable
             // When several rows share a slot, the last valid one wins.
             switch (slot)
             {
-                case GarreLor.Shared.Reader.OrnamentSlot.FrameBorder:       border = p.OrnamentId; break;
-                case GarreLor.Shared.Reader.OrnamentSlot.PaperForeground:   foreground = p.OrnamentId; break;
-                case GarreLor.Shared.Reader.OrnamentSlot.PaperBackground:   background = p.OrnamentId; break;
-                case GarreLor.Shared.Reader.OrnamentSlot.StoryDedication:
+                case GarreLor.Shared.Reader.OrnamentSlot.Frame:       border = p.OrnamentId; break;
+                case GarreLor.Shared.Reader.OrnamentSlot.Header:   foreground = p.OrnamentId; break;
+                case GarreLor.Shared.Reader.OrnamentSlot.Corners:   background = p.OrnamentId; break;
+                case GarreLor.Shared.Reader.OrnamentSlot.Dedication:
                     dedication = p.OrnamentId;
                     // The dedication copy and its style ride on the same placement row.
                     dedicationText = p.Text;
@@ -894,7 +894,7 @@ public class Read : ComponentBase, IAsyncDisposable
         {
             // Short-story path: wrap the description into a single
             // synthetic chapter so StoryReader has something to paginate.
-            _chapters = new[] { new ReaderChapter(Id: null, Title: null, Content: _story.Description) };
+            _chapters = new[] { new ReaderChapter(ChapterId: null, Title: null, Content: _story.Description) };
             return;
         }
 
@@ -1051,9 +1051,9 @@ public class Read : ComponentBase, IAsyncDisposable
             _story.Id,
             percent,
             isCompleted,
-            resumePage: page,
-            resumeChapterId: resumeChapterId,
-            resumePageStartOffset: resumeOffset);
+            page: page,
+            chapterId: resumeChapterId,
+            characterOffset: resumeOffset);
         // _finishedReadingSignalled is reset only when a different story id loads, so re-reaching
         // the last page in the same session does not signal again.
         if (isCompleted && !_finishedReadingSignalled)

@@ -251,7 +251,7 @@ public class ReadAlong : ComponentBase, IAsyncDisposable
         if (_story is null && !_fetchFaulted && (!string.IsNullOrWhiteSpace(Slug) || Id > 0))
         {
             var probe = await ApiClient.GetStoryAgeGateAsync(
-                storyId: string.IsNullOrWhiteSpace(Slug) ? Id : null,
+                id: string.IsNullOrWhiteSpace(Slug) ? Id : null,
                 slug: Slug);
             var fallback = !string.IsNullOrWhiteSpace(Slug) ? $"/stories/{Slug}" : $"/stories/{Id}";
             if (probe is not null)

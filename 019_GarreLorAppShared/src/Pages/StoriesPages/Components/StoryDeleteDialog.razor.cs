@@ -359,8 +359,8 @@ public class StoryDeleteDialog : ComponentBase, IAsyncDisposable
                     Id:       $"story-deleted-{StoryId}-{DateTime.UtcNow.Ticks}",
                     Title:    L["StoryDelete_ToastTitle"],
                     Body:     body,
-                    ImageUrl: null,
-                    Provider: "system"));
+                    ActionUrl: null,
+                    Type: "system"));
 
                 // The dialog is closed before OnDeleted fires so the parent can navigate away
                 // without leaving the modal open.
@@ -438,8 +438,8 @@ public class StoryDeleteDialog : ComponentBase, IAsyncDisposable
                     Id:       $"story-admin-deleted-{StoryId}-{DateTime.UtcNow.Ticks}",
                     Title:    L["StoryDelete_AdminToastTitle"],
                     Body:     L["StoryDelete_AdminToastBody"],
-                    ImageUrl: null,
-                    Provider: "system"));
+                    ActionUrl: null,
+                    Type: "system"));
 
                 // Closed before OnDeletedImmediate fires, matching the author flow order.
                 await CloseDialogAsync();
