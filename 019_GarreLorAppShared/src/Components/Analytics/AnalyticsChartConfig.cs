@@ -15,7 +15,8 @@ public sealed record AnalyticsChartConfig(
     IReadOnlyList<AnalyticsSeries> Series,
     int Height = 300,
     bool Stacked = false,
-    bool Horizontal = false)
+    bool Horizontal = false,
+    bool WideXLabels = false)
 {
     /// <summary>
     /// Unknown or future enum values fall back to a line chart rather than throwing, so the client
@@ -169,6 +170,9 @@ public sealed record AnalyticsChartConfig(
                 ["axisBorder"] = new JsonObject { ["show"] = false },
                 ["axisTicks"] = new JsonObject { ["show"] = false },
             };
+            // Long category names (sources, countries) are tilted so they do not overlap.
+            if (WideXLabels)
+                options["xaxis"]!["labels"] = new JsonObject { ["rotate"] = -45, ["rotateAlways"] = true, ["trim"] = true };
             options["dataLabels"] = new JsonObject { ["enabled"] = false };
             // A legend only helps to tell series apart, so it is hidden for a single series and
             // for none.

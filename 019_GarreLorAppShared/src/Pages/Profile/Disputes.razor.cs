@@ -482,9 +482,9 @@ public class Disputes : ComponentBase, IDisposable
         // after trimming.
         var request = new SubmitAuthorDisputeRequest(
             Subject: _subject.Trim(),
-            Body: _body.Trim(),
+            BodyText: _body.Trim(),
             ReferenceEntryId: refEntryId,
-            ReferencePayoutId: refPayoutId);
+            ReferencePayoutBatchId: refPayoutId);
 
         var response = await Api.SubmitAuthorDisputeAsync(_authorId!.Value, request);
 

@@ -62,9 +62,9 @@ public class Insights : ComponentBase
     private AnalyticsChartConfig _trendConfig = new(AnalyticsChartType.Line, Array.Empty<string>(), new[] { new AnalyticsSeries("Reads", Array.Empty<double>()) });
     private AnalyticsChartConfig _rvlConfig = new(AnalyticsChartType.Donut, Array.Empty<string>(), new[] { new AnalyticsSeries("Minutes", Array.Empty<double>()) });
     private AnalyticsChartConfig _platformConfig = new(AnalyticsChartType.Donut, Array.Empty<string>(), new[] { new AnalyticsSeries("Sessions", Array.Empty<double>()) });
-    private AnalyticsChartConfig _geoConfig = new(AnalyticsChartType.Bar, Array.Empty<string>(), new[] { new AnalyticsSeries("Sessions", Array.Empty<double>()) }, 360, wideXLabels: true);
+    private AnalyticsChartConfig _geoConfig = new(AnalyticsChartType.Bar, Array.Empty<string>(), new[] { new AnalyticsSeries("Sessions", Array.Empty<double>()) }, 360, WideXLabels: true);
     private AnalyticsChartConfig _speedConfig = new(AnalyticsChartType.Bar, Array.Empty<string>(), new[] { new AnalyticsSeries("Pages", Array.Empty<double>()) });
-    private AnalyticsChartConfig _trafficConfig = new(AnalyticsChartType.Bar, Array.Empty<string>(), new[] { new AnalyticsSeries("Sessions", Array.Empty<double>()) }, 320, wideXLabels: true);
+    private AnalyticsChartConfig _trafficConfig = new(AnalyticsChartType.Bar, Array.Empty<string>(), new[] { new AnalyticsSeries("Sessions", Array.Empty<double>()) }, 320, WideXLabels: true);
     /// <summary>
     /// Counts toward the no-data check, so an author who has only read-on clicks still sees the
     /// charts.
@@ -539,7 +539,7 @@ public class Insights : ComponentBase
                 traffic.Select(t => t.Source).ToList(),
                 new[] { new AnalyticsSeries("Sessions", traffic.Select(t => (double)t.Sessions).ToList()) },
                 320,
-                wideXLabels: true);
+                WideXLabels: true);
             // Demographics follow the same scope and range as the other panels. Whether their
             // section renders at all depends on the returned Enabled flag.
             _demo = await Api.GetAuthorInsightsDemographicsAsync(CurrentScope, Id, since, until);
@@ -569,9 +569,9 @@ public class Insights : ComponentBase
             Toast.Show(new ToastNotification(
                 Id: $"profile-insights-load-failed-{DateTime.UtcNow.Ticks}",
                 Title: L["Admin_LoadFailed_Title"].Value,
-                Text: L["Admin_LoadFailed_Body"].Value,
-                Href: null,
-                Kind: "error"));
+                Body: L["Admin_LoadFailed_Body"].Value,
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {
@@ -641,7 +641,7 @@ public class Insights : ComponentBase
             geo.Select(g => g.CountryCode).ToList(),
             new[] { new AnalyticsSeries("Sessions", geo.Select(g => (double)g.Sessions).ToList()) },
             360,
-            wideXLabels: true);
+            WideXLabels: true);
 
         // Reading speed distribution
         var dist = speed?.Distribution ?? Array.Empty<AnalyticsReadingSpeedBucketDto>();

@@ -1242,7 +1242,7 @@ public class MyAccount : ComponentBase
                 if (!string.IsNullOrWhiteSpace(detected))
                 {
                     _timeZoneId = detected;
-                    await ApiClient.SetTimeZoneAsync(detected, silent: true);
+                    await ApiClient.SetTimeZoneAsync(detected, onlyIfUnset: true);
                 }
             }
             // Missing id lists become empty lists, so the selectors never receive null.
@@ -1374,7 +1374,7 @@ public class MyAccount : ComponentBase
                 _professionGroupIds);
             var result = await ApiClient.UpdateExtendedProfileAsync(request);
             // Timezone is stored on the account, separate from the extended-profile save.
-            await ApiClient.SetTimeZoneAsync(NullIfBlank(_timeZoneId));
+            await ApiClient.SetTimeZoneAsync(NullIfBlank(_timeZoneId), onlyIfUnset: false);
             if (result == null)
             {
                 _extendedError = L["MyAccount_Error_SaveFailed"];

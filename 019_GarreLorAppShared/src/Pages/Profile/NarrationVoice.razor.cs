@@ -2016,8 +2016,8 @@ public class NarrationVoice : ComponentBase, IDisposable
                 ConsentTextVersion,
                 locale,
                 stats,
-                isNewVoice: _addingVoice,
-                name: _addingVoice ? _newVoiceName.Trim() : null,
+                createNew: _addingVoice,
+                voiceName: _addingVoice ? _newVoiceName.Trim() : null,
                 idempotencyKey: _addingVoice ? _addVoiceIdempotencyKey : null);
 
             // A null result is read as the 402 insufficient-credits outcome. This shows the wallet

@@ -8,6 +8,7 @@ using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.DTOs;
 using GarreLor.Shared.Http;
+using GarreLor.Domain.Entities.Legal;
 
 /// <summary>
 /// SOS-572 #7: the self-service personal-data page. The
@@ -111,12 +112,12 @@ public partial class Privacy : IDisposable
     private string CreditsDescriptionKey =>
         DistributionChannel.Group switch
         {
-            DistributionChannelPolicyGroup.GooglePlay => "Privacy_Credits_Desc_GooglePlay",
-            DistributionChannelPolicyGroup.AppleIos => "Privacy_Credits_Desc_AppleIos",
-            DistributionChannelPolicyGroup.AppleMac => "Privacy_Credits_Desc_AppleMac",
-            DistributionChannelPolicyGroup.StoreExempt => "Privacy_Credits_Desc_NoPurchase",
-            DistributionChannelPolicyGroup.AmazonIap => "Privacy_Credits_Desc_AmazonIap",
-            DistributionChannelPolicyGroup.SamsungIap => "Privacy_Credits_Desc_SamsungIap",
+            LegalContentPolicyGroup.GooglePlay => "Privacy_Credits_Desc_GooglePlay",
+            LegalContentPolicyGroup.AppleIos => "Privacy_Credits_Desc_AppleIos",
+            LegalContentPolicyGroup.AppleMac => "Privacy_Credits_Desc_AppleMac",
+            LegalContentPolicyGroup.NoPurchase => "Privacy_Credits_Desc_NoPurchase",
+            LegalContentPolicyGroup.AmazonIap => "Privacy_Credits_Desc_AmazonIap",
+            LegalContentPolicyGroup.SamsungIap => "Privacy_Credits_Desc_SamsungIap",
             _ => "Privacy_Credits_Desc",
         };
 

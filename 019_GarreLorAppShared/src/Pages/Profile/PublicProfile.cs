@@ -73,16 +73,16 @@ public class PublicProfile : ComponentBase
     private string? _relationship;
 
     // Per-field visibility (owner-editable; carried through on save)
-    private ProfileFieldVisibility _headlineVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _pronounsVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _aboutMeVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _websiteVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _spokenLanguagesVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _socialLinksVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _locationVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _birthdayVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _genderVisibility = ProfileFieldVisibility.Private;
-    private ProfileFieldVisibility _relationshipVisibility = ProfileFieldVisibility.Private;
+    private ProfileFieldVisibility _headlineVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _pronounsVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _aboutMeVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _websiteVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _spokenLanguagesVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _socialLinksVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _locationVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _birthdayVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _genderVisibility = ProfileFieldVisibility.OnlyMe;
+    private ProfileFieldVisibility _relationshipVisibility = ProfileFieldVisibility.OnlyMe;
     private ProfileFieldVisibility _highlightsVisibility = ProfileFieldVisibility.Public;
 
     // Keys this form has no selector for (interests) are echoed back from
@@ -906,7 +906,7 @@ public class PublicProfile : ComponentBase
     {
         // A key missing from the loaded map means Private. This is also what a brand-new profile
         // with no stored settings shows.
-        return map.TryGetValue(key, out var value) ? value : ProfileFieldVisibility.Private;
+        return map.TryGetValue(key, out var value) ? value : ProfileFieldVisibility.OnlyMe;
     }
 
     private string FieldVisibilityAria(string fieldLabel)

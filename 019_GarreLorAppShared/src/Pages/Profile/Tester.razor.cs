@@ -510,12 +510,12 @@ public class Tester : ComponentBase
 
             var result = await ApiClient.SubmitTestChallengeAttemptAsync(
                 new SubmitTestChallengeAttemptRequest(
-                    TestChallengeId: challenge.Id,
+                    ChallengeId: challenge.Id,
                     Platforms: string.Join(',', state.Platforms),
                     FeedbackText: state.Feedback,
                     Name: string.IsNullOrWhiteSpace(state.Name) ? null : state.Name,
                     Email: string.IsNullOrWhiteSpace(state.Email) ? null : state.Email,
-                    DebugInfo: debugInfoJson));
+                    ExtraJson: debugInfoJson));
 
             // A null result is treated as a failed submit. The card keeps its earlier done state
             // and shows the error text instead of the saved message.

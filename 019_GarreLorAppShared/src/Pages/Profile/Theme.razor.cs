@@ -8,6 +8,7 @@ using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.DTOs;
 using GarreLor.Shared.Theming;
+using GarreLor.App.Shared.Services.Theming;
 
 namespace GarreLor.App.Shared.Pages.Profile;
 
@@ -42,7 +43,7 @@ public class Theme : ComponentBase, IDisposable
     /// These placeholders are used only until OnInitializedAsync overwrites them from ThemeService.
     /// </summary>
     private string _selectedThemeId = "default";
-    private ThemeMode _selectedMode = ThemeMode.Auto;
+    private ThemeMode _selectedMode = ThemeMode.System;
     private IReadOnlyList<ThemeManifest> _availableThemes = Array.Empty<ThemeManifest>();
     private IReadOnlyList<ThemeManifest> _availableWorlds = Array.Empty<ThemeManifest>();
 
@@ -58,14 +59,14 @@ public class Theme : ComponentBase, IDisposable
 
     /// <summary>
     /// Order of the mode buttons. <see cref="ThemeMode.Light"/>,
-    /// <see cref="ThemeMode.Dark"/>, <see cref="ThemeMode.Auto"/> — kept in
+    /// <see cref="ThemeMode.Dark"/>, <see cref="ThemeMode.System"/> — kept in
     /// declaration order for predictable keyboard tab traversal.
     /// </summary>
     private static readonly ThemeMode[] _modes =
     [
         ThemeMode.Light,
         ThemeMode.Dark,
-        ThemeMode.Auto,
+        ThemeMode.System,
     ];
 
     /// <summary>
@@ -415,8 +416,8 @@ public class Theme : ComponentBase, IDisposable
             // The mode goes over the wire through ThemeModeNames.ToWire, not the enum's ToString,
             // so the request format doesn't change if enum members are renamed.
             var dto = new UpdateThemeRequestDto(
-                ThemeId: themeId,
-                Mode: ThemeModeNames.ToWire(mode));
+                Theme: themeId,
+                ThemeMode: ThemeModeNames.ToWire(mode));
 
             var success = await ApiClient.PutThemeAsync(dto);
             // A false result and an exception are both logged and swallowed. Either way the picker
@@ -458,8 +459,8 @@ public class Theme : ComponentBase, IDisposable
             Toast.Show(new ToastNotification(
                 Id: $"theme-picker-failed-{DateTime.UtcNow.Ticks}",
                 Title: L["ThemePicker_ToastFailedTitle"].Value,
-                Message: L["ThemePicker_ToastFailedBody"].Value,
-                Link: null,
+                Body: L["ThemePicker_ToastFailedBody"].Value,
+                ActionUrl: null,
                 Type: "error"));
         }
         catch
@@ -476,7 +477,7 @@ public class Theme : ComponentBase, IDisposable
     {
         ThemeMode.Light => L["ThemePicker_ModeLight"].Value,
         ThemeMode.Dark => L["ThemePicker_ModeDark"].Value,
-        ThemeMode.Auto => L["ThemePicker_ModeSystem"].Value,
+        ThemeMode.System => L["ThemePicker_ModeSystem"].Value,
         _ => mode.ToString(),
     };
 

@@ -67,7 +67,7 @@ public partial class TicketDetail : ComponentBase
             _ = AuthState.IsLoggedIn;
             var resp = await ApiClient.AddSupportTicketMessageAsync(
                 TicketId,
-                new CreateSupportTicketMessageRequest(_replyText, IsStaffReply: false));
+                new CreateSupportTicketMessageRequest(_replyText, isInternalNote: false));
             if (resp is null)
             {
                 _error = S["Support_Reply_Error"].Value;

@@ -132,7 +132,7 @@ public partial class Downloads : IDisposable
         }
 
         _pendingRemoveId = null;
-        await DownloadManager.RemoveAsync(storyId);
+        await DownloadManager.RemoveAsync(storyId, CancellationToken.None);
         // Filtering locally avoids a full reload; the total is re-read because removal changes
         // shared storage.
         _stories = _stories.Where(s => s.Id != storyId).ToList();

@@ -174,7 +174,7 @@ public class Index : ComponentBase
                 var offers = await ApiClient.GetSpeakerInboxAsync();
                 // Only Pending offers count; an inbox of 5 offers with 2 Pending shows 2, and an
                 // empty inbox shows 0.
-                _pendingCount = offers.Count(o => o.Status == VoiceOfferStatus.Pending);
+                _pendingCount = offers.Count(o => o.Status == VoiceOfferStatus.Requested);
             }
             catch (Exception ex)
             {

@@ -9,6 +9,7 @@ using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs;
+using GarreLor.Domain.Entities;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages
 {

@@ -8,6 +8,7 @@ using GarreLor.App.Shared.Services.Ga4;
 using GarreLor.App.Shared.Services.Offline;
 using GarreLor.Offline.Abstractions;
 using GarreLor.Shared.DTOs;
+using GarreLor.Domain.Entities;
 using GarreLor.Shared.Configuration;
 using System;
 using System.Collections.Generic;
@@ -87,12 +88,12 @@ public partial class MyStories : ComponentBase, IDisposable
             return L["MyStories_NotSyncedBadge"].Value;
         if (!_draftSyncStates.TryGetValue(id, out var state))
             return null;
-        // Only Pending and Conflict get a badge; any other state, or a draft with no entry, shows
+        // Only DirtyLocal and Conflicted get a badge; any other state, or a draft with no entry, shows
         // none.
         return state switch
         {
-            DraftSyncState.Pending => L["MyStories_NotSyncedBadge"].Value,
-            DraftSyncState.Conflict => L["MyStories_ConflictBadge"].Value,
+            DraftSyncState.DirtyLocal => L["MyStories_NotSyncedBadge"].Value,
+            DraftSyncState.Conflicted => L["MyStories_ConflictBadge"].Value,
             _ => null,
         };
     }
@@ -378,8 +379,8 @@ public partial class MyStories : ComponentBase, IDisposable
                     Id: $"story-serial-converted-{storyId}-{DateTime.UtcNow.Ticks}",
                     Title: L["MyStories_ConvertSerialToastTitle"],
                     Body: L["MyStories_ConvertSerialToastBody"],
-                    LinkHref: null,
-                    Priority: "system"));
+                    ActionUrl: null,
+                    Type: "system"));
                 // The reload is what turns the Convert button into Manage Serial, since
                 // IsSerialized comes from the server list.
                 await LoadStoriesAsync(showSkeleton: true);
@@ -390,8 +391,8 @@ public partial class MyStories : ComponentBase, IDisposable
                     Id: $"story-serial-convert-failed-{storyId}-{DateTime.UtcNow.Ticks}",
                     Title: L["MyStories_ConvertSerialFailed"],
                     Body: string.Empty,
-                    LinkHref: null,
-                    Priority: "error"));
+                    ActionUrl: null,
+                    Type: "error"));
             }
         }
         catch (Exception ex)
@@ -401,8 +402,8 @@ public partial class MyStories : ComponentBase, IDisposable
                 Id: $"story-serial-convert-err-{storyId}-{DateTime.UtcNow.Ticks}",
                 Title: L["MyStories_ConvertSerialFailed"],
                 Body: string.Empty,
-                LinkHref: null,
-                Priority: "error"));
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {
@@ -479,7 +480,7 @@ public partial class MyStories : ComponentBase, IDisposable
     {
         // A "keep the old kept story" marker: the proposal was about keeping the
         // published version's details, not changing a chapter.
-        if (edit.Reason == UnappliedChapterEditReason.KeptStoryChanged)
+        if (edit.Reason == UnappliedChapterEditReason.OtherStoryDetails)
         {
             // If the marker content cannot be parsed, the generic KeptStoryChanged message from
             // the switch below is used.
@@ -492,13 +493,13 @@ public partial class MyStories : ComponentBase, IDisposable
         }
         return edit.Reason switch
         {
-            UnappliedChapterEditReason.ChapterReleased =>
+            UnappliedChapterEditReason.AlreadyReleased =>
                 L["MyStories_UnappliedReleased", edit.ChapterTitle],
-            UnappliedChapterEditReason.StoryDetailsChanged =>
+            UnappliedChapterEditReason.StoryDetails =>
                 L["MyStories_UnappliedDetails", edit.ChapterTitle],
-            UnappliedChapterEditReason.ChapterNotAppendable =>
+            UnappliedChapterEditReason.NotAppendable =>
                 L["MyStories_UnappliedNotAppendable", edit.ChapterTitle],
-            UnappliedChapterEditReason.StoryAlreadyPublished =>
+            UnappliedChapterEditReason.SavedOnNewVersion =>
                 L["MyStories_UnappliedNewVersion", edit.ChapterTitle],
             _ => L["MyStories_UnappliedOther", edit.ChapterTitle],
         };
@@ -509,7 +510,7 @@ public partial class MyStories : ComponentBase, IDisposable
     ///  field labels localized), otherwise the converted chapter text.</summary>
     private string UnappliedText(UnappliedChapterEditRecord edit)
     {
-        if (edit.Reason == UnappliedChapterEditReason.KeptStoryChanged)
+        if (edit.Reason == UnappliedChapterEditReason.OtherStoryDetails)
         {
             var details = KeptStoryDetails.TryParse(edit.ContentHtml);
             if (details != null) return details.ToPlainText(DetailsFieldLabel);
@@ -935,8 +936,8 @@ public partial class MyStories : ComponentBase, IDisposable
                     Id: $"story-restored-{storyId}-{DateTime.UtcNow.Ticks}",
                     Title: L["StoryDelete_RestoreToastTitle"],
                     Body: L["StoryDelete_RestoreToastBody"],
-                    LinkHref: null,
-                    Priority: "system"));
+                    ActionUrl: null,
+                    Type: "system"));
 
                 // Re-fetch the list so the row's Deleted badge + Restore button
                 // swap back to Delete.
@@ -948,8 +949,8 @@ public partial class MyStories : ComponentBase, IDisposable
                     Id: $"story-restore-failed-{storyId}-{DateTime.UtcNow.Ticks}",
                     Title: L["MyStories_RestorePublishedFailed"],
                     Body: string.Empty,
-                    LinkHref: null,
-                    Priority: "error"));
+                    ActionUrl: null,
+                    Type: "error"));
             }
         }
         catch (Exception ex)
@@ -959,8 +960,8 @@ public partial class MyStories : ComponentBase, IDisposable
                 Id: $"story-restore-err-{storyId}-{DateTime.UtcNow.Ticks}",
                 Title: L["MyStories_RestorePublishedFailed"],
                 Body: string.Empty,
-                LinkHref: null,
-                Priority: "error"));
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {
@@ -1023,8 +1024,8 @@ public partial class MyStories : ComponentBase, IDisposable
                 Id: $"story-allow-narrations-failed-{storyId}-{DateTime.UtcNow.Ticks}",
                 Title: L["MyStories_AllowPersonalNarrationsFailed"],
                 Body: string.Empty,
-                LinkHref: null,
-                Priority: "error"));
+                ActionUrl: null,
+                Type: "error"));
             StateHasChanged();
         }
     }

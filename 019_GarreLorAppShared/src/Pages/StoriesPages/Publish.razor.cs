@@ -31,7 +31,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
     private IOfflineAuthoring? _authoring;
     private IOfflineDraftStore? _offlineDrafts;
     private PublishSyncGate? _syncGate;
-    private PublishSyncPhase _syncPhase = PublishSyncPhase.Synced;
+    private PublishSyncPhase _syncPhase = PublishSyncPhase.Ready;
     private bool _syncGateReady;
     /// <summary>Set while Offline/Syncing/SyncFailed so unblocking reloads once server wins.</summary>
     private bool _reloadWhenUnblocked;
@@ -79,7 +79,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
     /// never waits on sync.
     /// </summary>
     private bool PublishBlocked =>
-        OfflineSupported && (!_syncGateReady || _syncPhase != PublishSyncPhase.Synced);
+        OfflineSupported && (!_syncGateReady || _syncPhase != PublishSyncPhase.Ready);
 
     private bool PublishSyncing => PublishBlocked && _syncPhase == PublishSyncPhase.Syncing;
     private bool PublishSyncFailed => PublishBlocked && _syncPhase == PublishSyncPhase.SyncFailed;
@@ -141,7 +141,6 @@ public partial class Publish : ComponentBase, IAsyncDisposable
             _authoring!,
             _offlineDrafts!,
             Services.GetService<DraftSyncReconnectTrigger>(),
-            logger: null,
             connectivity: Services.GetService<IConnectivityState>());
         _syncGate.Changed += OnSyncGateChanged;
         await _syncGate.InitializeAsync(draftId);
@@ -150,7 +149,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
         // If the gate starts in any phase other than Synced, the form was loaded from the server
         // before local edits were pushed. The flag makes the first unblocked phase reload the
         // draft.
-        _reloadWhenUnblocked = _syncPhase != PublishSyncPhase.Synced;
+        _reloadWhenUnblocked = _syncPhase != PublishSyncPhase.Ready;
     }
 
     private void OnSyncGateChanged()
@@ -182,7 +181,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
         // Any phase other than Synced or ConflictCopied means the pull/apply path
         // was skipped. Remember that so a later Synced or ConflictCopied reloads
         // the draft.
-        if (phase is not (PublishSyncPhase.Synced or PublishSyncPhase.ConflictCopied))
+        if (phase is not (PublishSyncPhase.Ready or PublishSyncPhase.ConflictCopied))
         {
             _reloadWhenUnblocked = true;
         }
@@ -578,8 +577,8 @@ public partial class Publish : ComponentBase, IAsyncDisposable
             CategoryId: _categoryId != 0 ? _categoryId : null,
             Language: _language,
             IsAiGenerated: _isAi,
-            Tags: _tags,
-            Characters: _characters,
+            TagNames: _tags,
+            MainCharacterNames: _characters,
             Copyright: _copyright,
             MinAge: _minAge,
             Slug: slugToSend,
@@ -622,6 +621,33 @@ public partial class Publish : ComponentBase, IAsyncDisposable
     private void BackToEditor()
     {
         Navigation.NavigateTo($"/write/{Id}");
+    }
+
+    /// <summary>
+    /// Step 1 → step 2: checks the fields the publish endpoint requires, saves the details,
+    /// carries the pen-name and serial choices forward and opens the cover step.
+    /// </summary>
+    private async Task ContinueToCoverAsync()
+    {
+        if (_draft is null || PublishBlocked) return;
+
+        _errors.Clear();
+        if (string.IsNullOrWhiteSpace(_title)) _errors["title"] = L["Publish_Error_TitleRequired"];
+        if (string.IsNullOrWhiteSpace(_description)) _errors["description"] = L["Publish_Error_DescriptionRequired"];
+        if (_categoryId == 0) _errors["category"] = L["Publish_Error_CategoryRequired"];
+        if (_isAi is null) _errors["isAiGenerated"] = L["Publish_Error_AiRequired"];
+        if (_draft.Chapters.Count == 0) _errors["chapters"] = L["Publish_Error_ChaptersRequired"];
+        if (_errors.Count > 0) return;
+
+        if (!await PersistAsync())
+        {
+            _errors["_general"] = L["Publish_Error_Generic"];
+            return;
+        }
+
+        PublishState.SetPseudonym(_publishAsPseudonymId);
+        PublishState.SetSerialization(_isSerialized, _isSerialized ? _nextInstallmentExpectedAt : null);
+        Navigation.NavigateTo($"/write/{Id}/publish/cover");
     }
 
     private void OnToneInput(ChangeEventArgs e)

@@ -8,6 +8,7 @@ using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs;
+using GarreLor.Domain.Entities;
 using System.Text.RegularExpressions;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages;
@@ -73,7 +74,7 @@ public partial class PublishAudio
     /// (not the device system TTS).
     /// </summary>
     private bool IsSynthProvider =>
-        _selection.Provider != GarreLor.Shared.DTOs.StoryAudioProvider.System;
+        _selection.Provider != StoryAudioProvider.System;
 
     /// <summary>
     /// This is called after every toggle and every voice change, so moving between steps and coming

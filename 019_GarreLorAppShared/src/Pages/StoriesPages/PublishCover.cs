@@ -971,7 +971,7 @@ public class PublishCover : ComponentBase, IAsyncDisposable
         var response = await ApiClient.GenerateDraftCoversAsync(
             Id,
             tone: string.IsNullOrWhiteSpace(_tone) ? null : _tone,
-            refinementPrompt: string.IsNullOrWhiteSpace(_refinement) ? null : _refinement,
+            refinement: string.IsNullOrWhiteSpace(_refinement) ? null : _refinement,
             useCategoryContext: _useCategoryContext,
             customText: string.IsNullOrWhiteSpace(_customText) ? null : _customText);
 

@@ -13,6 +13,7 @@ using GarreLor.App.Shared.Services.Ga4;
 using GarreLor.App.Shared.Services.Offline;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs;
+using GarreLor.Domain.Entities;
 using GarreLor.Shared.DTOs.Credits;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages;
@@ -77,7 +78,7 @@ public partial class PublishReview : ComponentBase, IDisposable
     /// initialised. For example, during the first render the gate is not ready, so the button is
     /// disabled.
     /// </summary>
-    private bool PublishBlocked => OfflineSupported && (!_syncGateReady || _syncPhase != PublishSyncPhase.Clear);
+    private bool PublishBlocked => OfflineSupported && (!_syncGateReady || _syncPhase != PublishSyncPhase.Ready);
     private bool PublishSyncing => PublishBlocked && _syncPhase == PublishSyncPhase.Syncing;
     private bool PublishSyncFailed => PublishBlocked && _syncPhase == PublishSyncPhase.SyncFailed;
     private bool PublishSyncConflict => PublishBlocked && _syncPhase == PublishSyncPhase.ConflictCopied;
@@ -109,7 +110,7 @@ public partial class PublishReview : ComponentBase, IDisposable
         _syncGateReady = true;
         // If the gate starts blocked, the draft read during initialisation may be stale. That read
         // is replaced once the gate clears.
-        _reloadWhenUnblocked = _syncPhase != PublishSyncPhase.Clear;
+        _reloadWhenUnblocked = _syncPhase != PublishSyncPhase.Ready;
     }
 
     /// <summary>
@@ -136,7 +137,7 @@ public partial class PublishReview : ComponentBase, IDisposable
         if (_syncGate == null || !_syncGateReady || !_formLoaded) return;
 
         var phase = _syncGate.Phase;
-        if (phase is PublishSyncPhase.Clear or PublishSyncPhase.ConflictCopied)
+        if (phase is PublishSyncPhase.Ready or PublishSyncPhase.ConflictCopied)
         {
             // Once the gate clears after being blocked, the draft is read again. This makes the
             // summary and the publish request use the synced server copy rather than the one
@@ -356,8 +357,8 @@ public partial class PublishReview : ComponentBase, IDisposable
                 requestedSlug,
                 enableAudio,
                 PublishState.PseudonymId,
-                publishSerially: serialOptions ? true : null,
-                nextChapterExpectedAt: serialOptions ? PublishState.NextInstallmentExpectedAt : null);
+                isSerialized: serialOptions ? true : null,
+                nextInstallmentExpectedAt: serialOptions ? PublishState.NextInstallmentExpectedAt : null);
             durationMs = stopwatch.ElapsedMilliseconds;
 
             // A held story counts as a successful request but shows no success panel. The stored

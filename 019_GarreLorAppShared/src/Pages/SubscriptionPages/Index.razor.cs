@@ -136,7 +136,7 @@ public partial class Index : ComponentBase, IDisposable
                     "has neither a store bridge that can sell subscriptions nor external checkout, so a " +
                     "non-member cannot buy Premium at all.",
                     IapDiagnosticLevel.Warning,
-                    new IapDiagnosticContext(Provider: IapBridge.StoreProvider, ProductKind: "Subscription"));
+                    new IapDiagnosticContext(Provider: IapBridge.StoreProvider, Kind: "Subscription"));
             }
 
             // Both probes run once, on the first render, and only where the bridge can sell
@@ -351,7 +351,7 @@ public partial class Index : ComponentBase, IDisposable
         IapDiagnostics!.Trail(
             "purchase.request",
             $"Subscribe tapped for plan {plan.PlanId} ({plan.Interval}) on provider {provider ?? "(none)"}.",
-            new IapDiagnosticContext(provider, ProductKind: "Subscription"));
+            new IapDiagnosticContext(provider, Kind: "Subscription"));
 
         var storeProductId = SelectStoreProductId(plan);
         if (storeProductId is null)
@@ -360,11 +360,11 @@ public partial class Index : ComponentBase, IDisposable
                 "iap_unavailable",
                 "no_sku_for_provider",
                 $"The page has no store SKU for provider '{provider ?? "(none)"}' at interval '{plan.Interval}', so plan {plan.PlanId} cannot be bought on this build.",
-                new IapDiagnosticContext(provider, ProductKind: "Subscription"));
+                new IapDiagnosticContext(provider, Kind: "Subscription"));
             return;
         }
 
-        var context = new IapDiagnosticContext(provider, storeProductId, ProductKind: "Subscription");
+        var context = new IapDiagnosticContext(provider, storeProductId, Kind: "Subscription");
         // The purchase sheet is given five minutes; the customer may take a while inside it.
         using var cts = new CancellationTokenSource(TimeSpan.FromMinutes(5));
         var attempt = await IapBridge.PurchaseAsync(storeProductId, IapProductKind.Subscription, cts.Token);
@@ -495,7 +495,7 @@ public partial class Index : ComponentBase, IDisposable
                 "checkout_unavailable",
                 "no_checkout_session",
                 $"Stripe returned no checkout session for plan {plan.PlanId}.",
-                new IapDiagnosticContext("stripe", plan.PlanId, ProductKind: "Subscription"));
+                new IapDiagnosticContext("stripe", plan.PlanId, Kind: "Subscription"));
             return;
         }
 

@@ -106,8 +106,8 @@ public partial class Success : ComponentBase, IDisposable
             value,
             currency,
             _activatedPlanId,
-            priceType: "subscription",
-            eventId: $"purchase:{SessionId}");
+            itemCategory: "subscription",
+            dedupeKey: $"purchase:{SessionId}");
     }
 
     /// <summary>

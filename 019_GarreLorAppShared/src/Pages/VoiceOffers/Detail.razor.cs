@@ -233,7 +233,7 @@ public class Detail : ComponentBase, IAsyncDisposable
             builder.CloseElement();
             builder.CloseElement();
         }
-        else if (offer.Status == VoiceOfferStatus.Funded)
+        else if (offer.Status == VoiceOfferStatus.PaidEscrowed)
         {
             OpenScoped(builder, 740, "section", "voice-offer-page__section os-card os-page__section voice-offer-page__escrow", "offer-escrow-panel");
             AddTextElement(builder, 750, "h2", "voice-offer-page__section-title", null, L["Escrow_Heading"]);
@@ -244,7 +244,7 @@ public class Detail : ComponentBase, IAsyncDisposable
             builder.CloseElement();
             builder.CloseElement();
         }
-        else if (offer.Status is VoiceOfferStatus.Rejected or VoiceOfferStatus.Cancelled)
+        else if (offer.Status is VoiceOfferStatus.DeclinedBySpeaker or VoiceOfferStatus.QuoteRejected or VoiceOfferStatus.WithdrawnByAuthor)
         {
             OpenScoped(builder, 790, "section", "voice-offer-page__section os-card os-page__section", "offer-terminal-panel");
             AddTextElement(builder, 800, "p", "voice-offer-page__terminal", null,
@@ -339,12 +339,12 @@ public class Detail : ComponentBase, IAsyncDisposable
         OpenScoped(builder, 1200, "div", "voice-offer-page__actions");
         // Proposed offers can be accepted or rejected, and pending ones can only be withdrawn.
         // Every other status renders an empty action row.
-        if (offer.Status == VoiceOfferStatus.Proposed)
+        if (offer.Status == VoiceOfferStatus.Quoted)
         {
             AddButton(builder, 1210, "os-btn os-btn-primary", "offer-accept", _busy, AcceptAsync, L["Offer_Accept"]);
             AddButton(builder, 1220, "os-btn os-btn-outline", "offer-reject", _busy, RejectAsync, L["Offer_Reject"]);
         }
-        else if (offer.Status == VoiceOfferStatus.Pending)
+        else if (offer.Status == VoiceOfferStatus.Requested)
         {
             AddButton(builder, 1230, "os-btn os-btn-outline", "offer-withdraw", _busy, WithdrawAsync, L["Offer_Withdraw"]);
         }

@@ -454,7 +454,7 @@ public class Index : ComponentBase, IDisposable
                 "The wallet page rendered its \"not available on this device\" note for credit packs: this " +
                 "build's purchase platform reports IsNativePurchaseAvailable=false.",
                 IapDiagnosticLevel.Warning,
-                new IapDiagnosticContext(Kind: nameof(IapProductKinds.Consumable)));
+                new IapDiagnosticContext(Kind: nameof(IapProductKind.Consumable)));
         }
     }
 
@@ -617,7 +617,7 @@ public class Index : ComponentBase, IDisposable
                     IapDiagnostics.Trail(
                         "purchase.response",
                         $"The customer cancelled the credit-pack purchase of {pack.PackId}.",
-                        new IapDiagnosticContext(P3pProductId: pack.PackId, Kind: nameof(IapProductKinds.Consumable)));
+                        new IapDiagnosticContext(ProductId: pack.PackId, Kind: nameof(IapProductKind.Consumable)));
                     _buyStatusMessage = L["Wallet_BuyCancelled"];
                     break;
                 case CreditPurchaseOutcome.Unavailable:
@@ -627,7 +627,7 @@ public class Index : ComponentBase, IDisposable
                         "ui.error",
                         $"The wallet showed the neutral '{result.ErrorKey ?? "Wallet_BuyUnavailable"}' note " +
                         $"for the credit-pack purchase of {pack.PackId} (pre-charge refusal).",
-                        new IapDiagnosticContext(P3pProductId: pack.PackId, Kind: nameof(IapProductKinds.Consumable)));
+                        new IapDiagnosticContext(ProductId: pack.PackId, Kind: nameof(IapProductKind.Consumable)));
                     // A non-null ErrorKey is used as the resource key for the notice. Otherwise a
                     // default key is used.
                     _buyUnavailableMessage = L[result.ErrorKey ?? "Wallet_BuyUnavailable"];
@@ -637,7 +637,7 @@ public class Index : ComponentBase, IDisposable
                         "ui.error",
                         $"The wallet showed '{result.ErrorKey ?? "Wallet_BuyError"}' for the credit-pack " +
                         $"purchase of {pack.PackId}.",
-                        new IapDiagnosticContext(P3pProductId: pack.PackId, Kind: nameof(IapProductKinds.Consumable)));
+                        new IapDiagnosticContext(ProductId: pack.PackId, Kind: nameof(IapProductKind.Consumable)));
                     _buyErrorMessage = L[result.ErrorKey ?? "Wallet_BuyError"];
                     break;
             }
@@ -651,7 +651,7 @@ public class Index : ComponentBase, IDisposable
                 "wallet_buy_threw",
                 $"HandleBuyClickAsync threw for pack {pack.PackId}: {ex.GetType().Name}: {ex.Message}",
                 IapDiagnosticLevel.Error,
-                new IapDiagnosticContext(P3pProductId: pack.PackId, Kind: nameof(IapProductKinds.Consumable)));
+                new IapDiagnosticContext(ProductId: pack.PackId, Kind: nameof(IapProductKind.Consumable)));
             _buyErrorMessage = L["Wallet_BuyError"];
         }
         finally

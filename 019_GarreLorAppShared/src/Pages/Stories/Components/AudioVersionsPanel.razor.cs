@@ -5,6 +5,7 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using GarreLor.App.Shared.Resources;
+using GarreLor.Domain.Entities;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs;

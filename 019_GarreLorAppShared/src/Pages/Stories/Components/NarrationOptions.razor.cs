@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using GarreLor.App.Shared.Resources;
+using GarreLor.Domain.Entities;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs;

@@ -106,7 +106,7 @@ public class InstalmentNarrationNextStep : ComponentBase
                 StoryId,
                 new NarrateInstalmentsRequestDto(
                     ChapterId: ChapterId,
-                    ExpectedCostPerInstalment: overview.CreditCostPerInstalment <= 0
+                    AcceptedCreditCost: overview.CreditCostPerInstalment <= 0
                         ? null
                         : overview.CreditCostPerInstalment,
                     IdempotencyKey: _idempotencyKey));
