@@ -92,6 +92,7 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
         s.AddSingleton<IConversionTracker, NoOpConversionTracker>();
         s.AddSingleton<GarreLor.App.Shared.Services.Ga4.IGa4EventTracker, GarreLor.App.Shared.Services.Ga4.NoOpGa4EventTracker>();
         s.AddSingleton<IPushPromptCoordinator, NullPushPromptCoordinator>();
+        s.AddScoped<IDraftPublishState, DraftPublishState>();
     }
 
     public Task InitializeAsync() => Task.CompletedTask;
@@ -149,6 +150,56 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
         var cut = RenderAt(path);
 
         cut.WaitForAssertion(() => Assert.Contains(_seen, p => p.EndsWith("/api/stories/by-slug/the-lantern/diff?" + expected)));
+    }
+
+    [Theory]
+    [InlineData("", false)]
+    [InlineData("A walk in the rain.", true)]
+    public async Task Publish_details_step_gates_on_required_fields_before_saving_and_moving_to_the_cover(string description, bool passes)
+    {
+        _answers["/api/categories"] = """[{"id":2,"name":"Fantasy","slug":"fantasy","description":null,"storyCount":1}]""";
+        _answers["/api/stories/drafts/5"] = """
+            {"id":5,"title":"The Lantern","slug":"the-lantern","authorName":"Mara Quill","authorId":3,"coverUrl":"","description":__DESC__,
+             "category":"Fantasy","categoryId":2,"rating":0,"reviewCount":0,"chapterCount":1,"publishedDate":"2026-01-02T00:00:00Z","isComplete":false,
+             "language":"en","isAiGenerated":false,"minAge":12,"version":1,
+             "chapters":[{"id":11,"storyId":5,"title":"Embers","content":"Rain.","orderIndex":1,"wordCount":1}]}
+            """.Replace("__DESC__", System.Text.Json.JsonSerializer.Serialize(description));
+        await SignInAsync();
+
+        var cut = RenderAt("/write/5/publish");
+        cut.WaitForElement("[data-testid=publish-continue-cover]").Click();
+
+        var nav = _ctx.Services.GetRequiredService<NavigationManager>();
+        if (passes)
+        {
+            cut.WaitForAssertion(() => Assert.EndsWith("/write/5/publish/cover", nav.Uri));
+            Assert.Contains("PUT /api/stories/drafts/5", _seen);
+        }
+        else
+        {
+            cut.WaitForAssertion(() => Assert.Contains("Publish_Error_DescriptionRequired", cut.Markup));
+            Assert.EndsWith("/write/5/publish", nav.Uri);
+            Assert.DoesNotContain("PUT /api/stories/drafts/5", _seen);
+        }
+    }
+
+    [Fact]
+    public async Task Write_save_now_puts_the_open_chapter_to_its_draft()
+    {
+        _answers["/api/categories"] = """[{"id":2,"name":"Fantasy","slug":"fantasy","description":null,"storyCount":1}]""";
+        _answers["/api/stories/drafts/5"] = """
+            {"id":5,"title":"The Lantern","slug":"the-lantern","authorName":"Mara Quill","authorId":3,"coverUrl":"","description":"d",
+             "category":"Fantasy","categoryId":2,"rating":0,"reviewCount":0,"chapterCount":1,"publishedDate":"2026-01-02T00:00:00Z","isComplete":false,
+             "language":"en","isAiGenerated":false,"minAge":12,"version":1,
+             "chapters":[{"id":11,"storyId":5,"title":"Embers","content":"Rain fell.","orderIndex":1,"wordCount":2}]}
+            """;
+        _answers["/api/stories/drafts/5/chapters/11"] = "{}";
+        await SignInAsync();
+
+        var cut = RenderAt("/write/5");
+        cut.WaitForElement("[data-testid=write-save-now]").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("PUT /api/stories/drafts/5/chapters/11", _seen));
     }
 
     private sealed class LocalApi(Dictionary<string, string> answers, List<string> seen) : HttpMessageHandler

@@ -313,7 +313,7 @@ public partial class CoverDesigner : IAsyncDisposable
                     // Only the controls for the selected background kind are rendered. Values for
                     // the other kinds stay in their fields and are shown again when the user
                     // switches back.
-                    if (_bgKind == CoverBackgroundKind.Colour)
+                    if (_bgKind == CoverBackgroundKind.Color)
                     {
                         builder.OpenElement(179, "div");
                         builder.AddAttribute(180, "class", "cover-designer__field");
@@ -447,7 +447,7 @@ public partial class CoverDesigner : IAsyncDisposable
                         builder.CloseElement();
                         builder.CloseElement();
                     }
-                    else if (_bgKind == CoverBackgroundKind.UploadedImage)
+                    else if (_bgKind == CoverBackgroundKind.Upload)
                     {
                         builder.OpenElement(266, "div");
                         builder.AddAttribute(267, "class", "cover-designer__field");
@@ -477,7 +477,7 @@ public partial class CoverDesigner : IAsyncDisposable
                         }
                         builder.CloseElement();
                     }
-                    else if (_bgKind == CoverBackgroundKind.KeepCurrent)
+                    else if (_bgKind == CoverBackgroundKind.Inherited)
                     {
                         builder.OpenElement(281, "p");
                         builder.AddAttribute(282, "class", "cover-designer__hint");
@@ -1306,7 +1306,7 @@ public partial class CoverDesigner : IAsyncDisposable
                             builder.AddAttribute(792, "value", layerEdit.FillKind);
                             builder.AddAttribute(793, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs e) => SetFillKind(e.Value?.ToString())));
                             builder.OpenElement(794, "option");
-                            builder.AddAttribute(795, "value", CoverFillKind.Colour);
+                            builder.AddAttribute(795, "value", CoverFillKind.Color);
                             builder.AddContent(796, L["CoverDesigner_FillKind_Color"].Value);
                             builder.CloseElement();
                             builder.AddMarkupContent(797, "\r\n                                            ");
@@ -1318,7 +1318,7 @@ public partial class CoverDesigner : IAsyncDisposable
                             builder.CloseElement();
                             // Only the controls for the current fill kind are rendered. Values for
                             // the other kind stay on the layer and reappear when switched back.
-                            if (layerEdit.FillKind == CoverFillKind.Colour)
+                            if (layerEdit.FillKind == CoverFillKind.Color)
                             {
                                 builder.OpenElement(801, "div");
                                 builder.AddAttribute(802, "class", "cover-designer__field");
@@ -1440,7 +1440,7 @@ public partial class CoverDesigner : IAsyncDisposable
                             // Corner radius applies only to rounded rectangles, points only to
                             // stars, and sides only to polygons. All three are limited by their
                             // sliders: radius 0–50 percent, points and sides 3–12.
-                            if (layerEdit.Shape == CoverShapeKind.RoundedRectangle)
+                            if (layerEdit.Shape == CoverShapeKind.Rect)
                             {
                                 builder.OpenElement(888, "div");
                                 builder.AddAttribute(889, "class", "cover-designer__field");

@@ -43,7 +43,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
 
     int ImageLayerCount => _layers.Count(l => l.Type == LayerEditType.Image);
 
-    int GeneratedImageLayerCount => _layers.Count(l => l.Type == LayerEditType.Image && l.ImageSource == CoverImageSource.Generate);
+    int GeneratedImageLayerCount => _layers.Count(l => l.Type == LayerEditType.Image && l.ImageSource == CoverImageSource.Generated);
 
     // Lifecycle --------------------------------------------------------------------------
 
@@ -539,7 +539,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         _bgColor = doc.Background.Color ?? DefaultBackgroundColour;
         // An image background that names the shared generic placeholder would only render that
         // placeholder; start from the default colour instead.
-        var colourOrGradient = _bgKind is CoverBackgroundKind.Colour or CoverBackgroundKind.Gradient;
+        var colourOrGradient = _bgKind is CoverBackgroundKind.Color or CoverBackgroundKind.Gradient;
         // Colour and gradient backgrounds ignore any blob name, so only the other kinds are
         // checked against the placeholder.
         if (!colourOrGradient
@@ -548,7 +548,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             Logger.LogInformation(
                 "CoverDesigner: stored design for story {StoryId} names the shared generic placeholder {BlobName} as its {Kind} background; starting from the default colour.",
                 Id, _bgBlobName, _bgKind);
-            _bgKind = CoverBackgroundKind.Colour;
+            _bgKind = CoverBackgroundKind.Color;
             _bgBlobName = null;
         }
         _bgGradientType = doc.Background.Gradient?.Type ?? CoverGradientType.Linear;
@@ -583,13 +583,13 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         // author name as the text layers.
         if (HasInheritableCurrentCover)
         {
-            _bgKind = CoverBackgroundKind.PreviousCover;
+            _bgKind = CoverBackgroundKind.Inherited;
             _bgBlobName = BlobNameFromUrl(_currentCoverUrl!);
         }
 
         _layers.Add(new LayerEdit
         {
-            Kind = CoverLayerKind.Text,
+            Kind = CoverLayerKind.Title,
             Text = draft?.Title ?? string.Empty,
             X = 0.5,
             Y = 0.28,
@@ -610,12 +610,12 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
 
     CoverDesignDocument BuildDocument() => new()
     {
-        V = CoverDesignJson.CurrentVersion,
+        V = CoverDesignDocument.CurrentVersion,
         Background = new CoverBackground
         {
             Kind = _bgKind,
-            BlobName = _bgKind is CoverBackgroundKind.Colour or CoverBackgroundKind.Gradient ? null : _bgBlobName,
-            Color = _bgKind == CoverBackgroundKind.Colour || _bgKind == CoverBackgroundKind.Gradient ? _bgColor : null,
+            BlobName = _bgKind is CoverBackgroundKind.Color or CoverBackgroundKind.Gradient ? null : _bgBlobName,
+            Color = _bgKind == CoverBackgroundKind.Color || _bgKind == CoverBackgroundKind.Gradient ? _bgColor : null,
             Gradient = _bgKind != CoverBackgroundKind.Gradient ? null : new CoverGradient
             {
                 Type = _bgGradientType,
@@ -649,7 +649,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             s.BgKind = kind;
             // Switching to the previous cover resets the blob to the current cover, or to null
             // when there is none to inherit.
-            if (kind == CoverBackgroundKind.PreviousCover)
+            if (kind == CoverBackgroundKind.Inherited)
                 s.BgBlobName = HasInheritableCurrentCover ? BlobNameFromUrl(_currentCoverUrl!) : null;
         });
     }
@@ -663,7 +663,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
     {
         ApplyEdit(s =>
         {
-            s.BgKind = CoverBackgroundKind.Colour;
+            s.BgKind = CoverBackgroundKind.Color;
             s.BgBlobName = null;
         });
         // The preview-error banner was about this background, so it clears with it.

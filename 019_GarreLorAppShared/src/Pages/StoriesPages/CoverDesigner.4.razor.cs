@@ -17,17 +17,17 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
     // ─── Cover background (generate's original design) ───
 
     private void SetUseCategory(bool value) =>
-        ApplyEdit(s => s.PromptUseCategory = value, isContinuous: false);
+        ApplyEdit(s => s.PromptUseCategory = value, coalesce: false);
 
     private void SetUseDescription(bool value) =>
-        ApplyEdit(s => s.PromptUseDescription = value, isContinuous: false);
+        ApplyEdit(s => s.PromptUseDescription = value, coalesce: false);
 
     /// <summary>
     /// Typing counts as continuous, so a run of keystrokes can merge into one edit instead of one
     /// per character.
     /// </summary>
     private void SetCustomPrompt(string? value) =>
-        ApplyEdit(s => s.PromptCustom = value, isContinuous: true);
+        ApplyEdit(s => s.PromptCustom = value, coalesce: true);
 
     private void ToggleTools()
     {
@@ -55,14 +55,14 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
     {
         // A value that does not parse as a gradient type is ignored and makes no edit.
         if (Enum.TryParse<CoverGradientType>(value, out var type))
-            ApplyEdit(s => s.BgGradientType = type, isContinuous: false);
+            ApplyEdit(s => s.BgGradientType = type, coalesce: false);
     }
 
     private void SetBgGradientAngle(string value)
     {
         // A value that does not parse leaves the angle unchanged.
         if (TryPercent(value, out var degrees))
-            ApplyEdit(s => s.BgGradientAngle = degrees, isContinuous: true);
+            ApplyEdit(s => s.BgGradientAngle = degrees, coalesce: true);
     }
 
     private void SetBgGradientStopColour(int index, string value)
@@ -71,7 +71,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         // becomes 4294967295, which is never below Count.
         if (string.IsNullOrWhiteSpace(value) || (uint)index >= (uint)_bgGradientStops.Count)
             return;
-        ApplyEdit(s => s.BgGradientStops[index].Color = value, isContinuous: false);
+        ApplyEdit(s => s.BgGradientStops[index].Color = value, coalesce: false);
     }
 
     private void SetBgGradientStopPos(int index, string value)
@@ -79,7 +79,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (!TryPercent(value, out var pct) || (uint)index >= (uint)_bgGradientStops.Count)
             return;
         // The slider gives a percent and the stop stores a fraction, so 50 becomes 0.5.
-        ApplyEdit(s => s.BgGradientStops[index].Pos = pct / 100d, isContinuous: true);
+        ApplyEdit(s => s.BgGradientStops[index].Pos = pct / 100d, coalesce: true);
     }
 
     private void AddBgGradientStop()
@@ -87,7 +87,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         // Stops are capped at 4. A new stop is appended white at position 1.0, the far end.
         if (_bgGradientStops.Count >= 4)
             return;
-        ApplyEdit(s => s.BgGradientStops.Add(new GradientStopEdit { Color = "#FFFFFF", Pos = 1.0 }), isContinuous: false);
+        ApplyEdit(s => s.BgGradientStops.Add(new GradientStopEdit { Color = "#FFFFFF", Pos = 1.0 }), coalesce: false);
     }
 
     private void RemoveBgGradientStop(int index)
@@ -95,7 +95,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         // At 2 stops removal is refused, as are out-of-range indexes.
         if (_bgGradientStops.Count <= 2 || (uint)index >= (uint)_bgGradientStops.Count)
             return; // a gradient stays ≥2 stops
-        ApplyEdit(s => s.BgGradientStops.RemoveAt(index), isContinuous: false);
+        ApplyEdit(s => s.BgGradientStops.RemoveAt(index), coalesce: false);
     }
 
     /// <summary>Sets a generated candidate as the cover background.</summary>
@@ -107,7 +107,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             // Picking a candidate replaces the background kind and blob together in one edit.
             s.BgKind = CoverBackgroundKind.Generated; // candidates are generated images
             s.BgBlobName = blobName;
-        }, isContinuous: false);
+        }, coalesce: false);
     }
 
     /// <summary>Adds a generated candidate as a new image LAYER.</summary>
@@ -129,7 +129,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             Id = Guid.NewGuid().ToString("n")[..8],
             ImageBlobName = blobName,
             ImageSource = CoverImageSource.Generated, // the ✨AI Pictures pick (v1.3.3 — 3)
-        }), isContinuous: false);
+        }), coalesce: false);
         // This is read after ApplyEdit so the index points at the layer just appended.
         _selected = _layers.Count - 1;
     }
@@ -152,9 +152,9 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         ApplyEdit(s => s.Layers.Add(new LayerEdit
         {
-            Kind = CoverLayerKind.Text,
+            Kind = CoverLayerKind.Title,
             Text = L["CoverDesigner_NewLayerText"].Value,
-        }), isContinuous: false);
+        }), coalesce: false);
         _selected = _layers.Count - 1;
     }
 
@@ -168,7 +168,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             Type = LayerEditType.Shape,
             Id = Guid.NewGuid().ToString("n")[..8],
             Shape = kind,
-        }), isContinuous: false);
+        }), coalesce: false);
         _selected = _layers.Count - 1;
     }
 
@@ -177,7 +177,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         _ = AuthState.IsLoggedIn;
         if (index < 0 || index >= _layers.Count)
             return;
-        ApplyEdit(s => s.Layers.RemoveAt(index), isContinuous: false);
+        ApplyEdit(s => s.Layers.RemoveAt(index), coalesce: false);
         // The selection is clamped so it never points past the shortened list.
         _selected = Math.Min(_selected, _layers.Count - 1);
     }
@@ -191,7 +191,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         ApplyEdit(s =>
         {
             (s.Layers[index], s.Layers[target]) = (s.Layers[target], s.Layers[index]);
-        }, isContinuous: false);
+        }, coalesce: false);
         // The selection follows the moved layer to its new slot.
         _selected = target;
     }
@@ -202,7 +202,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (index < 0 || index >= _layers.Count)
             return;
         // The toggle reads the current value from the edited state, not from _layers.
-        ApplyEdit(s => s.Layers[index].Hidden = !s.Layers[index].Hidden, isContinuous: false);
+        ApplyEdit(s => s.Layers[index].Hidden = !s.Layers[index].Hidden, coalesce: false);
     }
 
     private void ToggleLayerLocked(int index)
@@ -210,7 +210,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         _ = AuthState.IsLoggedIn;
         if (index < 0 || index >= _layers.Count)
             return;
-        ApplyEdit(s => s.Layers[index].Locked = !s.Layers[index].Locked, isContinuous: false);
+        ApplyEdit(s => s.Layers[index].Locked = !s.Layers[index].Locked, coalesce: false);
     }
 
     private void DuplicateLayer(int index)
@@ -225,7 +225,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             var copy = s.Layers[index].Clone();
             copy.Id = Guid.NewGuid().ToString("n")[..8]; // distinct id — template tokens resolve by id
             s.Layers.Insert(index + 1, copy);
-        }, isContinuous: false);
+        }, coalesce: false);
         // The copy sits directly after the original and becomes the selection.
         _selected = index + 1;
     }
@@ -236,7 +236,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         // A blank or whitespace name is stored as null, never as an empty string.
         var trimmed = string.IsNullOrWhiteSpace(value) ? null : value;
-        ApplyEdit(s => s.Layers[index].Name = trimmed, isContinuous: true);
+        ApplyEdit(s => s.Layers[index].Name = trimmed, coalesce: true);
     }
 
     // ─── Z-order list drag (rev5 §13.7) ───
@@ -284,7 +284,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             var item = s.Layers[fromIndex];
             s.Layers.RemoveAt(fromIndex);
             s.Layers.Insert(toIndex, item);
-        }, isContinuous: false);
+        }, coalesce: false);
         _selected = toIndex; // the dragged layer keeps the rail highlight
     }
 
@@ -298,7 +298,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         // time, even if _selected changes before the lambda runs.
         var i = _selected;
         // A null value clears the text to an empty string.
-        ApplyEdit(s => s.Layers[i].Text = value ?? string.Empty, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].Text = value ?? string.Empty, coalesce: true);
     }
 
     // ─── Typography edits (§7.1 — text layers only) ───
@@ -309,7 +309,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         var i = _selected;
         // A dropdown pick is a discrete event, not a gesture — no merge window.
-        ApplyEdit(s => s.Layers[i].Font = value, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].Font = value, coalesce: false);
     }
 
     private void SetColour(string? value)
@@ -317,37 +317,37 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || string.IsNullOrWhiteSpace(value))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].Color = value, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].Color = value, coalesce: false);
     }
 
     private void SetBold(bool value)
     {
         WithSelectedLayer(i =>
-            ApplyEdit(s => s.Layers[i].Bold = value, isContinuous: false));
+            ApplyEdit(s => s.Layers[i].Bold = value, coalesce: false));
     }
 
     private void SetItalic(bool value)
     {
         WithSelectedLayer(i =>
-            ApplyEdit(s => s.Layers[i].Italic = value, isContinuous: false));
+            ApplyEdit(s => s.Layers[i].Italic = value, coalesce: false));
     }
 
     private void SetUnderline(bool value)
     {
         WithSelectedLayer(i =>
-            ApplyEdit(s => s.Layers[i].Underline = value, isContinuous: false));
+            ApplyEdit(s => s.Layers[i].Underline = value, coalesce: false));
     }
 
     private void SetShadowOn(bool value)
     {
         WithSelectedLayer(i =>
-            ApplyEdit(s => s.Layers[i].ShadowOn = value, isContinuous: false));
+            ApplyEdit(s => s.Layers[i].ShadowOn = value, coalesce: false));
     }
 
     private void SetStrokeOn(bool value)
     {
         WithSelectedLayer(i =>
-            ApplyEdit(s => s.Layers[i].StrokeOn = value, isContinuous: false));
+            ApplyEdit(s => s.Layers[i].StrokeOn = value, coalesce: false));
     }
 
     private void WithSelectedLayer(Action<int> action)
@@ -367,7 +367,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !Enum.TryParse<CoverTextAlign>(value, out var align))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].Align = align, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].Align = align, coalesce: false);
     }
 
     /// <summary>Size slider: external percent ⇆ the stored fraction of the cover width (§16.3).</summary>
@@ -377,7 +377,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         var i = _selected;
         // The percent becomes a fraction of the cover width, so 40 becomes 0.4.
-        ApplyEdit(s => s.Layers[i].SizePct = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].SizePct = pct / 100.0, coalesce: true);
     }
 
     /// <summary>Rotation slider: whole degrees (−180…+180), unit-free on the wire.</summary>
@@ -386,7 +386,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !TryPercent(value, out var degrees))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].Rotation = degrees, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].Rotation = degrees, coalesce: true);
     }
 
     // ─── Drop shadow (rev5 §11.3 — the swatch pick keeps the stored alpha) ───
@@ -398,7 +398,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         var i = _selected;
         ApplyEdit(s =>
             s.Layers[i].ShadowColor = value + AlphaOf(s.Layers[i].ShadowColor),
-            isContinuous: false);
+            coalesce: false);
     }
 
     /// <summary>Blur slider: external percent ⇆ the stored fraction of the rendered width.</summary>
@@ -407,7 +407,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !TryPercent(value, out var pct))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].ShadowBlurPct = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].ShadowBlurPct = pct / 100.0, coalesce: true);
     }
 
     // ─── Stroke (rev5 §11.3) ───
@@ -417,7 +417,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || string.IsNullOrWhiteSpace(value))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].StrokeColor = value, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].StrokeColor = value, coalesce: false);
     }
 
     /// <summary>Thickness slider: external thousandths ⇆ the stored fraction of the rendered width.</summary>
@@ -427,7 +427,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         var i = _selected;
         // The slider works in thousandths, so 15 becomes 0.015 of the rendered width.
-        ApplyEdit(s => s.Layers[i].StrokeWidthPct = thousandths / 1000.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].StrokeWidthPct = thousandths / 1000.0, coalesce: true);
     }
 
     // ─── Background fill (rev5 §11.4 — a coloured band BEHIND the words) ───
@@ -438,7 +438,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !Enum.TryParse<CoverFillKind>(value, out var kind))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FillKind = kind, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].FillKind = kind, coalesce: false);
     }
 
     private void SetFillColour(string? value)
@@ -446,7 +446,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || string.IsNullOrWhiteSpace(value))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FillColor = value, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].FillColor = value, coalesce: false);
     }
 
     private void SetFillGradientType(string? value)
@@ -454,7 +454,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !Enum.TryParse<CoverGradientType>(value, out var type))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FillGradientType = type, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].FillGradientType = type, coalesce: false);
     }
 
     private void SetFillGradientAngle(string? value)
@@ -462,7 +462,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !TryPercent(value, out var degrees))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FillGradientAngle = degrees, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].FillGradientAngle = degrees, coalesce: true);
     }
 
     private void SetFillGradientStopColour(int index, string? value)
@@ -471,7 +471,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             || (uint)index >= (uint)layer.FillGradientStops.Count)
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FillGradientStops[index].Color = value, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].FillGradientStops[index].Color = value, coalesce: false);
     }
 
     private void SetFillGradientStopPos(int index, string? value)
@@ -480,7 +480,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             || (uint)index >= (uint)layer.FillGradientStops.Count)
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FillGradientStops[index].Pos = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].FillGradientStops[index].Pos = pct / 100.0, coalesce: true);
     }
 
     private void AddFillGradientStop()
@@ -489,7 +489,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         var i = _selected;
         ApplyEdit(s => s.Layers[i].FillGradientStops.Add(
-            new GradientStopEdit { Color = "#FFFFFF", Pos = 1.0 }), isContinuous: false);
+            new GradientStopEdit { Color = "#FFFFFF", Pos = 1.0 }), coalesce: false);
     }
 
     private void RemoveFillGradientStop(int index)
@@ -499,7 +499,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             || (uint)index >= (uint)layer.FillGradientStops.Count)
             return; // a gradient stays ≥2 stops
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FillGradientStops.RemoveAt(index), isContinuous: false);
+        ApplyEdit(s => s.Layers[i].FillGradientStops.RemoveAt(index), coalesce: false);
     }
 
     /// <summary>Corner-roundness slider: external percent ⇆ the stored 0…50 fraction.</summary>
@@ -509,7 +509,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         var i = _selected;
         // The percent becomes a fraction, so 25 becomes 0.25.
-        ApplyEdit(s => s.Layers[i].CornerRadiusPct = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].CornerRadiusPct = pct / 100.0, coalesce: true);
     }
 
     // ─── Shape-specific properties (rev5 §13.3) — only for shape layers ───
@@ -522,7 +522,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !int.TryParse(value, out var points))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].Points = points, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].Points = points, coalesce: true);
     }
 
     /// <summary>A bare Polygon's side count (API: 3…12).</summary>
@@ -532,7 +532,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !int.TryParse(value, out var sides))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].Sides = sides, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].Sides = sides, coalesce: true);
     }
 
     // ─── Layer transparency (rev5 §11.2 — per layer, any kind) ───
@@ -543,7 +543,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         var i = _selected;
         // Opacity is stored as a fraction, so 80 becomes 0.8.
-        ApplyEdit(s => s.Layers[i].Opacity = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].Opacity = pct / 100.0, coalesce: true);
     }
 
     // ─── Logo panel (§7.1 — always present, author toggles it off) ───
@@ -552,7 +552,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
     {
         // An unrecognised corner name is ignored.
         if (Enum.TryParse<CoverLogoCorner>(value, out var corner))
-            ApplyEdit(s => s.LogoCorner = corner, isContinuous: false);
+            ApplyEdit(s => s.LogoCorner = corner, coalesce: false);
     }
 
     private void SetLogoHidden(bool value)
@@ -560,7 +560,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         // Premium only — badge-free covers are a paid perk.
         if (!_authorIsPremium)
             return;
-        ApplyEdit(s => s.LogoHidden = value, isContinuous: false);
+        ApplyEdit(s => s.LogoHidden = value, coalesce: false);
     }
 
     private async Task HandleBackgroundUploadAsync(InputFileChangeEventArgs e)
@@ -617,10 +617,10 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         {
             ApplyEdit(s =>
             {
-                s.BgKind = CoverBackgroundKind.Uploaded;
+                s.BgKind = CoverBackgroundKind.Upload;
                 // On success CoverUrl holds the blob name, which is stored as the background.
                 s.BgBlobName = result.CoverUrl; // a blobName, resolved when the upload succeeds
-            }, isContinuous: false);
+            }, coalesce: false);
         }
         else
         {
@@ -721,8 +721,8 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
                 Type = LayerEditType.Image,
                 Id = Guid.NewGuid().ToString("n")[..8],
                 ImageBlobName = result.Payload.BlobName,
-                ImageSource = CoverImageSource.Uploaded, // a FILE from the author — never library/generated (v1.3.3 — 3)
-            }), isContinuous: false);
+                ImageSource = CoverImageSource.Upload, // a FILE from the author — never library/generated (v1.3.3 — 3)
+            }), coalesce: false);
             // The new image layer becomes the selection.
             _selected = _layers.Count - 1;
         }
@@ -745,7 +745,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !Enum.TryParse<CoverImageFit>(value, out var fit))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].ImageFit = fit, isContinuous: false);
+        ApplyEdit(s => s.Layers[i].ImageFit = fit, coalesce: false);
     }
 
     private void SetFilterBrightness(string? value)
@@ -754,7 +754,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             return;
         var i = _selected;
         // Filter percents are stored as fractions, so 120 becomes 1.2.
-        ApplyEdit(s => s.Layers[i].FilterBrightness = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].FilterBrightness = pct / 100.0, coalesce: true);
     }
 
     private void SetFilterContrast(string? value)
@@ -762,7 +762,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !TryPercent(value, out var pct))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FilterContrast = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].FilterContrast = pct / 100.0, coalesce: true);
     }
 
     private void SetFilterSaturation(string? value)
@@ -770,7 +770,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !TryPercent(value, out var pct))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FilterSaturation = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].FilterSaturation = pct / 100.0, coalesce: true);
     }
 
     private void SetFilterHue(string? value)
@@ -778,7 +778,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !TryPercent(value, out var degrees))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FilterHueDeg = degrees, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].FilterHueDeg = degrees, coalesce: true);
     }
 
     private void SetFilterBlur(string? value)
@@ -786,6 +786,6 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
         if (SelectedLayer is null || !TryPercent(value, out var pct))
             return;
         var i = _selected;
-        ApplyEdit(s => s.Layers[i].FilterBlurPct = pct / 100.0, isContinuous: true);
+        ApplyEdit(s => s.Layers[i].FilterBlurPct = pct / 100.0, coalesce: true);
     }
 }

@@ -8,16 +8,11 @@ using GarreLor.Ads.MediaNet.Web;
 using GarreLor.Ads.PropellerAds.Web;
 using GarreLor.App.Shared.Layout;
 using GarreLor.CoverDesign.Model;
-using GarreLor.Shared.Constants;
-using GarreLor.Shared.Contracts;
 using GarreLor.Shared.DTOs;
-using GarreLor.Shared.Models.Api;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages;
 
 /// <summary>Full-screen cover designer for a story.</summary>
-[Layout(typeof(DesignerLayout))]
-[Route("/write/{Id:int}/publish/cover/designer")]
 public partial class CoverDesigner : IAsyncDisposable
 {
     /// <summary>An editable gradient colour stop.</summary>
@@ -78,7 +73,7 @@ public partial class CoverDesigner : IAsyncDisposable
         /// </summary>
         public int Points { get; set; } = 5;
         public int Sides { get; set; } = 6;
-        public CoverFillKind FillKind { get; set; } = CoverFillKind.Flat;
+        public CoverFillKind FillKind { get; set; } = CoverFillKind.Color;
         public string FillColor { get; set; } = "#FFFFFF";
         public CoverGradientType FillGradientType { get; set; }
         public double FillGradientAngle { get; set; }
@@ -86,10 +81,10 @@ public partial class CoverDesigner : IAsyncDisposable
         // image
         public string? ImageBlobName { get; set; }
         /// <summary>
-        /// Unknown is the starting value until an image layer is loaded from a saved layer.
+        /// Upload is the starting value until an image layer is loaded from a saved layer.
         /// </summary>
-        public CoverImageSource ImageSource { get; set; } = CoverImageSource.Unknown;
-        public CoverImageFit ImageFit { get; set; } = CoverImageFit.Fill;
+        public CoverImageSource ImageSource { get; set; } = CoverImageSource.Upload;
+        public CoverImageFit ImageFit { get; set; } = CoverImageFit.Cover;
         public double FilterBrightness { get; set; } = 1;
         public double FilterContrast { get; set; } = 1;
         public double FilterSaturation { get; set; } = 1;

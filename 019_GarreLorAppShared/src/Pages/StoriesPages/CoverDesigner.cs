@@ -23,12 +23,12 @@ public partial class CoverDesigner
 {
     /// <summary>Every background kind the picker offers.</summary>
     private static readonly CoverBackgroundKind[] AllBackgroundKinds =
-        [CoverBackgroundKind.Generated, CoverBackgroundKind.SolidColor,
-         CoverBackgroundKind.Gradient, CoverBackgroundKind.UploadedImage, CoverBackgroundKind.None];
+        [CoverBackgroundKind.Generated, CoverBackgroundKind.Color,
+         CoverBackgroundKind.Gradient, CoverBackgroundKind.Upload, CoverBackgroundKind.Inherited];
 
     /// <summary>Every text alignment the picker offers.</summary>
     private static readonly CoverTextAlign[] AllAligns =
-        [CoverTextAlign.Left, CoverTextAlign.Centre, CoverTextAlign.Right];
+        [CoverTextAlign.Leading, CoverTextAlign.Center, CoverTextAlign.Trailing];
 
     /// <summary>Every logo corner the picker offers.</summary>
     private static readonly CoverLogoCorner[] AllCorners =
@@ -101,7 +101,7 @@ public partial class CoverDesigner
     /// <summary>Whether the properties sheet is expanded.</summary>
     private bool _propsOpen = true;
 
-    private CoverBackgroundKind _bgKind = CoverBackgroundKind.SolidColor;
+    private CoverBackgroundKind _bgKind = CoverBackgroundKind.Color;
     private string _bgColor = "#1B1033";
     private List<GradientStopEdit> _bgGradientStops = DefaultGradientStops();
     private bool _promptUseDescription = true;
@@ -415,7 +415,7 @@ public partial class CoverDesigner
 
     /// <summary>True when the background is an image rather than a solid colour or gradient.</summary>
     private bool BackgroundIsAnImageKind =>
-        _bgKind is not (CoverBackgroundKind.SolidColor or CoverBackgroundKind.Gradient);
+        _bgKind is not (CoverBackgroundKind.Color or CoverBackgroundKind.Gradient);
 
     /// <summary>
     /// True when the background is an image kind with no blob to show.
@@ -438,7 +438,7 @@ public partial class CoverDesigner
             // Any kind other than solid colour or gradient uses the blob image once a blob name is
             // present. Without a blob only the colour shows, and that colour also sits behind the
             // image while it loads.
-            if (_bgKind != CoverBackgroundKind.SolidColor && !BackgroundBlobMissing)
+            if (_bgKind != CoverBackgroundKind.Color && !BackgroundBlobMissing)
             {
                 return $"background-color: {_bgColor}; background-image: url('{MediaUrlResolver.Resolve("/media/covers/" + _bgBlobName)}');";
             }

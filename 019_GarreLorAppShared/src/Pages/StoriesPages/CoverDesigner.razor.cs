@@ -9,8 +9,6 @@ using Microsoft.Extensions.Options;
 using Microsoft.JSInterop;
 using GarreLor.App.Shared.Layout;
 using GarreLor.CoverDesign.Model;
-using GarreLor.Shared.Models;
-using GarreLor.Shared.Paywall;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages
 {

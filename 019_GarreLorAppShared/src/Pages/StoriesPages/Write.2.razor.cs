@@ -360,7 +360,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
                     builder.AddAttribute(216, "disabled", _serialBusy);
                     // Turning the serial off only opens the confirm dialog. The action itself runs
                     // from ConfirmSerialActionAsync.
-                    builder.AddAttribute(217, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenSerialConfirm(SerialConfirmKind.TurnOff)));
+                    builder.AddAttribute(217, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenSerialConfirm(SerialConfirmKind.TurnOff, null)));
                     builder.AddAttribute(218, Scope);
                     builder.AddContent(219, Text("Write_TurnOffSerial"));
                     builder.CloseElement();

@@ -172,15 +172,15 @@ public partial class Write : ComponentBase, IAsyncDisposable
             if (!_instalmentNarration.HasNarration) return null;
             if (_selectedChapterId is { } selected
                 && _instalmentNarration.For(selected)?.Status
-                    is ChapterNarrationStatus.Pending or ChapterNarrationStatus.Failed
-                    or ChapterNarrationStatus.Processing)
+                    is ChapterNarrationStatus.NotNarrated or ChapterNarrationStatus.Failed
+                    or ChapterNarrationStatus.Generating)
                 return selected;
             // Among released chapters still needing narration, the one with the highest OrderIndex
             // is chosen; null when there is none.
             return _instalmentNarration.Chapters
                     .Where(c => c.IsReleased && c.Status
-                        is ChapterNarrationStatus.Pending or ChapterNarrationStatus.Failed
-                        or ChapterNarrationStatus.Processing)
+                        is ChapterNarrationStatus.NotNarrated or ChapterNarrationStatus.Failed
+                        or ChapterNarrationStatus.Generating)
                     .OrderByDescending(c => c.OrderIndex)
                     .Select(c => (int?)c.ChapterId)
                     .FirstOrDefault();
@@ -390,7 +390,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
 
     /// <param name="checkForRestore">Only a genuine draft switch applies the
     /// new-draft defaults and asks for the local-autosave restore prompt.</param>
-    private async Task LoadDraftAsync(int draftId, bool checkForRestore = false)
+    private async Task LoadDraftAsync(int draftId, bool checkForRestore = false, bool claimOpen = true)
     {
         _ = AuthState.IsLoggedIn;
 
@@ -424,7 +424,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
             var syncState = OfflineSupported && draftId > 0
                 ? await _offlineDrafts!.GetSyncStateAsync(draftId)
                 : (DraftSyncState?)null;
-            if (syncState is DraftSyncState.Pending or DraftSyncState.Failed)
+            if (syncState is DraftSyncState.DirtyLocal or DraftSyncState.Conflicted)
             {
                 _draft = await _offlineDrafts!.GetLocalDraftAsync(draftId);
                 if (_draft is not null)
@@ -450,11 +450,14 @@ public partial class Write : ComponentBase, IAsyncDisposable
         }
 
         // The previous claim is released first; only a draft loaded from the server with a real id
-        // is claimed.
-        _openDraftClaim?.Dispose();
-        _openDraftClaim = _loadedFromServer && _draft is { Id: > 0 }
-            ? _openDrafts?.Claim(_draft.Id)
-            : null;
+        // is claimed. A reload with claimOpen false keeps the claim it already holds.
+        if (claimOpen)
+        {
+            _openDraftClaim?.Dispose();
+            _openDraftClaim = _loadedFromServer && _draft is { Id: > 0 }
+                ? _openDrafts?.Claim(_draft.Id)
+                : null;
+        }
 
         // A saved draft shown from the local copy while online asks for a sync pass.
         if (!_loadedFromServer && _draft?.Id > 0 && OfflineSupported && _authoring!.IsOnline)
@@ -518,7 +521,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
         if (!string.IsNullOrWhiteSpace(cultureLanguage))
             _language = cultureLanguage.StartsWith("de", StringComparison.OrdinalIgnoreCase) ? "de" : "en";
 
-        var favourite = await ResolveFavouriteCategoryIdAsync();
+        var favourite = await ResolveNewDraftCategoryIdAsync();
         // A favourite of zero or less keeps the draft's current category.
         if (favourite > 0)
         {

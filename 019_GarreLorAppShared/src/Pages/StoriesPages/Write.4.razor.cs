@@ -10,20 +10,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using GarreLor.App.Shared.Services.Assistant;
-using GarreLor.App.Shared.Services.Api;
-using GarreLor.App.Shared.Services.Auth;
-using GarreLor.App.Shared.Services.AudioStories;
-using GarreLor.App.Shared.Services.Imports;
-using GarreLor.App.Shared.Services.Leriva;
-using GarreLor.App.Shared.Services.Imports.Files;
 using GarreLor.App.Shared.Services.Offline;
-using GarreLor.App.Shared.Services.Workbench;
 using GarreLor.Offline.Abstractions;
 using GarreLor.Domain.Enums;
 using GarreLor.Shared.DTOs;
 using GarreLor.App.Shared.Resources;
-using GarreLor.App.Shared.Components.UI.Layout;
-using GarreLor.App.Shared.Services.OfflineAccess;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages;
 
@@ -146,7 +137,7 @@ public partial class Write : IAsyncDisposable
             var snapshot = BuildCurrentStoryDetailDto();
             // The write goes through EnqueueOfflineWriteAsync rather than straight to the store,
             // so it is ordered with the page's other offline writes.
-            await EnqueueOfflineWriteAsync(store => store.SaveLocalDraftAsync(snapshot, DraftSyncState.PendingUpdate));
+            await EnqueueOfflineWriteAsync(store => store.SaveLocalDraftAsync(snapshot, DraftSyncState.DirtyLocal));
 
             // Recovery log once per broken session; further failures stay at Debug so
             // repeated retries can't flood the console.

@@ -10,8 +10,6 @@ using GarreLor.App.Shared.Services;
 using GarreLor.App.Shared.Services.Offline;
 using GarreLor.Offline.Abstractions;
 using GarreLor.Shared.DTOs;
-using GarreLor.Shared.Enums;
-using GarreLor.Shared.Helpers;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages;
 
@@ -430,6 +428,49 @@ public partial class Write : ComponentBase, IAsyncDisposable
         catch (Exception ex)
         {
             Logger.LogDebug(ex, "Write offline copy could not be re-marked Synced draftId={DraftId}.", draftId);
+        }
+    }
+
+    /// <summary>
+    /// Runs <paramref name="next"/> once <paramref name="previous"/> has finished, whether it
+    /// succeeded or failed, so one failed write does not stop the writes queued behind it.
+    /// </summary>
+    private async Task ChainAfter(Task previous, Func<Task> next)
+    {
+        try { await previous; }
+        catch (Exception ex)
+        {
+            Logger.LogDebug(ex, "Write: an earlier offline-store write failed; running the next one.");
+        }
+        await next();
+    }
+
+    /// <summary>
+    /// Saves a chapter's local text to the server before it is released; the live editor text is
+    /// used for the chapter being edited. True when the server took the text.
+    /// </summary>
+    private async Task<bool> PushLocalChapterBeforeReleaseAsync(int storyId, int chapterId)
+    {
+        var chapter = _draft?.Chapters.FirstOrDefault(c => c.Id == chapterId);
+        if (chapter is null) return false;
+        var dto = chapterId == _selectedChapterId
+            ? new UpdateDraftChapterDto(_chapterTitle, _chapterContent)
+            : new UpdateDraftChapterDto(chapter.Title, chapter.Content);
+        Interlocked.Increment(ref _serverWritesInFlight);
+        try
+        {
+            var result = await ApiClient.UpdateDraftChapterAsync(storyId, chapterId, dto, CancellationToken.None);
+            if (result.Success) _unsavedChapters.Remove(chapterId);
+            return result.Success;
+        }
+        catch (Exception ex) when (ex is not ObjectDisposedException)
+        {
+            Logger.LogWarning(ex, "Write: pre-release save failed storyId={StoryId} chapterId={ChapterId}.", storyId, chapterId);
+            return false;
+        }
+        finally
+        {
+            Interlocked.Decrement(ref _serverWritesInFlight);
         }
     }
 

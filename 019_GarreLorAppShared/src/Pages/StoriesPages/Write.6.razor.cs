@@ -187,7 +187,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
     private void ShowSerialToast(string id, string title, string body,
         string type = "system")
         => Toast.Show(new ToastNotification(
-            $"{id}-{DateTime.UtcNow.Ticks}", title, body, Type: type));
+            $"{id}-{DateTime.UtcNow.Ticks}", title, body, ActionUrl: null!, Type: type));
 
     private void ShowSerialFailedToast(string id)
         => ShowSerialToast(id,

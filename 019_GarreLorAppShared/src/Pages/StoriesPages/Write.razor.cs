@@ -7,11 +7,8 @@ using Microsoft.Extensions.Localization;
 using GarreLor.App.Shared.Components;
 using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
-using GarreLor.App.Shared.Services.Api;
-using GarreLor.App.Shared.Services.Http;
 using GarreLor.App.Shared.Services.Offline;
 using GarreLor.Shared.DTOs;
-using GarreLor.Shared.Reading;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages;
 
