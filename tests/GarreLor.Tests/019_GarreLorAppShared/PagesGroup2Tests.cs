@@ -202,6 +202,21 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
         cut.WaitForAssertion(() => Assert.Contains("PUT /api/stories/drafts/5/chapters/11", _seen));
     }
 
+    [Fact]
+    public async Task Moderation_tickets_list_loads_and_shows_its_rows()
+    {
+        _answers["/api/moderation/tickets"] = """
+            {"items":[{"id":9,"reference":"T-0009","authorId":null,"authorDisplayName":null,"guestEmail":"a@b.example","guestName":"Ann",
+              "topic":"billing","subject":"Charged twice","status":"Open","priority":"High","lastActivityAt":"2026-12-01T00:00:00Z"}],
+             "total":1,"skip":0,"take":50}
+            """;
+        await SignInAsync();
+
+        var cut = RenderAt("/moderation/tickets");
+
+        cut.WaitForAssertion(() => Assert.Contains("T-0009", cut.Markup));
+    }
+
     private sealed class LocalApi(Dictionary<string, string> answers, List<string> seen) : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)

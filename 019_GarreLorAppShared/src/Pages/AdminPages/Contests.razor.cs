@@ -82,7 +82,7 @@ public class Contests : ComponentBase
         _ = AuthState.IsLoggedIn;
         // On failure the list is not reloaded and nothing is reported. The row keeps its Draft
         // state.
-        var ok = await ApiClient.PublishContestAsync(contest.Id, sendPush: sendPush);
+        var ok = await ApiClient.PublishContestAsync(contest.Id, sendPushNotification: sendPush);
         if (ok)
         {
             await Reload();
@@ -138,7 +138,7 @@ public class Contests : ComponentBase
     /// instead of a count, even if JuryCount is non-zero.
     /// </summary>
     private static bool UsesJury(WinningCriterionCode criterion) =>
-        criterion is WinningCriterionCode.Jury or WinningCriterionCode.JuryAndPublic;
+        criterion is WinningCriterionCode.Jury or WinningCriterionCode.Hybrid;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

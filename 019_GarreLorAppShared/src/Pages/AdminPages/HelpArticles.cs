@@ -411,18 +411,18 @@ public class HelpArticles : ComponentBase
         // New articles default to published, not featured, and visible on every platform and
         // store.
         _editing = new UpsertHelpArticleRequest(
-            HelpCategoryId: firstCat, Slug: "", SlugDe: null, Title: "", TitleDe: null,
-            Summary: null, SummaryDe: null, BodyMarkdown: "", BodyMarkdownDe: null,
-            DisplayOrder: 0, IsPublished: true, IsFeatured: false,
-            HiddenOnWeb: false,
-            HiddenOnGooglePlay: false,
-            HiddenOnAppleIos: false,
-            HiddenOnAppleMac: false,
-            HiddenOnWindows: false,
-            HiddenOnNoPurchase: false,
-            HiddenOnOpenAndroid: false,
-            HiddenOnAmazonIap: false,
-            HiddenOnSamsungIap: false);
+            helpCategoryId: firstCat, slug: "", slugDe: null, title: "", titleDe: null,
+            summary: null, summaryDe: null, bodyMarkdown: "", bodyMarkdownDe: null,
+            displayOrder: 0, isPublished: true, isFeatured: false,
+            hiddenOnWeb: false,
+            hiddenOnGooglePlay: false,
+            hiddenOnAppleIos: false,
+            hiddenOnAppleMac: false,
+            hiddenOnWindows: false,
+            hiddenOnNoPurchase: false,
+            hiddenOnOpenAndroid: false,
+            hiddenOnAmazonIap: false,
+            hiddenOnSamsungIap: false);
     }
 
     private async Task StartEdit(int id)

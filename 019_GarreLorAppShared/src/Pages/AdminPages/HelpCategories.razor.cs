@@ -411,8 +411,8 @@ public class HelpCategories : ComponentBase
     {
         _editingId = null;
         _editing = new UpsertHelpCategoryRequest(
-            Slug: "", Name: "", NameDe: null, Description: null, DescriptionDe: null,
-            IconName: null, DisplayOrder: 0, IsHidden: false, RequiredAudience: RequiredAudience.Public);
+            slug: "", name: "", nameDe: null, description: null, descriptionDe: null,
+            iconName: null, displayOrder: 0, isHidden: false, requiredAudience: RequiredAudience.Public);
     }
 
     /// <summary>
@@ -423,9 +423,9 @@ public class HelpCategories : ComponentBase
     {
         _editingId = c.Id;
         _editing = new UpsertHelpCategoryRequest(
-            Slug: c.Slug, Name: c.Name, NameDe: null, Description: c.Description,
-            DescriptionDe: null, IconName: c.IconName, DisplayOrder: c.DisplayOrder,
-            IsHidden: false, RequiredAudience: c.RequiredAudience);
+            slug: c.Slug, name: c.Name, nameDe: null, description: c.Description,
+            descriptionDe: null, iconName: c.IconName, displayOrder: c.DisplayOrder,
+            isHidden: false, requiredAudience: c.RequiredAudience);
     }
 
     /// <summary>

@@ -9,6 +9,7 @@ using Microsoft.Extensions.Logging;
 using GarreLor.App.Shared.Components;
 using GarreLor.App.Shared.Markup;
 using GarreLor.App.Shared.Services;
+using GarreLor.Domain.Entities.Legal;
 
 /// <summary>
 /// Superuser legal-document editor.
@@ -42,21 +43,21 @@ public class LegalDocuments : ComponentBase
     [Inject] private Microsoft.Extensions.Localization.IStringLocalizer<global::GarreLor.App.Shared.Resources.AdminLegalOverridesResource> L { get; set; } = default!;
 
     /// <summary>
-    /// The <see cref="DistributionChannelPolicyGroup"/>s that get an override
+    /// The <see cref="LegalContentPolicyGroup"/>s that get an override
     /// editor, in a stable, admin-facing order. Drives one override editor
     /// per channel, rather than assuming a specific pair of tracks.
     /// </summary>
-    private static readonly DistributionChannelPolicyGroup[] OverrideGroups =
+    private static readonly LegalContentPolicyGroup[] OverrideGroups =
     {
-        DistributionChannelPolicyGroup.WebPublic,
-        DistributionChannelPolicyGroup.AndroidGooglePlay,
-        DistributionChannelPolicyGroup.AppleIos,
-        DistributionChannelPolicyGroup.AppleMac,
-        DistributionChannelPolicyGroup.WindowsMsix,
-        DistributionChannelPolicyGroup.AndroidNoPurchase,
-        DistributionChannelPolicyGroup.AndroidAmazonAppstoreIap,
-        DistributionChannelPolicyGroup.AndroidSamsungGalaxyStoreIap,
-        DistributionChannelPolicyGroup.AndroidOpenStore
+        LegalContentPolicyGroup.Web,
+        LegalContentPolicyGroup.GooglePlay,
+        LegalContentPolicyGroup.AppleIos,
+        LegalContentPolicyGroup.AppleMac,
+        LegalContentPolicyGroup.Windows,
+        LegalContentPolicyGroup.NoPurchase,
+        LegalContentPolicyGroup.AmazonIap,
+        LegalContentPolicyGroup.SamsungIap,
+        LegalContentPolicyGroup.OpenAndroid
     };
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -394,7 +395,7 @@ public class LegalDocuments : ComponentBase
         builder.CloseElement();
     }
 
-    private void RenderOverrideGroup(RenderTreeBuilder builder, DistributionChannelPolicyGroup group)
+    private void RenderOverrideGroup(RenderTreeBuilder builder, LegalContentPolicyGroup group)
     {
         // Overrides holds one entry for every group in OverrideGroups. Looking up a group outside
         // that array would throw KeyNotFoundException.
@@ -558,7 +559,7 @@ public class LegalDocuments : ComponentBase
     }
 
     private void RenderSectionOverride(
-        RenderTreeBuilder builder, DistributionChannelPolicyGroup group, SectionOverrideEditModel section, int index)
+        RenderTreeBuilder builder, LegalContentPolicyGroup group, SectionOverrideEditModel section, int index)
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "legal-admin__section-override");
@@ -677,17 +678,17 @@ public class LegalDocuments : ComponentBase
     /// <summary>
     /// Any group without a localized label falls back to its enum name.
     /// </summary>
-    private string GroupLabel(DistributionChannelPolicyGroup group) => group switch
+    private string GroupLabel(LegalContentPolicyGroup group) => group switch
     {
-        DistributionChannelPolicyGroup.WebPublic => L["LegalOverrides_Group_Web"],
-        DistributionChannelPolicyGroup.AndroidGooglePlay => L["LegalOverrides_Group_GooglePlay"],
-        DistributionChannelPolicyGroup.AppleIos => L["LegalOverrides_Group_AppleIos"],
-        DistributionChannelPolicyGroup.AppleMac => L["LegalOverrides_Group_AppleMac"],
-        DistributionChannelPolicyGroup.WindowsMsix => L["LegalOverrides_Group_Windows"],
-        DistributionChannelPolicyGroup.AndroidNoPurchase => L["LegalOverrides_Group_NoPurchase"],
-        DistributionChannelPolicyGroup.AndroidAmazonAppstoreIap => L["LegalOverrides_Group_AmazonIap"],
-        DistributionChannelPolicyGroup.AndroidSamsungGalaxyStoreIap => L["LegalOverrides_Group_SamsungIap"],
-        DistributionChannelPolicyGroup.AndroidOpenStore => L["LegalOverrides_Group_OpenAndroid"],
+        LegalContentPolicyGroup.Web => L["LegalOverrides_Group_Web"],
+        LegalContentPolicyGroup.GooglePlay => L["LegalOverrides_Group_GooglePlay"],
+        LegalContentPolicyGroup.AppleIos => L["LegalOverrides_Group_AppleIos"],
+        LegalContentPolicyGroup.AppleMac => L["LegalOverrides_Group_AppleMac"],
+        LegalContentPolicyGroup.Windows => L["LegalOverrides_Group_Windows"],
+        LegalContentPolicyGroup.NoPurchase => L["LegalOverrides_Group_NoPurchase"],
+        LegalContentPolicyGroup.AmazonIap => L["LegalOverrides_Group_AmazonIap"],
+        LegalContentPolicyGroup.SamsungIap => L["LegalOverrides_Group_SamsungIap"],
+        LegalContentPolicyGroup.OpenAndroid => L["LegalOverrides_Group_OpenAndroid"],
         _ => group.ToString()
     };
 
@@ -697,13 +698,13 @@ public class LegalDocuments : ComponentBase
     /// the first render.
     /// </summary>
     private IReadOnlyList<string> DraftHeadingsDe =>
-        _editing == null ? Array.Empty<string>() : GarreLor.Shared.Configuration.LegalSectionKeyMatcher.ListHeadings(_editing.DraftBodyMarkdownDe);
+        _editing == null ? Array.Empty<string>() : GarreLor.Shared.Legal.LegalSectionKeyMatcher.ListHeadings(_editing.DraftBodyMarkdownDe);
 
     /// <summary>
     /// Like the German list, this is recomputed from the live English draft on every access.
     /// </summary>
     private IReadOnlyList<string> DraftHeadingsEn =>
-        _editing == null ? Array.Empty<string>() : GarreLor.Shared.Configuration.LegalSectionKeyMatcher.ListHeadings(_editing.DraftBodyMarkdownEn);
+        _editing == null ? Array.Empty<string>() : GarreLor.Shared.Legal.LegalSectionKeyMatcher.ListHeadings(_editing.DraftBodyMarkdownEn);
 
     /// <summary>
     /// True when the editing document only accepts section-scoped overrides,
@@ -943,7 +944,7 @@ public class LegalDocuments : ComponentBase
         }
     }
 
-    private async Task SaveOverrideAsync(DistributionChannelPolicyGroup group)
+    private async Task SaveOverrideAsync(LegalContentPolicyGroup group)
     {
         if (_editing == null) return;
         var row = _editing.Overrides[group];
@@ -985,7 +986,7 @@ public class LegalDocuments : ComponentBase
         }
     }
 
-    private async Task DeleteOverrideAsync(DistributionChannelPolicyGroup group)
+    private async Task DeleteOverrideAsync(LegalContentPolicyGroup group)
     {
         if (_editing == null) return;
         var row = _editing.Overrides[group];
@@ -1023,7 +1024,7 @@ public class LegalDocuments : ComponentBase
         }
     }
 
-    private void AddSectionOverride(DistributionChannelPolicyGroup group)
+    private void AddSectionOverride(LegalContentPolicyGroup group)
     {
         // The new row is unsaved and has empty keys. Deleting it just drops it locally, without a
         // server call.
@@ -1031,7 +1032,7 @@ public class LegalDocuments : ComponentBase
         _banner = null;
     }
 
-    private async Task SaveSectionOverrideAsync(DistributionChannelPolicyGroup group, SectionOverrideEditModel section)
+    private async Task SaveSectionOverrideAsync(LegalContentPolicyGroup group, SectionOverrideEditModel section)
     {
         if (_editing == null) return;
 
@@ -1095,7 +1096,7 @@ public class LegalDocuments : ComponentBase
     }
 
     private async Task DeleteSectionOverrideAsync(
-        DistributionChannelPolicyGroup group, SectionOverrideEditModel section)
+        LegalContentPolicyGroup group, SectionOverrideEditModel section)
     {
         if (_editing == null) return;
         var row = _editing.Overrides[group];
@@ -1209,7 +1210,7 @@ public class LegalDocuments : ComponentBase
         /// <see cref="OverrideGroups"/>. Only rendered when
         /// <see cref="ChannelOverridesAllowed"/> is true.
         /// </summary>
-        public Dictionary<DistributionChannelPolicyGroup, OverrideEditModel> Overrides = new();
+        public Dictionary<LegalContentPolicyGroup, OverrideEditModel> Overrides = new();
         public bool ChannelOverridesAllowed;
 
         public static EditModel From(AdminLegalDocumentDto d) => new()
@@ -1234,7 +1235,7 @@ public class LegalDocuments : ComponentBase
         /// English section rows by index.
         /// </summary>
         private static OverrideEditModel BuildOverrideModel(
-            AdminLegalDocumentDto d, DistributionChannelPolicyGroup group)
+            AdminLegalDocumentDto d, LegalContentPolicyGroup group)
         {
             var saved = d.ChannelOverrides.Where(o => o.PolicyGroup == group).ToList();
 

@@ -49,7 +49,7 @@ public class TestFeedback : ComponentBase
 
         // _total counts only the rows fetched under this limit. With more stored submissions, the
         // displayed totals top out at whatever the API returns.
-        var rows = await ApiClient.GetTestChallengeAdminFeedbackAsync(limit: 1000);
+        var rows = await ApiClient.GetTestChallengeAdminFeedbackAsync(take: 1000);
         _total = rows.Count;
 
         // This is an ordinal, character-by-character descending sort of the version strings, not a

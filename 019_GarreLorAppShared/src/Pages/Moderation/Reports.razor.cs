@@ -591,9 +591,9 @@ public class Reports : ComponentBase
             Toast.Show(new ToastNotification(
                 Id: $"reports-load-failed-{DateTime.UtcNow.Ticks}",
                 Title: L["Admin_LoadFailed_Title"],
-                Message: L["Admin_LoadFailed_Body"],
+                Body: L["Admin_LoadFailed_Body"],
                 ActionUrl: null,
-                Kind: "error"));
+                Type: "error"));
         }
         finally
         {
@@ -642,9 +642,9 @@ public class Reports : ComponentBase
             Toast.Show(new ToastNotification(
                 Id: $"mod-decide-fail-{DateTime.UtcNow.Ticks}",
                 Title: L["Report_ToastError_Title"],
-                Message: isHold ? L["Report_Queue_HoldApproveFailed"] : L["Report_ToastError_Body"],
+                Body: isHold ? L["Report_Queue_HoldApproveFailed"] : L["Report_ToastError_Body"],
                 ActionUrl: null,
-                Kind: "error"));
+                Type: "error"));
             return;
         }
         // Refetches the current page rather than page 1, so the operator keeps their place after

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using GarreLor.App.Shared.Components;
 using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
-using GarreLor.Domain.Authorization;
 using GarreLor.Domain.Entities;
 using GarreLor.Shared.DTOs;
 

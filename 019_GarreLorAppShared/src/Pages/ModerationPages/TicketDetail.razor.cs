@@ -391,7 +391,7 @@ public class TicketDetail : ComponentBase
     {
         _ = AuthState.IsLoggedIn;
         var result = await ApiClient.UpdateModeratorTicketAsync(
-            TicketId, new UpdateSupportTicketRequest(Status: _status));
+            TicketId, new UpdateSupportTicketRequest { Status = _status });
         if (result is not null && _data is not null)
         {
             _data = _data with { Ticket = result };
@@ -407,7 +407,7 @@ public class TicketDetail : ComponentBase
     {
         _ = AuthState.IsLoggedIn;
         var result = await ApiClient.UpdateModeratorTicketAsync(
-            TicketId, new UpdateSupportTicketRequest(Priority: _priority));
+            TicketId, new UpdateSupportTicketRequest { Priority = _priority });
         if (result is not null && _data is not null)
         {
             _data = _data with { Ticket = result };

@@ -245,7 +245,7 @@ public class Tickets : ComponentBase
         // Set before the await so the component renders "Loading…" while the request is pending.
         // It is cleared only after _page is replaced.
         _loading = true;
-        _page = await ApiClient.GetModeratorTicketsAsync(status: _statusFilter);
+        _page = await ApiClient.GetModeratorTicketsAsync(status: _statusFilter, topic: null);
         _loading = false;
     }
 
