@@ -97,11 +97,11 @@ public partial class AnalyticsDigest : ComponentBase
             // Ticks in the id make each toast id distinct, so repeated failures each show their
             // own toast.
             Toast.Show(new ToastNotification(
-                id: $"analytics-digest-load-failed-{DateTime.UtcNow.Ticks}",
-                title: L["Admin_LoadFailed_Title"].Value,
-                body: L["Admin_LoadFailed_Body"].Value,
-                href: null,
-                type: "error"));
+                Id: $"analytics-digest-load-failed-{DateTime.UtcNow.Ticks}",
+                Title: L["Admin_LoadFailed_Title"].Value,
+                Body: L["Admin_LoadFailed_Body"].Value,
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {
@@ -273,11 +273,11 @@ public partial class AnalyticsDigest : ComponentBase
     /// </summary>
     private void ShowToast(string idPrefix, string body, string type) =>
         Toast.Show(new ToastNotification(
-            id: $"{idPrefix}-{DateTime.UtcNow.Ticks}",
-            title: L["Analytics_Digest_Title"].Value,
-            body: body,
-            href: null,
-            type: type));
+            Id: $"{idPrefix}-{DateTime.UtcNow.Ticks}",
+            Title: L["Analytics_Digest_Title"].Value,
+            Body: body,
+            ActionUrl: null,
+            Type: type));
 
     private Task ReportAsync(Exception ex, string action)
     {

@@ -53,7 +53,7 @@ public class Audience : ComponentBase
         Array.Empty<string>(),
         new[] { new AnalyticsSeries("Sessions", Array.Empty<double>()) },
         Height: 300,
-        Stroke: false,
+        Stacked: false,
         Horizontal: false);
     /// <summary>
     /// Empty placeholder for the horizontal country bar chart; _geoEmpty starts true, so the
@@ -64,7 +64,7 @@ public class Audience : ComponentBase
         Array.Empty<string>(),
         new[] { new AnalyticsSeries("Sessions", Array.Empty<double>()) },
         Height: 360,
-        Stroke: false,
+        Stacked: false,
         Horizontal: true);
 
     /// <summary>
@@ -528,7 +528,7 @@ public class Audience : ComponentBase
                 $"audience-analytics-load-failed-{DateTime.UtcNow.Ticks}",
                 L["Admin_LoadFailed_Title"],
                 L["Admin_LoadFailed_Body"],
-                Kind: "error"));
+                null, "error"));
         }
         finally
     {
@@ -572,7 +572,7 @@ public class Audience : ComponentBase
             Categories: platform.Select(p => p.Platform).ToList(),
             Series: new[] { new AnalyticsSeries("Sessions", platform.Select(p => (double)p.Sessions).ToList()) },
             Height: 300,
-            Stroke: false,
+            Stacked: false,
             Horizontal: false);
 
         // Set before the config so the empty note and chart always come from the same geo result.
@@ -582,7 +582,7 @@ public class Audience : ComponentBase
             Categories: geo.Select(c => c.CountryCode).ToList(),
             Series: new[] { new AnalyticsSeries("Sessions", geo.Select(c => (double)c.Sessions).ToList()) },
             Height: 360,
-            Stroke: false,
+            Stacked: false,
             Horizontal: true);
     }
 }

@@ -436,8 +436,8 @@ public class Audio : ComponentBase
                 Id: $"audio-analytics-load-failed-{DateTime.UtcNow.Ticks}",
                 Title: L["Admin_LoadFailed_Title"],
                 Body: L["Admin_LoadFailed_Body"],
-                ActionText: null,
-                Variant: "error"));
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {

@@ -286,8 +286,8 @@ public class Engagement : ComponentBase
                 Id: $"engagement-analytics-load-failed-{DateTime.UtcNow.Ticks}",
                 Title: L["Admin_LoadFailed_Title"].Value,
                 Body: L["Admin_LoadFailed_Body"].Value,
-                Href: null,
-                Variant: "error"));
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {

@@ -75,8 +75,8 @@ public partial class Funnel
                 Id: $"funnel-load-failed-{DateTime.UtcNow.Ticks}",
                 Title: L["Admin_LoadFailed_Title"],
                 Body: L["Admin_LoadFailed_Body"],
-                Icon: null,
-                Channel: "error"));
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {

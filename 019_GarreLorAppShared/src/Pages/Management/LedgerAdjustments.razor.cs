@@ -101,7 +101,7 @@ public partial class LedgerAdjustments : IDisposable
             AuthorId: _proposalAuthorId!.Value,
             AmountEurCents: _proposalAmount,
             Reason: _proposalReason.Trim(),
-            EvidenceReference: string.IsNullOrWhiteSpace(_proposalEvidence) ? null : _proposalEvidence.Trim());
+            EvidenceLinks: string.IsNullOrWhiteSpace(_proposalEvidence) ? null : _proposalEvidence.Trim());
 
         _ = AuthState.IsLoggedIn;
         // A null result means the proposal was not created. The form fields are kept so the user

@@ -651,7 +651,7 @@ public class Newsletters : ComponentBase
             _overview = await Api.GetNewsletterAdminOverviewAsync(since, until);
             var byDay = await Api.GetNewsletterSendHistoryByDayAsync(since, until);
             _byDay = byDay.ToList();
-            var topStories = await Api.GetNewsletterTopClickedStoriesAsync(since, until, take: 10);
+            var topStories = await Api.GetNewsletterTopClickedStoriesAsync(since, until, limit: 10);
             _topStories = topStories.ToList();
             // Delivery insights take the day count rather than the since/until pair used by the
             // three calls above.
@@ -686,7 +686,7 @@ public class Newsletters : ComponentBase
                 $"newsletters-load-failed-{DateTime.UtcNow.Ticks}",
                 L["Admin_LoadFailed_Title"],
                 L["Admin_LoadFailed_Body"],
-                Kind: "error"));
+                null, "error"));
         }
         finally
         {
@@ -711,7 +711,7 @@ public class Newsletters : ComponentBase
         try
         {
             _lastTestResult = await Api.SendNewsletterTestAsync(
-                new NewsletterSendTestRequestDto(_testKind));
+                new NewsletterSendTestRequestDto(_testKind, null));
             // Sent is checked through a null-conditional, so a null result takes the rejected
             // branch and shows the unknown-reason text.
             if (_lastTestResult?.Sent is true)
@@ -724,7 +724,7 @@ public class Newsletters : ComponentBase
                     L["Newsletters_SendTest_ToastSuccess_Title"],
                     string.Format(L["Newsletters_SendTest_ToastSuccess_Body"].Value,
                         _lastTestResult.StorySlug ?? string.Empty),
-                    Kind: "system"));
+                    null, "system"));
             }
             else
             {
@@ -736,7 +736,7 @@ public class Newsletters : ComponentBase
                     L["Newsletters_SendTest_ToastSkipped_Title"],
                     string.Format(L["Newsletters_SendTest_ToastSkipped_Body"].Value,
                         _lastTestResult?.Reason ?? L["Newsletters_UnknownReason"].Value),
-                    Kind: "error"));
+                    null, "error"));
             }
         }
         catch (Exception ex)
@@ -761,7 +761,7 @@ public class Newsletters : ComponentBase
                 $"newsletter-test-err-{DateTime.UtcNow.Ticks}",
                 L["Newsletters_SendTest_ToastFailed_Title"],
                 L["Newsletters_SendTest_ToastFailed_Body"],
-                Kind: "error"));
+                null, "error"));
         }
         finally
         {
@@ -809,7 +809,7 @@ public class Newsletters : ComponentBase
                     $"newsletter-run-skip-{DateTime.UtcNow.Ticks}",
                     string.Format(L["Newsletters_RunNow_ToastFailed_Title"].Value, kind),
                     L["Newsletters_RunNow_ToastFailed_Body"],
-                    Kind: "error"));
+                    null, "error"));
                 return;
             }
             _lastRunSummary = summary;
@@ -824,7 +824,7 @@ public class Newsletters : ComponentBase
                 string.Format(L["Newsletters_RunNow_ToastSuccess_Title"].Value, kind),
                 string.Format(L["Newsletters_RunNow_ToastSuccess_Body"].Value,
                     summary.Sent, skipped, summary.Errors),
-                Kind: "system"));
+                null, "system"));
             // The reload runs while _runningNow is still set, so both run buttons stay disabled
             // until the refreshed totals arrive. ReloadAsync catches its own failures. A failed
             // refresh therefore shows the load-failed strip, and this run is still reported as a
@@ -856,7 +856,7 @@ public class Newsletters : ComponentBase
                 $"newsletter-run-err-{DateTime.UtcNow.Ticks}",
                 string.Format(L["Newsletters_RunNow_ToastFailed_Title"].Value, kind),
                 L["Newsletters_RunNow_ToastFailed_Body"],
-                Kind: "error"));
+                null, "error"));
         }
         finally
         {

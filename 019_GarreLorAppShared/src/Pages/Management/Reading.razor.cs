@@ -32,17 +32,17 @@ public class Reading : ComponentBase
         AnalyticsChartType.Donut, Array.Empty<string>(), new[]
         {
             new AnalyticsSeries("Sessions", Array.Empty<double>())
-        }, Height: 300, ShowLegend: false, IsHorizontal: false);
+        }, Height: 300, Horizontal: false);
     private AnalyticsChartConfig _categoryConfig = new AnalyticsChartConfig(
         AnalyticsChartType.Bar, Array.Empty<string>(), new[]
         {
             new AnalyticsSeries("Pages read", Array.Empty<double>())
-        }, Height: 360, ShowLegend: false, IsHorizontal: true);
+        }, Height: 360, Horizontal: true);
     private AnalyticsChartConfig _speedConfig = new AnalyticsChartConfig(
         AnalyticsChartType.Bar, Array.Empty<string>(), new[]
         {
             new AnalyticsSeries("Pages", Array.Empty<double>())
-        }, Height: 300, ShowLegend: false, IsHorizontal: false);
+        }, Height: 300, Horizontal: false);
 
     private double _wpm;
 
@@ -255,7 +255,7 @@ public class Reading : ComponentBase
             // toasts instead of being merged.
             Toast.Show(new ToastNotification(
                 $"reading-analytics-load-failed-{DateTime.UtcNow.Ticks}",
-                L["Admin_LoadFailed_Title"], L["Admin_LoadFailed_Body"], null, Severity: "error"));
+                L["Admin_LoadFailed_Title"], L["Admin_LoadFailed_Body"], null, Type: "error"));
         }
         finally
         {
@@ -290,13 +290,13 @@ public class Reading : ComponentBase
             AnalyticsChartType.Donut,
             platform.Select(p => p.Platform).ToList(),
             new[] { new AnalyticsSeries("Sessions", platform.Select(p => (double)p.Sessions).ToList()) },
-            Height: 300, ShowLegend: false, IsHorizontal: false);
+            Height: 300, Horizontal: false);
 
         _categoryConfig = new AnalyticsChartConfig(
             AnalyticsChartType.Bar,
             byCat.Select(c => c.CategoryName).ToList(),
             new[] { new AnalyticsSeries("Pages read", byCat.Select(c => (double)c.PagesRead).ToList()) },
-            Height: 360, ShowLegend: false, IsHorizontal: true);
+            Height: 360, Horizontal: true);
 
         // A null speed result shows 0 and an empty distribution instead of failing the whole load.
         _wpm = speed?.WordsPerMinute ?? 0;
@@ -305,6 +305,6 @@ public class Reading : ComponentBase
             AnalyticsChartType.Bar,
             buckets.Select(b => b.Label).ToList(),
             new[] { new AnalyticsSeries("Pages", buckets.Select(b => (double)b.Count).ToList()) },
-            Height: 300, ShowLegend: false, IsHorizontal: false);
+            Height: 300, Horizontal: false);
     }
 }

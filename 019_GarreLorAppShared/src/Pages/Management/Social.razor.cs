@@ -547,9 +547,9 @@ public class Social : ComponentBase
             Toast.Show(new ToastNotification(
                 Id: $"social-analytics-load-failed-{DateTime.UtcNow.Ticks}",
                 Title: L["Admin_LoadFailed_Title"],
-                Message: L["Admin_LoadFailed_Body"],
-                LinkUrl: null,
-                Variant: "error"));
+                Body: L["Admin_LoadFailed_Body"],
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {
@@ -608,8 +608,8 @@ public class Social : ComponentBase
                 // reaches the catch in ReloadAsync, so the whole page shows the load-failed state.
                 var byDay = s.Points.ToDictionary(p => p.Day, p => (double)p.Followers);
                 return new AnalyticsSeries(
-                    Label: $"{s.Network} · {s.Locale}",
-                    Values: days.Select(d => byDay.GetValueOrDefault(d)).ToList());
+                    Name: $"{s.Network} · {s.Locale}",
+                    Data: days.Select(d => byDay.GetValueOrDefault(d)).ToList());
             }).ToList());
 
         // Post activity (daily, for the bar chart).

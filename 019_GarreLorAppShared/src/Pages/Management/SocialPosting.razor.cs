@@ -488,7 +488,7 @@ namespace GarreLor.App.Shared.Pages.Management
             // starts its own three-second timer.
             ShowToast(L["Toast_PostQueued"], "queued");
             var result = await Api.PostSocialNowAsync(c.Id);
-            if (result is not null && result.Success)
+            if (result is not null && result.Accepted)
             {
                 ShowToast(L["Toast_PostSucceeded"], "succeeded");
             }
@@ -496,7 +496,7 @@ namespace GarreLor.App.Shared.Pages.Management
             {
                 // "?" stands in when there is no result at all or when a failure carries no
                 // message.
-                var reason = result?.ErrorMessage ?? "?";
+                var reason = result?.Message ?? "?";
                 ShowToast(string.Format(L["Toast_PostFailed"].Value, reason), "failed");
             }
             // The list is reloaded even after a failure, so status and error details from the

@@ -558,7 +558,7 @@ public class Detail : ComponentBase
     {
         try
         {
-            _link = await Api.GetShortLinkDetailAsync(Id);
+            _link = await Api.GetShortLinkAsync(Id);
             _fDestination = _link?.DestinationUrl ?? "";
             _fLabel = _link?.Label ?? "";
             _fExpiresAt = _link is null ? "" : FormatExpiresAt(_link.ExpiresAt);
