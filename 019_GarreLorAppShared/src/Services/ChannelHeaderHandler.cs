@@ -5,14 +5,7 @@ namespace GarreLor.App.Shared.Services;
 /// <see cref="HeaderName"/>, replacing any value already set, so the server can apply the channel's
 /// policy group (see <see cref="GarreLor.Shared.Http.DistributionChannelGroups"/>).
 /// </summary>
-public sealed class ChannelHeaderHandler(string channel) : DelegatingHandler
+public sealed class ChannelHeaderHandler(string channel) : FixedHeaderHandler(HeaderName, channel)
 {
     public const string HeaderName = "X-GarreLor-Channel";
-
-    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-    {
-        request.Headers.Remove(HeaderName);
-        request.Headers.TryAddWithoutValidation(HeaderName, channel);
-        return base.SendAsync(request, cancellationToken);
-    }
 }
