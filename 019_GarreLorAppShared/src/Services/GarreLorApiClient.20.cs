@@ -216,7 +216,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
                 // As with publish, Reattached can come with a null DTO if the body deserializes to
                 // null.
                 var result = await response.Content.ReadFromJsonAsync<BlgTranslationReattachResultDto>(ct);
-                return new BlgArticleTranslationReattachResult(BlgArticleTranslationReattachOutcome.Ok, result, null);
+                return new BlgArticleTranslationReattachResult(BlgArticleTranslationReattachOutcome.Reattached, result, null);
             }
 
             var status = (int)response.StatusCode;
@@ -231,23 +231,23 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             // published but cannot take a translation.
             var outcome = (status, errorCode) switch
             {
-                (400, "not_published") => BlgArticleTranslationReattachOutcome.PlanOnly,
+                (400, "not_published") => BlgArticleTranslationReattachOutcome.NotPublished,
                 (404, _) => BlgArticleTranslationReattachOutcome.NotFound,
-                (409, "no_postnomic_post") => BlgArticleTranslationReattachOutcome.Conflict,
-                (409, "translation_already_attached") => BlgArticleTranslationReattachOutcome.Conflict,
-                (409, "content_changed_since_review") => BlgArticleTranslationReattachOutcome.Conflict,
-                (422, "translation_guardrail_blocked") => BlgArticleTranslationReattachOutcome.Failed,
-                (502, "translation_failed") => BlgArticleTranslationReattachOutcome.Failed,
-                (502, "translation_attach_failed") => BlgArticleTranslationReattachOutcome.Failed,
-                (503, "publisher_not_configured") => BlgArticleTranslationReattachOutcome.Failed,
-                _ => BlgArticleTranslationReattachOutcome.Failed,
+                (409, "no_postnomic_post") => BlgArticleTranslationReattachOutcome.NoPostnomicPost,
+                (409, "translation_already_attached") => BlgArticleTranslationReattachOutcome.TranslationAlreadyAttached,
+                (409, "content_changed_since_review") => BlgArticleTranslationReattachOutcome.ContentChangedSinceReview,
+                (422, "translation_guardrail_blocked") => BlgArticleTranslationReattachOutcome.TranslationGuardrailBlocked,
+                (502, "translation_failed") => BlgArticleTranslationReattachOutcome.TranslationFailed,
+                (502, "translation_attach_failed") => BlgArticleTranslationReattachOutcome.TranslationAttachFailed,
+                (503, "publisher_not_configured") => BlgArticleTranslationReattachOutcome.PublisherNotConfigured,
+                _ => BlgArticleTranslationReattachOutcome.Unknown,
             };
             return new BlgArticleTranslationReattachResult(outcome, null, reason);
         }
         catch (Exception ex)
         {
             logger.LogWarning(ex, "ReattachBlgTranslationAsync threw externalId={ExternalId} — returning Unknown", externalId);
-            return new BlgArticleTranslationReattachResult(BlgArticleTranslationReattachOutcome.Failed, null, null);
+            return new BlgArticleTranslationReattachResult(BlgArticleTranslationReattachOutcome.Unknown, null, null);
         }
     }
 
@@ -264,7 +264,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             {
                 // Republished can come with a null DTO if the body deserializes to null.
                 var result = await response.Content.ReadFromJsonAsync<BlgRepublishResultDto>(ct);
-                return new BlgArticleRepublishResult(BlgArticleRepublishOutcome.Ok, result, null);
+                return new BlgArticleRepublishResult(BlgArticleRepublishOutcome.Republished, result, null);
             }
 
             var status = (int)response.StatusCode;
@@ -279,23 +279,23 @@ public partial class GarreLorApiClient : IGarreLorApiClient
             // not_published replaces not_approved.
             var outcome = (status, errorCode) switch
             {
-                (400, "not_published") => BlgArticleRepublishOutcome.NotReady,
+                (400, "not_published") => BlgArticleRepublishOutcome.NotPublished,
                 (404, _) => BlgArticleRepublishOutcome.NotFound,
-                (409, "no_postnomic_post") => BlgArticleRepublishOutcome.Conflict,
-                (409, "content_changed_since_review") => BlgArticleRepublishOutcome.ReviewRequired,
-                (422, "translation_guardrail_blocked") => BlgArticleRepublishOutcome.ReviewRequired,
-                (502, "image_ingest_failed") => BlgArticleRepublishOutcome.Failed,
-                (502, "translation_failed") => BlgArticleRepublishOutcome.Failed,
-                (502, "republish_failed") => BlgArticleRepublishOutcome.Failed,
-                (503, "publisher_not_configured") => BlgArticleRepublishOutcome.Failed,
-                _ => BlgArticleRepublishOutcome.Failed,
+                (409, "no_postnomic_post") => BlgArticleRepublishOutcome.NoPostnomicPost,
+                (409, "content_changed_since_review") => BlgArticleRepublishOutcome.ContentChangedSinceReview,
+                (422, "translation_guardrail_blocked") => BlgArticleRepublishOutcome.TranslationGuardrailBlocked,
+                (502, "image_ingest_failed") => BlgArticleRepublishOutcome.ImageIngestFailed,
+                (502, "translation_failed") => BlgArticleRepublishOutcome.TranslationFailed,
+                (502, "republish_failed") => BlgArticleRepublishOutcome.RepublishFailed,
+                (503, "publisher_not_configured") => BlgArticleRepublishOutcome.PublisherNotConfigured,
+                _ => BlgArticleRepublishOutcome.Unknown,
             };
             return new BlgArticleRepublishResult(outcome, null, reason);
         }
         catch (Exception ex)
         {
             logger.LogWarning(ex, "RepublishBlgArticleAsync threw externalId={ExternalId} — returning Unknown", externalId);
-            return new BlgArticleRepublishResult(BlgArticleRepublishOutcome.Failed, null, null);
+            return new BlgArticleRepublishResult(BlgArticleRepublishOutcome.Unknown, null, null);
         }
     }
 

@@ -19,9 +19,9 @@ namespace GarreLor.Tests.AppShared;
 /// </summary>
 public sealed class PagesGroup2Tests : IAsyncLifetime
 {
-    private readonly BunitContext _ctx = new();
-    private readonly Dictionary<string, string> _answers = new(StringComparer.OrdinalIgnoreCase);
-    private readonly List<string> _seen = new();
+    internal readonly BunitContext _ctx = new();
+    internal readonly Dictionary<string, string> _answers = new(StringComparer.OrdinalIgnoreCase);
+    internal readonly List<string> _seen = new();
 
     public PagesGroup2Tests()
     {
@@ -99,13 +99,13 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
 
     public async Task DisposeAsync() => await _ctx.DisposeAsync();
 
-    private IRenderedComponent<GarreLor.App.Shared.Routes> RenderAt(string path)
+    internal IRenderedComponent<GarreLor.App.Shared.Routes> RenderAt(string path)
     {
         _ctx.Services.GetRequiredService<NavigationManager>().NavigateTo(path);
         return _ctx.Render<GarreLor.App.Shared.Routes>();
     }
 
-    private Task SignInAsync() => _ctx.Services.GetRequiredService<IAuthState>().LoginAsync();
+    internal Task SignInAsync() => _ctx.Services.GetRequiredService<IAuthState>().LoginAsync();
 
     [Fact]
     public async Task Voices_marketplace_lists_the_shared_voices_for_a_writer()
@@ -217,7 +217,7 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
         cut.WaitForAssertion(() => Assert.Contains("T-0009", cut.Markup));
     }
 
-    private sealed class LocalApi(Dictionary<string, string> answers, List<string> seen) : HttpMessageHandler
+    internal sealed class LocalApi(Dictionary<string, string> answers, List<string> seen) : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
         {

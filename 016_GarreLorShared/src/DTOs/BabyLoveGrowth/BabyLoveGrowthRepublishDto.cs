@@ -39,4 +39,15 @@ public enum BlgArticleRepublishOutcome
     /// </summary>
     Conflict,
     Failed,
+    // The client's finer outcomes, read from the server's status and error code.
+    Unknown,
+    Republished,
+    NotPublished,
+    NoPostnomicPost,
+    ContentChangedSinceReview,
+    TranslationGuardrailBlocked,
+    ImageIngestFailed,
+    TranslationFailed,
+    RepublishFailed,
+    PublisherNotConfigured,
 }

@@ -22,5 +22,16 @@ public enum BlgArticleTranslationReattachOutcome
     /// </summary>
     WrongLanguage,
     Conflict, // multiple non-terminal articles for the parent
-    Failed
+    Failed,
+    // The client's finer outcomes, read from the server's status and error code.
+    Unknown,
+    Reattached,
+    NotPublished,
+    NoPostnomicPost,
+    TranslationAlreadyAttached,
+    ContentChangedSinceReview,
+    TranslationGuardrailBlocked,
+    TranslationFailed,
+    TranslationAttachFailed,
+    PublisherNotConfigured,
 }

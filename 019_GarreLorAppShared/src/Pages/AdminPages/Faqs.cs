@@ -48,23 +48,23 @@ public partial class Faqs
         // A new entry defaults to the first loaded category. If no categories exist, the id falls
         // back to 0.
         _editing = new UpsertFaqRequest(
-            FaqCategoryId: _categories.FirstOrDefault()?.Id ?? 0,
-            Question: "",
-            QuestionDe: null,
-            AnswerMarkdown: "",
-            AnswerMarkdownDe: null,
-            DisplayOrder: 0,
-            IsPublished: true,
-            GatingFlag: null,
-            HiddenOnWeb: false,
-            HiddenOnGooglePlay: false,
-            HiddenOnAppleIos: false,
-            HiddenOnAppleMac: false,
-            HiddenOnWindows: false,
-            HiddenOnNoPurchase: false,
-            HiddenOnOpenAndroid: false,
-            HiddenOnAmazonIap: false,
-            HiddenOnSamsungIap: false);
+            faqCategoryId: _categories.FirstOrDefault()?.Id ?? 0,
+            question: "",
+            questionDe: null,
+            answerMarkdown: "",
+            answerMarkdownDe: null,
+            displayOrder: 0,
+            isPublished: true,
+            gatingFlag: null,
+            hiddenOnWeb: false,
+            hiddenOnGooglePlay: false,
+            hiddenOnAppleIos: false,
+            hiddenOnAppleMac: false,
+            hiddenOnWindows: false,
+            hiddenOnNoPurchase: false,
+            hiddenOnOpenAndroid: false,
+            hiddenOnAmazonIap: false,
+            hiddenOnSamsungIap: false);
     }
 
     private void StartEdit(AdminFaqEditDto f)
@@ -73,26 +73,26 @@ public partial class Faqs
         // Editing works on a copy in a new request, so the listed row stays unchanged until a save
         // succeeds and the list reloads.
         _editing = new UpsertFaqRequest(
-            FaqCategoryId: f.FaqCategoryId,
-            Question: f.Question,
-            QuestionDe: f.QuestionDe,
-            AnswerMarkdown: f.AnswerMarkdown,
-            AnswerMarkdownDe: f.AnswerMarkdownDe,
-            DisplayOrder: f.DisplayOrder,
-            IsPublished: f.IsPublished,
-            GatingFlag: f.GatingFlag,
-            HiddenOnWeb: f.HiddenOnWeb,
-            HiddenOnGooglePlay: f.HiddenOnGooglePlay,
-            HiddenOnAppleIos: f.HiddenOnAppleIos,
-            HiddenOnAppleMac: f.HiddenOnAppleMac,
-            HiddenOnWindows: f.HiddenOnWindows,
-            HiddenOnNoPurchase: f.HiddenOnNoPurchase,
-            HiddenOnOpenAndroid: f.HiddenOnOpenAndroid,
+            faqCategoryId: f.FaqCategoryId,
+            question: f.Question,
+            questionDe: f.QuestionDe,
+            answerMarkdown: f.AnswerMarkdown,
+            answerMarkdownDe: f.AnswerMarkdownDe,
+            displayOrder: f.DisplayOrder,
+            isPublished: f.IsPublished,
+            gatingFlag: f.GatingFlag,
+            hiddenOnWeb: f.HiddenOnWeb,
+            hiddenOnGooglePlay: f.HiddenOnGooglePlay,
+            hiddenOnAppleIos: f.HiddenOnAppleIos,
+            hiddenOnAppleMac: f.HiddenOnAppleMac,
+            hiddenOnWindows: f.HiddenOnWindows,
+            hiddenOnNoPurchase: f.HiddenOnNoPurchase,
+            hiddenOnOpenAndroid: f.HiddenOnOpenAndroid,
             // Carry the Amazon / Samsung IAP hide flags through the
             // round-trip too — omitting them would silently clear the
             // toggles on every save.
-            HiddenOnAmazonIap: f.HiddenOnAmazonIap,
-            HiddenOnSamsungIap: f.HiddenOnSamsungIap);
+            hiddenOnAmazonIap: f.HiddenOnAmazonIap,
+            hiddenOnSamsungIap: f.HiddenOnSamsungIap);
     }
 
     private void Cancel() { _editing = null; _editingId = null; _error = null; }

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using GarreLor.App.Shared.Components;
-using GarreLor.App.Shared.Components.Ads;
 using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.Configuration;
@@ -11,32 +10,6 @@ namespace GarreLor.App.Shared.Pages.Management;
 
 public partial class Ads : ComponentBase
 {
-    private bool _loadFailed;
-
-    private bool _initialLoadDone;
-
-    private bool _sellersLoadFailed;
-
-    private bool _slotsLoadFailed;
-
-    private bool _autoAdsBusy;
-
-    private string? _autoAdsStatus;
-
-    private bool _readerInterstitialBusy;
-
-    private string? _readerInterstitialStatus;
-
-    private bool _chapterOneProseBusy;
-
-    private string? _chapterOneProseStatus;
-
-    private bool _unitsLoadFailed;
-
-    private bool _appIdsBusy;
-
-    private string? _appIdsStatus;
-
     [Inject] private IGarreLorApiClient Api { get; set; } = default!;
 
     [Inject] private IAdsRuntimeConfigState AdsRuntime { get; set; } = null!;

@@ -20,8 +20,8 @@ public partial class Ads : ComponentBase
     private static readonly string[] AudioNetworks =
         GarreLor.Shared.Configuration.AdsNetworkNames.AudioProviders.OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToArray();
 
-    private static readonly string[] MonetagFormats = GarreLor.Shared.Configuration.MonetagAdFormats.All.ToArray();
-    private static readonly string[] MonetagKinds = GarreLor.Shared.Configuration.MonetagZoneKinds.All.ToArray();
+    private static readonly string[] MonetagFormats = GarreLor.Shared.Monetization.MonetagAdFormats.All.ToArray();
+    private static readonly string[] MonetagKinds = GarreLor.Shared.Monetization.MonetagZoneKinds.All.ToArray();
 
     /// <summary>Networks that can be named as the owner of the web service worker. None = leave it alone.</summary>
     private static readonly string[] ServiceWorkerOwners = { "None", "Monetag", "Advertica" };
@@ -31,15 +31,12 @@ public partial class Ads : ComponentBase
 
     private FormModel _form = new();
     private bool _loading = true;
-    private string? _status;
-    private bool _busy;
 
     private readonly List<SellerRow> _sellers = new();
     private bool _sellersLoading = true;
 
     private readonly List<ZoneRow> _zones = new();
     private bool _zonesLoading = true;
-    private bool _zonesLoadFailed;
     private IReadOnlyList<MonetagFormatCollision> _collisions = Array.Empty<MonetagFormatCollision>();
     private IReadOnlyList<MonetagZoneDto> _policyRisks = Array.Empty<MonetagZoneDto>();
 
@@ -52,10 +49,8 @@ public partial class Ads : ComponentBase
     private readonly List<AdverticaSlotRow> _adverticaSlots = new();
     private readonly List<AdverticaZoneRow> _adverticaZones = new();
     private bool _adverticaLoading = true;
-    private bool _adverticaLoadFailed;
     private IReadOnlyList<AdverticaZoneDto> _adverticaPolicyRisks = Array.Empty<AdverticaZoneDto>();
     private IReadOnlyList<AdverticaFormatCollision> _adverticaCollisions = Array.Empty<AdverticaFormatCollision>();
-    private bool _adverticaBusy;
 
     // ----- House ads (first-party creatives) --------------------------------
 
@@ -63,8 +58,6 @@ public partial class Ads : ComponentBase
     private IReadOnlyList<HouseAdStatsDto> _houseStats = Array.Empty<HouseAdStatsDto>();
     private int _houseStatsDays = 30;
     private bool _houseLoading = true;
-    private bool _houseLoadFailed;
-    private bool _houseBusy;
 
     // ----- ads.txt sellers ----------------------------------------------------
 

@@ -536,7 +536,7 @@ public partial class BlgArticles : ComponentBase
 
         // The error message is set before the detail reload. LoadDetailAsync does not clear
         // _errorMessage, so the message stays visible next to the refreshed findings.
-        if (outcome != BlgArticleDecisionOutcome.Decided)
+        if (outcome != BlgArticleDecisionOutcome.Success)
         {
             _errorMessage = DecisionErrorMessage(approved, outcome);
             StateHasChanged();
@@ -554,7 +554,7 @@ public partial class BlgArticles : ComponentBase
 
     private string DecisionErrorMessage(bool approved, BlgArticleDecisionOutcome outcome) => outcome switch
     {
-        BlgArticleDecisionOutcome.ContentChanged =>
+        BlgArticleDecisionOutcome.ReviewedContentStale =>
             L["Error_DecisionFailed_ContentChanged"],
         // Decided from the typed outcome, NOT a string match against the server's
         // message body, so distinct guidance survives a wording-only server edit.
@@ -562,7 +562,7 @@ public partial class BlgArticles : ComponentBase
             L["Error_DecisionFailed_AlreadyPublished"],
         BlgArticleDecisionOutcome.PublishInProgress =>
             L["Error_DecisionFailed_PublishInProgress"],
-        BlgArticleDecisionOutcome.BlockingFinding =>
+        BlgArticleDecisionOutcome.BlockingFindingUnresolved =>
             L["Error_DecisionFailed_BlockingFinding"],
         _ => approved ? L["Error_ApproveFailed"] : L["Error_RejectFailed"],
     };
@@ -574,7 +574,7 @@ public partial class BlgArticles : ComponentBase
     /// <see cref="BlgArticleDetailDto.PublishedUrl"/>) and the published-link
     /// section appears. On a failure the detail is re-fetched (so the badge
     /// reflects the CURRENT state, e.g. <c>Publishing</c> after an
-    /// <see cref="BlgArticlePublishOutcome.InProgress"/> lost race) and a
+    /// <see cref="BlgArticlePublishOutcome.PublishInProgress"/> lost race) and a
     /// coaching message says why.
     /// </summary>
     private async Task PublishAsync()
@@ -629,21 +629,21 @@ public partial class BlgArticles : ComponentBase
         return outcome switch
         {
             BlgArticlePublishOutcome.NotFound => L["Error_PublishFailed_NotFound"],
-            BlgArticlePublishOutcome.ContentChanged => L["Error_PublishFailed_ContentChanged"],
+            BlgArticlePublishOutcome.ContentChangedSinceReview => L["Error_PublishFailed_ContentChanged"],
             BlgArticlePublishOutcome.AlreadyPublished => L["Error_PublishFailed_AlreadyPublished"],
-            BlgArticlePublishOutcome.InProgress => L["Error_PublishFailed_InProgress"],
+            BlgArticlePublishOutcome.PublishInProgress => L["Error_PublishFailed_InProgress"],
             BlgArticlePublishOutcome.NotApproved => L["Error_PublishFailed_NotApproved"],
-            BlgArticlePublishOutcome.NotConfigured => L["Error_PublishFailed_NotConfigured"],
+            BlgArticlePublishOutcome.PublisherNotConfigured => L["Error_PublishFailed_NotConfigured"],
             BlgArticlePublishOutcome.ImageIngestFailed =>
                 L["Error_PublishFailed_ImageIngest", detail],
-            BlgArticlePublishOutcome.PostnomicFailed =>
+            BlgArticlePublishOutcome.PublishFailed =>
                 L["Error_PublishFailed_Postnomic", detail],
             BlgArticlePublishOutcome.TranslationFailed =>
                 L["Error_PublishFailed_Translation", detail],
             // MP6.3: the pre-publish guardrail gate blocked this article — the
             // localized copy carries the server's reason, mirroring the
             // translation-specific branch above.
-            BlgArticlePublishOutcome.GuardrailBlocked =>
+            BlgArticlePublishOutcome.TranslationGuardrailBlocked =>
                 L["Error_PublishFailed_GuardrailBlocked", detail],
             _ => L["Error_PublishFailed"],
         };
@@ -674,7 +674,7 @@ public partial class BlgArticles : ComponentBase
 
         // A refreshed article still falls through to the detail reload below, so the success
         // status shows beside the re-fetched state.
-        if (result.Outcome == BlgArticleRepublishOutcome.Refreshed)
+        if (result.Outcome == BlgArticleRepublishOutcome.Republished)
         {
             _republishSucceeded = true;
         }
@@ -722,11 +722,11 @@ public partial class BlgArticles : ComponentBase
             BlgArticleRepublishOutcome.NotPublished =>
                 L["Error_Republish_NotPublished"],
             // MP6.5.1 split: the row exists but carries no external post id.
-            BlgArticleRepublishOutcome.NoPost =>
+            BlgArticleRepublishOutcome.NoPostnomicPost =>
                 L["Error_Republish_NoPost"],
-            BlgArticleRepublishOutcome.ContentChanged =>
+            BlgArticleRepublishOutcome.ContentChangedSinceReview =>
                 L["Error_Republish_ContentChanged"],
-            BlgArticleRepublishOutcome.NotConfigured =>
+            BlgArticleRepublishOutcome.PublisherNotConfigured =>
                 L["Error_Republish_NotConfigured"],
             // Distinct copy for each step (parity with PublishErrorMessage).
             BlgArticleRepublishOutcome.ImageIngestFailed =>
@@ -736,9 +736,9 @@ public partial class BlgArticles : ComponentBase
             // MP6.3: the pre-republish guardrail gate blocked this article — the
             // localized copy carries the server's reason, mirroring the
             // translation-specific branch above.
-            BlgArticleRepublishOutcome.GuardrailBlocked =>
+            BlgArticleRepublishOutcome.TranslationGuardrailBlocked =>
                 L["Error_Republish_GuardrailBlocked", detail],
-            BlgArticleRepublishOutcome.PostnomicFailed =>
+            BlgArticleRepublishOutcome.RepublishFailed =>
                 L["Error_Republish_Postnomic", detail],
             _ => L["Error_Republish_Unknown"],
         };
@@ -765,7 +765,7 @@ public partial class BlgArticles : ComponentBase
         var result = await Api.ReattachBlgTranslationAsync(selected);
         _translationBusy = false;
 
-        if (result.Outcome != BlgArticleTranslationReattachOutcome.Attached)
+        if (result.Outcome != BlgArticleTranslationReattachOutcome.Reattached)
         {
             var message = TranslationReattachErrorMessage(result.Outcome, result.FailureReason);
             // ONE headline surface (parity with RepublishAsync): NotFound is the
@@ -805,19 +805,19 @@ public partial class BlgArticles : ComponentBase
                 L["Error_TranslationReattach_NotFound"],
             BlgArticleTranslationReattachOutcome.NotPublished =>
                 L["Error_TranslationReattach_NotPublished"],
-            BlgArticleTranslationReattachOutcome.NoPost =>
+            BlgArticleTranslationReattachOutcome.NoPostnomicPost =>
                 L["Error_TranslationReattach_NoPost"],
-            BlgArticleTranslationReattachOutcome.AlreadyAttached =>
+            BlgArticleTranslationReattachOutcome.TranslationAlreadyAttached =>
                 L["Error_TranslationReattach_AlreadyAttached"],
-            BlgArticleTranslationReattachOutcome.ContentChanged =>
+            BlgArticleTranslationReattachOutcome.ContentChangedSinceReview =>
                 L["Error_TranslationReattach_ContentChanged"],
-            BlgArticleTranslationReattachOutcome.NotConfigured =>
+            BlgArticleTranslationReattachOutcome.PublisherNotConfigured =>
                 L["Error_TranslationReattach_NotConfigured"],
             BlgArticleTranslationReattachOutcome.TranslationFailed =>
                 L["Error_TranslationReattach_Translation", detail],
-            BlgArticleTranslationReattachOutcome.GuardrailBlocked =>
+            BlgArticleTranslationReattachOutcome.TranslationGuardrailBlocked =>
                 L["Error_TranslationReattach_GuardrailBlocked", detail],
-            BlgArticleTranslationReattachOutcome.AttachFailed =>
+            BlgArticleTranslationReattachOutcome.TranslationAttachFailed =>
                 L["Error_TranslationReattach_AttachFailed", detail],
             _ => L["Error_TranslationReattach_Unknown"],
         };
@@ -1023,7 +1023,7 @@ public partial class BlgArticles : ComponentBase
         _socialDraftBusy = false;
         // Every outcome except Posted is recorded as an error, including outcomes the message
         // mapping does not name.
-        if (result.Outcome != BlgSocialShareDraftApproveOutcome.Posted)
+        if (result.Outcome != BlgSocialShareDraftApproveOutcome.Ok)
         {
             _socialDraftErrors[draft.Id] = SocialDraftApproveErrorMessage(result.Outcome);
         }
@@ -1036,8 +1036,8 @@ public partial class BlgArticles : ComponentBase
 
     private string SocialDraftApproveErrorMessage(BlgSocialShareDraftApproveOutcome outcome) => outcome switch
     {
-        BlgSocialShareDraftApproveOutcome.WrongStatus => L["SocialDrafts_Error_Approve_WrongStatus"],
-        BlgSocialShareDraftApproveOutcome.Failed => L["SocialDrafts_Error_Approve_NoConnection"],
+        BlgSocialShareDraftApproveOutcome.InvalidState => L["SocialDrafts_Error_Approve_WrongStatus"],
+        BlgSocialShareDraftApproveOutcome.ProviderError => L["SocialDrafts_Error_Approve_NoConnection"],
         _ => L["SocialDrafts_Error_Approve"],
     };
 

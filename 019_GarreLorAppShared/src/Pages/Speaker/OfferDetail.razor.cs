@@ -240,7 +240,12 @@ public partial class OfferDetail
                 // The stream is recorded before the upload is built, so the finally block disposes
                 // every stream opened so far, even if a later chapter fails to open.
                 openStreams.Add(stream);
-                uploads.Add(new VoiceDeliveryUpload(chapter.ChapterId, stream, browserFile.Name));
+                // The browser stream cannot seek, so the file is buffered once: its MP3 length is
+                // read from the buffer and the same buffer, rewound, is what gets uploaded.
+                var buffered = new MemoryStream();
+                openStreams.Add(buffered);
+                await stream.CopyToAsync(buffered);
+                uploads.Add(new VoiceDeliveryUpload(chapter.ChapterId, buffered, browserFile.Name, Mp3DurationSeconds(buffered)));
             }
 
             var notes = string.IsNullOrWhiteSpace(_deliverNotes) ? null : _deliverNotes.Trim();
@@ -281,6 +286,21 @@ public partial class OfferDetail
 
             _busy = false;
             await InvokeAsync(StateHasChanged);
+        }
+    }
+
+    /// <summary>
+    /// The MP3's playing time in seconds, from its MPEG frames; the stream is left rewound to its
+    /// start. A file that holds no MPEG audio throws, which the delivery reports as an error.
+    /// </summary>
+    private static double Mp3DurationSeconds(Stream mp3)
+    {
+        mp3.Position = 0;
+        using (var mpeg = new NLayer.MpegFile(mp3))
+        {
+            var seconds = mpeg.Duration.TotalSeconds;
+            mp3.Position = 0;
+            return seconds;
         }
     }
 

@@ -354,7 +354,7 @@ public class Insights : ComponentBase
         StateHasChanged();
 
         var slug = Slug;
-        var story = await Api.GetStoryDetailAsync(slug);
+        var story = await Api.GetStoryBySlugAsync(slug);
         // Blazor can set a new Slug while the story fetch is still awaiting. If the parameter
         // changed meanwhile, this call stops and leaves the state for the newer call. It returns
         // before setting _authorizationChecked, so nothing from the old slug is rendered.
@@ -365,7 +365,7 @@ public class Insights : ComponentBase
 
         // A missing story is handled like a foreign one: it is marked checked but not allowed, so
         // the denied notice renders.
-        if (story != null && IsStoryOwnerOrStaff(story.AuthorUserId))
+        if (story != null && IsStoryOwnerOrStaff((await Api.GetAuthorAsync(story.AuthorId))?.UserId))
         {
             _isAllowed = true;
             _storyTitle = story.Title;
@@ -374,10 +374,10 @@ public class Insights : ComponentBase
             // started before any await, so they run concurrently. If any of them throws,
             // Task.WhenAll rethrows, and _authorizationChecked and _loading keep their reset
             // values.
-            var insightsTask = Api.GetAuthorStoryInsightsAsync(0, 0, 0);
-            var earningsTask = Api.AuthorGetAllStoriesEarningsAsync();
-            var monthlyTask = Api.AuthorGetMonthlyEarningsAsync(story.Id);
-            var premiumTask = Api.AuthorGetPremiumEarningsAsync(story.Id);
+            var insightsTask = Api.GetAuthorInsightsAsync(story.AuthorId);
+            var earningsTask = Api.GetAuthorStoryEarningsAsync(story.AuthorId);
+            var monthlyTask = Api.GetStoryMonthlyEarningsAsync(story.AuthorId, story.Id);
+            var premiumTask = Api.GetStoryPremiumSplitAsync(story.AuthorId);
             await Task.WhenAll(insightsTask, earningsTask, monthlyTask, premiumTask);
 
             // The insights and all-stories earnings calls return every story of the current user.
@@ -391,23 +391,27 @@ public class Insights : ComponentBase
                 .FirstOrDefault(e => e.StoryId == story.Id);
             if (storyEarnings is not null)
             {
-                _allTimeEarningsCents = storyEarnings.EligibleSecondEurCents;
+                _allTimeEarningsCents = storyEarnings.EstimatedAdNetEurCents;
                 _allTimeUnpricedCount = storyEarnings.UnpricedImpressionCount;
             }
 
             _monthlyEarnings = (await monthlyTask).ToList();
 
-            // Per-month Premium attribution, scoped to the current story by RootStoryId.
+            // Per-month Premium attribution, scoped to the current story by RootStoryId. A failed
+            // premium read (null) leaves the premium tile at zero and the column at dashes.
             var premiumDto = await premiumTask;
-            // The all-time premium tile takes TotalEurCents as given. The monthly column sums only
-            // sales whose RootStoryId is this story.
-            _allTimePremiumCents = premiumDto.TotalEurCents;
-            foreach (var line in premiumDto.Sales.Where(s => s.RootStoryId == story.Id))
+            // The all-time premium tile and the monthly column both sum only the lines whose
+            // RootStoryId is this story; the author's other stories and the remainder are left out.
+            foreach (var month in premiumDto?.Months ?? [])
             {
-                // Sales are bucketed by calendar month of LocalDay. Several sales in one month add
-                // up; for example, 150 and 250 cents in 2024-03 give 400 for that key.
-                var key = (line.LocalDay.Year, line.LocalDay.Month);
-                _premiumByMonth[key] = _premiumByMonth.GetValueOrDefault(key) + line.EurCents;
+                // Several lines in one month add up; for example, 150 and 250 cents in 2024-03
+                // give 400 for that key.
+                foreach (var line in month.Stories.Where(s => s.RootStoryId == story.Id))
+                {
+                    var key = (month.Year, month.Month);
+                    _premiumByMonth[key] = _premiumByMonth.GetValueOrDefault(key) + line.PremiumEurCents;
+                    _allTimePremiumCents += line.PremiumEurCents;
+                }
             }
         }
 

@@ -390,7 +390,7 @@ public class Index : ComponentBase, IDisposable
         try
         {
             var paged = await ApiClient.GetStoriesByCategoryAsync(
-                AllCatalogueSlug, CurrentPage, PageSize, NormalizedSort.ParseOrDefault(),
+                AllCatalogueSlug, CurrentPage, PageSize, StorySortOrderExtensions.ParseOrDefault(NormalizedSort),
                 CancellationToken.None,
                 RequestLanguage,
                 false,

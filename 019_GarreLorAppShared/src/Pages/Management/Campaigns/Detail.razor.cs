@@ -83,6 +83,309 @@ public partial class Detail : ComponentBase
         builder.AddMarkupContent(3, " — GarreLor");
     }
 
+    /// <summary>
+    /// The page inside the gate: back link and heading, then the flag-off notice, the loading or
+    /// not-found state, or the campaign's meta panel, actions, link stats and recipient list, and
+    /// the send/resume confirmations.
+    /// </summary>
+    private void RenderGateContent(RenderTreeBuilder builder)
+    {
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "campaign-detail os-page");
+        builder.AddAttribute(2, "data-testid", "campaign-detail-page");
+
+        builder.OpenElement(3, "header");
+        builder.AddAttribute(4, "class", "campaign-detail__header");
+        builder.OpenElement(5, "button");
+        builder.AddAttribute(6, "class", "os-page__back-btn");
+        builder.AddAttribute(7, "type", "button");
+        builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NavigateToList));
+        builder.AddAttribute(9, "aria-label", L["Edit_BackToList"].Value);
+        builder.AddMarkupContent(10,
+            "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"20\" height=\"20\" " +
+            "viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" " +
+            "stroke-width=\"2.5\" stroke-linecap=\"round\" stroke-linejoin=\"round\" " +
+            "aria-hidden=\"true\"><path d=\"M19 12H5M12 5l-7 7 7 7\"></path></svg>");
+        builder.CloseElement();
+        AddText(builder, 11, "h1", "campaign-detail__title", _campaign?.Name ?? L["ListTitle"].Value, "campaign-detail-title");
+        builder.CloseElement();
+
+        // Same order as the list and edit pages: the flag first, then loading, then not found.
+        if (!Flags.EmailCampaignsEnabled)
+        {
+            builder.OpenElement(12, "div");
+            builder.AddAttribute(13, "class", "campaign-detail__notice");
+            builder.AddAttribute(14, "data-testid", "campaigns-disabled");
+            AddText(builder, 15, "h2", "campaign-detail__notice-title", L["Disabled_Title"]);
+            AddText(builder, 16, "p", null, L["Disabled_Body"]);
+            builder.CloseElement();
+        }
+        else if (_loading)
+        {
+            AddText(builder, 17, "p", "campaign-detail__loading", L["Loading"]);
+        }
+        else if (_campaign is null)
+        {
+            builder.OpenElement(18, "div");
+            builder.AddAttribute(19, "class", "campaign-detail__notice");
+            builder.AddAttribute(20, "data-testid", "campaign-detail-load-failed");
+            AddText(builder, 21, "p", null, L["LoadFailed"]);
+            AddButton(builder, 22, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, LoadAsync), L["Retry"]);
+            builder.CloseElement();
+        }
+        else
+        {
+            builder.OpenRegion(23);
+            RenderCampaign(builder, _campaign);
+            builder.CloseRegion();
+        }
+
+        builder.CloseElement();
+
+        if (_showSendConfirm)
+        {
+            builder.OpenComponent<ConfirmDialog>(30);
+            builder.AddComponentParameter(31, "IsVisible", true);
+            builder.AddComponentParameter(32, "Title", L["Confirm_SendTitle"].Value);
+            builder.AddComponentParameter(33, "Message", L["Confirm_Send"].Value);
+            builder.AddComponentParameter(34, "ConfirmText", _sending ? L["Btn_Sending"].Value : L["Btn_Send"].Value);
+            builder.AddComponentParameter(35, "CancelText", L["Confirm_Cancel"].Value);
+            builder.AddComponentParameter(36, "OnConfirm", EventCallback.Factory.Create(this, ConfirmSendNowAsync));
+            builder.AddComponentParameter(37, "OnCancel", EventCallback.Factory.Create(this, HideSendConfirm));
+            builder.CloseComponent();
+        }
+
+        if (_showResumeConfirm)
+        {
+            builder.OpenComponent<ConfirmDialog>(40);
+            builder.AddComponentParameter(41, "IsVisible", true);
+            builder.AddComponentParameter(42, "Title", L["Confirm_ResumeTitle"].Value);
+            builder.AddComponentParameter(43, "Message", L["Confirm_Resume"].Value);
+            builder.AddComponentParameter(44, "ConfirmText", L["Btn_Resume"].Value);
+            builder.AddComponentParameter(45, "CancelText", L["Confirm_Cancel"].Value);
+            builder.AddComponentParameter(46, "OnConfirm", EventCallback.Factory.Create(this, ConfirmResumeAsync));
+            builder.AddComponentParameter(47, "OnCancel", EventCallback.Factory.Create(this, HideResumeConfirm));
+            builder.CloseComponent();
+        }
+    }
+
+    private void RenderCampaign(RenderTreeBuilder builder, CampaignDetailDto campaign)
+    {
+        var stats = campaign.Stats;
+
+        builder.OpenElement(0, "section");
+        builder.AddAttribute(1, "class", "campaign-detail__meta");
+        builder.AddAttribute(2, "data-testid", "campaign-detail-meta");
+        AddText(builder, 3, "span", "campaign-detail__status", StatusLabel(campaign.Status), "campaign-detail-status");
+        AddText(builder, 4, "p", "campaign-detail__subject", campaign.Subject);
+        builder.OpenElement(5, "dl");
+        builder.AddAttribute(6, "class", "campaign-detail__facts");
+        AddFact(builder, 7, L["Detail_CreatedAt"], FormatTimestamp(campaign.CreatedAt));
+        AddFact(builder, 8, L["Detail_ScheduledAt"], FormatTimestamp(campaign.ScheduledAt));
+        AddFact(builder, 9, L["Detail_SentStartedAt"], FormatTimestamp(campaign.SentStartedAt));
+        AddFact(builder, 10, L["Detail_SentCompletedAt"], FormatTimestamp(campaign.SentCompletedAt));
+        AddFact(builder, 11, L["Col_Recipients"], stats.RecipientCount.ToString());
+        AddFact(builder, 12, L["Col_Sent"], stats.SentCount.ToString());
+        AddFact(builder, 13, L["Detail_Failed"], stats.FailedCount.ToString());
+        AddFact(builder, 14, L["Col_OpenRate"], FormatRate(stats.OpenRate));
+        AddFact(builder, 15, L["Col_ClickRate"], FormatRate(stats.ClickRate));
+        AddFact(builder, 16, L["Detail_Unsubscribes"], stats.UnsubscribeCount.ToString());
+        builder.CloseElement();
+        builder.CloseElement();
+
+        // Actions follow the status: a draft is edited or sent, a scheduled campaign can be sent
+        // now or have its schedule cleared, a failed send can be resumed.
+        builder.OpenElement(20, "div");
+        builder.AddAttribute(21, "class", "campaign-detail__actions");
+        if (string.Equals(campaign.Status, "Draft", StringComparison.OrdinalIgnoreCase))
+        {
+            builder.OpenElement(22, "a");
+            builder.AddAttribute(23, "class", "os-btn os-btn-outline");
+            builder.AddAttribute(24, "href", $"/management/campaigns/{Id}/edit");
+            builder.AddContent(25, L["Action_Edit"].Value);
+            builder.CloseElement();
+        }
+        if (string.Equals(campaign.Status, "Draft", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(campaign.Status, "Scheduled", StringComparison.OrdinalIgnoreCase))
+        {
+            AddButton(builder, 26, "os-btn os-btn-primary", EventCallback.Factory.Create<MouseEventArgs>(this, ShowSendConfirm),
+                _sending ? L["Btn_Sending"] : L["Btn_Send"], _busy, "campaign-detail-send");
+        }
+        if (string.Equals(campaign.Status, "Scheduled", StringComparison.OrdinalIgnoreCase))
+        {
+            AddButton(builder, 27, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, CancelScheduleAsync),
+                L["Schedule_Cancel"], _busy, "campaign-detail-unschedule");
+        }
+        if (string.Equals(campaign.Status, "Failed", StringComparison.OrdinalIgnoreCase))
+        {
+            AddButton(builder, 28, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, ShowResumeConfirm),
+                L["Btn_Resume"], _busy, "campaign-detail-resume");
+        }
+        builder.CloseElement();
+
+        if (!string.IsNullOrEmpty(_message))
+        {
+            AddText(builder, 29, "p", "campaign-detail__message", _message, "campaign-detail-message");
+        }
+
+        builder.OpenElement(30, "section");
+        builder.AddAttribute(31, "class", "campaign-detail__links");
+        AddText(builder, 32, "h2", "campaign-detail__section-title", L["Detail_LinksHeading"]);
+        if (_linkStats.Count == 0)
+        {
+            AddText(builder, 33, "p", "campaign-detail__empty", L["Detail_LinksEmpty"]);
+        }
+        else
+        {
+            builder.OpenElement(34, "table");
+            builder.AddAttribute(35, "class", "campaign-detail__table");
+            builder.OpenElement(36, "thead");
+            builder.OpenElement(37, "tr");
+            AddText(builder, 38, "th", null, L["Detail_Col_Url"]);
+            AddText(builder, 39, "th", null, L["Detail_Col_TotalClicks"]);
+            AddText(builder, 40, "th", null, L["Detail_Col_UniqueClicks"]);
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.OpenElement(41, "tbody");
+            foreach (var link in _linkStats)
+            {
+                builder.OpenElement(42, "tr");
+                AddText(builder, 43, "td", "campaign-detail__url", link.Url);
+                AddText(builder, 44, "td", null, link.TotalClicks.ToString());
+                AddText(builder, 45, "td", null, link.UniqueClicks.ToString());
+                builder.CloseElement();
+            }
+            builder.CloseElement();
+            builder.CloseElement();
+        }
+        builder.CloseElement();
+
+        builder.OpenRegion(50);
+        RenderRecipients(builder);
+        builder.CloseRegion();
+    }
+
+    private void RenderRecipients(RenderTreeBuilder builder)
+    {
+        builder.OpenElement(0, "section");
+        builder.AddAttribute(1, "class", "campaign-detail__recipients");
+        AddText(builder, 2, "h2", "campaign-detail__section-title", L["Detail_RecipientsHeading"]);
+
+        builder.OpenElement(3, "select");
+        builder.AddAttribute(4, "class", "os-input campaign-detail__filter");
+        builder.AddAttribute(5, "data-testid", "campaign-recipient-filter");
+        builder.AddAttribute(6, "value", _recipStatus);
+        builder.AddAttribute(7, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnRecipFilterChanged));
+        AddOption(builder, 8, "", L["RStatus_All"]);
+        AddOption(builder, 9, "Sent", RecipientStatusLabel("Sent"));
+        AddOption(builder, 10, "Failed", RecipientStatusLabel("Failed"));
+        AddOption(builder, 11, "Pending", RecipientStatusLabel("Pending"));
+        AddOption(builder, 12, "Suppressed", RecipientStatusLabel("Suppressed"));
+        builder.CloseElement();
+
+        if (_recipLoading)
+        {
+            AddText(builder, 13, "p", "campaign-detail__loading", L["Loading"]);
+        }
+        else if (_recipients.Count == 0)
+        {
+            AddText(builder, 14, "p", "campaign-detail__empty", L["Detail_RecipientsEmpty"], "campaign-recipients-empty");
+        }
+        else
+        {
+            builder.OpenElement(15, "table");
+            builder.AddAttribute(16, "class", "campaign-detail__table");
+            builder.OpenElement(17, "thead");
+            builder.OpenElement(18, "tr");
+            AddText(builder, 19, "th", null, L["Detail_Col_Email"]);
+            AddText(builder, 20, "th", null, L["Detail_Col_Name"]);
+            AddText(builder, 21, "th", null, L["Col_Status"]);
+            AddText(builder, 22, "th", null, L["Detail_Col_SentAt"]);
+            AddText(builder, 23, "th", null, L["Detail_Col_OpenedAt"]);
+            AddText(builder, 24, "th", null, L["Detail_Col_ClickedAt"]);
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.OpenElement(25, "tbody");
+            foreach (var r in _recipients)
+            {
+                builder.OpenElement(26, "tr");
+                builder.AddAttribute(27, "data-testid", "campaign-recipient-row");
+                AddText(builder, 28, "td", null, r.Email);
+                AddText(builder, 29, "td", null, r.Name ?? "—");
+                AddText(builder, 30, "td", null, RecipientStatusLabel(r.Status));
+                AddText(builder, 31, "td", null, FormatTimestamp(r.SentAt));
+                AddText(builder, 32, "td", null, FormatTimestamp(r.OpenedAt));
+                AddText(builder, 33, "td", null, FormatTimestamp(r.ClickedAt));
+                builder.CloseElement();
+            }
+            builder.CloseElement();
+            builder.CloseElement();
+        }
+
+        builder.OpenElement(40, "div");
+        builder.AddAttribute(41, "class", "campaign-detail__pager");
+        AddButton(builder, 42, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, PrevRecipPageAsync),
+            L["Pager_Prev"], _recipLoading || _recipPage <= 1, "campaign-recipients-prev");
+        AddText(builder, 43, "span", "campaign-detail__page", $"{_recipPage} / {_recipTotalPages}");
+        AddButton(builder, 44, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, NextRecipPageAsync),
+            L["Pager_Next"], _recipLoading || _recipPage >= _recipTotalPages, "campaign-recipients-next");
+        builder.CloseElement();
+
+        builder.CloseElement();
+    }
+
+    private static void AddFact(RenderTreeBuilder builder, int sequence, string label, string value)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "dt");
+        builder.AddContent(1, label);
+        builder.CloseElement();
+        builder.OpenElement(2, "dd");
+        builder.AddContent(3, value);
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
+    private static void AddOption(RenderTreeBuilder builder, int sequence, string value, string text)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "option");
+        builder.AddAttribute(1, "value", value);
+        builder.AddContent(2, text);
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
+    /// <summary>
+    /// Null class, test id or text attributes are left out of the markup by Blazor, so callers can
+    /// pass null freely.
+    /// </summary>
+    private static void AddText(RenderTreeBuilder builder, int sequence, string element, string? cssClass, string? text, string? testId = null)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, element);
+        builder.AddAttribute(1, "class", cssClass);
+        builder.AddAttribute(2, "data-testid", testId);
+        builder.AddContent(3, text);
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
+    private static void AddButton(RenderTreeBuilder builder, int sequence, string cssClass, EventCallback<MouseEventArgs> onClick,
+        string text, bool disabled = false, string? testId = null)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "button");
+        builder.AddAttribute(1, "type", "button");
+        builder.AddAttribute(2, "class", cssClass);
+        builder.AddAttribute(3, "onclick", onClick);
+        builder.AddAttribute(4, "disabled", disabled);
+        builder.AddAttribute(5, "data-testid", testId);
+        builder.AddContent(6, text);
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
     private void NavigateToList() => Navigation.NavigateTo("/management/campaigns");
 
     private void HideResumeConfirm() => _showResumeConfirm = false;

@@ -237,6 +237,35 @@ public partial class Edit : ComponentBase
     }
 
     /// <summary>
+    /// True when the group sets at least one of the filters that <see cref="AudienceGroupFields"/>
+    /// edits; a group left at its defaults matches everyone and is no filter at all.
+    /// </summary>
+    private static bool HasAnyFilter(AudienceDefinitionDto g) =>
+        !string.IsNullOrWhiteSpace(g.Locale)
+        || g.WriterOnly == true
+        || g.PremiumOnly == true
+        || g.NewsletterOptedIn == true
+        || g.FavoriteCategoryId.HasValue
+        || g.SignedUpAfter.HasValue
+        || g.SignedUpBefore.HasValue
+        || !string.IsNullOrWhiteSpace(g.Gender)
+        || !string.IsNullOrWhiteSpace(g.MaritalStatus)
+        || !string.IsNullOrWhiteSpace(g.Country)
+        || !string.IsNullOrWhiteSpace(g.City)
+        || g.MinAge.HasValue
+        || g.MaxAge.HasValue
+        || g.ProfessionGroupId.HasValue
+        || g.MusicGenreId.HasValue
+        || g.HobbyCategoryId.HasValue
+        || g.AffinityCategoryId.HasValue
+        || g.MinAffinityScore.HasValue
+        || g.MinStoryCount.HasValue
+        || g.MinFollowerCount.HasValue
+        || g.ExcludeAfterIgnoredPrompts.HasValue
+        || g.IgnoredPromptCoolOffDays.HasValue
+        || g.OrGroups is { Count: > 0 };
+
+    /// <summary>
     /// "12" gives 12, while "" or "abc" give null, so an "Any" option ("") or junk never becomes a
     /// filter.
     /// </summary>
