@@ -1,0 +1,42 @@
+using Bunit;
+using GarreLor.App.Shared.Services;
+using GarreLor.App.Shared.Services.Iap;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GarreLor.Tests.AppShared;
+
+/// <summary>
+/// The subscription and story diff views, rendered through the router on group 2's app set-up and
+/// local JSON API.
+/// </summary>
+public sealed class PagesGroup2ViewsTests : IAsyncLifetime
+{
+    private readonly PagesGroup2Tests _app = new();
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    public Task DisposeAsync() => _app.DisposeAsync();
+
+    [Fact]
+    public void Subscription_lists_the_plans_and_a_non_members_subscribe_does_not_grant_membership()
+    {
+        // The store side is the app's fallback bridge and no checkout session is served: unpaid.
+        _app._ctx.Services.AddSingleton<IIapPurchaseBridge, FallbackIapPurchaseBridge>();
+        _app._ctx.Services.AddSingleton<IIapDiagnostics>(NullIapDiagnostics.Instance);
+        _app._answers["/api/subscriptionplans"] = """
+            [{"planId":"monthly","name":"Premium Monthly","price":4.99,"interval":"month","description":"d","isPopular":false,"currency":"eur"},
+             {"planId":"annual","name":"Premium Annual","price":49.99,"interval":"year","description":"d","isPopular":true,"currency":"eur"}]
+            """;
+
+        var cut = _app.RenderAt("/subscription");
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Premium Monthly", "Premium Annual" },
+            cut.FindAll(".subscription-page__plan-name").Select(h => h.TextContent)));
+        cut.Find("[data-testid=subscription-subscribe-monthly]").Click();
+
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("[data-testid=subscription-unavailable]")));
+        Assert.Contains("POST /api/subscription/checkout-session", _app._seen);
+        Assert.Empty(cut.FindAll("[data-testid=subscription-status]"));
+        Assert.EndsWith("/subscription", _app._ctx.Services.GetRequiredService<NavigationManager>().Uri);
+    }
+}
