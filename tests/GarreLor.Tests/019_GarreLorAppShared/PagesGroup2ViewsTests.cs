@@ -1,6 +1,7 @@
 using Bunit;
 using GarreLor.App.Shared.Services;
 using GarreLor.App.Shared.Services.Iap;
+using GarreLor.Shared.Configuration;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -12,11 +13,11 @@ namespace GarreLor.Tests.AppShared;
 /// </summary>
 public sealed class PagesGroup2ViewsTests : IAsyncLifetime
 {
-    private readonly PagesGroup2Tests _app = new();
+    private readonly AppPageHost _app = new(new StaticFeatureFlags(creditsEnabled: true, voiceSharingEnabled: true));
 
     public Task InitializeAsync() => Task.CompletedTask;
 
-    public Task DisposeAsync() => _app.DisposeAsync();
+    public Task DisposeAsync() => _app.DisposeAsync().AsTask();
 
     [Fact]
     public void Subscription_lists_the_plans_and_a_non_members_subscribe_does_not_grant_membership()

@@ -1,5 +1,6 @@
 using Bunit;
 using GarreLor.App.Shared.Services;
+using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -13,11 +14,11 @@ namespace GarreLor.Tests.AppShared;
 /// </summary>
 public sealed class PagesGroup3Tests : IAsyncLifetime
 {
-    private readonly PagesGroup2Tests _app = new();
+    private readonly AppPageHost _app = new(new StaticFeatureFlags(creditsEnabled: true, voiceSharingEnabled: true));
 
     public Task InitializeAsync() => Task.CompletedTask;
 
-    public Task DisposeAsync() => _app.DisposeAsync();
+    public Task DisposeAsync() => _app.DisposeAsync().AsTask();
 
     [Fact]
     public async Task Ads_management_loads_the_settings_and_lists_the_adsense_slots()
@@ -151,7 +152,7 @@ public sealed class PagesGroup3Tests : IAsyncLifetime
     {
         _app._ctx.Services.AddSingleton<IAuthState>(new SignedInSpeaker());
         _app._ctx.Services.AddHttpClient(GarreLorApiClient.UploadClientName, c => c.BaseAddress = new Uri("http://127.0.0.1:5999/"))
-            .ConfigurePrimaryHttpMessageHandler(() => new PagesGroup2Tests.LocalApi(_app._answers, _app._seen));
+            .ConfigurePrimaryHttpMessageHandler(() => new AppPageHost.LocalApi(_app._answers, _app._seen));
         _app._answers["/api/voice-offers/3"] = """
             {"id":3,"storyId":5,"briefStoryTitle":"The Lantern","briefChapterCount":1,"briefWordCount":900,"briefLanguage":"en","briefTone":"calm",
              "authorContactName":"Mara","speakerId":2,"speakerDisplayName":"Sam","status":9,"currency":"EUR","commissionBps":1500,"messages":[],

@@ -107,7 +107,7 @@ public partial class Detail : ComponentBase
             "stroke-width=\"2.5\" stroke-linecap=\"round\" stroke-linejoin=\"round\" " +
             "aria-hidden=\"true\"><path d=\"M19 12H5M12 5l-7 7 7 7\"></path></svg>");
         builder.CloseElement();
-        AddText(builder, 11, "h1", "campaign-detail__title", _campaign?.Name ?? L["ListTitle"].Value, "campaign-detail-title");
+        Edit.AddText(builder, 11, "h1", "campaign-detail__title", _campaign?.Name ?? L["ListTitle"].Value, "campaign-detail-title");
         builder.CloseElement();
 
         // Same order as the list and edit pages: the flag first, then loading, then not found.
@@ -116,21 +116,21 @@ public partial class Detail : ComponentBase
             builder.OpenElement(12, "div");
             builder.AddAttribute(13, "class", "campaign-detail__notice");
             builder.AddAttribute(14, "data-testid", "campaigns-disabled");
-            AddText(builder, 15, "h2", "campaign-detail__notice-title", L["Disabled_Title"]);
-            AddText(builder, 16, "p", null, L["Disabled_Body"]);
+            Edit.AddText(builder, 15, "h2", "campaign-detail__notice-title", L["Disabled_Title"]);
+            Edit.AddText(builder, 16, "p", null, L["Disabled_Body"]);
             builder.CloseElement();
         }
         else if (_loading)
         {
-            AddText(builder, 17, "p", "campaign-detail__loading", L["Loading"]);
+            Edit.AddText(builder, 17, "p", "campaign-detail__loading", L["Loading"]);
         }
         else if (_campaign is null)
         {
             builder.OpenElement(18, "div");
             builder.AddAttribute(19, "class", "campaign-detail__notice");
             builder.AddAttribute(20, "data-testid", "campaign-detail-load-failed");
-            AddText(builder, 21, "p", null, L["LoadFailed"]);
-            AddButton(builder, 22, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, LoadAsync), L["Retry"]);
+            Edit.AddText(builder, 21, "p", null, L["LoadFailed"]);
+            Edit.AddButton(builder, 22, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, LoadAsync), L["Retry"]);
             builder.CloseElement();
         }
         else
@@ -176,8 +176,8 @@ public partial class Detail : ComponentBase
         builder.OpenElement(0, "section");
         builder.AddAttribute(1, "class", "campaign-detail__meta");
         builder.AddAttribute(2, "data-testid", "campaign-detail-meta");
-        AddText(builder, 3, "span", "campaign-detail__status", StatusLabel(campaign.Status), "campaign-detail-status");
-        AddText(builder, 4, "p", "campaign-detail__subject", campaign.Subject);
+        Edit.AddText(builder, 3, "span", "campaign-detail__status", StatusLabel(campaign.Status), "campaign-detail-status");
+        Edit.AddText(builder, 4, "p", "campaign-detail__subject", campaign.Subject);
         builder.OpenElement(5, "dl");
         builder.AddAttribute(6, "class", "campaign-detail__facts");
         AddFact(builder, 7, L["Detail_CreatedAt"], FormatTimestamp(campaign.CreatedAt));
@@ -208,32 +208,32 @@ public partial class Detail : ComponentBase
         if (string.Equals(campaign.Status, "Draft", StringComparison.OrdinalIgnoreCase)
             || string.Equals(campaign.Status, "Scheduled", StringComparison.OrdinalIgnoreCase))
         {
-            AddButton(builder, 26, "os-btn os-btn-primary", EventCallback.Factory.Create<MouseEventArgs>(this, ShowSendConfirm),
+            Edit.AddButton(builder, 26, "os-btn os-btn-primary", EventCallback.Factory.Create<MouseEventArgs>(this, ShowSendConfirm),
                 _sending ? L["Btn_Sending"] : L["Btn_Send"], _busy, "campaign-detail-send");
         }
         if (string.Equals(campaign.Status, "Scheduled", StringComparison.OrdinalIgnoreCase))
         {
-            AddButton(builder, 27, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, CancelScheduleAsync),
+            Edit.AddButton(builder, 27, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, CancelScheduleAsync),
                 L["Schedule_Cancel"], _busy, "campaign-detail-unschedule");
         }
         if (string.Equals(campaign.Status, "Failed", StringComparison.OrdinalIgnoreCase))
         {
-            AddButton(builder, 28, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, ShowResumeConfirm),
+            Edit.AddButton(builder, 28, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, ShowResumeConfirm),
                 L["Btn_Resume"], _busy, "campaign-detail-resume");
         }
         builder.CloseElement();
 
         if (!string.IsNullOrEmpty(_message))
         {
-            AddText(builder, 29, "p", "campaign-detail__message", _message, "campaign-detail-message");
+            Edit.AddText(builder, 29, "p", "campaign-detail__message", _message, "campaign-detail-message");
         }
 
         builder.OpenElement(30, "section");
         builder.AddAttribute(31, "class", "campaign-detail__links");
-        AddText(builder, 32, "h2", "campaign-detail__section-title", L["Detail_LinksHeading"]);
+        Edit.AddText(builder, 32, "h2", "campaign-detail__section-title", L["Detail_LinksHeading"]);
         if (_linkStats.Count == 0)
         {
-            AddText(builder, 33, "p", "campaign-detail__empty", L["Detail_LinksEmpty"]);
+            Edit.AddText(builder, 33, "p", "campaign-detail__empty", L["Detail_LinksEmpty"]);
         }
         else
         {
@@ -241,18 +241,18 @@ public partial class Detail : ComponentBase
             builder.AddAttribute(35, "class", "campaign-detail__table");
             builder.OpenElement(36, "thead");
             builder.OpenElement(37, "tr");
-            AddText(builder, 38, "th", null, L["Detail_Col_Url"]);
-            AddText(builder, 39, "th", null, L["Detail_Col_TotalClicks"]);
-            AddText(builder, 40, "th", null, L["Detail_Col_UniqueClicks"]);
+            Edit.AddText(builder, 38, "th", null, L["Detail_Col_Url"]);
+            Edit.AddText(builder, 39, "th", null, L["Detail_Col_TotalClicks"]);
+            Edit.AddText(builder, 40, "th", null, L["Detail_Col_UniqueClicks"]);
             builder.CloseElement();
             builder.CloseElement();
             builder.OpenElement(41, "tbody");
             foreach (var link in _linkStats)
             {
                 builder.OpenElement(42, "tr");
-                AddText(builder, 43, "td", "campaign-detail__url", link.Url);
-                AddText(builder, 44, "td", null, link.TotalClicks.ToString());
-                AddText(builder, 45, "td", null, link.UniqueClicks.ToString());
+                Edit.AddText(builder, 43, "td", "campaign-detail__url", link.Url);
+                Edit.AddText(builder, 44, "td", null, link.TotalClicks.ToString());
+                Edit.AddText(builder, 45, "td", null, link.UniqueClicks.ToString());
                 builder.CloseElement();
             }
             builder.CloseElement();
@@ -269,7 +269,7 @@ public partial class Detail : ComponentBase
     {
         builder.OpenElement(0, "section");
         builder.AddAttribute(1, "class", "campaign-detail__recipients");
-        AddText(builder, 2, "h2", "campaign-detail__section-title", L["Detail_RecipientsHeading"]);
+        Edit.AddText(builder, 2, "h2", "campaign-detail__section-title", L["Detail_RecipientsHeading"]);
 
         builder.OpenElement(3, "select");
         builder.AddAttribute(4, "class", "os-input campaign-detail__filter");
@@ -285,11 +285,11 @@ public partial class Detail : ComponentBase
 
         if (_recipLoading)
         {
-            AddText(builder, 13, "p", "campaign-detail__loading", L["Loading"]);
+            Edit.AddText(builder, 13, "p", "campaign-detail__loading", L["Loading"]);
         }
         else if (_recipients.Count == 0)
         {
-            AddText(builder, 14, "p", "campaign-detail__empty", L["Detail_RecipientsEmpty"], "campaign-recipients-empty");
+            Edit.AddText(builder, 14, "p", "campaign-detail__empty", L["Detail_RecipientsEmpty"], "campaign-recipients-empty");
         }
         else
         {
@@ -297,12 +297,12 @@ public partial class Detail : ComponentBase
             builder.AddAttribute(16, "class", "campaign-detail__table");
             builder.OpenElement(17, "thead");
             builder.OpenElement(18, "tr");
-            AddText(builder, 19, "th", null, L["Detail_Col_Email"]);
-            AddText(builder, 20, "th", null, L["Detail_Col_Name"]);
-            AddText(builder, 21, "th", null, L["Col_Status"]);
-            AddText(builder, 22, "th", null, L["Detail_Col_SentAt"]);
-            AddText(builder, 23, "th", null, L["Detail_Col_OpenedAt"]);
-            AddText(builder, 24, "th", null, L["Detail_Col_ClickedAt"]);
+            Edit.AddText(builder, 19, "th", null, L["Detail_Col_Email"]);
+            Edit.AddText(builder, 20, "th", null, L["Detail_Col_Name"]);
+            Edit.AddText(builder, 21, "th", null, L["Col_Status"]);
+            Edit.AddText(builder, 22, "th", null, L["Detail_Col_SentAt"]);
+            Edit.AddText(builder, 23, "th", null, L["Detail_Col_OpenedAt"]);
+            Edit.AddText(builder, 24, "th", null, L["Detail_Col_ClickedAt"]);
             builder.CloseElement();
             builder.CloseElement();
             builder.OpenElement(25, "tbody");
@@ -310,12 +310,12 @@ public partial class Detail : ComponentBase
             {
                 builder.OpenElement(26, "tr");
                 builder.AddAttribute(27, "data-testid", "campaign-recipient-row");
-                AddText(builder, 28, "td", null, r.Email);
-                AddText(builder, 29, "td", null, r.Name ?? "—");
-                AddText(builder, 30, "td", null, RecipientStatusLabel(r.Status));
-                AddText(builder, 31, "td", null, FormatTimestamp(r.SentAt));
-                AddText(builder, 32, "td", null, FormatTimestamp(r.OpenedAt));
-                AddText(builder, 33, "td", null, FormatTimestamp(r.ClickedAt));
+                Edit.AddText(builder, 28, "td", null, r.Email);
+                Edit.AddText(builder, 29, "td", null, r.Name ?? "—");
+                Edit.AddText(builder, 30, "td", null, RecipientStatusLabel(r.Status));
+                Edit.AddText(builder, 31, "td", null, FormatTimestamp(r.SentAt));
+                Edit.AddText(builder, 32, "td", null, FormatTimestamp(r.OpenedAt));
+                Edit.AddText(builder, 33, "td", null, FormatTimestamp(r.ClickedAt));
                 builder.CloseElement();
             }
             builder.CloseElement();
@@ -324,10 +324,10 @@ public partial class Detail : ComponentBase
 
         builder.OpenElement(40, "div");
         builder.AddAttribute(41, "class", "campaign-detail__pager");
-        AddButton(builder, 42, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, PrevRecipPageAsync),
+        Edit.AddButton(builder, 42, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, PrevRecipPageAsync),
             L["Pager_Prev"], _recipLoading || _recipPage <= 1, "campaign-recipients-prev");
-        AddText(builder, 43, "span", "campaign-detail__page", $"{_recipPage} / {_recipTotalPages}");
-        AddButton(builder, 44, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, NextRecipPageAsync),
+        Edit.AddText(builder, 43, "span", "campaign-detail__page", $"{_recipPage} / {_recipTotalPages}");
+        Edit.AddButton(builder, 44, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, NextRecipPageAsync),
             L["Pager_Next"], _recipLoading || _recipPage >= _recipTotalPages, "campaign-recipients-next");
         builder.CloseElement();
 
@@ -352,36 +352,6 @@ public partial class Detail : ComponentBase
         builder.OpenElement(0, "option");
         builder.AddAttribute(1, "value", value);
         builder.AddContent(2, text);
-        builder.CloseElement();
-        builder.CloseRegion();
-    }
-
-    /// <summary>
-    /// Null class, test id or text attributes are left out of the markup by Blazor, so callers can
-    /// pass null freely.
-    /// </summary>
-    private static void AddText(RenderTreeBuilder builder, int sequence, string element, string? cssClass, string? text, string? testId = null)
-    {
-        builder.OpenRegion(sequence);
-        builder.OpenElement(0, element);
-        builder.AddAttribute(1, "class", cssClass);
-        builder.AddAttribute(2, "data-testid", testId);
-        builder.AddContent(3, text);
-        builder.CloseElement();
-        builder.CloseRegion();
-    }
-
-    private static void AddButton(RenderTreeBuilder builder, int sequence, string cssClass, EventCallback<MouseEventArgs> onClick,
-        string text, bool disabled = false, string? testId = null)
-    {
-        builder.OpenRegion(sequence);
-        builder.OpenElement(0, "button");
-        builder.AddAttribute(1, "type", "button");
-        builder.AddAttribute(2, "class", cssClass);
-        builder.AddAttribute(3, "onclick", onClick);
-        builder.AddAttribute(4, "disabled", disabled);
-        builder.AddAttribute(5, "data-testid", testId);
-        builder.AddContent(6, text);
         builder.CloseElement();
         builder.CloseRegion();
     }

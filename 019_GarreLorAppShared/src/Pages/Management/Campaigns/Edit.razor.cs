@@ -1573,7 +1573,7 @@ public partial class Edit : ComponentBase
     /// Null class, test id or text attributes are left out of the markup by Blazor, so callers can
     /// pass null freely.
     /// </summary>
-    private static void AddText(RenderTreeBuilder builder, int sequence, string element, string? cssClass, string? text, string? testId = null)
+    internal static void AddText(RenderTreeBuilder builder, int sequence, string element, string? cssClass, string? text, string? testId = null)
     {
         builder.OpenRegion(sequence);
         builder.OpenElement(0, element);
@@ -1584,7 +1584,7 @@ public partial class Edit : ComponentBase
         builder.CloseRegion();
     }
 
-    private static void AddButton(RenderTreeBuilder builder, int sequence, string cssClass, EventCallback<MouseEventArgs> onClick,
+    internal static void AddButton(RenderTreeBuilder builder, int sequence, string cssClass, EventCallback<MouseEventArgs> onClick,
         string text, bool disabled = false, string? testId = null)
     {
         builder.OpenRegion(sequence);
