@@ -19,6 +19,9 @@ public class RunnerStartTests
             Directory.CreateDirectory(Path.Combine(data.FullName, "GET", "api"));
             await File.WriteAllTextAsync(Path.Combine(data.FullName, "GET", "api", "home.json"),
                 """{"stories":[{"id":7,"title":"The Lantern Keeper"}],"trending":[7],"newReleases":[],"topRated":[],"completeStories":[]}""");
+            await File.WriteAllTextAsync(Path.Combine(data.FullName, "GET", "api", "runtime-flags.json"), "{}");
+            Directory.CreateDirectory(Path.Combine(data.FullName, "GET", "api", "admin", "ads"));
+            await File.WriteAllTextAsync(Path.Combine(data.FullName, "GET", "api", "admin", "ads", "house-ads.json"), "[]");
             await using var api = GarreLor.Api.Stub.Program.Create(["--urls", "http://127.0.0.1:0", "--data", data.FullName]);
             await api.StartAsync();
             await File.WriteAllTextAsync(localSettings, $$"""{"ApiBaseUrl":"{{api.Urls.First()}}"}""");
@@ -31,6 +34,13 @@ public class RunnerStartTests
             using var scope = running.MauiApp.Services.CreateScope();
             var home = await scope.ServiceProvider.GetRequiredService<IGarreLorApiClient>().GetHomeCatalogueAsync("en");
             Assert.Equal("The Lantern Keeper", Assert.Single(home!.Stories).Title);
+
+            // Launch fetched the runtime-flags snapshot and warmed the house-ads cache through the primer.
+            var flags = running.MauiApp.Services.GetRequiredService<IRuntimeFlagsSnapshotProvider>();
+            var primer = running.MauiApp.Services.GetRequiredService<IColdCachePrimer>();
+            for (var i = 0; i < 100 && (flags.Current is null || !primer.IsLive(ColdCacheNames.HouseAds)); i++) await Task.Delay(50);
+            Assert.NotNull(flags.Current);
+            Assert.True(primer.IsLive(ColdCacheNames.HouseAds));
         }
         finally
         {
