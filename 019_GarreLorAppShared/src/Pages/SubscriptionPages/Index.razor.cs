@@ -49,6 +49,9 @@ public partial class Index : ComponentBase, IDisposable
 
     [Inject] private IIapDiagnostics? IapDiagnostics { get; set; }
 
+    // A member is one the status or the profile says is subscribed.
+    private bool IsMember => _status?.Active == true || _currentUser?.IsPremium == true;
+
     // Plans are only sellable through the store bridge (StoreKit / Play Billing) or, on a build that
     // opts in, an external web Stripe checkout. Touching Subscribe on any other platform still
     // surfaces the unavailable state rather than presenting a broken button.
@@ -121,7 +124,7 @@ public partial class Index : ComponentBase, IDisposable
     {
         // A member never sees the purchase CTA, so a store that cannot sell the plans would be a
         // worry for nobody.
-        if (firstRender && _status?.Active != true && _currentUser?.IsPremium != true)
+        if (firstRender && !IsMember)
         {
             // A non-member must be able to start a subscription from this page on every build —
             // store bridge where one exists, external checkout where the build opts in. Reported

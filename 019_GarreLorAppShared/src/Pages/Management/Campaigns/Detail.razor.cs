@@ -195,9 +195,10 @@ public partial class Detail : ComponentBase
 
         // Actions follow the status: a draft is edited or sent, a scheduled campaign can be sent
         // now or have its schedule cleared, a failed send can be resumed.
+        bool Is(string status) => string.Equals(campaign.Status, status, StringComparison.OrdinalIgnoreCase);
         builder.OpenElement(20, "div");
         builder.AddAttribute(21, "class", "campaign-detail__actions");
-        if (string.Equals(campaign.Status, "Draft", StringComparison.OrdinalIgnoreCase))
+        if (Is("Draft"))
         {
             builder.OpenElement(22, "a");
             builder.AddAttribute(23, "class", "os-btn os-btn-outline");
@@ -205,18 +206,17 @@ public partial class Detail : ComponentBase
             builder.AddContent(25, L["Action_Edit"].Value);
             builder.CloseElement();
         }
-        if (string.Equals(campaign.Status, "Draft", StringComparison.OrdinalIgnoreCase)
-            || string.Equals(campaign.Status, "Scheduled", StringComparison.OrdinalIgnoreCase))
+        if (Is("Draft") || Is("Scheduled"))
         {
             Edit.AddButton(builder, 26, "os-btn os-btn-primary", EventCallback.Factory.Create<MouseEventArgs>(this, ShowSendConfirm),
                 _sending ? L["Btn_Sending"] : L["Btn_Send"], _busy, "campaign-detail-send");
         }
-        if (string.Equals(campaign.Status, "Scheduled", StringComparison.OrdinalIgnoreCase))
+        if (Is("Scheduled"))
         {
             Edit.AddButton(builder, 27, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, CancelScheduleAsync),
                 L["Schedule_Cancel"], _busy, "campaign-detail-unschedule");
         }
-        if (string.Equals(campaign.Status, "Failed", StringComparison.OrdinalIgnoreCase))
+        if (Is("Failed"))
         {
             Edit.AddButton(builder, 28, "os-btn os-btn-outline", EventCallback.Factory.Create<MouseEventArgs>(this, ShowResumeConfirm),
                 L["Btn_Resume"], _busy, "campaign-detail-resume");
