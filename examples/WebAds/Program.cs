@@ -3,6 +3,7 @@
 // pointed at the GarreLor API (here its stand-in) and the reader's advertising consent; then, as a page does, the
 // display ad and the audio ad for a placement, with the network that the API's ads runtime configuration names.
 using GarreLor.Ads.Abstractions;
+using GarreLor.Ads.PropellerAds.Web;
 using GarreLor.App.Shared.Services;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -30,7 +31,10 @@ await using var page = provider.CreateAsyncScope();
 var placement = configuration.GetValue("Placement", AdPlacement.HomeTop);
 var runtime = await page.ServiceProvider.GetRequiredService<IAdsRuntimeConfigState>().GetAsync();
 var banner = await page.ServiceProvider.GetRequiredService<IDisplayAdService>().GetBannerAsync(placement, AdSize.Leaderboard);
-Console.WriteLine($"Display ad ({runtime.WebDisplay}) for {placement}: {banner?.Html ?? banner?.ImageUrl ?? "none"}");
+// PropellerAds serves no banner: the host puts its in-page push snippet on the page instead.
+var snippet = string.Equals(runtime.WebDisplay, PropellerAdsAdService.NetworkName, StringComparison.OrdinalIgnoreCase)
+    ? page.ServiceProvider.GetRequiredService<PropellerAdsAdService>().IppSnippet : null;
+Console.WriteLine($"Display ad ({runtime.WebDisplay}) for {placement}: {banner?.Html ?? banner?.ImageUrl ?? snippet ?? "none"}");
 var audio = await page.ServiceProvider.GetRequiredService<IAudioAdService>().GetAudioAdAsync(AdPlacement.AudioInterstitial);
 Console.WriteLine($"Audio ad ({runtime.AudioProvider}): {audio?.AudioUrl ?? "none"}");
 
