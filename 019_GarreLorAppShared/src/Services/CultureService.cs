@@ -83,10 +83,11 @@ public sealed class CultureService : ICultureService
     private static void ApplyCulture(string culture)
     {
         var cultureInfo = new System.Globalization.CultureInfo(culture);
-        // Both properties are set so formatting (CurrentCulture) and resource lookup
-        // (CurrentUICulture) never disagree.
-        System.Globalization.CultureInfo.CurrentCulture = cultureInfo;
-        System.Globalization.CultureInfo.CurrentUICulture = cultureInfo;
+        // Both defaults are set so formatting (CurrentCulture) and resource lookup
+        // (CurrentUICulture) never disagree. The defaults, not the current culture of this async
+        // flow, outlive the awaited caller and reach every later render and request.
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = cultureInfo;
+        System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = cultureInfo;
     }
 
     // en-US is the default culture.

@@ -210,7 +210,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     // ── Assistant ──────────────────────────────────────────────────────
 
     public Task<AssistantSessionDto?> GetAssistantSessionAsync(string deviceId, CancellationToken ct = default) =>
-        GetJson<AssistantSessionDto>($"api/assistant/session?deviceId={Uri.EscapeDataString(deviceId)}", ct);
+        GetJson<AssistantSessionDto>(deviceId is null ? "api/assistant/session" : $"api/assistant/session?deviceId={Uri.EscapeDataString(deviceId)}", ct);
 
     public Task<bool> PostAssistantConsentAsync(CancellationToken ct = default) =>
         PostJsonOk("api/assistant/consent", null, ct);

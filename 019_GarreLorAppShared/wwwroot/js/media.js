@@ -167,9 +167,8 @@
             try { return save(new Blob([toBytes(bytes)], { type: contentType || "application/octet-stream" }), fileName); }
             catch { return false; }
         },
-        // downloadToken identifies the export on the .NET side; the file itself comes through the
-        // stream reference.
-        fromStream: async (downloadToken, fileName, contentType, streamRef) => {
+        // The file comes through the stream reference.
+        fromStream: async (fileName, contentType, streamRef) => {
             try {
                 const buffer = await streamRef.arrayBuffer();
                 return save(new Blob([buffer], { type: contentType || "application/octet-stream" }), fileName);

@@ -1,4 +1,5 @@
 using Bunit;
+using GarreLor.App.Shared.Services;
 using GarreLor.Shared.Configuration;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -110,6 +111,50 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
         cut.WaitForElement("[data-testid=write-save-now]").Click();
 
         cut.WaitForAssertion(() => Assert.Contains("PUT /api/stories/drafts/5/chapters/11", _app._seen));
+    }
+
+    [Fact]
+    public async Task Write_left_with_unsaved_edits_while_the_api_is_unreachable_keeps_the_app_running()
+    {
+        _app._answers["/api/categories"] = """[{"id":2,"name":"Fantasy","slug":"fantasy","description":null,"storyCount":1}]""";
+        _app._answers["/api/stories/drafts/5"] = """
+            {"id":5,"title":"The Lantern","slug":"the-lantern","authorName":"Mara Quill","authorId":3,"coverUrl":"","description":"d",
+             "category":"Fantasy","categoryId":2,"chapterCount":1,"publishedDate":"2026-01-02T00:00:00Z","isComplete":false,
+             "language":"en","isAiGenerated":false,"minAge":12,"version":1,
+             "chapters":[{"id":11,"storyId":5,"title":"Embers","content":"Rain fell.","orderIndex":1,"wordCount":2}]}
+            """;
+        _app._ctx.Services.AddHttpClient<IGarreLorApiClient, GarreLorApiClient>().AddHttpMessageHandler(() => new Unreachable());
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/write/5");
+        cut.WaitForElement("[data-testid=write-chapter-title]").Input("Embers at dawn");
+        _app._ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/my-stories");
+
+        cut.WaitForElement("[data-testid=my-stories-page]");
+    }
+
+    /// <summary>The API cannot be reached for a write: every PUT fails in transport.</summary>
+    private sealed class Unreachable : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) =>
+            request.Method == HttpMethod.Put ? throw new HttpRequestException("unreachable") : base.SendAsync(request, ct);
+    }
+
+    [Fact]
+    public async Task My_stories_shows_the_drafts_list_after_switching_to_it_inside_the_app()
+    {
+        _app._answers["/api/stories/my-stories"] = """
+            [{"id":7,"title":"The Lantern","slug":"the-lantern","authorName":"Mara Quill","authorId":3,"coverUrl":"","description":"d",
+              "category":"Fantasy","chapterCount":2,"publishedDate":"2026-01-02T00:00:00Z","isComplete":true,"language":"en"}]
+            """;
+        _app._answers["/api/stories/drafts"] = """[{"id":5,"title":"Unfinished Draft","updatedAt":"2026-01-01T00:00:00Z","chapterCount":1}]""";
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/my-stories");
+        cut.WaitForAssertion(() => Assert.Contains("The Lantern", cut.Markup));
+        _app._ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/my-stories/drafts");
+
+        cut.WaitForAssertion(() => Assert.Contains("Unfinished Draft", cut.Markup));
     }
 
     [Fact]

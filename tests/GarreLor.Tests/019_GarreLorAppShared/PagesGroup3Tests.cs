@@ -53,6 +53,22 @@ public sealed class PagesGroup3Tests : IAsyncLifetime
         Assert.DoesNotContain(_app._seen, p => p.Contains(pageApi, StringComparison.OrdinalIgnoreCase));
     }
 
+    [Theory]
+    [InlineData(null)]
+    [InlineData("""{"authorId":777,"authorName":"","authorSlug":"","ledgerEntryCount":0,"payoutCount":0,"auditLogCount":0}""")]
+    public async Task Account_closure_says_not_found_for_an_unknown_author_and_offers_no_confirm(string? answer)
+    {
+        if (answer is not null) _app._answers["/api/admin/revenueshare/authors/777"] = answer;
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/management/revenue-share/account-closure");
+        cut.WaitForElement("[data-testid=closure-author-id]").Change("777");
+        cut.Find("[data-testid=closure-lookup]").Click();
+
+        cut.WaitForElement(".reconciliation-admin__empty");
+        Assert.Empty(cut.FindAll("[data-testid=closure-confirm]"));
+    }
+
     [Fact]
     public async Task New_campaign_save_posts_the_draft_and_moves_to_its_edit_route()
     {

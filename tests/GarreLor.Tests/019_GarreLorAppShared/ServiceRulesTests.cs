@@ -1,3 +1,4 @@
+using Bunit;
 using System.Text.Json;
 using GarreLor.App.Shared.Services;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -153,5 +154,33 @@ public sealed class ColdCachePrimerTests
         Assert.True(await primer.WaitUntilLiveAsync(["a", "b"], TimeSpan.FromSeconds(5)));
         Assert.True(primer.IsLive("a") && primer.IsLive("b"));
         Assert.False(await primer.WaitUntilLiveAsync(["unknown"], TimeSpan.FromMilliseconds(50)));
+    }
+}
+
+[CollectionDefinition("Process culture", DisableParallelization = true)]
+public sealed class ProcessCultureCollection;
+
+[Collection("Process culture")]
+public sealed class CultureServiceTests
+{
+    [Fact]
+    public async Task Choosing_deutsch_on_the_language_page_makes_later_screens_ask_the_api_in_german()
+    {
+        await using var app = new AppPageHost();
+        try
+        {
+            var cut = app.RenderAt("/settings/language");
+            cut.WaitForElements("li[role=radio]")[1].Click();
+            app._ctx.JSInterop.Setup<string>("garreLorCulture.getCulture").SetResult("de-DE");
+
+            var stories = app.RenderAt("/stories");
+
+            stories.WaitForAssertion(() => Assert.Contains(app._seen, r => r.Contains("language=de")));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = null;
+        }
     }
 }

@@ -27,7 +27,7 @@ public partial class AuthorInsights
     {
         if (AuthState.CurrentUser is null)
         {
-            Navigation.NavigateTo("/login");
+            Navigation.NavigateTo("/signin");
             return;
         }
 

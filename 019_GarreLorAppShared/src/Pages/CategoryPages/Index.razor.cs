@@ -788,9 +788,7 @@ public partial class Index : ComponentBase, IDisposable
             : "/" + BuildPath(l0, l1, l2, l3);
         // No ?page= (§20); ≤1 → base URL so the bare page stays canonical.
         var paged = page > 1 ? $"{basePath}/page/{page}" : basePath;
-        if (!string.IsNullOrEmpty(Sort))
-            paged += $"?sort={Uri.EscapeDataString(Sort)}";
-        return paged;
+        return AppendQuery(paged.TrimStart('/'), Sort, MultipleVersions);
     }
 
     /// <summary>Resolves URL L0…L3 slug segments to display tab labels; sets <see cref="_routeCategoryUnresolved"/> when any route slug does not match <c>/category</c> API data.</summary>

@@ -61,16 +61,15 @@ public partial class AccountClosure : ComponentBase, IDisposable
         try
         {
             _drillDown = await Api.GetAdminAuthorDrillDownAsync(id, cancellationToken);
-            // The endpoint returns a zeroed, name-less aggregate for an unknown
-            // author — treat that as "not found" for the preview.
-            if (_drillDown is not null
-                && _drillDown.LedgerEntryCount == 0
+            // An unknown author comes back as null (404) or as a zeroed, name-less aggregate —
+            // treat both as "not found": no balance tiles, no reason and no Confirm.
+            if (_drillDown is null
+                || (_drillDown.LedgerEntryCount == 0
                 && _drillDown.PayoutCount == 0
                 && _drillDown.AuditLogCount == 0
-                && string.IsNullOrEmpty(_drillDown.AuthorName))
+                && string.IsNullOrEmpty(_drillDown.AuthorName)))
             {
-                // The zeroed aggregate is kept in _drillDown, but the markup checks _lookupFailed
-                // first, so no balance tiles show.
+                _drillDown = null;
                 _lookupFailed = true;
             }
         }

@@ -251,6 +251,9 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
             ? "/stories/" + Slug
             : $"/stories/{Id}";
 
+    /// <summary>Reader URL prefix: a pinned version's reader keeps its <c>/v/{VersionNumber}</c>.</summary>
+    private string ReaderPath => VersionNumber is { } v ? $"{StoryPath}/v/{v}" : StoryPath;
+
     /// <summary>Resolved id for live-notification group join/leave.</summary>
     private int StoryId => _story?.Id ?? Id;
 
@@ -1188,7 +1191,7 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
                 builder.OpenElement(535, "a");
                 builder.AddAttribute(536, "class", "story-detail__chapter-one-continue");
                 builder.AddAttribute(537, "data-testid", "story-detail-chapter-one-continue");
-                builder.AddAttribute(538, "href", $"{StoryPath}/read/{continuePage}");
+                builder.AddAttribute(538, "href", $"{ReaderPath}/read/{continuePage}");
                 builder.AddAttribute(539, CssScope);
                 builder.AddContent(540, L["StoryDetail_ChapterOneContinueCta"].Value);
                 builder.CloseElement();
@@ -1696,7 +1699,7 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
         }
         else
             targetPage = 1;
-        Navigation.NavigateTo($"{StoryPath}/read/{targetPage}");
+        Navigation.NavigateTo($"{ReaderPath}/read/{targetPage}");
     }
 
     /// <summary>
@@ -1823,13 +1826,13 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
     }
 
     /// <summary>
-    /// Builds the canonical reader URL (<c>{StoryPath}/read/{page}</c>) for a chapter card on this
+    /// Builds the reader URL (<c>{ReaderPath}/read/{page}</c>) for a chapter card on this
     /// version's table of contents.
     /// </summary>
     private string ChapterHref(ChapterDto chapter)
     {
         // The start page comes from the per-load paginator directory.
-        return $"{StoryPath}/read/{_chapterStartPages.GetValueOrDefault(chapter.Id, 1)}";
+        return $"{ReaderPath}/read/{_chapterStartPages.GetValueOrDefault(chapter.Id, 1)}";
     }
 
     private Task HandleVersionChangedAsync(ChangeEventArgs e)

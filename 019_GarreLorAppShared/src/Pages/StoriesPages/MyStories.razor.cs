@@ -128,6 +128,8 @@ public partial class MyStories : ComponentBase, IDisposable
     protected override async Task OnInitializedAsync()
     {
         AuthState.OnAuthChanged += HandleAuthChanged;
+        // /my-stories and /my-stories/drafts share this instance, so a switch between them re-renders.
+        Navigation.LocationChanged += HandleLocationChanged;
         // My Voice needs both voice-cloning flags and a premium user. These are read once, so a
         // sign-in later on does not update them.
         _myVoiceAvailable = Flags.VoiceCloningEnabled
@@ -424,6 +426,9 @@ public partial class MyStories : ComponentBase, IDisposable
         Navigation.NavigateTo(string.IsNullOrWhiteSpace(slug) ? $"/stories/{id}" : $"/stories/{slug}");
     }
 
+    private void HandleLocationChanged(object? sender, Microsoft.AspNetCore.Components.Routing.LocationChangedEventArgs e) =>
+        InvokeAsync(StateHasChanged);
+
     /// <summary>
     /// async void because it is an event handler: an exception here is not observed by the caller.
     /// </summary>
@@ -549,6 +554,7 @@ public partial class MyStories : ComponentBase, IDisposable
     public void Dispose()
     {
         AuthState.OnAuthChanged -= HandleAuthChanged;
+        Navigation.LocationChanged -= HandleLocationChanged;
         if (_syncStatus != null)
             _syncStatus.Changed -= HandleSyncStatusChanged;
         // Cancelling stops the polling loop at its next delay or request. Timers are disposed so

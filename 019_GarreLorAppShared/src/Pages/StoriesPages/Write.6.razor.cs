@@ -486,9 +486,17 @@ public partial class Write : ComponentBase, IAsyncDisposable
             return;
         }
 
-        // The chapter is flushed before the metadata, the same order SaveNowAsync uses.
-        await FlushChapterAsync();
-        await FlushMetadataAsync();
+        // The chapter is flushed before the metadata, the same order SaveNowAsync uses. A failure
+        // (e.g. the API unreachable) is only logged: the offline copy already holds the text.
+        try
+        {
+            await FlushChapterAsync();
+            await FlushMetadataAsync();
+        }
+        catch (Exception ex)
+        {
+            Logger.LogInformation(ex, "Write editor teardown flush failed draftId={DraftId}; the offline copy keeps the edits.", _draft?.Id);
+        }
     }
 
     // Await a prior flush without letting its failure poison the next one. FlushChapterAsync records the
