@@ -88,7 +88,7 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
         }
         else
         {
-            cut.WaitForAssertion(() => Assert.Contains("Publish_Error_DescriptionRequired", cut.Markup));
+            cut.WaitForAssertion(() => Assert.Contains("Please add a description.", cut.Markup));
             Assert.EndsWith("/write/5/publish", nav.Uri);
             Assert.DoesNotContain("PUT /api/stories/drafts/5", _app._seen);
         }
