@@ -88,6 +88,9 @@ public class StoryReader : ComponentBase, System.IAsyncDisposable
     /// hydrate, so reference equality would never hold.</summary>
     private int _previousChaptersHash;
 
+    // The CurrentPage value last taken over as the active page.
+    private int _adoptedCurrentPage;
+
     private DotNetObjectReference<StoryReader>? _selfRef;
     private bool _jsRegistered;
 
@@ -505,8 +508,13 @@ public class StoryReader : ComponentBase, System.IAsyncDisposable
                 _pages.Select(p => p.ChapterId).ToList());
         }
         // Clamp runs after pagination so it sees the new page count. Math.Max(1, …) keeps the
-        // upper bound at least 1, since Math.Clamp throws when max is less than min.
-        _activePage = Math.Clamp(CurrentPage, 1, Math.Max(1, _pages.Count));
+        // upper bound at least 1, since Math.Clamp throws when max is less than min. A parent
+        // re-render that still passes the CurrentPage from before a page turn keeps the turned-to page.
+        if (CurrentPage != _adoptedCurrentPage || _activePage > _pages.Count)
+        {
+            _adoptedCurrentPage = CurrentPage;
+            _activePage = Math.Clamp(CurrentPage, 1, Math.Max(1, _pages.Count));
+        }
         // Always re-emit so navigating to a story with a preset ?chapter=
         // surfaces the resolved chapter id to the parent, and re-emit after
         // a repaginate so the anchor stays accurate.

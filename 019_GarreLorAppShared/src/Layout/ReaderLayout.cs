@@ -12,7 +12,7 @@ namespace GarreLor.App.Shared.Layout;
 
 /// <summary>
 /// Shell of the reader pages (read, read-along): a top bar with the way back to the story, the
-/// story title and the reader's side panels (chapters, page comments, customization). The page
+/// story title and the reader's side panels (chapters, page comments, customization, reader settings). The page
 /// finds the layout as a cascading value, pushes the story's state into it and calls
 /// <see cref="NotifyStateChanged"/>; the layout hands panel events back through the handlers.
 /// </summary>
@@ -20,7 +20,7 @@ public class ReaderLayout : LayoutComponentBase
 {
     [Inject] private IStringLocalizer<ComponentsResource> L { get; set; } = default!;
 
-    private enum Panel { None, Chapters, Comments, Customize }
+    private enum Panel { None, Chapters, Comments, Customize, Settings }
 
     private Panel _openPanel;
     private PageCommentsPanel? _commentsPanel;
@@ -126,6 +126,7 @@ public class ReaderLayout : LayoutComponentBase
         AddPanelButton(builder, 20, Panel.Chapters, "reader-layout-chapters-btn", L["Reader_Instalments"].Value, Chapters.Count > 0);
         AddPanelButton(builder, 30, Panel.Comments, "reader-layout-comments-btn", L["Reader_Comments"].Value, Chapters.Count > 0);
         AddPanelButton(builder, 40, Panel.Customize, "reader-layout-customize-btn", L["Reader_Customize_Title"].Value, CanCustomize && StoryId > 0);
+        AddPanelButton(builder, 47, Panel.Settings, "reader-layout-settings-btn", L["Component_ReaderSettings_Title"].Value, true);
         builder.CloseElement();
 
         builder.OpenElement(50, "div");
@@ -177,6 +178,12 @@ public class ReaderLayout : LayoutComponentBase
                 builder.CloseComponent();
                 break;
         }
+
+        // Mounted while closed too: it loads the reader's saved settings for the first page.
+        builder.OpenComponent<ReaderSettingsPopover>(90);
+        builder.AddComponentParameter(91, "IsOpen", _openPanel == Panel.Settings);
+        builder.AddComponentParameter(92, "OnClose", EventCallback.Factory.Create(this, Close));
+        builder.CloseComponent();
 
         if (_openPanel != Panel.Comments)
         {

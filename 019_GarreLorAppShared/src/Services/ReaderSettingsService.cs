@@ -81,10 +81,12 @@ public class ReaderSettingsService : IReaderSettingsService, IDisposable
             var json = await _js.InvokeAsync<string?>("garreLorReaderSettings.load");
             if (string.IsNullOrWhiteSpace(json)) return;
             var parsed = JsonSerializer.Deserialize<ReaderSettingsDto>(json);
-            // Invalid or null parsed data leaves the defaults in place.
+            // Invalid or null parsed data leaves the defaults in place; stored settings reach the
+            // listeners that are already on screen.
             if (ReaderSettingsDto.IsValid(parsed))
             {
                 _current = parsed!;
+                OnChanged?.Invoke();
             }
         }
         catch

@@ -921,6 +921,7 @@ public class Read : ComponentBase, IAsyncDisposable
         Layout.QuoteBlurHandler = HandleQuoteBlurFromLayout;
         Layout.StoryId = _story.Id;
         Layout.StorySlug = _story.Slug;
+        Layout.CurrentPage = Page;
         // Save the reader-inline panel's placements back into the view.
         Layout.PlacementsChangedHandler = HandlePlacementsChangedFromPanel;
         Layout.NotifyStateChanged();
