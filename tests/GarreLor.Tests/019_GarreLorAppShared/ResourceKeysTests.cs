@@ -12,7 +12,7 @@ namespace GarreLor.Tests.AppShared;
 public sealed class ResourceKeysTests
 {
     private static readonly Regex Declaration = new(@"IStringLocalizer<\s*(?:[\w.:]+[.:])?(\w+)\s*>\??\s+(\w+)");
-    private static readonly Regex Lookup = new(@"\b(\w+)\s*(?:\[\s*""([^""\\]+)""\s*[\],]|\.GetString\(\s*""([^""\\]+)""\s*[),])");
+    private static readonly Regex Lookup = new(@"\b(\w+)\)?!?\s*(?:\[\s*""([^""\\]+)""\s*[\],]|\.GetString\(\s*""([^""\\]+)""\s*[),])");
 
     [Fact]
     public void Every_literal_localizer_key_is_in_the_resx_of_its_class()
