@@ -392,7 +392,7 @@ public class ReadAlong : ComponentBase, IAsyncDisposable
         Logger.LogInformation(
             "ReadAlong: RebuildSentences chapterIndex={ChapterIndex} trackChapterId={TrackChapterId} matchedChapter={Matched} exactMatch={ExactMatch} singleChapterFallback={Fallback} segments={Segments} plainLen={PlainLen} sentences={Sentences} paragraphs={Paragraphs}",
             Player.CurrentChapterIndex, track?.ChapterId, chapter is not null, exactChapterMatch, singleChapterFallback,
-            track?.Segments.Count ?? 0, _plain.Length, _sentences.Count, _paragraphs.Count);
+            track?.Segments?.Count ?? 0, _plain.Length, _sentences.Count, _paragraphs.Count);
         if (chapter is null)
         {
             Logger.LogWarning(
@@ -518,7 +518,7 @@ public class ReadAlong : ComponentBase, IAsyncDisposable
         var level = idx != _lastIdx ? LogLevel.Information : LogLevel.Debug;
         Logger.Log(level,
             "ReadAlong: UpdateHighlight mode={Mode} position={Position:0.00} dur={Dur:0.00} segs={Segs} plainLen={PlainLen} sentences={Sentences} -> idx={Idx} (lastIdx={LastIdx})",
-            mode, Player.Position, track?.TotalDurationSeconds ?? Player.Duration, track?.Segments.Count ?? 0,
+            mode, Player.Position, track?.TotalDurationSeconds ?? Player.Duration, track?.Segments?.Count ?? 0,
             _plain.Length, _sentences.Count, idx, _lastIdx);
 
         // A negative index means no sentence matches the position. The previous highlight is left

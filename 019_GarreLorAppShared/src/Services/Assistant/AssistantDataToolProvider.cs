@@ -24,6 +24,6 @@ public sealed class AssistantDataToolProvider(
         }
 
         var author = string.IsNullOrEmpty(user.Sub) ? null : await api.GetAuthorByUserIdAsync(user.Sub);
-        return new AssistantToolResult(true, "Your account data.", new { profile = user, author });
+        return new AssistantToolResult(true, "Your account data.", new { profile = user with { AccessToken = null }, author });
     }
 }
