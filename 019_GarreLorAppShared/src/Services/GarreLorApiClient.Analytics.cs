@@ -534,6 +534,40 @@ public partial class GarreLorApiClient {
         }
     }
 
+    // Streams the month's statement PDF and returns its bytes; null on any failure, as
+    // DownloadFinanceReportAsync does.
+    public async Task<byte[]?> DownloadStatementPdfAsync(
+        int authorId,
+        int year,
+        int month,
+        CancellationToken ct = default)
+    {
+        try
+        {
+            using var response = await httpClient.GetAsync(
+                $"api/revenueshare/authors/{authorId}/statements/{year:D4}-{month:D2}.pdf", ct);
+            if (!response.IsSuccessStatusCode)
+            {
+                logger.LogWarning(
+                    "DownloadStatementPdfAsync failed status={Status} for authorId={AuthorId} {Year:D4}-{Month:D2}.",
+                    (int)response.StatusCode, authorId, year, month);
+                return null;
+            }
+
+            return await response.Content.ReadAsByteArrayAsync(ct);
+        }
+        catch (Exception ex) when (IsTransientNetworkException(ex))
+        {
+            logger.LogInformation(ex, "DownloadStatementPdfAsync transport error.");
+            return null;
+        }
+        catch (Exception ex)
+        {
+            logger.LogWarning(ex, "DownloadStatementPdfAsync unexpected exception.");
+            return null;
+        }
+    }
+
     /// <summary>
     /// Reconciliation run summaries for the last <paramref name="months"/>
     /// months. Returns an empty list on failure.

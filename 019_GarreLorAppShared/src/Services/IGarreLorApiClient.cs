@@ -1484,6 +1484,9 @@ public interface IGarreLorApiClient
     Task<MonthlyStatementDto?> GetMonthlyStatementAsync(int authorId, int year, int month,
                                                         CancellationToken ct = default);
 
+    /// <summary>The month's statement as a PDF. Null on failure.</summary>
+    Task<byte[]?> DownloadStatementPdfAsync(int authorId, int year, int month, CancellationToken ct = default);
+
     /// <summary>Admin: recent reconciliation runs.</summary>
     Task<IReadOnlyList<ReconciliationRunSummaryDto>> GetReconciliationRunsAsync(int months = 6,
                                                                                CancellationToken ct = default);

@@ -133,6 +133,29 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
         cut.WaitForElement("[data-testid=my-stories-page]");
     }
 
+    [Fact]
+    public async Task Earnings_statement_pdf_is_fetched_through_the_api_client_and_handed_to_the_browser()
+    {
+        var month = $"{DateTime.UtcNow.AddMonths(-1):yyyy-MM}";
+        _app._answers["/api/authors/by-userid/auth0%7C000000000000000000000000"] = """{"id":9,"name":"Jordan Sample"}""";
+        _app._answers["/api/revenueshare/authors/9/balance"] = """{"authorId":9,"totalBalanceCents":1200}""";
+        _app._answers["/api/revenueshare/authors/9/stories/earnings"] = "[]";
+        _app._answers[$"/api/revenueshare/authors/9/statements/{month}.json"] =
+            $$"""{"authorId":9,"year":{{month[..4]}},"month":{{int.Parse(month[5..])}},"lines":[]}""";
+        _app._answers[$"/api/revenueshare/authors/9/statements/{month}.pdf"] = "%PDF-1.4";
+        var save = _app._ctx.JSInterop.Setup<bool>("garrelorDownload.fromBytes", _ => true);
+        save.SetResult(true);
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/profile/earnings");
+        cut.WaitForElement("[data-testid=earnings-statement-download]").Click();
+
+        cut.WaitForAssertion(() => Assert.Equal(new object?[] { $"{month}.pdf", "application/pdf", "%PDF-1.4"u8.ToArray() },
+            Assert.Single(save.Invocations).Arguments));
+        Assert.Contains($"GET /api/revenueshare/authors/9/statements/{month}.pdf", _app._seen);
+        Assert.Empty(cut.FindAll("[role=alert]"));
+    }
+
     /// <summary>The API cannot be reached for a write: every PUT fails in transport.</summary>
     private sealed class Unreachable : DelegatingHandler
     {

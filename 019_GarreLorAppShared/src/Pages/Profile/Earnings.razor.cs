@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
+using Microsoft.JSInterop;
 using GarreLor.App.Shared.Components;
 using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
@@ -32,6 +33,7 @@ public class Earnings : ComponentBase, IDisposable
     [Inject] private NavigationManager Navigation { get; set; } = null!;
     [Inject] private IAuthState AuthState { get; set; } = null!;
     [Inject] private IGarreLorApiClient Api { get; set; } = null!;
+    [Inject] private IJSRuntime JS { get; set; } = null!;
 
     private bool _loading = true;
     private bool _authorizationChecked;
@@ -47,6 +49,7 @@ public class Earnings : ComponentBase, IDisposable
     private Dictionary<(int Year, int Month), AuthorAdPremiumSplitMonthDto> _adPremiumSplit = new();
     private Dictionary<(int Year, int Month), AuthorStoryPremiumMonthDto> _storyPremium = new();
     private readonly HashSet<(int Year, int Month)> _expandedStatements = new();
+    private (int Year, int Month)? _statementDownloadFailed;
 
     private CancellationTokenSource? _cts;
     private PayoutAccountDto? _payoutAccount;
@@ -1085,14 +1088,20 @@ public class Earnings : ComponentBase, IDisposable
                 builder.CloseElement();
 
                 builder.OpenElement(920, "td");
-                builder.OpenElement(922, "a");
+                builder.OpenElement(922, "button");
                 builder.AddAttribute(923, "class", "os-btn os-btn-outline earnings__download");
-                builder.AddAttribute(924, "href", StatementPdfUrl(statement.Year, statement.Month));
-                builder.AddAttribute(925, "target", "_blank");
-                builder.AddAttribute(926, "rel", "noopener");
-                builder.AddAttribute(927, "data-testid", "earnings-statement-download");
-                builder.AddContent(929, L["Earnings_DownloadPdf"].Value);
+                builder.AddAttribute(924, "type", "button");
+                builder.AddAttribute(925, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadStatementPdfAsync(statement.Year, statement.Month)));
+                builder.AddAttribute(926, "data-testid", "earnings-statement-download");
+                builder.AddContent(927, L["Earnings_DownloadPdf"].Value);
                 builder.CloseElement();
+                if (_statementDownloadFailed == (statement.Year, statement.Month))
+                {
+                    builder.OpenElement(928, "span");
+                    builder.AddAttribute(929, "role", "alert");
+                    builder.AddContent(930, L["Earnings_LoadFailed_Title"].Value);
+                    builder.CloseElement();
+                }
                 builder.CloseElement();
 
                 builder.OpenElement(931, "td");
@@ -1628,11 +1637,29 @@ public class Earnings : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Relative URL, resolved against the app's base href; _authorId is set whenever statements are
-    /// shown, since they load only after it is assigned.
+    /// Fetches the statement PDF through the API client and hands it to the browser, as the finance
+    /// report download does; _authorId is set whenever statements are shown, since they load only
+    /// after it is assigned.
     /// </summary>
-    private string StatementPdfUrl(int year, int month)
-        => $"api/revenueshare/authors/{_authorId}/statements/{year:D4}-{month:D2}.pdf";
+    private async Task DownloadStatementPdfAsync(int year, int month)
+    {
+        _statementDownloadFailed = null;
+        var bytes = await Api.DownloadStatementPdfAsync(_authorId!.Value, year, month);
+        var saved = false;
+        if (bytes is { Length: > 0 })
+        {
+            try
+            {
+                saved = await JS.InvokeAsync<bool>("garrelorDownload.fromBytes", $"{year:D4}-{month:D2}.pdf", "application/pdf", bytes);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogWarning(ex, "Statement PDF download JS interop failed.");
+            }
+        }
+
+        _statementDownloadFailed = saved ? null : (year, month);
+    }
 
     private void ToggleStatementDetails(int year, int month)
     {
