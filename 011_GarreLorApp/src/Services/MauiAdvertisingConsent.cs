@@ -25,7 +25,7 @@ public sealed class MauiAdvertisingConsent : IAdvertisingConsent
             {
 #if ANDROID
                 var ctx = Android.App.Application.Context;
-                var prefs = ctx.GetSharedPreferences("admob_preferences", Android.Content.FileCreationMode.Private);
+                var prefs = ctx.GetSharedPreferences(ctx.PackageName + "_preferences", Android.Content.FileCreationMode.Private);
                 return prefs?.GetString(TcStringKey, null);
 #elif IOS || MACCATALYST
                 return Foundation.NSUserDefaults.StandardUserDefaults.StringForKey(TcStringKey);
