@@ -686,6 +686,11 @@ public class MauiAuth0StateService : IAuthState
 			// must not unwind a working session.
 			SafeRunSyncAsync();
 		}
+		catch (Exception ex) when (TransientNetworkFailure.IsTransientIncludingInner(ex))
+		{
+			_logger.LogWarning(ex,
+				"MauiAuth0StateService: session restore could not reach the sign-in service — stored tokens kept for a later refresh.");
+		}
 		catch (Exception ex)
 		{
 			_logger.LogWarning(ex,
