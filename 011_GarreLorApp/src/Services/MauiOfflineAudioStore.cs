@@ -77,8 +77,9 @@ public sealed class MauiOfflineAudioStore : IOfflineAudioStore
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            // A failed local save just means "not downloaded", never a crash.
+            // Any failed local save is logged and surfaced so the caller can roll back.
             _logger.LogWarning(ex, "Could not save downloaded audio for story {StoryId} chapter {ChapterId}.", storyId, chapterId);
+            throw;
         }
     }
 
