@@ -129,20 +129,38 @@ public static partial class BlgBodyAutoFixer
 
     private static void WrapLooseBodyText(IDocument document, IElement body)
     {
-        // The child list is copied first because moving a text node into a new paragraph changes
+        // The child list is copied first because moving nodes into a new paragraph changes
         // body.ChildNodes during the loop.
+        var run = new List<INode>();
         foreach (var node in body.ChildNodes.ToList())
         {
-            // Whitespace-only text between tags is left as it is, so no empty paragraphs appear.
-            if (node is not IText text || string.IsNullOrWhiteSpace(text.Data))
+            // Any non-inline element ends the current run of text and inline elements.
+            if (node is IElement element && !s_inlineTagNames.Contains(element.TagName))
             {
+                WrapInlineRun(document, body, run);
                 continue;
             }
 
-            var paragraph = document.CreateElement("p");
-            body.InsertBefore(paragraph, node);
-            paragraph.AppendChild(node);
+            run.Add(node);
         }
+
+        WrapInlineRun(document, body, run);
+    }
+
+    private static void WrapInlineRun(IDocument document, IElement body, List<INode> run)
+    {
+        // A run without non-whitespace loose text is left as it is, so no empty paragraphs appear.
+        if (run.Any(node => node is IText text && !string.IsNullOrWhiteSpace(text.Data)))
+        {
+            var paragraph = document.CreateElement("p");
+            body.InsertBefore(paragraph, run[0]);
+            foreach (var node in run)
+            {
+                paragraph.AppendChild(node);
+            }
+        }
+
+        run.Clear();
     }
 
     private static void DemoteHeadings(IDocument document, IElement body)
@@ -371,6 +389,13 @@ public static partial class BlgBodyAutoFixer
     {
         "P", "LI", "BLOCKQUOTE", "DD", "DT", "TD", "TH", "FIGCAPTION", "DIV",
         "H2", "H3", "H4", "H5", "H6",
+    };
+
+    /// <summary>Inline elements that stay in the same paragraph as the loose text around them.</summary>
+    private static readonly HashSet<string> s_inlineTagNames = new(StringComparer.OrdinalIgnoreCase)
+    {
+        "A", "ABBR", "B", "BR", "CITE", "CODE", "EM", "I", "MARK", "Q", "S", "SMALL", "SPAN",
+        "STRONG", "SUB", "SUP", "TIME", "U",
     };
 
     /// <summary>Sentence boundaries for the claim-keeping strip.</summary>
