@@ -12,10 +12,10 @@ namespace GarreLor.Domain.Stories
     {
         /// <summary>
         /// A chapter of a non-serialized story is always released, whatever its publish date. A
-        /// serialized chapter counts as released once any publish date is set, future dates
-        /// included.
+        /// serialized chapter counts as released once its publish date is set and has been
+        /// reached.
         /// </summary>
         public static bool IsReleased(bool storyIsSerialized, DateTime? chapterPublishedAt)
-            => !storyIsSerialized || chapterPublishedAt is not null;
+            => !storyIsSerialized || (chapterPublishedAt is not null && chapterPublishedAt.Value <= DateTime.UtcNow);
     }
 }
