@@ -49,7 +49,12 @@ public static class CoverDesignBlobs
         {
             blobs.Add(document.Background.BlobName);
         }
-        AddImageLayers(document, blobs);
+        // A platform cover is shared between designs, so an image layer pointing at one is never
+        // created by this document.
+        foreach (var layer in document.Layers.OfType<CoverImageLayer>())
+            if (!string.IsNullOrWhiteSpace(layer.BlobName)
+                && !Domain.Categories.SharedCoverBlobs.IsPlatformCover(layer.BlobName))
+                blobs.Add(layer.BlobName);
         return blobs;
     }
 
@@ -66,7 +71,7 @@ public static class CoverDesignBlobs
 
     /// <summary>
     /// Every image layer counts regardless of its Source, so inherited image layers are also
-    /// reported as created and owned.
+    /// reported as referenced.
     /// </summary>
     private static void AddImageLayers(CoverDesignDocument document, HashSet<string> blobs)
     {
