@@ -169,7 +169,7 @@ public static partial class ContactDetailsDetector
 
     // Links to the site's own .com/.de domains, with or without scheme,
     // subdomain and path.
-    [GeneratedRegex(@"(?:https?://)?(?:[a-z0-9-]+\.)*garrelor\.(?:com|de)(?:/[^\s@]*)?(?![a-z0-9@-]|\.[a-z0-9])",
+    [GeneratedRegex(@"(?<![a-z0-9-])(?:https?://)?(?:[a-z0-9-]+\.)*garrelor\.(?:com|de)(?:/[^\s@]*)?(?![a-z0-9@-]|\.[a-z0-9])",
         RegexOptions.IgnoreCase | RegexOptions.CultureInvariant, MatchTimeoutMs)]
     private static partial Regex OwnSiteLink();
     [GeneratedRegex(@"(?:@|\bat\b|[\(\[\{]\s*at\s*[\)\]\}])\s*(?:[a-z0-9-]+\.)*garrelor\s*(?:\.|dot|[\(\[\{]\s*dot\s*[\)\]\}])\s*(?:com|de)\s*$",
