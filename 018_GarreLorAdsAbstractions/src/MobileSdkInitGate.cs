@@ -114,6 +114,10 @@ public sealed class MobileSdkInitGate : IDisposable
             try
             {
                 outcome = await _initialize(ct);
+            } catch (OperationCanceledException) when (ct.IsCancellationRequested)
+            {
+                // The caller's own cancellation propagates without spending an attempt.
+                throw;
             } catch (Exception ex)
             {
                 // The attempt number is logged as _attempts + 1 because the counter is incremented
@@ -122,7 +126,7 @@ public sealed class MobileSdkInitGate : IDisposable
                 outcome = MobileSdkInitOutcome.Failed;
             }
 
-            // An exception counts against the budget exactly like a Failed outcome.
+            // Any other exception counts against the budget exactly like a Failed outcome.
             _attempts++;
             if (outcome == MobileSdkInitOutcome.Succeeded)
             {
