@@ -189,6 +189,10 @@ public class AnalyticsChart : ComponentBase, IAsyncDisposable
         {
             // Best-effort: the bridge may already be gone or absent.
         }
+        catch (InvalidOperationException)
+        {
+            // Statically prerendered: no interop is available, so there is no chart to destroy.
+        }
 
         if (_module is not null)
         {
