@@ -171,6 +171,7 @@ public class EntityAutocomplete<TItem> : ComponentBase, IDisposable
         // replaced after it rendered.
         if (index < 0 || index >= _suggestions.Count) return;
         var picked = _suggestions[index];
+        _searchCts?.Cancel();
         // The input and list are reset before OnSelected runs, so the box is already empty when
         // the parent reacts to the selection.
         _input = string.Empty;
