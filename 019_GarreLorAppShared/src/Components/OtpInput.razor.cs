@@ -22,10 +22,12 @@ public class OtpInput : ComponentBase
 
     protected override void OnParametersSet()
     {
-        // Reallocates only when Length changes, then refills from Value; a missing or short Value
-        // leaves the trailing boxes empty as '\0'.
+        // Reallocates only when Length changes, then refills from Value unless Value already matches
+        // the boxes; a missing or short Value leaves the trailing boxes empty as '\0'.
         if (_digits.Length != Length)
             _digits = new char[Length];
+        else if (Value == BuildValue())
+            return;
 
         for (int i = 0; i < Length; i++)
             _digits[i] = Value is not null && i < Value.Length ? Value[i] : default;
