@@ -39,6 +39,8 @@ public class RecommendationRow : ComponentBase, IDisposable
 
     private List<RecommendationDto> _items = new();
 
+    private (string Mode, int? StoryId, int Take) _loadedKey;
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         var items = _items;
@@ -89,9 +91,20 @@ public class RecommendationRow : ComponentBase, IDisposable
 
     protected override async Task OnInitializedAsync()
     {
+        _loadedKey = (Mode, StoryId, Take);
         AiFilter.OnChanged += HandleAiFilterChanged;
         await AiFilter.InitializeAsync();
         await LoadAsync();
+    }
+
+    protected override async Task OnParametersSetAsync()
+    {
+        var key = (Mode, StoryId, Take);
+        if (_loadedKey != key)
+        {
+            _loadedKey = key;
+            await LoadAsync();
+        }
     }
 
     private async Task LoadAsync()
