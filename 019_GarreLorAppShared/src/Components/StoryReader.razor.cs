@@ -102,6 +102,7 @@ public class StoryReader : ComponentBase, System.IAsyncDisposable
     private ElementReference _contentEl;
     private IJSObjectReference? _selectionModule;
     private bool _selectionRegistered;
+    private bool _selectionLoadAttempted;
 
     private const int PagesBetweenInterstitials = 3;
 
@@ -561,23 +562,24 @@ public class StoryReader : ComponentBase, System.IAsyncDisposable
             }
             catch (JSException) { /* JS bridge unavailable */ }
             catch (InvalidOperationException) { /* JS bridge unavailable */ }
+        }
 
-            // Without pages _contentEl was never captured, so the selection module is not loaded.
-            // This check only runs on the first render.
-            if (_pages.Count > 0)
+        // Without pages _contentEl was never captured, so the selection module is loaded on the
+        // first render that has pages.
+        if (_pages.Count > 0 && !_selectionLoadAttempted && _selfRef is not null)
+        {
+            _selectionLoadAttempted = true;
+            try
             {
-                try
-                {
-                    _selectionModule = await JS.InvokeAsync<IJSObjectReference>("import", SelectionModulePath);
-                    // The localized pill label is passed in so the JS module does not need the
-                    // resource strings.
-                    await _selectionModule.InvokeVoidAsync("register", _selfRef, _contentEl, L["Reader_Selection_CommentPill"].Value);
-                    _selectionRegistered = true;
-                }
-                catch (JSException) { /* selection module optional */ }
-                catch (InvalidOperationException) { /* selection module optional */ }
-                catch (JSDisconnectedException) { /* selection module optional */ }
+                _selectionModule = await JS.InvokeAsync<IJSObjectReference>("import", SelectionModulePath);
+                // The localized pill label is passed in so the JS module does not need the
+                // resource strings.
+                await _selectionModule.InvokeVoidAsync("register", _selfRef, _contentEl, L["Reader_Selection_CommentPill"].Value);
+                _selectionRegistered = true;
             }
+            catch (JSException) { /* selection module optional */ }
+            catch (InvalidOperationException) { /* selection module optional */ }
+            catch (JSDisconnectedException) { /* selection module optional */ }
         }
     }
 
