@@ -37,6 +37,7 @@ public class TagInputField : ComponentBase, IDisposable
     /// </summary>
     private int _highlighted = -1;
     private CancellationTokenSource? _searchCts;
+    private bool _commaPressed;
 
     private bool IsAtMax => Tags.Count >= MaxTags;
 
@@ -114,7 +115,15 @@ public class TagInputField : ComponentBase, IDisposable
 
     private async Task OnInput(ChangeEventArgs e)
     {
-        _input = e.Value?.ToString() ?? string.Empty;
+        var value = e.Value?.ToString() ?? string.Empty;
+        // The comma key commits on keydown but its character still reaches the box, so the
+        // text up to that comma, already committed, is dropped here.
+        if (_commaPressed && value.Contains(','))
+        {
+            value = value[(value.LastIndexOf(',') + 1)..];
+        }
+        _commaPressed = false;
+        _input = value;
         await ScheduleSearchAsync();
     }
 
@@ -188,6 +197,7 @@ public class TagInputField : ComponentBase, IDisposable
                 break;
             case "Enter":
             case ",":
+                _commaPressed = e.Key == ",";
                 // A highlighted open suggestion takes priority; otherwise the typed text is
                 // committed as it stands.
                 if (_open && _highlighted >= 0 && _highlighted < _suggestions.Count)
