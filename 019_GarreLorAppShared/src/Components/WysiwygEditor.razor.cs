@@ -75,6 +75,7 @@ public class WysiwygEditor : ComponentBase, IAsyncDisposable
 
     private bool _attached;
     private bool _checkDisabled;
+    private bool _manualCheckRequested;
     private bool _bold;
     private bool _italic;
     private bool _underline;
@@ -382,6 +383,7 @@ public class WysiwygEditor : ComponentBase, IAsyncDisposable
         }
         // Logged before the interop call, so a request that later fails is still recorded.
         Logger.LogInformation("Manual text-check requested language={Language}", Language);
+        _manualCheckRequested = true;
         try
         {
             await JS.InvokeVoidAsync(
@@ -392,6 +394,7 @@ public class WysiwygEditor : ComponentBase, IAsyncDisposable
             Logger.LogWarning(
                 ex,
                 "ManualCheckAsync: JS interop to garreLorWysiwyg.triggerManualCheck failed.");
+            _manualCheckRequested = false;
             ShowFailureToast();
         }
     }
@@ -458,6 +461,8 @@ public class WysiwygEditor : ComponentBase, IAsyncDisposable
     [JSInvokable]
     public async Task<object[]> CheckTextAsync(string plainText)
     {
+        bool manualCheck = _manualCheckRequested;
+        _manualCheckRequested = false;
         // Null, empty or whitespace-only text never reaches the API and is not treated as a
         // failure.
         if (string.IsNullOrWhiteSpace(plainText))
@@ -466,9 +471,8 @@ public class WysiwygEditor : ComponentBase, IAsyncDisposable
             return System.Array.Empty<object>();
         }
 
-        // Answers automatic requests only; ManualCheckAsync goes through triggerManualCheck and
-        // does not read this flag itself.
-        if (_checkDisabled)
+        // Applies to automatic requests only; a request following ManualCheckAsync is let through.
+        if (_checkDisabled && !manualCheck)
         {
             Logger.LogDebug("Auto-check suppressed — user disabled checker");
             return System.Array.Empty<object>();
