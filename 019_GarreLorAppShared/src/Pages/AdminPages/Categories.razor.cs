@@ -666,6 +666,9 @@ public class Categories : ComponentBase
         __builder.AddAttribute(335, "title", L["Categories_DragHandleLabel"].Value);
         __builder.AddAttribute(336, "data-testid", $"category-node-{c.Id}");
         __builder.AddAttribute(337, "ondragstart", EventCallback.Factory.Create<DragEventArgs>(this, () => HandleDragStart(c)));
+        // Stopping propagation keeps a drag started on a nested row from also reaching its
+        // ancestor rows, which would overwrite the drag state with the outermost category.
+        __builder.AddEventStopPropagationAttribute(337, "ondragstart", true);
         __builder.AddAttribute(338, "ondragover", EventCallback.Factory.Create<DragEventArgs>(this, args => HandleDragOver(c, args)));
         // Without a synchronous preventDefault on dragover the browser refuses to fire the drop event.
         __builder.AddEventPreventDefaultAttribute(339, "ondragover", true);
