@@ -326,6 +326,11 @@ public class GrantCreditsPanel : ComponentBase
                 };
             }
         }
+        catch
+        {
+            // A failed request shows the generic translated message; the key is kept for a retry.
+            _errorMessage = Localizer["ErrorUnknown"];
+        }
         finally
         {
             // The flag is cleared even when the call throws, so the button becomes usable again.
