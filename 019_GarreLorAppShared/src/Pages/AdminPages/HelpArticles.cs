@@ -33,6 +33,7 @@ public class HelpArticles : ComponentBase
     private string _query = "";
     private string _categoryFilter = "";
     private string? _error;
+    private int _reloadVersion;
 
     private int? _editingId;
     private UpsertHelpArticleRequest? _editing;
@@ -397,8 +398,11 @@ public class HelpArticles : ComponentBase
         // Anything that doesn't parse as an int, including "", is sent as null, meaning all
         // categories.
         int? cat = int.TryParse(_categoryFilter, out var v) ? v : null;
+        var version = ++_reloadVersion;
         // A blank or whitespace-only query is sent as null, not as a search for spaces.
-        _articles = await ApiClient.SearchAdminHelpArticlesAsync(string.IsNullOrWhiteSpace(_query) ? null : _query, cat);
+        var result = await ApiClient.SearchAdminHelpArticlesAsync(string.IsNullOrWhiteSpace(_query) ? null : _query, cat);
+        if (version != _reloadVersion) return;
+        _articles = result;
         _loading = false;
     }
 
