@@ -1049,10 +1049,16 @@ public class LegalDocuments : ComponentBase
             if (section.KeysChanged)
             {
                 _ = AuthState.IsLoggedIn;
-                // This delete uses the saved pair and runs before the upsert. Its result is not
-                // checked before the save goes ahead.
-                await ApiClient.DeleteLegalDocumentOverrideAsync(
+                // This delete uses the saved pair and runs before the upsert. Once it succeeds the
+                // row counts as unsaved until the upsert below succeeds.
+                var deleteResult = await ApiClient.DeleteLegalDocumentOverrideAsync(
                     _editing.Id, group, section.SavedSectionKeyDe, section.SavedSectionKeyEn);
+                if (deleteResult.IsSuccess)
+                {
+                    section.IsSaved = false;
+                    section.SavedSectionKeyDe = null;
+                    section.SavedSectionKeyEn = null;
+                }
             }
 
             _ = AuthState.IsLoggedIn;
@@ -1077,7 +1083,7 @@ public class LegalDocuments : ComponentBase
             }
 
             // Set only after a successful save. A failed save leaves IsSaved and the saved keys as
-            // they were, so the next attempt still targets the old pair.
+            // the delete above left them, so the next attempt targets only a pair still stored.
             section.IsSaved = true;
             // The "saved at" anchor for any later rename — re-anchor it on
             // every successful save, so a chain of renames each delete the
