@@ -385,8 +385,8 @@ public class Users : ComponentBase
 
     /// <summary>
     /// Every fetch funnels through here, so search, clear and paging all share one loading flag and
-    /// one request shape. The flag is only cleared after the call returns; if the API call throws,
-    /// _loading stays true and the search and pager buttons remain disabled.
+    /// one request shape. The flag is cleared once the call finishes; if the API call throws, the
+    /// previous page stays shown and the search and pager buttons are enabled again.
     /// </summary>
     private async Task Load(int page)
     {
@@ -395,10 +395,20 @@ public class Users : ComponentBase
         // An empty applied query is sent as null, not "", so the API sees "no filter" rather than
         // a search for the empty string.
         var query = string.IsNullOrEmpty(_appliedQuery) ? null : _appliedQuery;
-        // The whole page object is replaced, so rows, page index and HasNextPage always come from
-        // the same response.
-        _page = await ApiClient.ListAdminUsersAsync(query, page, PageSize);
-        _loading = false;
+        try
+        {
+            // The whole page object is replaced, so rows, page index and HasNextPage always come from
+            // the same response.
+            _page = await ApiClient.ListAdminUsersAsync(query, page, PageSize);
+        }
+        catch (Exception)
+        {
+            // Keep the rows from the last successful load.
+        }
+        finally
+        {
+            _loading = false;
+        }
     }
 
     private void Open(AdminUserListRowDto u)
