@@ -36,6 +36,10 @@ public class Article : ComponentBase
     /// same slug do not fetch again.
     /// </summary>
     private string? _publicFetchedSlug;
+    /// <summary>
+    /// Slug waiting for the staff-path fetch after a signed-in public miss; null when none is due.
+    /// </summary>
+    private string? _staffFetchSlug;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -160,6 +164,7 @@ public class Article : ComponentBase
         // view.
         _loading = true;
         _denied = false;
+        _staffFetchSlug = null;
 
         var publicData = await ApiClient.GetHelpArticleAsync(Slug);
         _article = publicData;
@@ -172,7 +177,11 @@ public class Article : ComponentBase
 
         // A signed-in user's public miss keeps _loading true, so the skeleton stays up until the
         // staff fetch in OnAfterRenderAsync finishes.
-        if (!AuthState.IsLoggedIn)
+        if (AuthState.IsLoggedIn)
+        {
+            _staffFetchSlug = Slug;
+        }
+        else
         {
             // Anonymous + not found → straight to the host 404.
             _loading = false;
@@ -182,10 +191,12 @@ public class Article : ComponentBase
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Authed-only branch: re-fetch via the staff path after the first render.
-        if (!firstRender) return;
-        // Only the first render after load runs this. A later slug change that misses publicly is
-        // not retried through the staff path, because firstRender is false then.
+        // Authed-only branch: re-fetch via the staff path after the render that follows a public miss.
+        if (_staffFetchSlug is null) return;
+        // Any render after a signed-in public miss runs this, so a later slug change that misses
+        // publicly is also retried through the staff path.
+        var slug = _staffFetchSlug;
+        _staffFetchSlug = null;
         if (_article is not null) return;
 
         if (AuthState.IsLoggedIn)
@@ -194,11 +205,13 @@ public class Article : ComponentBase
             {
                 // If the staff path also returns null, _article stays null and the not-found empty
                 // state shows.
-                var staffData = await ApiClient.GetStaffHelpArticleAsync(Slug);
+                var staffData = await ApiClient.GetStaffHelpArticleAsync(slug);
+                if (slug != _publicFetchedSlug) return;
                 _article = staffData;
             }
             catch (HelpAccessDeniedException)
             {
+                if (slug != _publicFetchedSlug) return;
                 _denied = true;
                 _deniedAudience = RequiredAudience.Management;
             }
