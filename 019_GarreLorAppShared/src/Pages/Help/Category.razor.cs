@@ -23,6 +23,7 @@ public partial class Category
     // once after hydration). URL-anchored network work would fire twice on
     // a cold cache, so pin the work to the slug we already fetched.
     private string? _publicFetchedSlug;
+    private Task<HelpCategoryWithArticlesResponse?>? _publicFetch;
 
     protected override async Task OnParametersSetAsync()
     {
@@ -38,7 +39,8 @@ public partial class Category
 
         // Try the public path first — without this, every prerender of a
         // category page for a logged-out visitor would 401.
-        _data = await ApiClient.GetHelpCategoryArticlesAsync(Slug);
+        _publicFetch = ApiClient.GetHelpCategoryArticlesAsync(Slug);
+        _data = await _publicFetch;
         if (_data is not null)
         {
             _loading = false;
@@ -62,7 +64,11 @@ public partial class Category
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (!firstRender || _data is not null)
+        if (!firstRender)
+        {
+            return;
+        }
+        if (_data is not null || (_publicFetch is not null && await _publicFetch is not null))
         {
             return;
         }
