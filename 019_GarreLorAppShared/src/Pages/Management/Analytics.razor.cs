@@ -17,7 +17,7 @@ using GarreLor.Shared.DTOs;
 namespace GarreLor.App.Shared.Pages.Management;
 
 [Route("/management/analytics")]
-public class Analytics : ComponentBase
+public class Analytics : ComponentBase, IDisposable
 {
     /// <summary>
     /// Added to every element as a bare attribute, so styles scoped to this page match markup built
@@ -383,11 +383,20 @@ public class Analytics : ComponentBase
     /// </summary>
     private static AnalyticsChartConfig EmptyDonut() => new(AnalyticsChartType.Donut, new[] { "Premium", "Free", "Anonymous" }, new[] { new AnalyticsSeries("Sessions", new double[3]) }, 300, false, false);
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // The first-render load runs only when already signed in, and only once; the flag prevents
-        // a repeated load, and range changes and Retry go through ReloadAsync directly.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // The initial load runs after the first render at which the user is signed in, and only
+        // once; the flag prevents a repeated load, and range changes and Retry go through
+        // ReloadAsync directly.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             await ReloadAsync();
