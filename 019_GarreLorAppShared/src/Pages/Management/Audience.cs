@@ -39,6 +39,7 @@ public class Audience : ComponentBase
     private IGarreLorApiClient Api { get; set; } = default!;
 
     private int _rangeDays = 30;
+    private int _loadGeneration;
     private bool _loadFailed;
     private bool _initialLoadDone;
     private AnalyticsBotTrafficDto? _botTraffic;
@@ -483,6 +484,7 @@ public class Audience : ComponentBase
         // Sign-in state is captured up front so the logs and telemetry describe the state when the
         // load began, even if it changes during the awaits.
         var wasLoggedInAtStart = AuthState.IsLoggedIn;
+        var generation = ++_loadGeneration;
         Logger.LogInformation(
             "Audience analytics load — fetching data signedIn={SignedIn} sub={Sub}",
             wasLoggedInAtStart,
@@ -502,12 +504,26 @@ public class Audience : ComponentBase
             var geo = await Api.GetAnalyticsGeoByCountryAsync(since, until);
             // If a later call throws, fields assigned before it keep the new data while the charts
             // keep the old, so sections can show different windows after a partial failure.
-            _botTraffic = await Api.GetAnalyticsBotTrafficAsync(since, until);
-            _verification = await Api.GetAnalyticsVerificationBreakdownAsync(since, until);
+            var botTraffic = await Api.GetAnalyticsBotTrafficAsync(since, until);
+            if (generation != _loadGeneration)
+            {
+                return;
+            }
+            _botTraffic = botTraffic;
+            var verification = await Api.GetAnalyticsVerificationBreakdownAsync(since, until);
+            if (generation != _loadGeneration)
+            {
+                return;
+            }
+            _verification = verification;
             BuildCharts(platform, geo);
         }
         catch (Exception ex)
     {
+            if (generation != _loadGeneration)
+            {
+                return;
+            }
             _loadFailed = true;
             Logger.LogError(
                 ex,
