@@ -316,7 +316,7 @@ public class Audio : ComponentBase
         // The invariant culture is used for both formatting and parsing, so the number input
         // round-trips independently of the UI culture. Input that does not parse as an int leaves
         // `_regenStoryId` unchanged.
-        builder.AddAttribute(17, "onchange", EventCallback.Factory.CreateBinder(this, (int value) => _regenStoryId = value, _regenStoryId, CultureInfo.InvariantCulture));
+        builder.AddAttribute(17, "onchange", EventCallback.Factory.CreateBinder(this, (int value) => { if (_regenConfirmPending && value != _regenStoryId) { _regenConfirmPending = false; _regenResult = null; } _regenStoryId = value; }, _regenStoryId, CultureInfo.InvariantCulture));
         builder.SetUpdatesAttributeName("value");
         builder.AddAttribute(18, CssScope);
         builder.CloseElement();
