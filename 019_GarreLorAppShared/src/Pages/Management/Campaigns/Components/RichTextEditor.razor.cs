@@ -89,8 +89,8 @@ public partial class RichTextEditor : ComponentBase, IAsyncDisposable
         }
 
         // Only push back into the contenteditable when the incoming value differs
-        // from the tracked current content.
-        if (incoming != (_currentHtml ?? ""))
+        // from the content last pushed to or read from the surface.
+        if (incoming != (_lastSetHtml ?? ""))
         {
             try
             {
