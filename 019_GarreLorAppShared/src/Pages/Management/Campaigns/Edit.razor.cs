@@ -484,6 +484,7 @@ public partial class Edit : ComponentBase
             Logger.LogError(ex, "Campaign edit load failed id={Id} sub={Sub}", id, AuthState.CurrentUser?.Sub);
             _message = L["LoadFailed"];
             _messageOk = false;
+            _readOnly = true;
         }
         finally
         {
@@ -1066,7 +1067,7 @@ public partial class Edit : ComponentBase
             builder.OpenElement(17, "div");
             builder.AddAttribute(18, "class", "campaign-edit__notice");
             builder.AddAttribute(19, "data-testid", "campaign-edit-readonly");
-            AddText(builder, 20, "p", null, L["Edit_ReadOnlyNotice"]);
+            AddText(builder, 20, "p", null, _message ?? L["Edit_ReadOnlyNotice"]);
             builder.OpenElement(21, "a");
             builder.AddAttribute(22, "class", "os-btn os-btn-outline");
             builder.AddAttribute(23, "href", $"/management/campaigns/{Id}");
