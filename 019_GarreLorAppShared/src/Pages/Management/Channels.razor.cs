@@ -58,6 +58,9 @@ namespace GarreLor.App.Shared.Pages.Management
         private bool _loadFailed;
         private bool _initialLoadDone;
 
+        /// <summary>Increments per load so only the latest request applies its result.</summary>
+        private int _loadVersion;
+
         /// <summary>Sum of all channel sessions for percent share.</summary>
         private int _totalSessions;
 
@@ -342,10 +345,15 @@ namespace GarreLor.App.Shared.Pages.Management
                 // before.
                 var to = DateTime.UtcNow;
                 var from = to.AddDays(-_rangeDays);
+                var version = ++_loadVersion;
                 var mix = await Api.GetAnalyticsChannelMixAsync(from, to);
                 // BuildChart runs only on success, so a failed load keeps the previous rows, total
-                // and chart on screen beneath the error strip.
-                BuildChart(mix);
+                // and chart on screen beneath the error strip. A result from an older request is
+                // ignored when a newer one has started.
+                if (version == _loadVersion)
+                {
+                    BuildChart(mix);
+                }
             }
             catch (Exception ex)
             {
