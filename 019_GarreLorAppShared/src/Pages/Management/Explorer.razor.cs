@@ -17,7 +17,7 @@ namespace GarreLor.App.Shared.Pages.Management;
 /// URL state: <c>?scope=&amp;id=</c>.
 /// </summary>
 [Route("/management/analytics/explorer")]
-public class Explorer : ComponentBase
+public class Explorer : ComponentBase, IDisposable
 {
     /// <summary>
     /// This attribute is added to every element so scoped CSS selectors match.
@@ -369,13 +369,21 @@ public class Explorer : ComponentBase
         b.CloseElement();
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     /// <summary>
-    /// Loads data only after the first render, and only if signed in. _initialRenderDone keeps a
-    /// later first-render pass from loading a second time.
+    /// Loads data only after a render, and only if signed in. _initialRenderDone keeps a later
+    /// render pass from loading a second time.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (firstRender && AuthState.IsLoggedIn && !_initialRenderDone)
+        if (AuthState.IsLoggedIn && !_initialRenderDone)
         {
             _initialRenderDone = true;
             await ReloadAsync();
