@@ -449,9 +449,8 @@ public class FraudReviewDetail : ComponentBase, IDisposable
         }
         catch (OperationCanceledException)
         {
-            // A cancelled load leaves _row and the flags as they are, but the finally block still
-            // runs. It clears _loading and re-renders, and the newer load that caused the cancel
-            // sets _loading again itself.
+            // A cancelled load leaves _row and the flags as they are. The finally block still
+            // runs but leaves _loading to the newer load that caused the cancel.
             return;
         }
         catch (Exception ex)
@@ -465,8 +464,11 @@ public class FraudReviewDetail : ComponentBase, IDisposable
         }
         finally
         {
-            _loading = false;
-            StateHasChanged();
+            if (!ct.IsCancellationRequested)
+            {
+                _loading = false;
+                StateHasChanged();
+            }
         }
     }
 
