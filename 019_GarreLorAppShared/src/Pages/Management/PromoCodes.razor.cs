@@ -79,6 +79,10 @@ public partial class PromoCodes
             // stays in place.
             _campaigns = await Api.GetPromoCampaignsAsync();
         }
+        catch (Exception ex)
+        {
+            Logger.LogWarning(ex, "Loading promo campaigns failed; keeping the previous list.");
+        }
         finally
         {
             _loading = false;
