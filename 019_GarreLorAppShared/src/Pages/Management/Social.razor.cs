@@ -39,6 +39,7 @@ public class Social : ComponentBase
     private int _rangeDays = 30;
     private bool _loadFailed;
     private bool _initialLoadDone;
+    private int _loadVersion;
 
     /// <summary>
     /// These start empty, so the first render before any load shows every section's empty state
@@ -495,6 +496,7 @@ public class Social : ComponentBase
         // The sign-in state is captured once, so the start and failure log lines and the telemetry
         // report the state at the moment the load began, even if it changes during the requests.
         var wasLoggedInAtStart = AuthState.IsLoggedIn;
+        var loadVersion = ++_loadVersion;
         Logger.LogInformation(
             "Social analytics load — fetching data signedIn={SignedIn} sub={Sub}",
             wasLoggedInAtStart, AuthState.CurrentUser?.Sub);
@@ -519,6 +521,7 @@ public class Social : ComponentBase
             var activityTask = Api.GetSocialPostActivityAsync(from, to);
 
             await Task.WhenAll(channelsTask, seriesTask, activityTask);
+            if (loadVersion != _loadVersion) return;
 
             // These awaits only unwrap tasks that have already completed. They do not wait a
             // second time.
@@ -530,6 +533,7 @@ public class Social : ComponentBase
         }
         catch (Exception ex)
         {
+            if (loadVersion != _loadVersion) return;
             _loadFailed = true;
             Logger.LogError(
                 ex,
