@@ -608,8 +608,8 @@ public class Reports : ComponentBase
     // Paging — the Status / Kind filters ride every fetch.
     private async Task GoToPageAsync(int page)
     {
-        // Unlike ReloadAsync there is no catch here: a failed page fetch leaves _paged and
-        // _loadFailed as they were and lets the exception escape to the caller.
+        // Like ReloadAsync, a failed page fetch sets _loadFailed and raises the toast; _paged keeps
+        // the last fetched page.
         _isLoading = true;
         try
         {
@@ -618,6 +618,27 @@ public class Reports : ComponentBase
             // is no upper clamp; the "›" button relies on HasNext being false on the last page.
             _page = Math.Max(1, page);
             _paged = await Api.GetAdminReportsAsync(NormaliseEmpty(_status), NormaliseEmpty(_kind), page: _page, pageSize: PageSize);
+            _loadFailed = false;
+        }
+        catch (Exception ex)
+        {
+            _loadFailed = true;
+            if (ApiAuthorizationDenial.IsDenial(ex))
+                Logger.LogDebug(ex, "Reports GoToPageAsync — load failed page={Page}", _page);
+            else
+            {
+                Logger.LogError(ex, "Reports GoToPageAsync — load failed page={Page}", _page);
+                await Telemetry.CaptureExceptionAsync(ex, new Dictionary<string, object?>
+                {
+                    ["page"] = "/moderation/reports",
+                });
+            }
+            Toast.Show(new ToastNotification(
+                Id: $"reports-load-failed-{DateTime.UtcNow.Ticks}",
+                Title: L["Admin_LoadFailed_Title"],
+                Body: L["Admin_LoadFailed_Body"],
+                ActionUrl: null,
+                Type: "error"));
         }
         finally
         {
