@@ -467,7 +467,7 @@ public class Disputes : ComponentBase, IDisposable
     {
         // Re-checked here because the click handler can run even though the button is rendered
         // disabled; the render state may be stale.
-        if (!CanSubmit()) return;
+        if (!CanSubmit() || _submitting) return;
         _submitting = true;
         _submitFailed = false;
         _submitSucceeded = false;
@@ -486,24 +486,32 @@ public class Disputes : ComponentBase, IDisposable
             ReferenceEntryId: refEntryId,
             ReferencePayoutBatchId: refPayoutId);
 
-        var response = await Api.SubmitAuthorDisputeAsync(_authorId!.Value, request);
+        try
+        {
+            var response = await Api.SubmitAuthorDisputeAsync(_authorId!.Value, request);
 
-        // A null response counts as failure. The inputs are kept so the author can retry without
-        // retyping.
-        if (response is null)
-        {
-            _submitFailed = true;
+            // A null response counts as failure. The inputs are kept so the author can retry without
+            // retyping.
+            if (response is null)
+            {
+                _submitFailed = true;
+            }
+            else
+            {
+                _submitSucceeded = true;
+                // Clearing happens only on success, before the history reload, so the new dispute
+                // appears in the table while the form is empty.
+                _subject = string.Empty;
+                _body = string.Empty;
+                _referenceEntryIdRaw = string.Empty;
+                _referencePayoutIdRaw = string.Empty;
+                await LoadHistoryAsync();
+            }
         }
-        else
+        catch (Exception ex)
         {
-            _submitSucceeded = true;
-            // Clearing happens only on success, before the history reload, so the new dispute
-            // appears in the table while the form is empty.
-            _subject = string.Empty;
-            _body = string.Empty;
-            _referenceEntryIdRaw = string.Empty;
-            _referencePayoutIdRaw = string.Empty;
-            await LoadHistoryAsync();
+            Logger.LogError(ex, "Profile dispute submit failed for {AuthorId}.", _authorId);
+            _submitFailed = true;
         }
 
         // Reset after the history reload, so the button stays disabled until the table is
