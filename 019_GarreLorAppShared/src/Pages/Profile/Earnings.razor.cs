@@ -1406,6 +1406,10 @@ public class Earnings : ComponentBase, IDisposable
             {
                 _loadFailed = true;
             }
+            else
+            {
+                _loadFailed = false;
+            }
         }
         catch (OperationCanceledException)
         {
