@@ -217,17 +217,29 @@ public class Favorites : ComponentBase, IDisposable
 
     /// <summary>
     /// This is an event handler, so it is async void. The notification may arrive outside the
-    /// renderer's context, which is why the re-render goes through InvokeAsync.
+    /// renderer's context, which is why the reload and the re-render go through InvokeAsync.
     /// </summary>
     private async void HandleAuthChanged()
     {
-        _isLoggedIn = AuthState.IsLoggedIn;
-        if (_isLoggedIn)
-            await ReloadFavoritesAsync();
-        else
-            _favorites = new List<StoryDto>();
+        await InvokeAsync(async () =>
+        {
+            _isLoggedIn = AuthState.IsLoggedIn;
+            if (_isLoggedIn)
+            {
+                try
+                {
+                    await ReloadFavoritesAsync();
+                }
+                catch (Exception)
+                {
+                    // The previous list stays on screen when the request fails.
+                }
+            }
+            else
+                _favorites = new List<StoryDto>();
 
-        await InvokeAsync(StateHasChanged);
+            StateHasChanged();
+        });
     }
 
     /// <summary>
