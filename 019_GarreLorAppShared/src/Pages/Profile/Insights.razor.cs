@@ -56,6 +56,7 @@ public class Insights : ComponentBase
     /// Set once the first load has started. Until then, parameter changes do not trigger a fetch.
     /// </summary>
     private bool _initialRenderDone;
+    private int _loadGeneration;
     private AnalyticsExplorerNodeDto? _node;
     private readonly List<(string Scope, int? Id, string Label)> _crumbs = new();
     private AnalyticsChartConfig _whenConfig = EmptyHeatmap();
@@ -510,6 +511,7 @@ public class Insights : ComponentBase
         // Captured before any await, so the log and telemetry report the sign-in state at the
         // moment the load began, even if it changes while requests are in flight.
         var wasLoggedInAtStart = AuthState.IsLoggedIn;
+        var generation = ++_loadGeneration;
         // Clearing the flag and re-rendering first hides the error strip while a retry is running.
         _loadFailed = false;
         StateHasChanged();
@@ -523,7 +525,9 @@ public class Insights : ComponentBase
         {
             // The node is fetched first so that the cards, the breadcrumbs and the child table
             // reflect the new scope even if a later chart request fails.
-            _node = await Api.GetAuthorInsightsNodeAsync(CurrentScope, Id, since, until);
+            var node = await Api.GetAuthorInsightsNodeAsync(CurrentScope, Id, since, until);
+            if (generation != _loadGeneration) return;
+            _node = node;
             BuildCrumbs();
             var heatmap = await Api.GetAuthorInsightsHeatmapAsync(CurrentScope, Id, since, until);
             var trend = await Api.GetAuthorInsightsTrendAsync(CurrentScope, Id, _bucket, since, until);
@@ -531,9 +535,13 @@ public class Insights : ComponentBase
             var platform = await Api.GetAuthorInsightsPlatformMixAsync(CurrentScope, Id, since, until);
             var geo = await Api.GetAuthorInsightsGeoAsync(CurrentScope, Id, since, until);
             var speed = await Api.GetAuthorInsightsReadingSpeedAsync(CurrentScope, Id, since, until);
+            if (generation != _loadGeneration) return;
             BuildPanels(heatmap, trend, rvl, platform, geo, speed);
-            _readOnClicks = await Api.GetAuthorInsightsReadOnAsync(CurrentScope, Id, since, until);
+            var readOnClicks = await Api.GetAuthorInsightsReadOnAsync(CurrentScope, Id, since, until);
+            if (generation != _loadGeneration) return;
+            _readOnClicks = readOnClicks;
             var traffic = await Api.GetAuthorInsightsTrafficSourceAsync(CurrentScope, Id, since, until);
+            if (generation != _loadGeneration) return;
             _trafficConfig = new AnalyticsChartConfig(
                 AnalyticsChartType.Bar,
                 traffic.Select(t => t.Source).ToList(),
@@ -542,16 +550,23 @@ public class Insights : ComponentBase
                 WideXLabels: true);
             // Demographics follow the same scope and range as the other panels. Whether their
             // section renders at all depends on the returned Enabled flag.
-            _demo = await Api.GetAuthorInsightsDemographicsAsync(CurrentScope, Id, since, until);
+            var demo = await Api.GetAuthorInsightsDemographicsAsync(CurrentScope, Id, since, until);
+            if (generation != _loadGeneration) return;
+            _demo = demo;
             // The rating and follower breakdowns take no scope, id or range, so they stay the same
             // when the author drills in or changes the period.
-            _ratingDemo = await Api.GetAuthorInsightsRatingDemographicsAsync();
+            var ratingDemo = await Api.GetAuthorInsightsRatingDemographicsAsync();
+            if (generation != _loadGeneration) return;
+            _ratingDemo = ratingDemo;
             // Profile-level only (no filter).
-            _followDemo = await Api.GetAuthorInsightsFollowDemographicsAsync();
+            var followDemo = await Api.GetAuthorInsightsFollowDemographicsAsync();
+            if (generation != _loadGeneration) return;
+            _followDemo = followDemo;
             BuildDemographicPanels();
         }
         catch (Exception ex)
         {
+            if (generation != _loadGeneration) return;
             _loadFailed = true;
             Logger.LogError(ex,
                 "Author insights load — failed scope={Scope} id={Id} signedIn={SignedIn} sub={Sub}",
