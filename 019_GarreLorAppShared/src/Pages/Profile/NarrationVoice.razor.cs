@@ -1464,6 +1464,7 @@ public class NarrationVoice : ComponentBase, IDisposable
         _ = AuthState.IsLoggedIn;
         var list = await Api.GetAuthorVoicesAsync(_disposalCts.Token);
         _voices = list ?? [];
+        _showLimitReached = false;
         if (_economy is not null)
         {
             _ = AuthState.IsLoggedIn;
