@@ -472,11 +472,19 @@ public class Security : ComponentBase, IDisposable
         _actionError = null;
         await InvokeAsync(StateHasChanged);
 
-        // Any exception here is not caught, so only a null result reaches the inline retry state.
-        var status = await Api.GetMfaStatusAsync();
+        // An exception is logged and treated as a null result, so it also reaches the inline retry state.
+        MfaStatusDto? status = null;
+        try
+        {
+            status = await Api.GetMfaStatusAsync();
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Failed to load MFA status.");
+        }
         _status = status;
 
-        // A null status means the endpoint answered with a non-2xx (for example the
+        // A null status means the endpoint answered with a non-2xx or the call threw (for example the
         // host could not reach identity-gateway) — surface the inline retryable error
         // rather than a blank page. Never reached for a genuinely signed-out visit:
         // that case short-circuits above without calling the endpoint at all.
