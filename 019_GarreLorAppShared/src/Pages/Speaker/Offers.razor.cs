@@ -226,8 +226,14 @@ public class Offers : ComponentBase
             ? new System.Globalization.CultureInfo("de-DE")
             : System.Globalization.CultureInfo.CurrentCulture;
         // Cents are turned into a decimal amount with two decimal places: 123456 cents in EUR
-        // gives "1.234,56 €". The culture supplies the symbol, so a non-EUR currency is shown in
-        // the current culture's own symbol.
+        // gives "1.234,56 €". For a non-EUR currency the current culture supplies the number
+        // layout and the offer's currency code replaces the culture's own symbol.
+        if (!string.Equals(currency, "EUR", StringComparison.OrdinalIgnoreCase))
+        {
+            var format = (System.Globalization.NumberFormatInfo)culture.NumberFormat.Clone();
+            format.CurrencySymbol = currency ?? format.CurrencySymbol;
+            return (cents / 100m).ToString("C2", format);
+        }
         return (cents / 100m).ToString("C2", culture);
     }
 }
