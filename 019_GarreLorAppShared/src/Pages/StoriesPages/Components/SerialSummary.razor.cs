@@ -135,6 +135,11 @@ public partial class SerialSummary : ComponentBase
                 _failed = true;
             }
         }
+        catch (Exception)
+        {
+            _isSubscribed = previous;
+            _failed = true;
+        }
         finally
         {
             // In finally so an exception from the API call does not leave both buttons disabled.
