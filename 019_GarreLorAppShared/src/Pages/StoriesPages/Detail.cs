@@ -150,6 +150,7 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
     private bool _servedFromCache;
 
     private IJSObjectReference? _dwellHeartbeatHandle;
+    private bool _dwellHeartbeatStarted;
 
     /// <summary>
     /// Average rating shown in the hero; replaced by the server's aggregate after a rating change.
@@ -1628,9 +1629,13 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
 
     private void HandleAuthChanged()
     {
-        // Auth changes can arrive off the render context, so the re-render goes through
+        // Auth changes can arrive off the render context, so the reload and re-render go through
         // InvokeAsync.
-        _ = InvokeAsync(StateHasChanged);
+        _ = InvokeAsync(async () =>
+        {
+            await LoadAsync(showSkeleton: false);
+            StateHasChanged();
+        });
     }
 
     private string? FormatReadTime(int wordCount)
@@ -2425,14 +2430,15 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // The heartbeat starts once, after the first render, and only when a story loaded. JS
+        // The heartbeat starts once, after the first render in which a story is loaded. JS
         // failures are ignored so analytics never breaks the page.
-        if (!firstRender)
+        if (_dwellHeartbeatStarted)
             return;
 
         // Start the dwell heartbeat on the story detail page for engagement analytics.
         if (_story is null)
             return;
+        _dwellHeartbeatStarted = true;
 
         try
         {
@@ -2448,6 +2454,7 @@ public class Detail : ComponentBase, IDisposable, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        Dispose();
         // Stop the dwell heartbeat and release the staged offline cover.
         if (_dwellHeartbeatHandle is not null)
         {
