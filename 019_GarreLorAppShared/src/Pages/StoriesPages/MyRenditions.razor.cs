@@ -383,20 +383,23 @@ namespace GarreLor.App.Shared.Pages.StoriesPages
         /// </summary>
         private async void HandleAuthChanged()
         {
-            // This reloads only when the list has not been fetched for this sign-in. A repeated
-            // auth event while signed in does not refetch.
-            if (AuthState.IsLoggedIn && Flags.OwnVoiceNarrationEnabled && !_loaded)
+            await InvokeAsync(async () =>
             {
-                _ = AuthState.IsLoggedIn;
-                await LoadAsync();
-            }
-            else if (!AuthState.IsLoggedIn)
-            {
-                // Logged out: drop any loaded rendition rows so login state never
-                // bleeds between accounts. Reset _loaded so a later login reloads.
-                _renditions = new List<PersonalNarrationDto>();
-                _loaded = false;
-            }
+                // This reloads only when the list has not been fetched for this sign-in. A repeated
+                // auth event while signed in does not refetch.
+                if (AuthState.IsLoggedIn && Flags.OwnVoiceNarrationEnabled && !_loaded)
+                {
+                    _ = AuthState.IsLoggedIn;
+                    await LoadAsync();
+                }
+                else if (!AuthState.IsLoggedIn)
+                {
+                    // Logged out: drop any loaded rendition rows so login state never
+                    // bleeds between accounts. Reset _loaded so a later login reloads.
+                    _renditions = new List<PersonalNarrationDto>();
+                    _loaded = false;
+                }
+            });
             // The event can fire outside the renderer's dispatcher, so the re-render is marshalled
             // through InvokeAsync rather than calling StateHasChanged directly.
             await InvokeAsync(StateHasChanged);
