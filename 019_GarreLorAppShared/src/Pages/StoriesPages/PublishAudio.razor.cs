@@ -143,7 +143,7 @@ public partial class PublishAudio
         if (_draft is null) return;
 
         // The sum is compared to MaxAudioChars. Over 200,000 characters the switch is disabled and
-        // the too-long banner shows, but a restored AudioChecked of true is kept.
+        // the too-long banner shows, and a restored AudioChecked of true is cleared.
         _totalChars = _draft.Chapters.Sum(c => CountChars(c.Content));
         // The writer's own voice needs both cloning flags and a
         // premium account.
@@ -160,7 +160,7 @@ public partial class PublishAudio
         // When the saved state is for another draft, audio starts off with an empty selection.
         if (restored)
         {
-            _audioEnabled = StepState.AudioChecked;
+            _audioEnabled = StepState.AudioChecked && _totalChars <= MaxAudioChars;
             _selection = new NarrationSelection(
                 StepState.Provider,
                 StepState.SelectedVoice,
