@@ -384,8 +384,8 @@ public class ReadAlong : ComponentBase, IAsyncDisposable
         _sentences = SentenceSplitter.SplitWithRanges(_plain);
 
         _chapterTitle = chapter?.Title;
-        // Keyed on the chapter the text is built from.
-        _renderedChapterId = chapter?.Id ?? track?.ChapterId;
+        // Keyed on the playing track's chapter id, which HandleChanged compares against.
+        _renderedChapterId = track?.ChapterId;
         _lastIdx = -1; // force the first UpdateHighlight to re-set .active
         BuildParagraphs();
 
