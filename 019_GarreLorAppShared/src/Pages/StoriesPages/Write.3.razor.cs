@@ -597,9 +597,13 @@ public partial class Write : ComponentBase, IAsyncDisposable
         }
         catch (JSException)
         {
+            _showRestoreBanner = false;
+            _localSnapshotJson = null;
         }
         catch (InvalidOperationException)
         {
+            _showRestoreBanner = false;
+            _localSnapshotJson = null;
         }
     }
 }
