@@ -202,6 +202,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
         _ = AuthState.IsLoggedIn;
 
         var dto = new UpdateDraftChapterDto(_chapterTitle, _chapterContent);
+        int savedChapterId = _selectedChapterId.Value;
         long builtAt = Interlocked.Read(ref _editSeq);
         Interlocked.Increment(ref _serverWritesInFlight);
         ChapterSaveResult saved;
@@ -258,7 +259,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
             // in flight; otherwise the next flush still owes it.
             if (Interlocked.Read(ref _chapterSavedSeq) >= Interlocked.Read(ref _chapterEditSeq))
             {
-                _unsavedChapters.Remove(_selectedChapterId.Value);
+                _unsavedChapters.Remove(savedChapterId);
             }
 
             await TryMarkOfflineCopySyncedAsync();
