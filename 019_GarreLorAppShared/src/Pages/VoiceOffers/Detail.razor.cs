@@ -59,6 +59,23 @@ public class Detail : ComponentBase, IAsyncDisposable
     private readonly Dictionary<int, string> _trackUrls = [];
     private int? _resolvedDeliveryId;
 
+    /// <summary>Reloads when the page is reused for another offer id after the first load.</summary>
+    public override async Task SetParametersAsync(ParameterView parameters)
+    {
+        if (_loaded && parameters.TryGetValue<int>(nameof(Id), out var id) && id != Id)
+        {
+            // A ParameterView can only be read synchronously, so a copy is set after the release awaits.
+            parameters = ParameterView.FromDictionary(parameters.ToDictionary().ToDictionary());
+            await ReleaseResolvedTrackUrlsAsync();
+            _offer = null;
+            _loading = true;
+            await base.SetParametersAsync(parameters);
+            await ReloadAsync();
+            return;
+        }
+        await base.SetParametersAsync(parameters);
+    }
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<PageTitle>(0);
@@ -804,13 +821,15 @@ public class Detail : ComponentBase, IAsyncDisposable
     private string FormatQuote(long cents, string currency)
     {
         // EUR is always shown in German formatting, whatever the viewer's culture. Other
-        // currencies use the current culture's currency symbol, not `currency` itself.
+        // currencies use the current culture's formatting with `currency` as the symbol.
         var culture = string.Equals(currency, "EUR", StringComparison.OrdinalIgnoreCase)
             ? new CultureInfo("de-DE")
             : CultureInfo.CurrentCulture;
+        var format = (NumberFormatInfo)culture.NumberFormat.Clone();
+        if (!string.Equals(currency, "EUR", StringComparison.OrdinalIgnoreCase)) format.CurrencySymbol = currency;
         // Decimal division keeps the cents, so 123456 in EUR renders as "1.234,56 €" and 1999 as
         // "19,99 €".
-        return ((decimal)cents / 100m).ToString("C2", culture);
+        return ((decimal)cents / 100m).ToString("C2", format);
     }
 
     /// <summary>
