@@ -52,8 +52,15 @@ public partial class Marketplace : ComponentBase
             return;
         }
 
-        // If this call throws, _loading stays true and the skeleton stays up.
-        _voices = await ApiClient.GetVoiceMarketplaceAsync();
+        // If this call throws, the list stays empty and the skeleton is cleared.
+        try
+        {
+            _voices = await ApiClient.GetVoiceMarketplaceAsync();
+        }
+        catch (System.Exception)
+        {
+            _voices = System.Array.Empty<MarketplaceVoiceDto>();
+        }
         _loading = false;
         StateHasChanged();
     }
