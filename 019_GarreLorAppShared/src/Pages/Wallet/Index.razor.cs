@@ -688,9 +688,15 @@ public class Index : ComponentBase, IDisposable
 
     private void HandleAuthChanged()
     {
+        var wasLoggedIn = _isLoggedIn;
         _isLoggedIn = AuthState.IsLoggedIn;
         // The auth event may be raised outside the renderer's sync context, so the re-render is
         // marshalled through InvokeAsync and not awaited.
+        if (!wasLoggedIn && _isLoggedIn && Flags.CreditsEnabled)
+        {
+            _ = InvokeAsync(() => LoadAsync());
+            return;
+        }
         _ = InvokeAsync(StateHasChanged);
     }
 
