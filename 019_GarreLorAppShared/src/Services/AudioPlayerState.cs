@@ -262,6 +262,7 @@ public class AudioPlayerState : IAudioPlayerState, IAsyncDisposable
 
         CurrentAudio = audio;
         CurrentChapterIndex = 0;
+        _isPlayingAudioAd = false;
         IsLoading = false;
 
         var chapter = audio.Tracks[0];
@@ -320,6 +321,7 @@ public class AudioPlayerState : IAudioPlayerState, IAsyncDisposable
     public async Task NextChapterAsync()
     {
         if (CurrentAudio is null) return;
+        _isPlayingAudioAd = false;
         var next = CurrentChapterIndex + 1;
         if (next >= CurrentAudio.Tracks.Count) return;
         CurrentChapterIndex = next;
@@ -336,6 +338,7 @@ public class AudioPlayerState : IAudioPlayerState, IAsyncDisposable
     public async Task PreviousChapterAsync()
     {
         if (CurrentAudio is null) return;
+        _isPlayingAudioAd = false;
         var prev = CurrentChapterIndex - 1;
         if (prev < 0) return;
         CurrentChapterIndex = prev;
@@ -356,6 +359,7 @@ public class AudioPlayerState : IAudioPlayerState, IAsyncDisposable
     public async Task CloseAsync()
     {
         WriteResumeSnapshot();
+        _isPlayingAudioAd = false;
         await _engine.StopAsync();
         _engine.SetSkipAvailability(false, false);
         CurrentStory = null;
@@ -380,6 +384,7 @@ public class AudioPlayerState : IAudioPlayerState, IAsyncDisposable
         // The selection changes only after the new version passes the ready check. A rejected
         // switch keeps playing the current version and its URLs.
         _selectedAudioId = audioId;
+        _isPlayingAudioAd = false;
         CurrentAudio = newAudio;
         CurrentChapterIndex = 0;
         var track = BuildAudioEngineTrack(newAudio.StoryId, newAudio.Tracks[0], 0, newAudio);
@@ -473,7 +478,7 @@ public class AudioPlayerState : IAudioPlayerState, IAsyncDisposable
     {
         var audio = CurrentAudio;
         var chapterId = ResolveCurrentChapterId();
-        if (audio is null || chapterId is null) return;
+        if (audio is null || chapterId is null || _isPlayingAudioAd) return;
 
         var state = new AudioResumeState(
             audio.StoryId,
