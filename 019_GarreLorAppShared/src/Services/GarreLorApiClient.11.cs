@@ -185,18 +185,18 @@ public partial class GarreLorApiClient
                 // actually broke. status + body logged as ints/strings (never
                 // the response object itself) so log filtering stays grep-friendly.
                 var bodyExcerpt = await SafeReadProfileBodyExcerptAsync(response, ct);
-                // The typed email is written to the warning so that a rejected completion can be
-                // matched to its input.
+                // The typed email is left out of the warning; only the status and body excerpt
+                // are recorded.
                 logger.LogWarning(
-                    "CompleteProfileAsync non-success status={Status} email={Email} bodyExcerpt={Body}. Returning null; UI will show generic error.",
-                    (int)response.StatusCode, request.Email, bodyExcerpt);
+                    "CompleteProfileAsync non-success status={Status} bodyExcerpt={Body}. Returning null; UI will show generic error.",
+                    (int)response.StatusCode, bodyExcerpt);
                 return null;
             }
             return await response.Content.ReadFromJsonAsync<ProfileCompletionStatusDto>(ct);
         }
         catch (Exception ex) when (IsTransientNetworkException(ex))
         {
-            logger.LogWarning(ex, "CompleteProfileAsync transport error email={Email}. Returning null; UI will show generic error.", request.Email);
+            logger.LogWarning(ex, "CompleteProfileAsync transport error. Returning null; UI will show generic error.");
             return null;
         }
     }
