@@ -66,6 +66,11 @@ public static class IapForegroundWait
         {
             // Drain the response task first if it has completed, regardless
             // of subsequent foreground state.
+            if (response.IsCanceled)
+            {
+                return (null, IapWaitOutcome.Deferred);
+            }
+
             if (response.IsCompleted)
             {
                 TResponse completed = await response.ConfigureAwait(false);
@@ -110,6 +115,11 @@ public static class IapForegroundWait
 
             // Drain-on-poll: the response may have completed during the
             // poll interval even if the WhenAny observed only the delay.
+            if (response.IsCanceled)
+            {
+                return (null, IapWaitOutcome.Deferred);
+            }
+
             if (response.IsCompleted)
             {
                 TResponse drained = await response.ConfigureAwait(false);
