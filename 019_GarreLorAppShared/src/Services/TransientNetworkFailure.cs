@@ -70,9 +70,9 @@ public static class TransientNetworkFailure
             return false;
         }
 
-        // This uses the narrower per-link test, not IsTransient, so a plain cancellation or a
-        // Polly rejection in the chain does not count.
-        if (IsConnectivityLink(ex))
+        // This uses the narrower per-link test, not IsTransient, so a plain cancellation does not
+        // count; a Polly rejection in the chain does.
+        if (IsConnectivityLink(ex) || IsResiliencePipelineRejection(ex))
         {
             return true;
         }
