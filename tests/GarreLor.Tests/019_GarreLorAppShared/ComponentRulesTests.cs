@@ -80,6 +80,17 @@ public sealed class ComponentRulesTests : IAsyncLifetime
     }
 
     [Fact]
+    public void Reader_registers_text_selection_once_chapters_arrive_after_its_first_render()
+    {
+        var selection = _ctx.JSInterop.SetupModule("./_content/GarreLor.App.Shared/js/readerSelection.js");
+        var cut = _ctx.Render<StoryReader>(p => p.Add(r => r.AdsEnabled, false));
+
+        cut.Render(p => p.Add(r => r.Chapters, new[] { new ReaderChapter(1, "One", "Once upon a time.") }));
+
+        cut.WaitForAssertion(() => Assert.Single(selection.Invocations["register"]));
+    }
+
+    [Fact]
     public void Page_stylesheets_link_each_sheet_in_order_skipping_blanks_and_encoding_hrefs()
     {
         var markup = PageStylesheetSets.BuildLinkMarkup(
