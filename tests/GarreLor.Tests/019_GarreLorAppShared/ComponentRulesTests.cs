@@ -4,6 +4,7 @@ using GarreLor.App.Shared.Components;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.DTOs;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -88,6 +89,21 @@ public sealed class ComponentRulesTests : IAsyncLifetime
         cut.Render(p => p.Add(r => r.Chapters, new[] { new ReaderChapter(1, "One", "Once upon a time.") }));
 
         cut.WaitForAssertion(() => Assert.Single(selection.Invocations["register"]));
+    }
+
+    [Fact]
+    public void Tag_field_commits_a_tag_on_comma_and_leaves_the_box_empty()
+    {
+        IReadOnlyList<string> tags = [];
+        var cut = _ctx.Render<TagInputField>(p => p.Add(f => f.TagsChanged, t => tags = t));
+
+        cut.Find("input").Input(new ChangeEventArgs { Value = "fantasy" });
+        cut.Find("input").KeyDown(new KeyboardEventArgs { Key = "," });
+        // The browser still types the comma into the box, and reports it.
+        cut.Find("input").Input(new ChangeEventArgs { Value = "fantasy," });
+
+        Assert.Equal(["fantasy"], tags);
+        Assert.Equal("", cut.Find("input").GetAttribute("value"));
     }
 
     [Fact]
