@@ -107,6 +107,35 @@ public sealed class ComponentRulesTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Autocomplete_pick_by_Enter_is_not_undone_by_a_search_still_running()
+    {
+        var running = new TaskCompletionSource();
+        var later = new TaskCompletionSource<IReadOnlyList<string>>();
+        var picked = "";
+        var cut = _ctx.Render<EntityAutocomplete<string>>(p => p
+            .Add(a => a.TestId, "ac")
+            .Add(a => a.SearchFunc, (q, _) =>
+            {
+                if (q == "ab") return Task.FromResult<IReadOnlyList<string>>(["abe", "abby"]);
+                running.TrySetResult();
+                return later.Task;
+            })
+            .Add(a => a.OptionTemplate, s => b => b.AddContent(0, s))
+            .Add(a => a.OnSelected, s => picked = s));
+        cut.Find("input").Input(new ChangeEventArgs { Value = "ab" });
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("[data-testid=ac-option]").Count));
+        cut.Find("input").Input(new ChangeEventArgs { Value = "abb" });
+        await running.Task.WaitAsync(TimeSpan.FromSeconds(5));
+
+        await cut.Find("input").KeyDownAsync(new KeyboardEventArgs { Key = "Enter" });
+        later.SetResult(["abbot"]);
+        await cut.InvokeAsync(() => { });
+
+        Assert.Equal("abe", picked);
+        Assert.Empty(cut.FindAll("[data-testid=ac-option]"));
+    }
+
+    [Fact]
     public void Page_stylesheets_link_each_sheet_in_order_skipping_blanks_and_encoding_hrefs()
     {
         var markup = PageStylesheetSets.BuildLinkMarkup(
