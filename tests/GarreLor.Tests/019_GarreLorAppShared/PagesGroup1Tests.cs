@@ -1,4 +1,6 @@
 using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace GarreLor.Tests.AppShared;
 
@@ -126,5 +128,26 @@ public sealed class PagesGroup1Tests : IAsyncLifetime
 
         var contests = _app.RenderAt("/contests");
         contests.WaitForAssertion(() => Assert.Contains("Winter Tales", contests.Markup));
+    }
+
+    [Fact]
+    public async Task Help_article_opened_after_another_falls_back_to_the_staff_path_for_a_signed_in_user()
+    {
+        await _app.SignInAsync();
+        _app._answers["/api/help/articles/first-steps"] = """
+            {"id":1,"helpCategoryId":1,"categorySlug":"start","categoryName":"Start","slug":"first-steps","title":"First steps",
+             "summary":null,"bodyHtml":"<p>Welcome.</p>","updatedAt":"2026-01-02T00:00:00Z","isFeatured":false}
+            """;
+        _app._answers["/api/help/staff/articles/moderation-queue"] = """
+            {"id":2,"helpCategoryId":2,"categorySlug":"staff","categoryName":"Staff","slug":"moderation-queue","title":"Moderation queue",
+             "summary":null,"bodyHtml":"<p>Work the queue.</p>","updatedAt":"2026-01-02T00:00:00Z","isFeatured":false}
+            """;
+
+        var cut = _app.RenderAt("/help/articles/first-steps");
+        cut.WaitForAssertion(() => Assert.Contains("Welcome.", cut.Markup));
+
+        _app._ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/help/articles/moderation-queue");
+
+        cut.WaitForAssertion(() => Assert.Contains("Work the queue.", cut.Markup));
     }
 }
