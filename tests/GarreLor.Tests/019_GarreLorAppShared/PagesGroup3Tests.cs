@@ -185,6 +185,17 @@ public sealed class PagesGroup3Tests : IAsyncLifetime
         Assert.Empty(cut.FindAll("[data-testid=deliver-error]"));
     }
 
+    [Fact]
+    public async Task Analytics_overview_loads_when_the_user_signs_in_after_the_page_rendered()
+    {
+        var cut = _app.RenderAt("/management/analytics");
+        cut.WaitForElement("[data-testid=management-gate-denied]");
+
+        await cut.InvokeAsync(_app.SignInAsync);
+
+        cut.WaitForAssertion(() => Assert.Contains(_app._seen, p => p.StartsWith("GET /api/admin/analytics/overview", StringComparison.Ordinal)));
+    }
+
     /// <summary>MPEG-1 Layer III frames (128 kbps, 44.1 kHz) with empty audio data: a valid MP3 of silence.</summary>
     private static byte[] SilentMp3(int frames)
     {
