@@ -196,6 +196,21 @@ public sealed class PagesGroup3Tests : IAsyncLifetime
         cut.WaitForAssertion(() => Assert.Contains(_app._seen, p => p.StartsWith("GET /api/admin/analytics/overview", StringComparison.Ordinal)));
     }
 
+    [Fact]
+    public async Task Audio_regenerate_asks_again_when_the_story_id_changes_after_the_first_click()
+    {
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/management/analytics/audio");
+        cut.WaitForElement("#regen-story-id").Change("5");
+        cut.Find(".audio-regen__btn").Click();
+        cut.Find("#regen-story-id").Change("6");
+        cut.Find(".audio-regen__btn").Click();
+
+        Assert.Contains("confirm regenerating story 6", cut.Find(".audio-regen__result").TextContent);
+        Assert.DoesNotContain(_app._seen, p => p.Contains("/regenerate", StringComparison.Ordinal));
+    }
+
     /// <summary>MPEG-1 Layer III frames (128 kbps, 44.1 kHz) with empty audio data: a valid MP3 of silence.</summary>
     private static byte[] SilentMp3(int frames)
     {
