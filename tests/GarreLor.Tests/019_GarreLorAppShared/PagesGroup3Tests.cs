@@ -211,6 +211,17 @@ public sealed class PagesGroup3Tests : IAsyncLifetime
         Assert.DoesNotContain(_app._seen, p => p.Contains("/regenerate", StringComparison.Ordinal));
     }
 
+    [Fact]
+    public async Task Campaign_edit_offers_no_save_when_the_draft_fails_to_load()
+    {
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/management/campaigns/42/edit");
+
+        cut.WaitForElement("[data-testid=campaign-edit-readonly]");
+        Assert.Empty(cut.FindAll("[data-testid=campaign-save]"));
+    }
+
     /// <summary>MPEG-1 Layer III frames (128 kbps, 44.1 kHz) with empty audio data: a valid MP3 of silence.</summary>
     private static byte[] SilentMp3(int frames)
     {
