@@ -222,6 +222,24 @@ public sealed class PagesGroup3Tests : IAsyncLifetime
         Assert.Empty(cut.FindAll("[data-testid=campaign-save]"));
     }
 
+    [Fact]
+    public async Task Reports_pager_shows_the_error_strip_when_the_next_page_fails_to_load()
+    {
+        _app._answers["/api/admin/reports"] = """
+            {"items":[{"id":1,"targetKind":"Story","targetId":5,"reason":"Spam","status":"Open","createdAt":"2026-03-01T00:00:00Z"}],
+             "page":1,"pageSize":25,"totalCount":60}
+            """;
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/moderation/reports");
+        var next = cut.WaitForElement(".moderation-page__pager button:last-child");
+        _app._answers.Remove("/api/admin/reports");
+        next.Click();
+
+        cut.WaitForElement(".moderation-page__error-strip");
+        Assert.Contains("1 / 3", cut.Find(".moderation-page__pager").TextContent);
+    }
+
     /// <summary>MPEG-1 Layer III frames (128 kbps, 44.1 kHz) with empty audio data: a valid MP3 of silence.</summary>
     private static byte[] SilentMp3(int frames)
     {
