@@ -17,7 +17,7 @@ using GarreLor.Shared.DTOs;
 namespace GarreLor.App.Shared.Pages.Management;
 
 [Route("/management/analytics/reading")]
-public class Reading : ComponentBase
+public class Reading : ComponentBase, IDisposable
 {
     private int _rangeDays = 30;
     private bool _loadFailed;
@@ -197,12 +197,19 @@ public class Reading : ComponentBase
         builder.CloseRegion();
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // The load runs after the first render, and only when signed in. The flag stops a second
-        // load if another first-render pass happens. When the user is not signed in here, nothing
-        // loads until the range select or the retry button calls ReloadAsync.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // The load runs after the first render at which the user is signed in, and only once; the
+        // flag stops a second load.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             await ReloadAsync();
