@@ -17,7 +17,7 @@ namespace GarreLor.App.Shared.Pages.Management;
 /// add a new address and trigger an immediate "send now".
 /// </summary>
 [Route("/management/analytics/digest")]
-public partial class AnalyticsDigest : ComponentBase
+public partial class AnalyticsDigest : ComponentBase, IDisposable
 {
     [Inject] private ILogger<AnalyticsDigest> Logger { get; set; } = default!;
     [Inject] private IStringLocalizer<DeveloperResource> L { get; set; } = default!;
@@ -40,12 +40,19 @@ public partial class AnalyticsDigest : ComponentBase
     private string _draftName = string.Empty;
     private string _draftLocale = "de";
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Load here rather than in OnInitializedAsync, and only on the first render while signed
-        // in. The flag stops a second load, and if the user is not signed in at first render
-        // nothing is loaded until Retry.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // Load here rather than in OnInitializedAsync, after the first render at which the user is
+        // signed in. The flag stops a second load.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             await ReloadAsync();
