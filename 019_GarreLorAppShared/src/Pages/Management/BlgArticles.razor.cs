@@ -37,7 +37,7 @@ namespace GarreLor.App.Shared.Pages.Management;
 /// </para>
 /// </remarks>
 [Route("/management/blg-articles")]
-public partial class BlgArticles : ComponentBase
+public partial class BlgArticles : ComponentBase, IDisposable
 {
     /// <summary>
     /// The same size goes to the server request and to the page arithmetic. If the two differed,
@@ -166,9 +166,17 @@ public partial class BlgArticles : ComponentBase
     // server's Total.
     private bool HasNextPage => ((_page + 1) * PageSize) < _total;
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     // A deep-link landing with ?externalId=N runs the list load and the detail load
     // one AFTER the other: OnAfterRenderAsync loads the LIST and the flags on the
-    // first render, then the detail; OnParametersSetAsync handles a changed
+    // first signed-in render, then the detail; OnParametersSetAsync handles a changed
     // ExternalId on the same instance (detail only). Both gate on _initialLoadDone
     // so a post-render navigation re-selects the detail pane without firing a
     // repeat full list load.
@@ -183,7 +191,7 @@ public partial class BlgArticles : ComponentBase
         // Deferred to the first render so it never blocks prerender (lesson 4).
         // Each load awaits the PREVIOUS one so a deep-link landing never floods
         // the API.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             // This is set before the first await so a render during the loads cannot start a
             // second initial load.
