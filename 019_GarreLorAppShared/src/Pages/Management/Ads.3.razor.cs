@@ -8,7 +8,7 @@ using GarreLor.Shared.DTOs.Ads;
 
 namespace GarreLor.App.Shared.Pages.Management;
 
-public partial class Ads : ComponentBase
+public partial class Ads : ComponentBase, IDisposable
 {
     [Inject] private IGarreLorApiClient Api { get; set; } = default!;
 
@@ -230,11 +230,18 @@ public partial class Ads : ComponentBase
         yield return ("monetag", L["Section_Monetag"], MonetagChip, MonetagChipTone);
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Loads only on the first render and only if signed in at that moment. firstRender is true
-        // just once, so if the user is not signed in then, this method never loads the page.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // Loads once, after the first render at which the user is signed in.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             // Set before the await so a render that happens while loading cannot start a second
             // LoadAsync.
