@@ -15,7 +15,7 @@ namespace GarreLor.App.Shared.Pages.Management
     /// administrators connect, toggle and test their social channels.
     /// </summary>
     [Route("/management/social")]
-    public class SocialPosting : ComponentBase
+    public class SocialPosting : ComponentBase, IDisposable
     {
         /// <summary>
         /// Scoped-style attribute added to every element this class renders, so the page's scoped
@@ -395,12 +395,19 @@ namespace GarreLor.App.Shared.Pages.Management
             }
         }
 
+        // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+        // starts the initial load then.
+        protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+        private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+        public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             // Loading waits for the first render and a logged-in user, so no API call is made
-            // during prerender or for anonymous visitors. If the user is not logged in on first
-            // render, no later render retries the load.
-            if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+            // during prerender or for anonymous visitors.
+            if (AuthState.IsLoggedIn && !_initialLoadDone)
             {
                 _initialLoadDone = true;
                 await RefreshAsync();
