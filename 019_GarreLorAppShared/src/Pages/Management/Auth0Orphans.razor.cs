@@ -18,7 +18,7 @@ namespace GarreLor.App.Shared.Pages.Management;
 ///      via the Auth0 dashboard / Support.
 /// </summary>
 [Microsoft.AspNetCore.Components.Route("/management/auth0-orphans")]
-public class Auth0Orphans : ComponentBase
+public class Auth0Orphans : ComponentBase, IDisposable
 {
     /// <summary>
     /// The attribute marks each element so the page's scoped CSS applies to it. Every element
@@ -290,11 +290,19 @@ public class Auth0Orphans : ComponentBase
         page.CloseElement();
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Loads data once, after the first render and only for a logged-in user. _initialLoadDone
-        // keeps a second first-render pass from issuing a duplicate fetch.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // Loads data once, after the first render at which the user is logged in. _initialLoadDone
+        // keeps a later render from issuing a duplicate fetch.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             _ = AuthState.IsLoggedIn;
