@@ -22,7 +22,7 @@ namespace GarreLor.App.Shared.Pages.Management;
 /// (reads / comments / favorites / ratings) over a selectable range.
 /// </summary>
 [Microsoft.AspNetCore.Components.Route("/management/analytics/engagement")]
-public class Engagement : ComponentBase
+public class Engagement : ComponentBase, IDisposable
 {
     private static readonly int[] RangeOptions = { 7, 30, 90 };
 
@@ -221,12 +221,19 @@ public class Engagement : ComponentBase
         builder.CloseElement(); // div.analytics-page
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         // The load waits until after the first render and only runs when signed in, and
-        // _initialLoadDone stops a second fetch. If the user is not signed in at first render,
-        // nothing loads until a range change or a retry.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // _initialLoadDone stops a second fetch.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             // The flag is set before the await so a render that happens while the fetch is pending
             // cannot start a second load.
