@@ -7,7 +7,7 @@ using GarreLor.Shared.DTOs;
 
 namespace GarreLor.App.Shared.Pages.Management;
 
-public partial class StoryDeletionSettings
+public partial class StoryDeletionSettings : IDisposable
 {
     [Inject] private IGarreLorApiClient              Api              { get; set; } = null!;
     [Inject] private IToastService                    Toast            { get; set; } = null!;
@@ -22,11 +22,19 @@ public partial class StoryDeletionSettings
 
     private bool _initialLoadDone;
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Loads only once, after the first render and only when signed in; the flag stops a second
-        // load if the first-render path is entered again.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // Loads only once, after the first render at which the user is signed in; the flag stops a
+        // second load.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             await LoadAsync();
