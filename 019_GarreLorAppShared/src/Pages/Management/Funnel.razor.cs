@@ -7,7 +7,7 @@ using GarreLor.Shared.DTOs;
 
 namespace GarreLor.App.Shared.Pages.Management;
 
-public partial class Funnel
+public partial class Funnel : IDisposable
 {
     [Inject] private NavigationManager Navigation { get; set; } = default!;
     [Inject] private ILogger<Funnel> Logger { get; set; } = default!;
@@ -23,11 +23,19 @@ public partial class Funnel
     private AnalyticsPremiumFunnelDto? _funnel;
     private bool _initialLoadDone;
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         // Loading waits for the first render and a signed-in user; the flag keeps it to one
         // automatic load, and later loads come only from the range select and the retry button.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             await ReloadAsync();
