@@ -549,8 +549,11 @@ public class DisputeDetail : ComponentBase, IDisposable
         }
         finally
         {
-            _loading = false;
-            StateHasChanged();
+            if (!ct.IsCancellationRequested)
+            {
+                _loading = false;
+                StateHasChanged();
+            }
         }
     }
 
