@@ -648,8 +648,11 @@ public class AdminAuthorDrillDown : ComponentBase, IDisposable
         }
         finally
         {
-            _loading = false;
-            StateHasChanged();
+            if (!ct.IsCancellationRequested)
+            {
+                _loading = false;
+                StateHasChanged();
+            }
         }
     }
 
