@@ -62,6 +62,7 @@ public class Engagement : ComponentBase, IDisposable
     // #1041/#1332 — fetch-once-after-the-user-loads (see AuthorCommitment).
     private bool _loadFailed;
     private bool _initialLoadDone;
+    private int _loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -269,8 +270,13 @@ public class Engagement : ComponentBase, IDisposable
             // with 30 days the window is to minus 30 days, to.
             var to = DateTime.UtcNow;
             var from = to.AddDays(-_rangeDays);
+            var version = ++_loadVersion;
             var rows = await Api.GetAnalyticsEngagementByCategoryAsync(from, to);
-            BuildChart(rows);
+            // A result from an older request is ignored when a newer one has started.
+            if (version == _loadVersion)
+            {
+                BuildChart(rows);
+            }
         }
         catch (Exception ex)
         {
