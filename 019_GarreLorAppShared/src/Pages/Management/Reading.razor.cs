@@ -22,6 +22,7 @@ public class Reading : ComponentBase, IDisposable
     private int _rangeDays = 30;
     private bool _loadFailed;
     private bool _initialLoadDone;
+    private int _loadVersion;
 
     /// <summary>
     /// The initial configs are empty placeholders with the same chart types and sizes as the loaded
@@ -239,11 +240,16 @@ public class Reading : ComponentBase, IDisposable
             // The four requests run one after another. If any one throws, BuildCharts is skipped
             // and every chart keeps its previous config, so the charts never mix old and new
             // ranges.
+            var version = ++_loadVersion;
             var heatmap = await Api.GetAnalyticsReadingHeatmapAsync(since, until);
             var platform = await Api.GetAnalyticsPlatformMixAsync(since, until);
             var byCat = await Api.GetAnalyticsReadingByCategoryAsync(since, until);
             var speed = await Api.GetAnalyticsReadingSpeedAsync(since, until);
-            BuildCharts(heatmap, platform, byCat, speed);
+            // A result from an older request is ignored when a newer one has started.
+            if (version == _loadVersion)
+            {
+                BuildCharts(heatmap, platform, byCat, speed);
+            }
         }
         catch (Exception ex)
         {
