@@ -22,6 +22,7 @@ public partial class Funnel : IDisposable
     private bool _loadFailed;
     private AnalyticsPremiumFunnelDto? _funnel;
     private bool _initialLoadDone;
+    private int _loadVersion;
 
     // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
     // starts the initial load then.
@@ -60,9 +61,14 @@ public partial class Funnel : IDisposable
             // The window ends now and reaches back the selected 7, 30 or 90 days in UTC; changing
             // the select reruns this.
             var from = to.AddDays(-_rangeDays);
+            var version = ++_loadVersion;
             var result = await Api.GetAnalyticsPremiumFunnelAsync(from, to);
-            _funnel = result;
-            _loadFailed = false;
+            // A result from an older request is ignored when a newer one has started.
+            if (version == _loadVersion)
+            {
+                _funnel = result;
+                _loadFailed = false;
+            }
         }
         catch (Exception ex)
         {
