@@ -25,7 +25,7 @@ namespace GarreLor.App.Shared.Pages.AdminPages;
 /// optimistic mutation, so the table is never out of sync with the server.</para>
 /// </summary>
 [Route("/admin/voice-requests")]
-public class VoiceRequests : ComponentBase
+public class VoiceRequests : ComponentBase, IDisposable
 {
     /// <summary>
     /// Added to every element this page renders so the page's scoped stylesheet selectors match; it
@@ -196,13 +196,20 @@ public class VoiceRequests : ComponentBase
         b.CloseRegion();
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     /// <summary>
-    /// Loading waits until after the first render and runs only when already logged in. If the user
-    /// is not logged in at first render, the queue is never fetched by this method.
+    /// Loading waits until after the first render and runs once the user is logged in.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             // Set before the await so that renders raised during the refresh, which re-enter this
             // method, cannot start a second load.
