@@ -322,11 +322,14 @@ public partial class OfferDetail
     private string FormatQuote(long cents, string currency)
     {
         // EUR amounts always use de-DE formatting whatever the UI culture, for example 123456
-        // cents shows as 1.234,56 €. Other currencies use the current culture.
+        // cents shows as 1.234,56 €. Other currencies use the current culture's layout with the
+        // offer's currency code as the symbol.
         var culture = string.Equals(currency, "EUR", StringComparison.OrdinalIgnoreCase)
             ? new System.Globalization.CultureInfo("de-DE")
             : System.Globalization.CultureInfo.CurrentCulture;
-        return (cents / 100m).ToString("C2", culture);
+        var format = (System.Globalization.NumberFormatInfo)culture.NumberFormat.Clone();
+        if (!string.Equals(currency, "EUR", StringComparison.OrdinalIgnoreCase)) format.CurrencySymbol = currency;
+        return (cents / 100m).ToString("C2", format);
     }
 
     private string RoleLabel(VoiceOfferMessageRole role) => role switch
