@@ -1,4 +1,5 @@
 using Bunit;
+using GarreLor.App.Shared.Components;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.Configuration;
 using Microsoft.AspNetCore.Components;
@@ -154,6 +155,22 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
             Assert.Single(save.Invocations).Arguments));
         Assert.Contains($"GET /api/revenueshare/authors/9/statements/{month}.pdf", _app._seen);
         Assert.Empty(cut.FindAll("[role=alert]"));
+    }
+
+    [Fact]
+    public async Task Earnings_pulled_to_refresh_after_a_failed_load_drops_the_error_strip()
+    {
+        _app._answers["/api/authors/by-userid/auth0%7C000000000000000000000000"] = """{"id":9,"name":"Jordan Sample"}""";
+        _app._answers["/api/revenueshare/authors/9/stories/earnings"] = "[]";
+        await _app.SignInAsync();
+        var cut = _app.RenderAt("/profile/earnings");
+        cut.WaitForElement(".earnings__error-strip");
+
+        _app._answers["/api/revenueshare/authors/9/balance"] = """{"authorId":9,"totalBalanceCents":1200}""";
+        await cut.InvokeAsync(() => cut.FindComponent<PullToRefresh>().Instance.OnPullToRefreshAsync());
+
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".earnings__error-strip")));
+        Assert.Equal(2, _app._seen.Count(p => p == "GET /api/revenueshare/authors/9/balance"));
     }
 
     /// <summary>The API cannot be reached for a write: every PUT fails in transport.</summary>
