@@ -173,6 +173,21 @@ public sealed class PagesGroup2Tests : IAsyncLifetime
         Assert.Equal(2, _app._seen.Count(p => p == "GET /api/revenueshare/authors/9/balance"));
     }
 
+    [Fact]
+    public async Task Favorites_opened_signed_out_lists_the_favorites_after_signing_in()
+    {
+        _app._answers["/api/favorites"] = """
+            [{"id":7,"title":"The Lantern","slug":"the-lantern","authorName":"Mara Quill","authorId":3,"coverUrl":"","description":"d",
+              "category":"Fantasy","chapterCount":2,"publishedDate":"2026-01-02T00:00:00Z","isComplete":true,"language":"en"}]
+            """;
+        var cut = _app.RenderAt("/profile/favorites");
+        cut.WaitForElement("[data-testid=favorites-page]");
+
+        await _app.SignInAsync();
+
+        cut.WaitForAssertion(() => Assert.Contains("The Lantern", cut.Find("[data-testid=favorites-grid]").TextContent));
+    }
+
     /// <summary>The API cannot be reached for a write: every PUT fails in transport.</summary>
     private sealed class Unreachable : DelegatingHandler
     {
