@@ -40,4 +40,27 @@ public sealed class PagesGroup2ViewsTests : IAsyncLifetime
         Assert.Empty(cut.FindAll("[data-testid=subscription-status]"));
         Assert.EndsWith("/subscription", _app._ctx.Services.GetRequiredService<NavigationManager>().Uri);
     }
+
+    [Fact]
+    public async Task Voice_offer_page_reused_for_another_offer_loads_that_offer()
+    {
+        _app._ctx.Services.AddScoped<IDeliveryAudioSource, BridgeUrlDeliveryAudioSource>();
+        _app._ctx.Services.AddSingleton<IMarketplacePaymentPolicy, MarketplacePaymentBlockedPolicy>();
+        foreach (var (id, title) in new[] { (1, "The Lantern"), (2, "The Harbour") })
+        {
+            _app._answers[$"/api/voice-offers/{id}"] = $$"""
+                {"id":{{id}},"storyId":5,"briefStoryTitle":"{{title}}","briefChapterCount":1,"briefWordCount":900,"briefLanguage":"en","briefTone":"calm",
+                 "authorContactName":"Mara","speakerId":2,"speakerDisplayName":"Sam","status":0,"currency":"EUR","commissionBps":1500,"messages":[],
+                 "createdAtUtc":"2026-03-01T00:00:00Z"}
+                """;
+        }
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/voice-offers/1");
+        cut.WaitForAssertion(() => Assert.Contains("The Lantern", cut.Markup));
+        _app._ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/voice-offers/2");
+
+        cut.WaitForAssertion(() => Assert.Contains("The Harbour", cut.Markup));
+        Assert.DoesNotContain("The Lantern", cut.Markup);
+    }
 }
