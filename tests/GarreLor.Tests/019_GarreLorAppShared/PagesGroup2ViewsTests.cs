@@ -63,4 +63,29 @@ public sealed class PagesGroup2ViewsTests : IAsyncLifetime
         cut.WaitForAssertion(() => Assert.Contains("The Harbour", cut.Markup));
         Assert.DoesNotContain("The Lantern", cut.Markup);
     }
+
+    [Fact]
+    public void Story_detail_starts_the_dwell_heartbeat_once_the_story_has_loaded()
+    {
+        // As over a network, the page first renders while the story is still loading.
+        _app._ctx.Services.AddHttpClient<IGarreLorApiClient, GarreLorApiClient>().AddHttpMessageHandler(() => new Latency());
+        _app._answers["/api/stories/by-slug/the-lantern"] = """
+            {"id":7,"title":"The Lantern","slug":"the-lantern","authorName":"Mara Quill","authorId":3,"coverUrl":"","description":"A walk in the rain.",
+             "category":"Fantasy","categoryId":2,"rating":4.5,"reviewCount":2,"chapterCount":1,"publishedDate":"2026-01-02T00:00:00Z","isComplete":true,
+             "language":"en","authorSlug":"mara-quill","chapters":[{"id":11,"storyId":7,"title":"Embers","content":"The lantern flickered.","orderIndex":1,"wordCount":3}]}
+            """;
+
+        var cut = _app.RenderAt("/stories/the-lantern");
+
+        cut.WaitForAssertion(() => Assert.Single(_app._ctx.JSInterop.Invocations["garrelorAnalytics.startDwellHeartbeat"]));
+    }
+
+    private sealed class Latency : DelegatingHandler
+    {
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            await Task.Delay(20, ct);
+            return await base.SendAsync(request, ct);
+        }
+    }
 }
