@@ -435,7 +435,7 @@ public partial class MyStories : ComponentBase, IDisposable
     private async void HandleAuthChanged()
     {
         if (AuthState.IsLoggedIn)
-            await LoadStoriesAsync(showSkeleton: true);
+            await InvokeAsync(() => LoadStoriesAsync(showSkeleton: true));
         else
         {
             _publishedStories = Array.Empty<StoryDto>();
