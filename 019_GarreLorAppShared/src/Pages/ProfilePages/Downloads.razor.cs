@@ -151,7 +151,7 @@ public partial class Downloads : IDisposable
 
         if (_isLoggedIn && _isPremium)
         {
-            await ReloadAsync();
+            await InvokeAsync(() => ReloadAsync());
         }
         else
         {
