@@ -44,14 +44,15 @@ public sealed class PagesGroup2ViewsTests : IAsyncLifetime
     [Fact]
     public async Task Voice_offer_page_reused_for_another_offer_loads_that_offer()
     {
-        _app._ctx.Services.AddScoped<IDeliveryAudioSource, BridgeUrlDeliveryAudioSource>();
+        _app._ctx.Services.AddScoped<IDeliveryAudioSource, ObjectUrlDeliveryAudio>();
         _app._ctx.Services.AddSingleton<IMarketplacePaymentPolicy, MarketplacePaymentBlockedPolicy>();
         foreach (var (id, title) in new[] { (1, "The Lantern"), (2, "The Harbour") })
         {
             _app._answers[$"/api/voice-offers/{id}"] = $$"""
                 {"id":{{id}},"storyId":5,"briefStoryTitle":"{{title}}","briefChapterCount":1,"briefWordCount":900,"briefLanguage":"en","briefTone":"calm",
                  "authorContactName":"Mara","speakerId":2,"speakerDisplayName":"Sam","status":0,"currency":"EUR","commissionBps":1500,"messages":[],
-                 "createdAtUtc":"2026-03-01T00:00:00Z"}
+                 "createdAtUtc":"2026-03-01T00:00:00Z","latestDelivery":{"id":{{id}},"version":1,"notes":"","createdAtUtc":"2026-03-02T00:00:00Z",
+                 "tracks":[{"chapterId":11,"orderIndex":1,"audioUrl":"","durationSeconds":30}]} }
                 """;
         }
         await _app.SignInAsync();
@@ -87,5 +88,14 @@ public sealed class PagesGroup2ViewsTests : IAsyncLifetime
             await Task.Delay(20, ct);
             return await base.SendAsync(request, ct);
         }
+    }
+
+    /// <summary>Like the app's own delivery audio source, releases a track's URL through an asynchronous call.</summary>
+    private sealed class ObjectUrlDeliveryAudio : IDeliveryAudioSource
+    {
+        public Task<string?> ResolveTrackUrlAsync(int offerId, int deliveryId, int chapterId, CancellationToken ct = default)
+            => Task.FromResult<string?>($"blob:{offerId}/{deliveryId}/{chapterId}");
+
+        public async ValueTask ReleaseTrackAsync(int offerId, int deliveryId, int chapterId) => await Task.Delay(20);
     }
 }
