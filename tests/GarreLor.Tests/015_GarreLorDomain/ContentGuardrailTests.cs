@@ -40,6 +40,15 @@ public class ContentGuardrailTests
     }
 
     [Fact]
+    public void Auto_fixer_strips_a_claim_in_loose_text_split_by_inline_markup()
+    {
+        var result = BlgBodyAutoFixer.Fix("<p>Write tonight.</p>Join <strong>thousands</strong> of writers today.", "Title", null);
+
+        Assert.Equal("<p>Write tonight.</p>", result.ContentHtml);
+        Assert.Equal(["scale_claim"], result.AppliedFixes);
+    }
+
+    [Fact]
     public void Overrides_parse_leniently_and_flags_suppress_only_enabled_codes()
     {
         Assert.Empty(BlgGuardrailOverrides.Parse("not json"));
