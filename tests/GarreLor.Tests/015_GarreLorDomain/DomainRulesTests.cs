@@ -97,6 +97,13 @@ public class DomainRulesTests
         Assert.Equal(0, FinanceMoney.ToEurCents(1000, "USD", 0m));
     }
 
+    [Fact]
+    public void A_serialized_chapter_is_released_only_once_its_publish_date_is_reached()
+    {
+        Assert.False(ChapterVisibility.IsReleased(storyIsSerialized: true, DateTime.UtcNow.AddDays(7)));
+        Assert.True(ChapterVisibility.IsReleased(storyIsSerialized: true, DateTime.UtcNow.AddDays(-1)));
+    }
+
     [Theory]
     [InlineData("https://any.host/API/Campaigns/Unsubscribe/x", true)]
     [InlineData("/api/campaigns/track/click/1", false)]
