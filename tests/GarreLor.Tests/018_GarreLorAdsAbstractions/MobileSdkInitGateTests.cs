@@ -61,6 +61,24 @@ public class MobileSdkInitGateTests
     }
 
     [Fact]
+    public async Task A_cancelled_request_spends_no_attempt()
+    {
+        using var cts = new CancellationTokenSource();
+        using var gate = new MobileSdkInitGate("Sdk", async ct =>
+        {
+            await Task.Delay(Timeout.Infinite, ct);
+            return MobileSdkInitOutcome.Succeeded;
+        }, NullLogger.Instance, maxAttempts: 1);
+
+        var pending = gate.EnsureInitializedAsync(cts.Token);
+        cts.Cancel();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => pending);
+        Assert.Equal(0, gate.Attempts);
+        Assert.False(gate.HasGivenUp);
+    }
+
+    [Fact]
     public async Task A_permanent_failure_gives_up_without_retrying()
     {
         var calls = 0;
