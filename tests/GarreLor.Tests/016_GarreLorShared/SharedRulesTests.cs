@@ -1,5 +1,6 @@
 using System.Net;
 using GarreLor.Domain.Entities.Legal;
+using GarreLor.CoverDesign.Model;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.Content;
 using GarreLor.Shared.Extensions;
@@ -101,6 +102,18 @@ public class SharedRulesTests
     [InlineData("", LegalContentPolicyGroup.Web)]
     public void Distribution_channels_map_to_their_policy_group(string channel, LegalContentPolicyGroup group) =>
         Assert.Equal(group, DistributionChannelGroups.GroupFor(channel));
+
+    [Fact]
+    public void An_image_layer_on_a_shared_platform_cover_is_referenced_but_never_owned()
+    {
+        var document = new CoverDesignDocument
+        {
+            Layers = [new CoverImageLayer { BlobName = "catcover-generic-1.png", Source = CoverImageSource.Inherited }],
+        };
+
+        Assert.Contains("catcover-generic-1.png", CoverDesignBlobs.ExtractReferenced(document));
+        Assert.Empty(CoverDesignBlobs.ExtractOwned(document));
+    }
 
     [Fact]
     public void Unsafe_verbs_are_retried_only_when_opted_in_or_never_delivered()
