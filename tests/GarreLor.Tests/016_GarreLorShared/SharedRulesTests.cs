@@ -5,6 +5,7 @@ using GarreLor.Shared.Configuration;
 using GarreLor.Shared.Content;
 using GarreLor.Shared.Extensions;
 using GarreLor.Shared.Http;
+using GarreLor.Shared.Moderation;
 using GarreLor.Shared.Profile;
 using GarreLor.Shared.Text;
 using Microsoft.Extensions.Configuration;
@@ -114,6 +115,10 @@ public class SharedRulesTests
         Assert.Contains("catcover-generic-1.png", CoverDesignBlobs.ExtractReferenced(document));
         Assert.Empty(CoverDesignBlobs.ExtractOwned(document));
     }
+
+    [Fact]
+    public void A_foreign_domain_ending_in_the_site_name_is_flagged() =>
+        Assert.Equal(ContactDetailKinds.Domain, ContactDetailsDetector.Detect("Read more on mygarrelor.com"));
 
     [Fact]
     public void Unsafe_verbs_are_retried_only_when_opted_in_or_never_delivered()
