@@ -638,8 +638,8 @@ public class Complete : ComponentBase
             if (response is null)
             {
                 Logger.LogWarning(
-                    "Complete.razor: CompleteProfileAsync returned null for email={Email} firstNameLen={FirstLen} lastNameLen={LastLen} acceptTerms={Terms} acceptPrivacy={Privacy} subscribeNewsletter={Sub} — see preceding GarreLorApiClient log for HTTP status. User saw generic 'try again' error.",
-                    _email.Trim(), _firstName.Trim().Length, _lastName.Trim().Length,
+                    "Complete.razor: CompleteProfileAsync returned null firstNameLen={FirstLen} lastNameLen={LastLen} acceptTerms={Terms} acceptPrivacy={Privacy} subscribeNewsletter={Sub} — see preceding GarreLorApiClient log for HTTP status. User saw generic 'try again' error.",
+                    _firstName.Trim().Length, _lastName.Trim().Length,
                     _acceptTerms, _acceptPrivacy, _subscribeNewsletter);
                 _submitError = L["Complete_Error_Generic"].Value;
                 return;
@@ -648,8 +648,8 @@ public class Complete : ComponentBase
             if (!response.IsComplete)
             {
                 Logger.LogWarning(
-                    "Complete.razor: CompleteProfileAsync returned IsComplete=false for email={Email} missingFields={Missing}. User saw generic 'try again' error.",
-                    _email.Trim(), string.Join(",", response.MissingFields ?? []));
+                    "Complete.razor: CompleteProfileAsync returned IsComplete=false missingFields={Missing}. User saw generic 'try again' error.",
+                    string.Join(",", response.MissingFields ?? []));
                 _submitError = L["Complete_Error_Generic"].Value;
                 return;
             }
@@ -678,8 +678,7 @@ public class Complete : ComponentBase
         catch (Exception ex)
         {
             Logger.LogError(ex,
-                "Complete.razor: HandleSubmitAsync threw for email={Email}. User saw generic 'try again' error.",
-                _email.Trim());
+                "Complete.razor: HandleSubmitAsync threw. User saw generic 'try again' error.");
             _submitError = L["Complete_Error_Generic"].Value;
         }
         finally
