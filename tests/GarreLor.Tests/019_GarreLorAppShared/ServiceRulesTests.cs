@@ -184,3 +184,19 @@ public sealed class CultureServiceTests
         }
     }
 }
+
+public sealed class IapForegroundWaitTests
+{
+    [Fact]
+    public async Task A_store_response_cancelled_before_the_wait_defers_it()
+    {
+        var (response, outcome) = await GarreLor.App.Shared.Services.Iap.IapForegroundWait.WaitAsync(
+            Task.FromCanceled<string>(new CancellationToken(canceled: true)),
+            TimeSpan.FromSeconds(5),
+            () => true,
+            (interval, ct) => Task.Delay(interval, ct));
+
+        Assert.Null(response);
+        Assert.Equal(GarreLor.App.Shared.Services.Iap.IapWaitOutcome.Deferred, outcome);
+    }
+}
