@@ -200,3 +200,12 @@ public sealed class IapForegroundWaitTests
         Assert.Equal(GarreLor.App.Shared.Services.Iap.IapWaitOutcome.Deferred, outcome);
     }
 }
+
+public sealed class TransientNetworkFailureTests
+{
+    [Fact]
+    public void A_call_rejected_by_the_open_circuit_breaker_counts_as_a_connectivity_failure()
+    {
+        Assert.True(TransientNetworkFailure.IsTransientIncludingInner(new Polly.CircuitBreaker.BrokenCircuitException()));
+    }
+}
