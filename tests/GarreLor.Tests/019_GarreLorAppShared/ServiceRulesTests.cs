@@ -209,3 +209,70 @@ public sealed class TransientNetworkFailureTests
         Assert.True(TransientNetworkFailure.IsTransientIncludingInner(new Polly.CircuitBreaker.BrokenCircuitException()));
     }
 }
+
+public sealed class AudioPlayerStateTests
+{
+    private sealed class Engine : IAudioEngine
+    {
+        public readonly List<string> Loaded = new();
+        public event Action<AudioEnginePosition>? PositionChanged { add { } remove { } }
+        public event Action<bool>? PlayStateChanged { add { } remove { } }
+        public event Action? TrackEnded;
+        public event Action? Errored { add { } remove { } }
+        public event Action? NextRequested;
+        public event Action? PreviousRequested { add { } remove { } }
+        public Task LoadAsync(AudioEngineTrack track) { lock (Loaded) Loaded.Add(track.Url); return Task.CompletedTask; }
+        public Task PlayAsync() => Task.CompletedTask;
+        public Task PauseAsync() => Task.CompletedTask;
+        public Task SeekAsync(double seconds) => Task.CompletedTask;
+        public Task StopAsync() => Task.CompletedTask;
+        public void SetSkipAvailability(bool hasPrevious, bool hasNext) { }
+        public void End() => TrackEnded?.Invoke();
+        public void Next() => NextRequested?.Invoke();
+    }
+
+    private sealed class AdsForEveryone : GarreLor.Ads.Abstractions.IAudioAdService, GarreLor.Ads.Abstractions.IAdAudience, IAdvertisingConsent
+    {
+        public string ProviderName => "test";
+        public Task<GarreLor.Ads.Abstractions.AudioAd> GetAudioAdAsync(GarreLor.Ads.Abstractions.AdPlacement placement, CancellationToken ct = default) =>
+            Task.FromResult(new GarreLor.Ads.Abstractions.AudioAd(placement, "https://ads.example/spot.mp3"));
+        public bool ShouldShowAds => true;
+        public bool HasAdvertisingConsent => true;
+        public string? TcString => null;
+    }
+
+    [Fact]
+    public async Task Skipping_the_between_chapter_ad_still_completes_the_next_chapter()
+    {
+        await using var app = new AppPageHost();
+        app._answers["/api/stories/7"] = """{"id":7,"title":"The Lantern","slug":"the-lantern","authorId":3,"chapterCount":2,"language":"en","adsEnabled":true}""";
+        app._answers["/api/stories/7/audio"] = """
+            {"storyId":7,"voiceName":"Ava","provider":0,"status":3,"tracks":[
+              {"chapterId":11,"orderIndex":1,"blobUrl":"","durationSeconds":30,"status":2,"totalDurationSeconds":30,"segments":null},
+              {"chapterId":12,"orderIndex":2,"blobUrl":"","durationSeconds":30,"status":2,"totalDurationSeconds":30,"segments":null}]}
+            """;
+        var sp = app._ctx.Services;
+        var engine = new Engine();
+        var ads = new AdsForEveryone();
+        var player = new AudioPlayerState(sp.GetRequiredService<IJSRuntime>(), sp.GetRequiredService<IGarreLorApiClient>(),
+            sp.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>(), ads, ads, ads, engine,
+            sp.GetRequiredService<IAudioResumeStore>(), sp.GetRequiredService<GarreLor.App.Shared.Services.Offline.IOfflineAudioStore>(),
+            sp.GetRequiredService<GarreLor.App.Shared.Services.Offline.IOfflineDownloadManager>());
+        int Completions() => app._ctx.JSInterop.Invocations["garrelorAnalytics.recordEvent"].Count(i => (string?)i.Arguments[0] == "audio_complete");
+
+        await player.LoadAndPlayAsync(7);
+        engine.End();                                                   // chapter 1 ends: the ad starts
+        await WaitUntil(() => engine.Loaded.Contains("https://ads.example/spot.mp3"));
+        engine.Next();                                                  // the listener skips the ad
+        await WaitUntil(() => player.CurrentChapterIndex == 1);
+        engine.End();                                                   // chapter 2 ends
+
+        await WaitUntil(() => Completions() == 2);
+    }
+
+    private static async Task WaitUntil(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(20);
+        Assert.True(condition());
+    }
+}
