@@ -131,3 +131,29 @@ public sealed class PreferencesStateTests : IDisposable
         public T Get<T>(string key, T defaultValue, string? sharedName = null) => throw new IOException("storage unavailable");
     }
 }
+
+/// <summary>The app head's offline audio store over the on-device offline database, Essentials installed as the runner does.</summary>
+[Collection("MAUI Essentials")]
+public sealed class OfflineAudioStoreTests
+{
+    [Fact]
+    public async Task A_chapter_whose_download_record_cannot_be_written_is_reported_as_failed()
+    {
+        var appData = Directory.CreateTempSubdirectory("garrelor-offline-audio-");
+        try
+        {
+            GarreLor.App.Runner.Essentials.Install(appData.FullName, AppContext.BaseDirectory);
+            // A folder where the offline database file belongs: the blob is written, the record is not.
+            Directory.CreateDirectory(MauiOfflineStorePaths.DatabasePathFor(""));
+            var store = new MauiOfflineAudioStore(new GarreLor.App.Shared.Services.AuthStateService(), new MauiOfflineStorePaths(),
+                new GarreLor.Offline.SqliteOfflineStoreFactory(), new GarreLor.Offline.NoOpBackupExclusion(),
+                Microsoft.Extensions.Logging.Abstractions.NullLogger<MauiOfflineAudioStore>.Instance);
+
+            await Assert.ThrowsAnyAsync<Exception>(() => store.SaveChapterAsync(7, 11, new MemoryStream([1, 2, 3])));
+        }
+        finally
+        {
+            appData.Delete(recursive: true);
+        }
+    }
+}
