@@ -17,7 +17,7 @@ namespace GarreLor.App.Shared.Pages.Management;
 /// The range filter matches the main analytics hubs.
 /// </summary>
 [Route("/management/analytics/audience")]
-public class Audience : ComponentBase
+public class Audience : ComponentBase, IDisposable
 {
     /// <summary>
     /// Scope attribute for the page's scoped CSS; every element rendered here carries it, so an
@@ -461,13 +461,21 @@ public class Audience : ComponentBase
         return ReloadAsync();
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     /// <summary>
-    /// Loads after the first render rather than in OnInitialized, and only for a signed-in user;
-    /// _initialLoadDone stops a second first-render pass from loading again.
+    /// Loads after the first render at which the user is signed in rather than in OnInitialized;
+    /// _initialLoadDone stops a second load.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
     {
             _initialLoadDone = true;
             await ReloadAsync();
