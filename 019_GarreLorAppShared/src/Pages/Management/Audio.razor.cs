@@ -15,7 +15,7 @@ namespace GarreLor.App.Shared.Pages.Management;
 
 /// <summary>Audio analytics: which stories have audio, and how audio engagement compares to reading.</summary>
 [Route("/management/analytics/audio")]
-public class Audio : ComponentBase
+public class Audio : ComponentBase, IDisposable
 {
     /// <summary>
     /// Every element this class renders gets this attribute so that the component's scoped CSS
@@ -357,12 +357,19 @@ public class Audio : ComponentBase
         return ReloadAsync();
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // The initial load runs after the first render, not during initialisation. It happens only
-        // if the user is logged in at that moment, and `_initialLoadDone` keeps it from running
-        // twice. When the page is first rendered signed out, nothing here triggers the load later.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // The initial load runs after the first render at which the user is logged in, not during
+        // initialisation, and `_initialLoadDone` keeps it from running twice.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             await ReloadAsync();
