@@ -23,7 +23,7 @@ namespace GarreLor.App.Shared.Pages.Management;
 /// surfaced as distinct visible warnings — never folded into one.
 /// </summary>
 [Route("/management/analytics/social")]
-public class Social : ComponentBase
+public class Social : ComponentBase, IDisposable
 {
     private const string SectionClass = "analytics-social__section";
     private const string EmptyClass = "analytics-social__empty";
@@ -479,12 +479,20 @@ public class Social : ComponentBase
         builder.CloseElement();
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // The load is triggered only on the first render, and only if the user is already signed
-        // in. _initialLoadDone stops it from running twice. After that, loads happen only through
+        // The load is triggered after the first render at which the user is signed in.
+        // _initialLoadDone stops it from running twice. After that, loads happen only through
         // the range select or the Retry button.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             await ReloadAsync();
