@@ -21,7 +21,7 @@ namespace GarreLor.App.Shared.Pages.Management
     /// Channel-mix analytics -- client acquisition channel sessions split.
     /// </summary>
     [Route("/management/analytics/channels")]
-    public class Channels : ComponentBase
+    public class Channels : ComponentBase, IDisposable
     {
         #region Services & State
 
@@ -304,16 +304,23 @@ namespace GarreLor.App.Shared.Pages.Management
 
         #region Lifecycle
 
+        // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+        // starts the initial load then.
+        protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+        private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+        public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
         /// <summary>
         /// Loading waits until after the first render so the page shell and gate appear before the
         /// fetch starts.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            // Load only on the first render and only when signed in; the flag keeps a second call
-            // from starting another fetch. A user who is not signed in at first render gets no
-            // automatic load, only the retry button if a later failure shows it.
-            if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+            // Load after the first render at which the user is signed in; the flag keeps a second
+            // call from starting another fetch.
+            if (AuthState.IsLoggedIn && !_initialLoadDone)
             {
                 _initialLoadDone = true;
                 await ReloadAsync();
