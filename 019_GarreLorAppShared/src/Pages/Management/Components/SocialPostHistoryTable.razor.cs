@@ -9,7 +9,7 @@ using Microsoft.Extensions.Localization;
 namespace GarreLor.App.Shared.Pages.Management.Components;
 
 /// <summary>Read-only table of the social posts of the last 30 days.</summary>
-public class SocialPostHistoryTable : ComponentBase
+public class SocialPostHistoryTable : ComponentBase, IDisposable
 {
     /// <summary>
     /// Added to every element by hand, including raw markup strings, because scoped CSS only
@@ -143,15 +143,21 @@ public class SocialPostHistoryTable : ComponentBase
         builder.CloseElement();
     }
 
+    // A sign-in that completes after the first render re-renders the table, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     /// <summary>
-    /// Loaded after the first render rather than in OnInitialized. If the user isn't logged in at
-    /// first render the table stays empty, and data-loaded stays false, because later renders
-    /// aren't firstRender.
+    /// Loaded after the first render at which the user is logged in rather than in OnInitialized.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Admin-only data: load once, after the first render, when logged in.
-        if (firstRender && AuthState.IsLoggedIn && !_initialLoadDone)
+        // Admin-only data: load once, after the first render at which the user is logged in.
+        if (AuthState.IsLoggedIn && !_initialLoadDone)
         {
             _initialLoadDone = true;
             var since = DateTime.UtcNow.AddDays(-30);
