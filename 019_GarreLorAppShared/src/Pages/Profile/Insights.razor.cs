@@ -18,7 +18,7 @@ namespace GarreLor.App.Shared.Pages.Profile;
 /// <c>Profile_Insights_NoData_*</c> resources.
 /// </summary>
 [Route("/profile/insights")]
-public class Insights : ComponentBase
+public class Insights : ComponentBase, IDisposable
 {
     [Inject] private ILogger<Insights> Logger { get; set; } = null!;
     [Inject] private IStringLocalizer<DeveloperResource> L { get; set; } = null!;
@@ -456,14 +456,22 @@ public class Insights : ComponentBase
         builder.CloseRegion();
     }
 
+    // A sign-in that completes after the first render re-renders the page, so OnAfterRenderAsync
+    // starts the initial load then.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(StateHasChanged);
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     /// <summary>
-    /// Data is fetched only after the first render, and only for a signed-in author. The flag makes
+    /// Data is fetched only after the first render at which the author is signed in. The flag makes
     /// sure this first load runs once, and it also lets OnParametersSetAsync know that later
     /// parameter changes should refetch.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (firstRender && AuthState.IsLoggedIn && !_initialRenderDone)
+        if (AuthState.IsLoggedIn && !_initialRenderDone)
         {
             _initialRenderDone = true;
             await ReloadAsync();
