@@ -37,6 +37,7 @@ public partial class Privacy : IDisposable
     private StatusMessage? _downloadStatus;
     private StatusMessage? _eraseStatus;
     private DeletionStatusDto? _deletionStatus;
+    private bool _deletionStatusProbed;
 
     // Cancels the in-flight download stream when the user navigates away, so a
     // large export cannot keep pulling from the API with nobody listening. Each
@@ -71,10 +72,12 @@ public partial class Privacy : IDisposable
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Probing only on the first render keeps the deletion-status call to once per page
-        // instance. It runs only when signed in, since guests never see the banner.
-        if (firstRender && AuthState.IsLoggedIn)
+        // Probing after the first render at which the user is signed in, and only once, keeps the
+        // deletion-status call to once per page instance; guests never see the banner. A sign-in
+        // after the first render re-renders the page through HandleAuthChanged.
+        if (AuthState.IsLoggedIn && !_deletionStatusProbed)
         {
+            _deletionStatusProbed = true;
             _ = AuthState.IsLoggedIn;
             // SOS-572 #7: best-effort probe for a pending-deletion banner.
             // A failure here must not blank the page, so the panel just stays
