@@ -24,6 +24,8 @@ public partial class Category
     // a cold cache, so pin the work to the slug we already fetched.
     private string? _publicFetchedSlug;
     private Task<HelpCategoryWithArticlesResponse?>? _publicFetch;
+    // Slug waiting for the staff-path fetch after a signed-in public miss; null when none is due.
+    private string? _staffFetchSlug;
 
     protected override async Task OnParametersSetAsync()
     {
@@ -36,6 +38,7 @@ public partial class Category
         _loading = true;
         // Clear a denial from the previous slug so it cannot hide the new category.
         _denied = false;
+        _staffFetchSlug = null;
 
         // Try the public path first — without this, every prerender of a
         // category page for a logged-out visitor would 401.
@@ -50,7 +53,11 @@ public partial class Category
         // Public path returned null. If the user is not logged in the slug
         // is genuinely not findable from the public surface — flip the
         // host's 404 signal so SSR can emit a real 404 for crawlers.
-        if (!AuthState.IsLoggedIn)
+        if (AuthState.IsLoggedIn)
+        {
+            _staffFetchSlug = Slug;
+        }
+        else
         {
             _loading = false;
             Navigation.NotFound();
@@ -58,16 +65,18 @@ public partial class Category
     }
 
     /// <summary>
-    /// Staff lookup runs only after the first interactive render, so prerender never calls it. It
-    /// is skipped once public data exists. Later renders never retry, so a slug change that misses
-    /// publicly stays on the skeleton or not-found state.
+    /// Staff lookup runs only after an interactive render that follows a signed-in public miss, so
+    /// prerender never calls it, and a later slug change that misses publicly is retried too. It
+    /// is skipped once public data exists.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (!firstRender)
+        if (_staffFetchSlug is null)
         {
             return;
         }
+        var slug = _staffFetchSlug;
+        _staffFetchSlug = null;
         if (_data is not null || (_publicFetch is not null && await _publicFetch is not null))
         {
             return;
@@ -76,10 +85,13 @@ public partial class Category
         {
             try
             {
-                _data = await ApiClient.GetStaffHelpCategoryArticlesAsync(Slug);
+                var staffData = await ApiClient.GetStaffHelpCategoryArticlesAsync(slug);
+                if (slug != _publicFetchedSlug) return;
+                _data = staffData;
             }
             catch (HelpAccessDeniedException)
             {
+                if (slug != _publicFetchedSlug) return;
                 // A denied staff lookup replaces the whole page with the no-access notice; _data
                 // stays null.
                 _denied = true;
