@@ -244,6 +244,7 @@ public class TagInputField : ComponentBase, IDisposable
         // input.
         var normalized = raw.Trim().ToLowerInvariant();
         if (string.IsNullOrWhiteSpace(normalized)) return;
+        _searchCts?.Cancel();
         if (Tags.Any(t => string.Equals(t, normalized, StringComparison.OrdinalIgnoreCase)))
         {
             _input = string.Empty;
