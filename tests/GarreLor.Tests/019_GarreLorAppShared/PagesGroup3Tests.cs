@@ -197,6 +197,17 @@ public sealed class PagesGroup3Tests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Audience_loads_when_the_user_signs_in_after_the_page_rendered()
+    {
+        var cut = _app.RenderAt("/management/analytics/audience");
+        cut.WaitForElement("[data-testid=management-gate-denied]");
+
+        await cut.InvokeAsync(_app.SignInAsync);
+
+        cut.WaitForAssertion(() => Assert.Contains(_app._seen, p => p.StartsWith("GET /api/admin/analytics/platform-mix", StringComparison.Ordinal)));
+    }
+
+    [Fact]
     public async Task Audio_regenerate_asks_again_when_the_story_id_changes_after_the_first_click()
     {
         await _app.SignInAsync();
