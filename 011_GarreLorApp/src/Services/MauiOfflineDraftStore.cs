@@ -7,7 +7,7 @@ using GarreLor.Shared.DTOs;
 
 namespace GarreLor.App.Services;
 
-/// <summary>MAUI draft cache (#1771), partitioned per account via <see cref="IOfflineStorePaths"/>.</summary>
+/// <summary>MAUI draft cache, partitioned per account via <see cref="IOfflineStorePaths"/>.</summary>
 public sealed class MauiOfflineDraftStore : IOfflineDraftStore
 {
     private static readonly Regex s_htmlTag = new("<[^>]+>", RegexOptions.Compiled);
@@ -99,7 +99,7 @@ public sealed class MauiOfflineDraftStore : IOfflineDraftStore
         // A stored server id wins; otherwise only a positive DTO id is treated as a server id.
         var serverId = existing?.ServerId ?? (draft.Id > 0 ? draft.Id : (int?)null);
 
-        // #2001: reconcile incoming chapters against the existing local rows BEFORE resave so local chapter ids
+        // Reconcile incoming chapters against the existing local rows BEFORE resave so local chapter ids
         // (negative LocalChapterId) stay stable across saves.
         var existingRows = await store.ListLocalChaptersAsync(localId, ct).ConfigureAwait(false);
         var rows = ReconcileChapters(existingRows, localId, draft.Chapters);

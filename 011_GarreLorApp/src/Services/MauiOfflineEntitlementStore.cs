@@ -3,7 +3,7 @@ using GarreLor.Offline.Abstractions;
 
 namespace GarreLor.App.Services;
 
-/// <summary>MAUI entitlement cache (#1771), stored per account. Only confirmed premium status is recorded.</summary>
+/// <summary>MAUI entitlement cache, stored per account. Only confirmed premium status is recorded.</summary>
 public sealed class MauiOfflineEntitlementStore : IOfflineEntitlementStore
 {
     private readonly IOfflineStorePaths _paths;

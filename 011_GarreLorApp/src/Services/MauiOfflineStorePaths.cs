@@ -2,7 +2,7 @@ using GarreLor.App.Shared.Services.Offline;
 
 namespace GarreLor.App.Services;
 
-/// <summary>Per-account store path (#1771): AppDataDirectory/offline/&lt;auth0-sub-hash&gt;/offline.db.
+/// <summary>Per-account store path: AppDataDirectory/offline/&lt;auth0-sub-hash&gt;/offline.db.
 /// Only a truncated SHA-256 fingerprint of the Auth0 sub hits disk.</summary>
 public sealed class MauiOfflineStorePaths : IOfflineStorePaths
 {
