@@ -1,7 +1,7 @@
 namespace GarreLor.Domain.Entities;
 
 /// <summary>
-/// A named jury member shown on a contest's public page (story #42). Unlike the shared
+/// A named jury member shown on a contest's public page. Unlike the shared
 /// static roster in <see cref="GarreLor.Domain.Static.JuryRoster"/>, these are managed
 /// per-contest (admin CRUD) and carry structured social links. The name is rendered
 /// verbatim (not locale-resolved), mirroring <see cref="Judge"/>. Deleted with the

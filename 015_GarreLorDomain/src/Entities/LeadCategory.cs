@@ -13,7 +13,7 @@ public class LeadCategory : BaseEntity
     public string Name { get; set; } = string.Empty;
 
     /// <summary>
-    /// Test/e2e-seeded row (story #53). Hidden from the public weekly-email render
+    /// Test/e2e-seeded row. Hidden from the public weekly-email render
     /// pool but still counted in the category admin table.
     /// </summary>
     public bool IsE2eTest { get; set; }

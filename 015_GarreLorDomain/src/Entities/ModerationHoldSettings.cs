@@ -33,7 +33,7 @@ public sealed class ModerationHoldSettings : BaseEntity
     public int CommentHoldNewAccountDays { get; set; }
 
     /// <summary>
-    /// Issue #57 — also hold the first story/chapter a brand-new author ever publishes
+    /// Also hold the first story/chapter a brand-new author ever publishes
     /// until an admin approves it. Stronger signal than comments: story imports through
     /// the public import endpoint are the cleanest bot vector and were getting
     /// auto-approved on day 0 when only comments were gated. Default true. Set false to
@@ -44,7 +44,7 @@ public sealed class ModerationHoldSettings : BaseEntity
     public bool HoldFirstStoriesOfNewAuthors { get; set; } = true;
 
     /// <summary>
-    /// Issue #57 — the "new author" window in days. An author whose account is younger
+    /// The "new author" window in days. An author whose account is younger
     /// than this is treated as new for the story-hold gate; once past, every subsequent
     /// first story goes through the normal auto-approve path. Default 7. Distinct from
     /// <see cref="CommentHoldNewAccountDays"/> because comments are higher-volume per

@@ -59,6 +59,6 @@ public class NewsletterSendLog : BaseEntity
     /// <summary>Set on a 'unsubscribe' event the app already supports locally; the webhook is a defense-in-depth backstop for cases that bypass the digest's own unsubscribe link.</summary>
     public DateTime? UnsubscribedAt { get; set; }
 
-    /// <summary>Test/e2e-seeded row (story #53). Excluded from the admin UI by default.</summary>
+    /// <summary>Test/e2e-seeded row. Excluded from the admin UI by default.</summary>
     public bool IsE2eTest { get; set; }
 }

@@ -21,7 +21,7 @@ public class NotificationRecipient : BaseEntity
     /// </summary>
     public DateTime? ReadAt { get; set; }
     /// <summary>
-    /// Payout-reminder lifecycle (story #16 Surface 2). At most once per calendar month per
+    /// Payout-reminder lifecycle. At most once per calendar month per
     /// reminder type (amount / threshold / overdue), enforced by the job's state machine,
     /// not by these columns alone: re-arms if the author makes another sale with claimable
     /// balance still below threshold (fresh reminder instance), if the balance later drops

@@ -26,7 +26,7 @@ public class PageComment : BaseEntity
     public string ParagraphId { get; set; } = string.Empty;
 
     /// <summary>
-    /// Exact-phrase anchor (issue #27): the comment's snapshot of the clicked phrase,
+    /// Exact-phrase anchor: the comment's snapshot of the clicked phrase,
     /// set in raw code points. Across a later chapter re-publish the (start, end)
     /// offsets shift with the text (that is the hallucination defense); the COMMENT
     /// relocates via <see cref="PhraseAnchorLocator"/> using this snapshot as the
@@ -53,7 +53,7 @@ public class PageComment : BaseEntity
     public bool IsDeleted { get; set; } = false;
 
     /// <summary>
-    /// Test/e2e-seeded row (story #53). Excluded from the public reveals / recent-reveals /
+    /// Test/e2e-seeded row. Excluded from the public reveals / recent-reveals /
     /// daily-limit gates and hidden from admin/author pages by default.
     /// </summary>
     public bool IsE2eTest { get; set; }
@@ -100,7 +100,7 @@ public class PageComment : BaseEntity
     /// <summary>When the moderation pass last ran on this comment. Null = never checked.</summary>
     public DateTime? ModerationCheckedAt { get; set; }
 
-    /// <summary>Run id of the last pass, carried across a lost alert so the follow-up /resolve resume names the same pass instead of cutting a misattributed fresh id (PR #1348 / round-3 SF-2).</summary>
+    /// <summary>Run id of the last pass, carried across a lost alert so the follow-up /resolve resume names the same pass instead of cutting a misattributed fresh id.</summary>
     public string? ModerationCorrelationId { get; set; }
 
     /// <summary>
@@ -115,7 +115,7 @@ public class PageComment : BaseEntity
     /// <summary>
     /// Per-paragraph moderation severity for hate-class signals (max of hate +
     /// hate/threatening). Schema stays per-comment (mirrors the
-    /// PageComment.ModerationSeverity* columns added for issue #25), but the
+    /// PageComment.ModerationSeverity* columns), but the
     /// scan loop now iterates the chapter's paragraphs in a single
     /// omni-moderation request and writes the per-paragraph severities here so
     /// the admin /moderation view can show WHICH paragraph tripped the flag
@@ -128,19 +128,19 @@ public class PageComment : BaseEntity
 
     /// <summary>
     /// Max severity in the paragraph across self-harm / self-harm-intent /
-    /// self-harm-instructions. 0-10 normalised. Issue #25.
+    /// self-harm-instructions. 0-10 normalised.
     /// </summary>
     public byte? ModerationSeveritySelfHarm { get; set; }
 
     /// <summary>
     /// Max severity in the paragraph across sexual / sexual-minors. 0-10
-    /// normalised. Issue #25.
+    /// normalised.
     /// </summary>
     public byte? ModerationSeveritySexual { get; set; }
 
     /// <summary>
     /// Max severity in the paragraph across violence / violence-graphic. 0-10
-    /// normalised. Issue #25.
+    /// normalised.
     /// </summary>
     public byte? ModerationSeverityViolence { get; set; }
 }

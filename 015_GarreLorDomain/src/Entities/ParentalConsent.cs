@@ -3,7 +3,7 @@ using GarreLor.Domain.Age;
 namespace GarreLor.Domain.Entities;
 
 /// <summary>
-/// A guardian-verification request for a minor author (roadmap #14). Persists even
+/// A guardian-verification request for a minor author. Persists even
 /// after a successful verification so the verified guardian's email stays on file for
 /// future storytale category unlocks (e.g. Age-Gap 13–17).
 /// </summary>

@@ -1,7 +1,7 @@
 namespace GarreLor.Domain.Entities;
 
 /// <summary>
-/// #1418 / round-5 R5-2 — "your voice reads this". The reader's own stable ElevenLabs
+/// "Your voice reads this". The reader's own stable ElevenLabs
 /// voice pairs with an existing per-story narration (the author's design) for a
 /// generated pair. This entity is the reader's READ-STATE only: the author's audio is
 /// never duplicated — playback serves it plus the near-complete source alignment
@@ -34,14 +34,14 @@ public class PersonalNarration : BaseEntity
     /// </summary>
     public PersonalNarrationStatus Status { get; set; }
     /// <summary>The authoritative explicit resolution for a read attempt — a recovable technical
-    /// failure or the documented safety block (round-11 B9) — 1:1 where the caller is the actually
+    /// failure or the documented safety block — 1:1 where the caller is the actually
     /// chargeable author. Null while still running. Paid technical/preserve-item work never charges
     /// an audio preference; it is counted (and settled/refunded) through
-    /// <c>PersonalCloneEconomy</c> (round-11 B10).</summary>
+    /// <c>PersonalCloneEconomy</c>.</summary>
     public PersonalNarrationOutcome? PendingOutcome { get; set; }
     /// <summary>Unguessable link token; set only once shared (explicit "share this listen" action).</summary>
     public string? ShareToken { get; set; } = null;
-    /// <summary>When the reader started sharing (round-11 R11-12). The elected share image must be
+    /// <summary>When the reader started sharing. The elected share image must be
     /// COMPLETE AND READY — i.e. rendered the share — through the whole grace window; none → the
     /// link 404s until one is rendered. This removes the ordering hazard of "revoke at
     /// apply-timing / home grant instead". Null = not sharing. A completed read claims its deep

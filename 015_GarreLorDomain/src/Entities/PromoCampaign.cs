@@ -1,7 +1,7 @@
 namespace GarreLor.Domain.Entities;
 
 /// <summary>
-/// A partner subscription-discount promo (roadmap #4, story #56). The
+/// A partner subscription-discount promo. The
 /// backend mints a real Stripe coupon + promotion code (Stripe Standard), caps
 /// the window by pinning the promotion code's EXPIRY to EndUtc (the coupon's
 /// duration_in_months governs HOW LONG the discount lasts, never whether it
@@ -16,7 +16,7 @@ namespace GarreLor.Domain.Entities;
 /// window unions in the UTC cutoff baked in ProductIds — no separate window
 /// is needed. Disabling or ending a promo stops checkout but NEVER revokes a
 /// paid, discounted subscription. The render-target fields (banner flag, InfoBox
-/// copy, persisted Stripe ids) are wired by #158 (InfoBox) / #159 (transfer +
+/// copy, persisted Stripe ids) are wired for the InfoBox and for transfer +
 /// render sync).
 /// </summary>
 public class PromoCampaign : BaseEntity
@@ -54,10 +54,10 @@ public class PromoCampaign : BaseEntity
     /// </summary>
     public PromoCampaignPlatform Platform { get; set; }
 
-    /// <summary>Render-sync trigger for <c>shared/promoinfo.js</c>; becomes relevant in #158 (InfoBox copy).</summary>
+    /// <summary>Render-sync trigger for <c>shared/promoinfo.js</c> (InfoBox copy).</summary>
     public bool ShowInfoBox { get; set; }
 
-    // Shared DB-sourced copy for the website promo card and native ATT InfoBox (roadmap #3).
+    // Shared DB-sourced copy for the website promo card and native ATT InfoBox.
     // Selected fully active promo wins with deterministic tie-break (latest Start, then ID).
 
     /// <summary>English title for the website promo card and mobile InfoBox; NULL/empty keeps the resource fallback.</summary>
@@ -72,7 +72,7 @@ public class PromoCampaign : BaseEntity
     /// <summary>German body for the website promo card and mobile InfoBox; NULL/empty keeps the resource fallback.</summary>
     public string? InfoBodyDe { get; set; }
 
-    // Persisted after Stripe provisioning for #159's orphan rollback and verified render sync.
+    // Persisted after Stripe provisioning for the orphan rollback and verified render sync.
 
     /// <summary>Stripe coupon id persisted after UA provisioning. NULL while provisioning or sync is unfinished.</summary>
     public string? StripeCouponId { get; set; }

@@ -6,7 +6,7 @@ namespace GarreLor.Domain.Entities;
 /// are public surface under one of the author's chosen names. They feed the same per-author
 /// follower counter (<see cref="Author.NumFollowers"/>) since a pseudonym is just a public
 /// surface of <see cref="Pseudonym.AuthorId"/> — a pseudonym with zero specific followers still
-/// benefits from its owner's overall follower popularity (issue #80).
+/// benefits from its owner's overall follower popularity.
 /// </summary>
 public class PseudonymFollow : BaseEntity
 {
@@ -20,7 +20,7 @@ public class PseudonymFollow : BaseEntity
     public int FollowedPseudonymId { get; set; }
     public Pseudonym FollowedPseudonym { get; set; } = null!;
     /// <summary>
-    /// Round-5 R5-3b-1 soft-seed marker: a follow written by the one-time primary-name
+    /// Soft-seed marker: a follow written by the one-time primary-name
     /// seed (the pre-primary author-level follow promoted to your primary pseudonym) is
     /// seeded, not deliberate, and does not set the displayed-under-a-name flag.
     /// </summary>

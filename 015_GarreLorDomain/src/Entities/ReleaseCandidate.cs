@@ -9,7 +9,7 @@ namespace GarreLor.Domain.Entities;
 /// date (anchor-clamped); runtime policy, not fixed ledger fields.
 /// Rows persist through one operator review cycle.
 ///
-/// Demand history was dropped by the #102 scope reductions: Letterboxd across every
+/// Demand history was dropped by the scope reductions: Letterboxd across every
 /// surface, Steam wishlists, and the product-hunt / future-game-releases /
 /// simkl-releases providers. Magic the Gathering/Scryfall ingest is deprecated.
 /// </summary>
@@ -46,7 +46,7 @@ public class ReleaseCandidate : BaseEntity
     /// on TMDB). A candidate story prompt backed by a collection (episode or movie) is almost
     /// always a recap of an otherwise-undergenerated title, so the generation gate
     /// (<see cref="GarreLor.Domain.Events.IStoryFinaleFilterPolicy"/>) allows it; a movie with
-    /// no collection and no convention signal must still clear a weak-popularity floor (#145).
+    /// no collection and no convention signal must still clear a weak-popularity floor.
     /// </summary>
     public bool HasCollection { get; set; }
     /// <summary>

@@ -1,20 +1,20 @@
 namespace GarreLor.Domain.Entities;
 
 /// <summary>
-/// Row in the unified <c>Reports</c> queue. Source of truth from issue #24
-/// until the Phase 2 ReportSanitizer / ReviewKillSwitch ref updates land.
+/// Row in the unified <c>Reports</c> queue. Source of truth
+/// until the ReportSanitizer / ReviewKillSwitch ref updates land.
 ///
 /// <c>TargetKind</c> discriminates what's being reported: "author" | "story" |
 /// "cover" | "chapter" | "comment" | "writingprompt". <c>TargetId</c> is the
 /// row id of the reported thing (the live publication; the version id is in
-/// <see cref="TargetVersionId"/> once Phase 1c lands).
+/// <see cref="TargetVersionId"/>).
 ///
 /// <c>RootStoryId</c> is denormalised with ON DELETE SET NULL so the admin queue
 /// can answer "every report on story 42 this week" without a per-row stored-proc
 /// expansion. Null-safe: untyped burst /unified-report submissions (no targetKind)
 /// after a story delete leave stale story-kind rows with RootStoryId orphaned but
 /// TargetId pointing at a (different) existing entity id, and the resolve endpoint
-/// 404s on the expansion failure (#370 follow-up).
+/// 404s on the expansion failure.
 ///
 /// <c>Status</c> ∈ {"pending", "actioned", "dismissed", "auto-disabled"}. New rows
 /// always start as "pending".
@@ -60,7 +60,7 @@ public class Report : BaseEntity
     /// <summary>
     /// Reporter's last name. Burst/unified flows always leave this null; the dedicated
     /// <c>POST /reviews/submit</c> path populates it from the report form and persists
-    /// it on the row (issue #821).
+    /// it on the row.
     /// </summary>
     public string? ReporterLastName { get; set; }
 
@@ -95,7 +95,7 @@ public class Report : BaseEntity
     public string? ResolutionNotes { get; set; }
 
     /// <summary>
-    /// Test/e2e-seeded row (story #53). Excluded from the review dashboard by default;
+    /// Test/e2e-seeded row. Excluded from the review dashboard by default;
     /// shown only when the admin sets the IncludeE2e-TestReports flag.
     /// </summary>
     public bool IsE2eTest { get; set; }
@@ -116,7 +116,7 @@ public static class ReportTargetKinds
     public const string Comment = "comment";
 
     /// <summary>
-    /// Round-8 R8-R1 — a solution to a "First Sentence" writing prompt, reported
+    /// A solution to a "First Sentence" writing prompt, reported
     /// through the unified report surface like the other discoverable targets.
     /// </summary>
     public const string WritingPrompt = "writingprompt";
@@ -133,8 +133,8 @@ public static class ReportTargetKinds
 }
 
 /// <summary>
-/// The set of valid <see cref="Report.Status"/> values. <c>AutoDisabled</c> (issue
-/// #24) is distinguishable from manually-dismissed and conclusively-actioned in
+/// The set of valid <see cref="Report.Status"/> values. <c>AutoDisabled</c>
+/// is distinguishable from manually-dismissed and conclusively-actioned in
 /// future analytics — anonymous double-report path takes it when
 /// <c>IncludeReasonInAdminReviewPage=false</c>.
 /// </summary>

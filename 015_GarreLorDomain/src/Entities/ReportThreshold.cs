@@ -1,7 +1,7 @@
 namespace GarreLor.Domain.Entities;
 
 /// <summary>
-/// Per-target-kind auto-disable threshold (issue #24). When the count of
+/// Per-target-kind auto-disable threshold. When the count of
 /// PENDING reports for a single <see cref="Entities.Report.TargetId"/>
 /// reaches <c>Threshold</c>, the visibility ref set in ReportService disables
 /// the target and marks all pending rows for that target as

@@ -1,7 +1,7 @@
 namespace GarreLor.Domain.Entities;
 
 /// <summary>
-/// A search-index maintenance run driven through the admin UI (story #67).
+/// A search-index maintenance run driven through the admin UI.
 ///
 /// <para>Exactly one row is active at a time, marked by <c>IsActive</c>.</para>
 /// </summary>

@@ -52,7 +52,7 @@ public class SharedVoiceListing
     public bool HasDemo { get; set; } = false;
 
     /// <summary>
-    /// Test/e2e-seeded row (story #53). Excluded from production moderation queries.
+    /// Test/e2e-seeded row. Excluded from production moderation queries.
     /// </summary>
     public bool IsE2eTest { get; set; }
 
