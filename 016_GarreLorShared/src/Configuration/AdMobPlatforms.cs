@@ -1,6 +1,6 @@
 namespace GarreLor.Shared.Configuration;
 
-/// <summary>The canonical <c>AdSlot.Platform</c> values (the D13 bids-gate key, ADRs 0026/0027).</summary>
+/// <summary>The canonical <c>AdSlot.Platform</c> values (the bids-gate key).</summary>
 /// <remarks>
 /// One vocabulary, one resolver — so the publisher-create path (which writes the capability flags)
 /// and the import path (which resolves a tag policy's platform string before it lands in
@@ -11,7 +11,7 @@ public static class AdMobPlatforms
     public const string Android = "Android";
     public const string Ios = "iOS";
 
-    /// <summary>The recognized platforms, Android first (the AdMob default per ADR 0026).</summary>
+    /// <summary>The recognized platforms, Android first (the AdMob default).</summary>
     public static readonly IReadOnlyList<string> All = [Android, Ios];
 
     /// <summary>

@@ -4,7 +4,7 @@ using System.Linq;
 namespace GarreLor.Shared.Configuration;
 
 /// <summary>
-/// The service-worker / top-frame direct-link <b>owner</b> seam (ADR-0024).
+/// The service-worker / top-frame direct-link <b>owner</b> seam.
 /// </summary>
 public static class AdsServiceWorkerOwners
 {

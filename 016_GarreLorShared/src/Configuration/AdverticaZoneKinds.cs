@@ -5,7 +5,7 @@ using System.Linq;
 namespace GarreLor.Shared.Configuration;
 
 /// <summary>
-/// The Advertica <b>zone type</b> vocabulary (ADVJS-011 rev. 6) — what the
+/// The Advertica <b>zone type</b> vocabulary — what the
 /// publisher console creates a zone <em>as</em>. Distinct from
 /// <see cref="AdverticaAdFormats"/>, which is what that zone <em>serves</em> at
 /// render time.

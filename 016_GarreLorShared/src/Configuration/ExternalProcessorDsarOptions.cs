@@ -1,8 +1,8 @@
 namespace GarreLor.Shared.Configuration;
 
 /// <summary>
-/// Configuration for the DSAR fan-out worker (OADR-0006 Option C, Q5=yes
-/// 2026-05-18). Bounds how long the API's <c>GET /api/v1/me/data/summary</c>
+/// Configuration for the DSAR fan-out worker.
+/// Bounds how long the API's <c>GET /api/v1/me/data/summary</c>
 /// endpoint waits on each parallel partner ping before degrading to a
 /// "lookup unavailable" outcome.
 /// </summary>

@@ -3,7 +3,7 @@ using Ganss.Xss;
 namespace GarreLor.Shared.Content;
 
 /// <summary>
-/// Cleans a chapter's formatting content before it is saved or compared (#392). Deliberately more
+/// Cleans a chapter's formatting content before it is saved or compared. Deliberately more
 /// limited than <see cref="StoryContentSanitizer"/>: chapters are an author's own prose and never
 /// legitimately carry links, <c>&lt;img&gt;</c>, or inline styles, so those are stripped rather
 /// than protected (no URL-scheme allow-list or <c>data-</c> preservation is needed here). This

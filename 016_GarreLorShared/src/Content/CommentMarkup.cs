@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 namespace GarreLor.Shared.Content;
 
 /// <summary>
-/// Renders comment text with a small set of readable markup (#191). Deliberately narrower than
+/// Renders comment text with a small set of readable markup. Deliberately narrower than
 /// <see cref="TextMarkup"/>: comments are ordinary user input, not author content, so
 /// <c>{quote}</c> and <c>[link](…)</c> are not supported — only **bold**, ++underline++, and *italic*
 /// (the hotkey-inserted set). HTML is always encoded first, so comment text can never inject markup.

@@ -4,8 +4,7 @@ namespace GarreLor.Shared.Content;
 
 /// <summary>
 /// How a story's <c>Content</c> stores a named scene break. The <b>interchange
-/// format is plain text</b>: a line that is exactly <c>***</c> (SCR-015 /
-/// ADR-0029).
+/// format is plain text</b>: a line that is exactly <c>***</c>.
 /// </summary>
 /// <remarks>
 /// <para>The <c>&lt;hr&gt;</c> tag is <b>legacy</b>. It is still recognized as a

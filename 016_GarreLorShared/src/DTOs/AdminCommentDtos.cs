@@ -1,7 +1,7 @@
 namespace GarreLor.Shared.DTOs;
 
 /// <summary>
-/// The publication states of an IP-owner comment report (#1119) — the admin
+/// The publication states of an IP-owner comment report — the admin
 /// page's status filter carries exactly these values, and the filter rejects
 /// anything else as malformed (a silently ignored typo would show an empty
 /// queue and read as "all clear" while content sits unreviewed).
@@ -12,19 +12,19 @@ public static class AdminCommentStatuses
     public const string Visible = "visible";
 
     /// <summary>
-    /// Withdrawn by a moderator — the rendered preview admits it was (#1119:
+    /// Withdrawn by a moderator — the rendered preview admits it was (
     /// an info-only deletion is the weakest action, taken openly).
     /// </summary>
     public const string Hidden = "hidden";
 
-    /// <summary>Held by the new-author onboarding delay, pending release (#383).</summary>
+    /// <summary>Held by the new-author onboarding delay, pending release.</summary>
     public const string Held = "held";
 
     /// <summary>Refused pre-save; the author sees text-removed copy.</summary>
     public const string Rejected = "rejected";
 
     /// <summary>
-    /// Erased by author request (AERASE-05 / #1121): the row keeps its slot
+    /// Erased by author request: the row keeps its slot
     /// so replies survive, <see cref="AdminCommentDto.Text"/> reads empty on
     /// every oracle surface, and the bulk path's satisfied-target set is
     /// exactly this state (a repeated erase is an idempotent success).
@@ -43,7 +43,7 @@ public static class AdminCommentStatuses
 }
 
 /// <summary>
-/// An admin comments query (#1119). <see cref="StoryId"/> is the unambiguous
+/// An admin comments query. <see cref="StoryId"/> is the unambiguous
 /// route-pinned scope and wins when both story fields arrive; an author or
 /// story NAME that matches nothing is an empty result, never an error (the UI
 /// already decided a valid name exists).
@@ -67,7 +67,7 @@ public sealed record AdminCommentFilter(
     string? Status = null);
 
 /// <summary>
-/// One row of the admin comments list (#1119) — LIST DISCLOSURE BOUNDARY:
+/// One row of the admin comments list — LIST DISCLOSURE BOUNDARY:
 /// carries exactly the fields the table renders and nothing
 /// of the commenter beyond the display name they are keyed by in the filter.
 /// </summary>
@@ -96,8 +96,8 @@ public sealed record AdminCommentDto(
     string Status);
 
 /// <summary>
-/// A bulk admin delete (#1121) — the moderator path (#1119) and the author
-/// self-erase (#1114) both end in this call. One target cannot span stories
+/// A bulk admin delete — the moderator path and the author
+/// self-erase both end in this call. One target cannot span stories
 /// (ids are global), so the per-story reconcile still runs once per story the
 /// targets touched, not once per ack — the batch stays atomic from every
 /// reader's view.
@@ -105,14 +105,14 @@ public sealed record AdminCommentDto(
 public sealed record AdminCommentBatchDeleteRequest(IReadOnlyList<int> Ids);
 
 /// <summary>
-/// The per-target outcome of a bulk admin delete (#1121).
+/// The per-target outcome of a bulk admin delete.
 /// </summary>
 /// <param name="Id">The target id, as requested.</param>
 /// <param name="Outcome">
 /// One of <c>"deleted"</c> (erased by this call, or already erased — a repeat
 /// is an idempotent success), <c>"not_found"</c> (no such comment), or
 /// <c>"forbidden_parent"</c> (a reply-bearing comment: removing it would
-/// reparent its replies, which the #1114 foundation refuses for everyone
+/// reparent its replies, which the server refuses for everyone
 /// including admins).
 /// </param>
 /// <param name="StoryId">

@@ -33,7 +33,7 @@ public sealed record UpdatePseudonymDto(
     string Bio);
 
 /// <summary>
-/// Public-facing slug lookup result (Task 3). Carries the exact slug string
+/// Public-facing slug lookup result. Carries the exact slug string
 /// recorded in our database for the requested form, so callers can build a
 /// redirect URL that preserves the user's original percent-encoding choice
 /// (or their own pre-encoded input, in the reverse direction).

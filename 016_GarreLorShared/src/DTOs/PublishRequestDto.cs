@@ -2,15 +2,15 @@ namespace GarreLor.Shared.DTOs;
 
 /// <summary>
 /// Request body for the public-start Imported &#x2192; Published transition endpoint
-/// (<c>POST /api/stories/{id}/publish-from-imported</c>, Task 14 / spec section 4.6).
+/// (<c>POST /api/stories/{id}/publish-from-imported</c>).
 /// Carries the SEO-friendly slug the author wants in the post-publish URL plus the
 /// two flags that affect tier eligibility at publish time:
 /// <list type="bullet">
 ///   <item><description><see cref="Slug"/>: required, max 200 chars, lowercase URL-safe
 ///   pattern enforced by the server. Becomes <c>Story.StorySeoSlug</c>; combined with
 ///   <c>Id</c> as the segment-2 value of the new <c>/stories/{id}/{slug}</c> route.</description></item>
-///   <item><description><see cref="Audio"/>: optional leading installment audio block
-///   (spec section 3.2 <em>Leading-installment audio</em>). When supplied with
+///   <item><description><see cref="Audio"/>: optional leading installment audio block.
+///   When supplied with
 ///   <c>SubmissionAccepted = true</c>, the receiving end-point strips <c>&lt;audio&gt;</c>
 ///   side-streams from the leading <c>Installment.ContentHtml</c> and writes the
 ///   <c>Story.LeadingInstallment*Url</c> fields in the same transaction. When
@@ -18,12 +18,12 @@ namespace GarreLor.Shared.DTOs;
 ///   until the moderator's accept action.</description></item>
 ///   <item><description><see cref="PseudonymId"/>: optional author-display pseudonym.
 ///   When set, <c>Story.PseudonymId</c> is populated synchronously in the same
-///   transaction as the status flip and slug write (spec section 1.3.2). When null
+///   transaction as the status flip and slug write. When null
 ///   (UI control disabled), the link is left null until a subsequent backfill.</description></item>
 /// </list>
 /// Multi-Part and Multi-Installment Stories do not populate <c>LeadingInstallment*Url</c>
-/// in Task 14; the leading-installment block is stored in <c>Installment[0].ContentHtml</c>
-/// verbatim per spec &#xa7;3.2.
+/// — the leading-installment block is stored in <c>Installment[0].ContentHtml</c>
+/// verbatim.
 /// </summary>
 public record PublishRequestDto(
     string?                  Slug                     = null,

@@ -20,8 +20,8 @@ public record PublishResultDto(
 
     /// <summary>
     /// True when the story was ALREADY Published and a repeat publish
-    /// request was deliberately ignored (client holds a stale editor —
-    /// see TECH_DEBT §3.14 PB-001 / §3.16 SPH-001/SPH-002). Success is
+    /// request was deliberately ignored (client holds a stale editor).
+    /// Success is
     /// deliberately false: the transition did NOT happen and the caller
     /// MUST refresh, not celebrate. Distinct from the Submitted-to-
     /// Approved TransitionStory no-op (which is an idempotent success
@@ -32,7 +32,7 @@ public record PublishResultDto(
     /// <summary>
     /// True when the story was already Published and the request was an
     /// OFFLINE (to Draft/Submitted/PendingReview/Approved) operation on
-    /// it (TECH_DEBT §3.14 / §3.16.5 IP-002 / PB-001): taking a
+    /// it: taking a
     /// published story offline is FORBIDDEN — only re-publish (to
     /// Published) or its offline edit path is allowed. Deliberately
     /// SEPARATE from AlreadyPublished (which means "repeat publish

@@ -1,10 +1,10 @@
 namespace GarreLor.Shared.DTOs;
 
 /// <summary>
-/// Inbound test-harness publish (tonight-demo.md §5): drives the REAL enqueue
+/// Inbound test-harness publish: drives the REAL enqueue
 /// path (publish_resolve → newsletter.push_email → outside-Publisher
 /// invoke_push_dispatcher), never a direct dispatcher payload, so it proves the
-/// exact production route (ADR-0005/0006).
+/// exact production route.
 /// </summary>
 public sealed record PushTestRequestDto(string Title, string Body, string? TargetEmail = null);
 

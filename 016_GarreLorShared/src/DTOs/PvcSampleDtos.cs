@@ -7,10 +7,10 @@ public record PvcSampleDto(int Id, double DurationSeconds, DateTime CreatedAtUtc
 
 /// <summary>
 /// Progress-ladder state for the voice's PVC, computed across the sidecar-
-/// authoritative durations of its accepted files
-/// (merge-infrastructure-cohesion-audit.md §F-7). Thresholds and the
+/// authoritative durations of its accepted files.
+/// Thresholds and the
 /// duration source are the locked PVC contract
-/// (merge-delegation/contracts/pvc/pvc-format-spec.md §2.1) — never restate
+/// — never restate
 /// them here.
 /// </summary>
 public record PvcDraftDto(

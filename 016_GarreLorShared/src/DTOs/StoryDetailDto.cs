@@ -142,7 +142,7 @@ public record StoryDetailDto(
 
     /// <summary>
     /// Ancestor-slug chain (root-first, leaf excluded) for the story's single
-    /// Category, populated by the read service. Consumed by Catalog (#316) for the
+    /// Category, populated by the read service. Consumed by Catalog for the
     /// chapter-detail sidebar family filter. Closure table makes the walk
     /// O(depth) with no recursive query.
     /// </summary>

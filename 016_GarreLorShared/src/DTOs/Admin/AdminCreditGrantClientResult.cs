@@ -2,7 +2,7 @@ namespace GarreLor.Shared.DTOs.Admin;
 
 /// <summary>
 /// Wire envelope for a single admin credit-grant round trip (comp-credit
-/// feature, Step 4). Lives in Shared — not Client — so CreditGrantCircuitGate,
+/// feature). Lives in Shared — not Client — so CreditGrantCircuitGate,
 /// which is platform-neutral state-machine logic (the same kind of code
 /// AdminStoryBatchView.cs's wrappers and ClientReportService.cs sit next
 /// to), can return one of these without taking a dependency on the Blazor/
@@ -17,7 +17,7 @@ namespace GarreLor.Shared.DTOs.Admin;
 /// </param>
 /// <param name="Balance">
 /// The user's new balance after the grant, straight from the server's
-/// idempotent envelope (Task 119) — meaningful only when Success is true.
+/// idempotent envelope — meaningful only when Success is true.
 /// </param>
 public record AdminCreditGrantClientResult(
     bool Success,

@@ -2,7 +2,7 @@ namespace GarreLor.Shared.DTOs.Admin
 {
     /// <summary>POST indexes/rebuild now returns immediately — the work runs in the background
     /// and the admin page polls <c>GET indexes/rebuild/status</c> instead of holding the
-    /// HTTP request open for the whole enumeration (#376). <see cref="AlreadyRunning"/> is
+    /// HTTP request open for the whole enumeration. <see cref="AlreadyRunning"/> is
     /// true when a rebuild was ALREADY in flight and this POST didn't start a second one.</summary>
     public sealed record SearchIndexOperationStartDto(
         bool AlreadyRunning,
@@ -137,7 +137,7 @@ namespace GarreLor.Shared.DTOs.Admin
         /// <summary>Accepted but ignored for an EXISTING newsletter subscriber (their locale is
         /// set once at subscribe time and never overwritten here). Only ever applied when an
         /// admin enables a subscription for a user who never subscribed on their own — a botched
-        /// OAuth callback (#291) or an early registration bug (#359) — and even then only to
+        /// OAuth callback or an early registration bug — and even then only to
         /// seed the row when the user has no <c>Language</c> preference yet.</summary>
         public string Locale { get; set; }
     }

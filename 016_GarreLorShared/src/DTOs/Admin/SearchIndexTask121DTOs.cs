@@ -1,12 +1,11 @@
 namespace GarreLor.Shared.DTOs.Admin;
 
 /// <summary>
-/// Task 121 (design: 121_Multi-Instance_Search_Index_Maintenance_Design.md).
 /// Contracts for the paced job-pipeline endpoints POST /maintenance/index
 /// and GET /maintenance/index/status. Deliberately SEPARATE from the legacy
 /// SearchIndexStatsDto/SearchIndexJobDto in SearchProviderDtos.cs: the old
 /// endpoint types have zero remaining referrers (client wrapper, the
-/// disabled Admin page code) and are slated for the Task 121 Step 6 cleanup,
+/// disabled Admin page code) and are slated for cleanup,
 /// so reusing or mutating them creates identical churn in the same risk
 /// window. These need richer refusal/progress detail (409 carries the
 /// already-running operation; 503 carries frozen-hash) and a per-operation
@@ -22,7 +21,7 @@ public sealed record SearchIndexKindStatsDto(
 // form is the enum name).
 
 /// <summary>
-/// Whole-index aggregate (Task 121 part C). ByKind drives the per-index
+/// Whole-index aggregate. ByKind drives the per-index
 /// badges in the Suchkonzept mission; ActiveOperation drives the page-wide
 /// maintenance banner snapshot.
 /// </summary>
