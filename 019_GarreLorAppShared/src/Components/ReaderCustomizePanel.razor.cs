@@ -16,7 +16,7 @@ using GarreLor.Shared.Reader;
 namespace GarreLor.App.Shared.Components;
 
 /// <summary>
-/// WI-632-port: per-story reader-customization panel, opened from the reader
+/// Per-story reader-customization panel, opened from the reader
 /// settings sheet. Edits the shared Story Customization overlay — a skin plus a
 /// motif (border) and a decoration (cover ornament) per title, shared by every
 /// format of the same title. Reused unchanged by Web and Mobile (the only seam
@@ -27,7 +27,7 @@ namespace GarreLor.App.Shared.Components;
 /// <see cref="IOrnamentInlineSvgProvider"/>. Selection edits local state; the overlay
 /// is sent in one bulk PUT on Save, the skin riding along as its own placement.
 ///
-/// Live preview (WI-642-port) + picker redesign (WI-644-port): picking a motif/
+/// Live preview + picker redesign: picking a motif/
 /// decoration/skin fires <see cref="OnPlacementsChanged"/> with the current overlay
 /// so the host reader composites it over what is already rendered — no save, no
 /// refetch. Each ornament option shows an inline SVG thumbnail beside its name when
@@ -56,7 +56,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
     /// <summary>The story whose overlay this panel edits.</summary>
     [Parameter] public int StoryId { get; set; }
 
-    /// <summary>The story's slug — used to build the gift-link URL to copy (WI-644-port).</summary>
+    /// <summary>The story's slug — used to build the gift-link URL to copy.</summary>
     [Parameter] public string? StorySlug { get; set; }
 
     /// <summary>Raised when the signed-in reader asks to close the panel (back to the settings sheet).</summary>
@@ -64,7 +64,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
 
     /// <summary>
     /// Raised with the in-progress visualizations (border, decoration, skin)
-    /// on every selection change (WI-642-port), so the host can re-run its
+    /// on every selection change, so the host can re-run its
     /// margin-safe placement and render the overlay immediately. Also fired
     /// after a successful Save with the saved overlay.
     /// </summary>
@@ -92,17 +92,17 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
     private bool _isLoading = true;
     private bool _hasCustomization;
     private string? _giftLinkError;
-    /// <summary>Token of the gift link shown as just copied — drives the copied flash (WI-633-port).</summary>
+    /// <summary>Token of the gift link shown as just copied — drives the copied flash.</summary>
     private string? _copiedToken;
     /// <summary>
     /// Starts empty so the gift list renders nothing until a load or refresh replaces it.
     /// </summary>
     private IReadOnlyList<GiftLinkDto> _giftLinks = System.Array.Empty<GiftLinkDto>();
-    /// <summary>When true, the create button is disabled to prevent duplicate tokens on a double-click (fix-bug #1 pattern).</summary>
+    /// <summary>When true, the create button is disabled to prevent duplicate tokens on a double-click.</summary>
     private bool _isCreatingGiftLink;
     private string _giftLinkLabel = string.Empty;
 
-    /// <summary>Elements for the per-link remove-confirmation dialog (WI-644-port).</summary>
+    /// <summary>Elements for the per-link remove-confirmation dialog.</summary>
     private ElementReference _removeDialogRef;
     private string? _removeDialogToken;
     private bool _removeDialogOpen;
@@ -118,15 +118,15 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
     private string _emailRecipient = string.Empty;
     private string _emailMessage = string.Empty;
     private string? _emailError;
-    /// <summary>True while the send request is in flight — disables inputs and prevents a duplicate send on a double-click (WI-538-port pattern).</summary>
+    /// <summary>True while the send request is in flight — disables inputs and prevents a duplicate send on a double-click.</summary>
     private bool _isSendingEmail;
     /// <summary>Whether Save was attempted and rejected/failed — renders the inline error.</summary>
     private bool _saveError;
-    /// <summary>True while the bulk save request is in flight — the button shows the saving label and is disabled to prevent double-click (WI-629-port).</summary>
+    /// <summary>True while the bulk save request is in flight — the button shows the saving label and is disabled to prevent double-click.</summary>
     private bool _isSaving;
     /// <summary>Hard cap on the typed dedication inscription (wire shape has no explicit cap).</summary>
     private const int MaxDedicationLength = 120;
-    /// <summary>Hard cap on a gift link's label (WI-644-port).</summary>
+    /// <summary>Hard cap on a gift link's label.</summary>
     private const int MaxGiftLinkLabelLength = 60;
     /// <summary>Hard cap on the recipient's gift-email message, mirroring the API's 500-char limit so input can't exceed it client-side.</summary>
     private const int MaxGiftEmailMessageLength = 500;
@@ -147,7 +147,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
         }
         catch (Exception ex)
         {
-            // Transport failure (warning per fix-bug pattern — not an error). Renders
+            // Transport failure (a warning, not an error). Renders
             // as a fresh-state panel; the next Save round-trip authoritatively reflects
             // the server.
             Logger.LogWarning(ex, "ReaderCustomizePanel initial customization fetch failed. StoryId={StoryId}", StoryId);
@@ -160,7 +160,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
     }
 
     /// <summary>
-    /// Mirror local dialog-opened flags to the native top layer (WI-662-port) — the
+    /// Mirror local dialog-opened flags to the native top layer — the
     /// declarative mirror of `showModal()`. Uses the shared `garrelorDialog` interop,
     /// registered once by the host.
     /// </summary>
@@ -260,9 +260,9 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
             _selected[slot] = placement.OrnamentId;
 
             // The wording + options tuple (text/font/size/color/mode) rides the Dedication
-            // placement (WI-673/WI-677-port). Each option id is validated against its catalogue
+            // placement. Each option id is validated against its catalogue
             // so an unknown / future / legacy value renders the chips with none selected
-            // rather than a ghost option (fix-bug review).
+            // rather than a ghost option.
             if (slot == OrnamentSlot.Dedication)
             {
                 // The Dedication motif is kept in `_selected` (above) while its text and style
@@ -391,7 +391,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
 
     /// <summary>
     /// Fires <see cref="OnPlacementsChanged"/> with the in-progress overlay so the
-    /// host re-runs its margin-safe placement and renders immediately (WI-642-port).
+    /// host re-runs its margin-safe placement and renders immediately.
     /// Nothing persists — the overlay only reaches the server on <see cref="SaveAsync"/>.
     /// </summary>
     private Task NotifyPreviewAsync()
@@ -419,7 +419,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
     /// Renders the current picker selections as placements — border, decoration,
     /// skin, and the accompanying dedication inscription/motif/style. The ONLY
     /// placement source for both paths: the live preview sends exactly what Save
-    /// persists (the two can no longer drift — WI-642-port design non-negotiable).
+    /// persists (the two can no longer drift).
     /// </summary>
     private List<OrnamentPlacementDto> BuildPlacements()
     {
@@ -440,7 +440,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
         // defaults to the first catalogue entry — but only when there is an inscription
         // to render. The style options (font, size, color, mode) go out ONLY when off
         // their catalogue default: a default-styled dedication persists exactly as before
-        // (fix-bug null/absent contract), and the server treats absent = source default.
+        // (null/absent contract), and the server treats absent = source default.
         var dedicationText = (_dedicationText ?? string.Empty).Trim();
         // Trim runs before the cap, so surrounding spaces never count toward the 120 characters.
         // For example, 5 leading spaces plus 118 letters trims to 118 letters and is kept whole,
@@ -491,7 +491,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
         // Logged-in only by contract — the reader entry point only surfaces this panel to signed-in users.
         _ = AuthState.IsLoggedIn;
 
-        // Double-click guard (WI-629-port pattern, fix-bug #1 precedent).
+        // Double-click guard.
         if (_isSaving)
         {
             return;
@@ -552,7 +552,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
 
     /// <summary>
     /// The reader-facing URL for a gift token — the same story-read route the reader
-    /// renders, carrying `?gift=` (WI-643-port / WI-644-port). Built from the shared
+    /// renders, carrying `?gift=`. Built from the shared
     /// client-side share-URL helper.
     /// </summary>
     private string BuildGiftUrl(string token) =>
@@ -617,7 +617,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
     }
 
     /// <summary>
-    /// Opens the remove-link confirmation dialog (WI-644-port). The dialog's card
+    /// Opens the remove-link confirmation dialog. The dialog's card
     /// only renders once <see cref="_removeDialogToken"/> is set; the dialog is shown
     /// in OnAfterRenderAsync once the element reference is bound.
     /// </summary>
@@ -715,7 +715,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
         }
     }
 
-    /// <summary>Opens the gift-link email dialog for the chosen link row (WI-644-port).</summary>
+    /// <summary>Opens the gift-link email dialog for the chosen link row.</summary>
     private void OpenEmailDialog(string token)
     {
         // Each opening starts from blank fields and no error, and clears the earlier success note.
@@ -731,7 +731,7 @@ public partial class ReaderCustomizePanel : IAsyncDisposable
     private void CloseEmailDialog()
     {
         // Release blocked while their own request is in flight — prevents an orphaned
-        // in-flight send continuing to run after the dialog element has been torn down (fix-bug guard).
+        // in-flight send continuing to run after the dialog element has been torn down.
         if (_isSendingEmail)
         {
             // Cancel and backdrop clicks are ignored while a send is in flight. The dialog closes

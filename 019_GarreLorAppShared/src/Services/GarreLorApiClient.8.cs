@@ -10,7 +10,7 @@ namespace GarreLor.App.Shared.Services;
 
 public partial class GarreLorApiClient : IGarreLorApiClient
 {
-    /// <summary>Writes a Short Link (#957). <c>409</c> (code already taken — possible only for <c>custom</c>-mode candidates) surfaces
+    /// <summary>Writes a Short Link. <c>409</c> (code already taken — possible only for <c>custom</c>-mode candidates) surfaces
     /// as a soft <see cref="ShortLinkSaveResult"/> rather than a throw so the panel can loop the next candidate code; the typical
     /// failure now is <c>400</c> (invalid base41 / reserved prefix / length) since server allocates the <c>auto</c> code.</summary>
     public async Task<ShortLinkSaveResult> CreateShortLinkAsync(ShortLinkCreateRequestDto request, CancellationToken ct = default)
@@ -51,7 +51,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
     }
 
-    /// <summary>PUTs a Short Link edit (#957/#958); the API regenerates the <c>qr_svg</c> / <c>qr_png</c> cache server-side. <c>409</c> is no longer a Short Link condition (#958 edits the target's own existing link).</summary>
+    /// <summary>PUTs a Short Link edit; the API regenerates the <c>qr_svg</c> / <c>qr_png</c> cache server-side. <c>409</c> is no longer a Short Link condition (an edit changes the target's own existing link).</summary>
     public async Task<ShortLinkSaveResult> UpdateShortLinkAsync(int id, ShortLinkUpdateRequestDto request, CancellationToken ct = default)
     {
         try
@@ -93,10 +93,10 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
     }
 
-    // ── Push Notifications (#1217) ──────────────────────────────────────
+    // ── Push Notifications ──────────────────────────────────────────────
 
-    /// <summary>Calls <c>GET /api/push/identity-token</c> (#1308): a signed JWT binding the caller's pseudonymous APP User ID
-    /// so OneSignal Identity Verification (#1217 phase 3) can bind the exact External ID to this app user. The three outcomes
+    /// <summary>Calls <c>GET /api/push/identity-token</c>: a signed JWT binding the caller's pseudonymous APP User ID
+    /// so OneSignal Identity Verification can bind the exact External ID to this app user. The three outcomes
     /// the server actually distinguishes are modelled as three distinct return values, because each one must cause a
     /// <i>different</i> client reaction:
     /// <list type="bullet">
@@ -146,7 +146,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
     }
 
-    // ── Promotions (#920) ───────────────────────────────────────────────
+    // ── Promotions ──────────────────────────────────────────────────────
 
     public async Task<IReadOnlyList<PromotionDto>> GetPromotionsAsync(CancellationToken ct = default)
     {
@@ -188,7 +188,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
     }
 
-    // ── Search (#727) ────────────────────────────────────────────────────
+    // ── Search ───────────────────────────────────────────────────────────
     //
     // Failures swallow to an empty result rather than render a banner —
     // the drop-down's job is to feel light, not to advertise outages.
@@ -218,7 +218,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
         catch (Exception ex)
         {
-            // #949 — at least record the failure (a privacy-safe view of the query plus the exception)
+            // At least record the failure (a privacy-safe view of the query plus the exception)
             // so an outage is distinguishable from a genuine zero-result search.
             var safeQuery = SearchQueryLogText.For(query);
             logger.LogWarning(ex,
@@ -283,7 +283,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
     }
 
-    // ── Drafts & Editor (Sprint #150, Task 0) ──────────────────────────
+    // ── Drafts & Editor ────────────────────────────────────────────────
 
     /// <summary>
     /// Calls <c>POST /api/stories/drafts</c> and returns the new
@@ -371,7 +371,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     }
 
     /// <summary>
-    /// Calls <c>DELETE /api/stories/drafts/{id}</c> (#1011). 204 → <see cref="DeleteDraftClientResult.Deleted"/>; 404 → <see cref="DeleteDraftClientResult.NotFound"/> (idempotent);
+    /// Calls <c>DELETE /api/stories/drafts/{id}</c>. 204 → <see cref="DeleteDraftClientResult.Deleted"/>; 404 → <see cref="DeleteDraftClientResult.NotFound"/> (idempotent);
     /// 409 → <see cref="DeleteDraftClientResult.Blocked"/> (reason + message from the body); anything else → <see cref="DeleteDraftClientResult.Failed"/>.
     /// </summary>
     public async Task<DeleteDraftClientResult> DeleteDraftAsync(int draftId, CancellationToken ct = default)
@@ -410,12 +410,12 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
     }
 
-    // ── Story deletion + restore (#1338) ────────────────────────────────
+    // ── Story deletion + restore ────────────────────────────────────────
 
     /// <summary>
-    /// Calls <c>DELETE /api/stories/{id}</c> (#1338): the user delete action performs a Soft Delete and returns the Grace End
+    /// Calls <c>DELETE /api/stories/{id}</c>: the user delete action performs a Soft Delete and returns the Grace End
     /// date the caller should display ("your story stays restorable until X; after that it is removed permanently"). Soft
-    /// Delete is not Hard Delete (PRD #1334) — the story remains restorable until <c>GraceEndsUtc</c>, after which the grace
+    /// Delete is not Hard Delete — the story remains restorable until <c>GraceEndsUtc</c>, after which the grace
     /// cleanup removes it permanently. Returns a successful <see cref="StoryDeleteResponseDto"/> with the grace date on
     /// success, a failed one with a normalized reason on 409 (Personal, Collective, Protected:
     /// the server decides — the client never infers authority), and a plain failure on transport / other errors.
@@ -428,7 +428,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
 
             if (resp.IsSuccessStatusCode)
             {
-                // #1897: the success body carries the concrete Permanent Deletion Date derived from operator config.
+                // The success body carries the concrete Permanent Deletion Date derived from operator config.
                 // When no Grace End is set, GraceEndsUtc is null and the caller surfaces
                 // the "until your Personal History ends" phrasing instead of a day count.
                 var result = await resp.Content.ReadFromJsonAsync<StoryDeleteResultDto>(cancellationToken: ct);
@@ -480,7 +480,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     }
 
     /// <summary>
-    /// Calls <c>POST /api/stories/{id}/restore</c> (#1338): restore a Grace-Period Soft Deleted story to Active while Defer
+    /// Calls <c>POST /api/stories/{id}/restore</c>: restore a Grace-Period Soft Deleted story to Active while Defer
     /// Status Evaluation is still active. Returns <c>true</c> on 204, <c>false</c> on 409 (already Active, not grace
     /// eligible, Defer Status Evaluation inactive — include the reason in the body if needed) and on any transport failure.
     /// </summary>
@@ -500,7 +500,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
     }
 
-    // ── Retired-title admin cleanup (#1281) ─────────────────────────────
+    // ── Retired-title admin cleanup ─────────────────────────────────────
     //
     // Deliberate, separate client calls for the two maintenance actions so they are NEVER
     // bundled into a normal edit save and never triggered automatically:
@@ -511,7 +511,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     // Both return a simple success flag and never throw, so a failed cleanup surfaces a
     // warning without breaking a managed write (the managed transaction already committed).
 
-    /// <summary>Calls <c>DELETE /api/admin/stories/{id}</c> (#1281): removes a retired title whose rows are all deleted,
+    /// <summary>Calls <c>DELETE /api/admin/stories/{id}</c>: removes a retired title whose rows are all deleted,
     /// including its External ID mapping. <c>true</c> on 204, <c>false</c> on 409 (active rows remain) / 404 / transport failure.</summary>
     public async Task<bool> AdminDeleteStoryImmediateAsync(int id, CancellationToken ct = default)
     {
@@ -550,7 +550,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
     }
 
-    /// <summary>Calls <c>GET /api/stories/drafts/owned/{storyId}</c> (#1171) — a ONE-TIME deep link bootstrap. Returns the
+    /// <summary>Calls <c>GET /api/stories/drafts/owned/{storyId}</c> — a ONE-TIME deep link bootstrap. Returns the
     /// caller's own Story as its owned Draft View (with the server-issued draft id), or <c>null</c> on a non-success status:
     /// 404 (not the caller's own, or not found — deliberately indistinguishable). Callers
     /// treat <c>null</c> as "redirect to <c>/stories</c>", never as an error to render.</summary>
@@ -567,7 +567,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     /// <summary>
     /// Calls <c>GET /api/stories/drafts/{id}</c> and returns a single
     /// draft's full payload so the public StoryDetail page can render
-    /// it (Sprint #150 Task 5 AC). Caller-owned only — the API enforces
+    /// it. Caller-owned only — the API enforces
     /// ownership and returns 404 for unowned ids. Returns null on any
     /// non-2xx; the page redirects on null.
     /// </summary>
@@ -608,7 +608,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     }
 
     /// <summary>
-    /// Calls <c>POST /api/stories/drafts/{id}/chapters</c>. Sprint #155 A.1 v2:
+    /// Calls <c>POST /api/stories/drafts/{id}/chapters</c>;
     /// returns a <see cref="ChapterSaveResult"/> tri-state. <c>Saved</c> on 201;
     /// on 409 → <c>RedirectedToExistingDraft</c> with the existing draft id parsed
     /// from <see cref="SavedChapterPayload"/> — the caller switches the page to
@@ -669,7 +669,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     /// Calls <c>PUT /api/stories/drafts/{id}/chapters/{ch}</c> to save
     /// title + (text, wordCount).
     /// <para>
-    /// Sprint #155 A.1 v2 — returns a <see cref="ChapterSaveResult"/> tri-state.
+    /// Returns a <see cref="ChapterSaveResult"/> tri-state.
     /// <c>Saved</c> on 204 (draft, no change) or 200 (auto-versioned: PublicReady /
     /// Published source forked to a new draft — the caller switches the page
     /// to the returned new ids so the next save writes to the new draft).

@@ -49,7 +49,7 @@ public class AssistantConfirmDialog : ComponentBase, IAsyncDisposable
     [Parameter] public EventCallback OnConfirm { get; set; }
     [Parameter] public EventCallback OnCancel { get; set; }
 
-    // Native <dialog> element (#324 item 2).
+    // Native <dialog> element.
     private ElementReference _dialogRef;
     private bool _modalOpen;
 

@@ -37,7 +37,7 @@ public class AssistantConsentDialog : ComponentBase, IAsyncDisposable
     [Parameter] public EventCallback OnAccept { get; set; }
     [Parameter] public EventCallback OnDecline { get; set; }
 
-    // Native <dialog> element (#324 item 2).
+    // Native <dialog> element.
     private ElementReference _dialogRef;
     private bool _modalOpen;
 

@@ -12,7 +12,7 @@ using GarreLor.App.Shared.Services;
 namespace GarreLor.App.Shared.Components.Help;
 
 /// <summary>
-/// Top-header help affordance (#310 S6) — a "?" button that opens a small
+/// Top-header help affordance — a "?" button that opens a small
 /// dismissable popover with these items:
 /// <list type="bullet">
 ///   <item><description><b>"Restart this tour"</b> — only rendered when the
@@ -67,7 +67,7 @@ public class HelpMenuButton : ComponentBase, IDisposable
 
     /// <summary>
     /// The "Restart this tour" item is shown only on a registered-tour route
-    /// with the onboarding flag on — and, per #314 item 3, only a LOGGED-IN
+    /// with the onboarding flag on — and only a LOGGED-IN
     /// user (restart is pointless on a tour that can't persist).
     /// </summary>
     private bool ShowRestartItem =>

@@ -4,8 +4,8 @@ using GarreLor.Shared.DTOs;
 namespace GarreLor.App.Shared.Components.Home;
 
 /// <summary>
-/// Pure selection logic behind discover-grid category ordering (DEV_SPEC §6.3,
-/// LAB-68). No reactive state or framework dependency.
+/// Pure selection logic behind discover-grid category ordering.
+/// No reactive state or framework dependency.
 /// </summary>
 public static class BrowseCategorySelector
 {
@@ -29,7 +29,7 @@ public static class BrowseCategorySelector
     /// known affinity categories are kept in the given order, and the remaining
     /// slots are topped up from the other categories — by display order when
     /// <paramref name="seed"/> is empty, else by a stable seeded rank, so the
-    /// top-up stays the same across re-renders (DEV_SPEC §6.3). Returns at most
+    /// top-up stays the same across re-renders. Returns at most
     /// <see cref="GridSize"/> entries.
     /// </summary>
     public static List<CategoryDto> Select(
@@ -73,7 +73,7 @@ public static class BrowseCategorySelector
     }
 
     /// <summary>
-    /// 2-then-1 cadence (DEV_SPEC §6.3): consumes up to CadenceAffinityCount from
+    /// 2-then-1 cadence: consumes up to CadenceAffinityCount from
     /// <paramref name="affinityPicks"/> then CadenceTopUpCount from <paramref
     /// name="topUpPicks"/>, repeating until both lists are exhausted. Whichever
     /// list has entries left once the other runs out fills the remaining

@@ -5,8 +5,8 @@ using GarreLor.Shared.DTOs;
 namespace GarreLor.App.Shared.Components.Home;
 
 /// <summary>
-/// Composes a rail's display title from its finite <see cref="HomeRailType"/>
-/// (DEV_SPEC §6.4): a translated `{Name}`(display-only)/short-key template per
+/// Composes a rail's display title from its finite <see cref="HomeRailType"/>:
+/// a translated `{Name}`(display-only)/short-key template per
 /// type, or the neutral subject name verbatim for editorial/theme-fallback
 /// rails. Pure — no Blazor lifecycle, IStringLocalizer is supplied
 /// by the caller.

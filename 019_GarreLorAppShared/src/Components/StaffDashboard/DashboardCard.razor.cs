@@ -6,7 +6,7 @@ using GarreLor.App.Shared.Resources;
 namespace GarreLor.App.Shared.Components.StaffDashboard;
 
 /// <summary>
-/// The shared wrapper card behind every dashboard card on /management (#120): it owns
+/// The shared wrapper card behind every dashboard card on /management: it owns
 /// the loading/error states once, so the individual card components only supply
 /// the <see cref="Title"/>, the <see cref="DashboardCardState"/>, and a
 /// <see cref="ChildContent"/> body to show when the data has arrived.

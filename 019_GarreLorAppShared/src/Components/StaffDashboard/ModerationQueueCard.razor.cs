@@ -9,8 +9,8 @@ namespace GarreLor.App.Shared.Components.StaffDashboard;
 
 /// <summary>
 /// The &quot;what needs my attention right now&quot; card on /management: open
-/// reports (#114's queue), support tickets awaiting a staff reply (#118), and
-/// pending community voices (#117) — three live counts, each linked to its own
+/// reports, support tickets awaiting a staff reply, and
+/// pending community voices — three live counts, each linked to its own
 /// page. Loads its own data after the first render.
 /// </summary>
 public class ModerationQueueCard : ComponentBase

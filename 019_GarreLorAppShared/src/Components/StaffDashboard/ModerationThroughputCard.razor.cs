@@ -9,7 +9,7 @@ using GarreLor.App.Shared.Services;
 namespace GarreLor.App.Shared.Components.StaffDashboard;
 
 /// <summary>
-/// The moderation-throughput card on /management (#120): reports decided and tickets
+/// The moderation-throughput card on /management: reports decided and tickets
 /// resolved over the last 7 and 30 days, plus how old the oldest still-open report
 /// and the oldest still-open ticket are — the two numbers a growing backlog shows
 /// up in first even when the counts above it still look low.

@@ -8,7 +8,7 @@ using GarreLor.App.Shared.Services;
 namespace GarreLor.App.Shared.Components.StaffDashboard;
 
 /// <summary>
-/// The default-window platform-wide KPI card on /management (#120)
+/// The default-window platform-wide KPI card on /management
 /// — visits, unique sessions/users, finished stories, and pages read — with a
 /// &quot;view analytics&quot; footer link to the fuller <c>/management/analytics</c>
 /// page for an arbitrary date window.

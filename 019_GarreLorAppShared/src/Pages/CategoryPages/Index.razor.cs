@@ -389,7 +389,7 @@ public partial class Index : ComponentBase, IDisposable
         RebuildRootCategoryOrder();
     }
 
-    // PD #19: the user's top categories reorder the root mood grid. Loaded only when
+    // The user's top categories reorder the root mood grid. Loaded only when
     // personalisation is enabled and the user is signed in.
     private async Task LoadTopCategoryPreferencesAsync()
     {

@@ -42,18 +42,18 @@ namespace GarreLor.App.Shared.Pages.HomePages
         private bool _isOwnAuthor;
         private bool _isOffline;
 
-        // TOTO-0010 page-meta — per-author Featured highlights. Empty when the
+        // Per-author Featured highlights. Empty when the
         // API endpoint is unavailable; the page simply hides that section in
         // that case.
         private IReadOnlyList<ProfileHighlightDto> _highlights = Array.Empty<ProfileHighlightDto>();
 
-        // TOTO-0010 page-meta — full profile dto for cover/pronouns/headline/
+        // Full profile dto for cover/pronouns/headline/
         // location/website/social links/intro. Null when the API surface is
         // unavailable; the page hides those blocks while keeping the
-        // pre-TOTO-0010 surface intact.
+        // hero-only surface intact.
         private ProfileDetailsDto? _profileDetails;
 
-        // TOTO-0010-story-dod-parity-wave2 — Following preview block.
+        // Following preview block.
         private ProfileFollowingDto? _following;
         /// <summary>
         /// Size of the Following preview. The fetch asks for exactly this many.
@@ -94,7 +94,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
                     || _profileDetails.SocialLinks.Count > 0
                     || _profileDetails.Interests.Count > 0);
 
-        // TOTO-0014 v4.0.344.44: the title ladders pivot on the author's name
+        // The title ladders pivot on the author's name
         // and the dominant genre of their stories.
         private string AuthorMetaTitle
             => _author is null
@@ -133,7 +133,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
                     // With no stories there is no count or genre to quote, so a single fixed
                     // sentence is used.
                     if (storyCount <= 0) return L["AuthorDetail_MetaDescriptionNoStories", _author.Name].Value;
-                    // TOTO-0014 v4.0.344.44: dominant story genre of the author.
+                    // Dominant story genre of the author.
                     var dominantGenre = AuthorDominantGenre;
                     if (!string.IsNullOrEmpty(dominantGenre))
                     {
@@ -148,7 +148,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
                         var noBioFirst = SeoTextLadder.FirstInBand(noBioCandidates);
                         if (noBioFirst is not null) return noBioFirst;
 
-                        // TOTO-0014 v4.0.344.74: fall back to the longest
+                        // Fall back to the longest
                         // candidate that fits, else the shortest variant.
                         var noBioLongest = SeoTextLadder.LongestThatFits(noBioCandidates);
                         // `[^1]` is the shortest variant. It is used only when no candidate fits
@@ -156,7 +156,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
                         return noBioLongest.Length > 0 ? noBioLongest : noBioCandidates[^1];
                     }
 
-                    // TOTO-0014 v4.0.344.44: genre-less variant when there is
+                    // Genre-less variant when there is
                     // no dominant genre.
                     {
                         var noBioNoGenreCandidates = new List<string>
@@ -256,7 +256,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
 
                 var authorId = _author.Id;
 
-                // TOTO-0010-story-dod-parity-wave2 — fan out the four
+                // Fan out the four
                 // independent fetches in parallel.
                 var storiesTask = string.IsNullOrWhiteSpace(Slug)
                     ? ApiClient.GetStoriesByAuthorAsync(Id, includeAi: includeAi)
@@ -320,7 +320,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
         }
 
         /// <summary>
-        /// TOTO-0010 page-meta — fetches the per-author highlights list. Empty
+        /// Fetches the per-author highlights list. Empty
         /// when the endpoint is missing or the author has not yet pinned
         /// anything.
         /// </summary>
@@ -338,9 +338,9 @@ namespace GarreLor.App.Shared.Pages.HomePages
         }
 
         /// <summary>
-        /// TOTO-0010 page-meta — fetches the full profile bundle. Null when
+        /// Fetches the full profile bundle. Null when
         /// the endpoint is unavailable; the page surface degrades to the
-        /// pre-TOTO-0010 hero-only layout.
+        /// hero-only layout.
         /// </summary>
         private async Task<ProfileDetailsDto?> TryLoadProfileDetailsAsync(int authorId)
         {
@@ -350,7 +350,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
             }
             catch (Exception ex)
             {
-                // v3.21 — promoted from LogWarning: a details-fetch failure
+                // Promoted from LogWarning: a details-fetch failure
                 // silently degrades the page to hero-only, which is invisible
                 // to ops. Keep it out of Error triage noise.
                 Logger.LogInformation(ex, "Profile details fetch failed for authorId={AuthorId}; hiding the intro/cover blocks.", authorId);
@@ -359,7 +359,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
         }
 
         /// <summary>
-        /// TOTO-0010-story-dod-parity-wave2 — fetches the Following preview
+        /// Fetches the Following preview
         /// block (first 8). Null when the endpoint is unavailable.
         /// </summary>
         private async Task<ProfileFollowingDto?> TryLoadFollowingAsync(int authorId)
@@ -372,7 +372,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
             }
             catch (Exception ex)
             {
-                // v3.21 — promoted from LogWarning: hides the Following block
+                // Promoted from LogWarning: hides the Following block
                 // silently; not paged anywhere. Info keeps it visible without
                 // inflating Error counts.
                 Logger.LogInformation(ex, "Following fetch failed for authorId={AuthorId}; hiding the Following section.", authorId);
@@ -397,7 +397,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
 
         protected override async Task OnInitializedAsync()
         {
-            // v13.0.3.21-r13 — initialize from the CACHED value (no await) so
+            // Initialize from the CACHED value (no await) so
             // SSR + first WASM render use the user's actual auth state.
             _isLoggedIn = AuthState.IsLoggedIn;
             // Every subscription made here is removed in Dispose. Adding a handler here without
@@ -449,7 +449,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
             // API.
             if (_author is null || _isOwnAuthor || _followInFlight || !SocialGate.SocialEnabled) return;
 
-            // v13.0.3.21-r15 — read CACHED state + write a client-local
+            // Read CACHED state + write a client-local
             // breadcrumb so we can correlate "clicked button" → "POST fired"
             // → "server UPSERT outcome" without round-tripping the session
             // endpoint on every interaction (which adds tens of ms of latency
@@ -500,7 +500,7 @@ namespace GarreLor.App.Shared.Pages.HomePages
                     Logger.LogInformation(
                         "Follow toggle succeeded authorId={AuthorId} isFollowing={IsFollowing} followers={Followers}",
                         _author.Id, result.IsFollowing, result.FollowerCount);
-                    // v4.0.345.88 (P10 T100) — optimistic GA4 follow_author on
+                    // Optimistic GA4 follow_author on
                     // confirmed-new follow. unfollow deliberately not tracked.
                     if (result.IsFollowing && !previousIsFollowing)
                     {

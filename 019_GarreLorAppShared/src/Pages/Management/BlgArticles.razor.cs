@@ -11,15 +11,15 @@ using GarreLor.Shared.DTOs.BabyLoveGrowth;
 namespace GarreLor.App.Shared.Pages.Management;
 
 /// <summary>
-/// The BabyLoveGrowth dispatch review queue (MP6.2): an operator-facing index of
+/// The BabyLoveGrowth dispatch review queue: an operator-facing index of
 /// BLG articles, each with its composite guardrail badge, drilling into a per-article
 /// review page — metadata, findings, override, a <c>sandbox</c>ed <c>srcdoc</c>
 /// preview, and the approve/reject decision. Gated by the central
-/// <c>Platform.Staff</c> policy (decision #15).
+/// <c>Platform.Staff</c> policy.
 /// </summary>
 /// <remarks>
 /// <para>
-/// Confidentiality (#16): the client renders FETCHED data only. On a decision the
+/// Confidentiality: the client renders FETCHED data only. On a decision the
 /// client SENDS the <see cref="BlgArticleDetailDto.ContentHash"/> it approved so the
 /// server can refuse a mismatch (no silent overwrite). The preview reads the
 /// STORED <c>ContentHtml</c> — the client never re-derives it. The unresolved
@@ -70,10 +70,10 @@ public partial class BlgArticles : ComponentBase, IDisposable
     private bool _busy;
 
     // True while a Publish call is in flight, so a double-click cannot fire two
-    // concurrent publishes of the same article (MP6.4).
+    // concurrent publishes of the same article.
     private bool _publishBusy;
 
-    // Republish (MP6.5.0): `_republishBusy` while the call is in flight;
+    // Republish: `_republishBusy` while the call is in flight;
     // `_republishMessage` carries the non-headline outcomes (ContentChanged /
     // Postnomic); `_republishSucceeded` configures an accessible success status.
     // The headline `NotFound` message reuses `_errorMessage`.
@@ -81,20 +81,20 @@ public partial class BlgArticles : ComponentBase, IDisposable
     private string? _republishMessage;
     private bool _republishSucceeded;
 
-    // Operator Translation reattach/retry (MP6.5.2 §11): `_translationBusy` while the
+    // Operator Translation reattach/retry: `_translationBusy` while the
     // POST /translation is in flight; `_translationMessage` carries its non-headline
     // failure messages; the closed-door `NotFound` message routes through
     // `_errorMessage` (it reflects the queue row being absent / non-Published).
     private bool _translationBusy;
     private string? _translationMessage;
 
-    // MP6.6: the global auto-publish flag (GET/PUT /blg-articles/auto-publish). `null`
+    // The global auto-publish flag (GET/PUT /blg-articles/auto-publish). `null`
     // = UNKNOWN (load failed / not yet loaded) — rendered as an explicit unknown
-    // state, never a silent "off" (lesson #34).
+    // state, never a silent "off".
     private bool? _autoPublishEnabled;
     private bool _autoPublishLoading = true;
 
-    // MP6.6 suppression overrides (GET/PUT /blg-articles/override-flags). `null`
+    // Suppression overrides (GET/PUT /blg-articles/override-flags). `null`
     // list = unknown (not yet loaded / load failed), rendered as an explicit
     // unavailable message, never a silent default. `_overrideFlagsBusy` guards
     // a double-click while a PUT is in flight.
@@ -109,16 +109,16 @@ public partial class BlgArticles : ComponentBase, IDisposable
     private bool _autoPublishBusy;
     private string? _autoPublishError;
 
-    // MP6.7 social-auto-post flag (GET/PUT /blg-articles/social-auto-post) — a
+    // Social-auto-post flag (GET/PUT /blg-articles/social-auto-post) — a
     // parallel surface to auto-publish. `null` = UNKNOWN (load failed / not yet
-    // loaded), an explicit state never a silent "off" (lesson #34).
+    // loaded), an explicit state never a silent "off".
     private bool? _socialAutoPostEnabled;
     private bool _socialAutoPostLoading = true;
     private bool _socialAutoPostIsPreview;
     private bool _socialAutoPostBusy;
     private string? _socialAutoPostError;
 
-    // The center-modal override dialog (lesson #26 — NOT MudDialog).
+    // The center-modal override dialog (NOT MudDialog).
     private ElementReference _overrideDialog;
     private string _overrideCode = string.Empty;
     private string _overrideReason = string.Empty;
@@ -130,7 +130,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
     // second full list load.
     private bool _initialLoadDone;
 
-    // MP6.7: per-draft inline error state (keyed by `BlgSocialShareDraftDto.Id`),
+    // Per-draft inline error state (keyed by `BlgSocialShareDraftDto.Id`),
     // so a failed save/approve/dismiss on one focus card's draft surfaces
     // immediately without dirtying sibling drafts' state.
     private readonly Dictionary<int, string> _socialDraftErrors = new();
@@ -305,7 +305,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Loads the global social-auto-post flag (MP6.7) — same load/cache/explicit-
+    /// Loads the global social-auto-post flag — same load/cache/explicit-
     /// unknown pattern as <see cref="LoadAutoPublishFlagAsync"/>, never a silent off.
     /// </summary>
     private async Task LoadSocialAutoPostFlagAsync()
@@ -322,7 +322,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Flips the global social-auto-post flag (MP6.7) — same explicit-<c>true</c>/
+    /// Flips the global social-auto-post flag — same explicit-<c>true</c>/
     /// <c>false</c> two-segment control, disabled-when-Preview, inline-error-on-
     /// failure-with-cached-state-unchanged discipline as
     /// <see cref="SetAutoPublishAsync"/>.
@@ -350,7 +350,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
 
     /// <summary>
     /// Maps a known suppression code to its localized operator-facing description
-    /// line (MP6.6.5). An unrecognized code renders the raw code rather than a
+    /// line. An unrecognized code renders the raw code rather than a
     /// dead-end message.
     /// </summary>
     private string SuppressionDescription(string code) => code switch
@@ -410,7 +410,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
         {
             _overrideFlags[index] = result;
         }
-        // FlagSuppressedCodes is recomputed server-side per-fetch (MP6.6.6), so
+        // FlagSuppressedCodes is recomputed server-side per-fetch, so
         // re-select the open detail (if any) rather than leaving the per-card
         // column stale until the operator manually picks another row.
         if (_detail is not null)
@@ -648,7 +648,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
                 L["Error_PublishFailed_Postnomic", detail],
             BlgArticlePublishOutcome.TranslationFailed =>
                 L["Error_PublishFailed_Translation", detail],
-            // MP6.3: the pre-publish guardrail gate blocked this article — the
+            // The pre-publish guardrail gate blocked this article — the
             // localized copy carries the server's reason, mirroring the
             // translation-specific branch above.
             BlgArticlePublishOutcome.TranslationGuardrailBlocked =>
@@ -659,7 +659,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
 
     /// <summary>
     /// Refreshes the already-published canonical article through the REAL
-    /// republish endpoint (MP6.5.0), then re-fetches the detail. The
+    /// republish endpoint, then re-fetches the detail. The
     /// error-feedback/disable-while-busy shape mirrors
     /// <see cref="PublishAsync"/>.
     /// </summary>
@@ -709,8 +709,8 @@ public partial class BlgArticles : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Maps a republish outcome to its coaching message (MP6.5.0; NotFound split
-    /// to NotPublished/NoPost when MP6.5.1 wired the read-back), appending the
+    /// Maps a republish outcome to its coaching message (NotFound split
+    /// to NotPublished/NoPost when the read-back was wired), appending the
     /// server's structured failure reason (when present) so the operator sees
     /// WHY a translation step could not complete, not just that it failed.
     /// </summary>
@@ -722,14 +722,14 @@ public partial class BlgArticles : ComponentBase, IDisposable
 
         return outcome switch
         {
-            // `NotFound` keeps the pre-MP6.5.1 "row vanished between load and click"
+            // `NotFound` keeps the earlier "row vanished between load and click"
             // copy — it still fires for a genuinely missing row.
             BlgArticleRepublishOutcome.NotFound =>
                 L["Error_Republish_NotFound"],
-            // MP6.5.1 split: the body read-back found no rendered file at all.
+            // Split: the body read-back found no rendered file at all.
             BlgArticleRepublishOutcome.NotPublished =>
                 L["Error_Republish_NotPublished"],
-            // MP6.5.1 split: the row exists but carries no external post id.
+            // Split: the row exists but carries no external post id.
             BlgArticleRepublishOutcome.NoPostnomicPost =>
                 L["Error_Republish_NoPost"],
             BlgArticleRepublishOutcome.ContentChangedSinceReview =>
@@ -741,7 +741,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
                 L["Error_Republish_ImageIngest", detail],
             BlgArticleRepublishOutcome.TranslationFailed =>
                 L["Error_Republish_Translation", detail],
-            // MP6.3: the pre-republish guardrail gate blocked this article — the
+            // The pre-republish guardrail gate blocked this article — the
             // localized copy carries the server's reason, mirroring the
             // translation-specific branch above.
             BlgArticleRepublishOutcome.TranslationGuardrailBlocked =>
@@ -754,7 +754,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
 
     /// <summary>
     /// Re-attaches or retries a Failed/absent translation leg through the REAL
-    /// translation endpoint (MP6.5.2 §11). The error-feedback/disable-while-busy
+    /// translation endpoint. The error-feedback/disable-while-busy
     /// shape mirrors <see cref="RepublishAsync"/> — one feedback slot per panel.
     /// </summary>
     private async Task ReattachTranslationAsync()
@@ -946,7 +946,7 @@ public partial class BlgArticles : ComponentBase, IDisposable
         return row.WarningCount > 0 ? L["Badge_Warning", row.WarningCount] : L["Badge_Clean"];
     }
 
-    // --- MP6.7 focus-card social share drafts (fetched data only) ---
+    // --- Focus-card social share drafts (fetched data only) ---
 
     // Stable `data-testid` suffix for a network — the enum's lowercase name
     // (facebook / instagram / bluesky).

@@ -39,7 +39,7 @@ public class Engagement : ComponentBase, IDisposable
     [Inject] private IStringLocalizer<DeveloperResource> L { get; set; } = null!;
     [Inject] private IToastService Toast { get; set; } = null!;
     [Inject] private IClientTelemetry Telemetry { get; set; } = null!;
-    // #1341 — IAuthState drives the signed-in log breadcrumbs.
+    // IAuthState drives the signed-in log breadcrumbs.
     [Inject] private IAuthState AuthState { get; set; } = null!;
     [Inject] private IGarreLorApiClient Api { get; set; } = null!;
 
@@ -59,7 +59,7 @@ public class Engagement : ComponentBase, IDisposable
             new AnalyticsSeries("Favorites", System.Array.Empty<double>()),
             new AnalyticsSeries("Ratings", System.Array.Empty<double>()),
         });
-    // #1041/#1332 — fetch-once-after-the-user-loads (see AuthorCommitment).
+    // Fetch-once-after-the-user-loads (see AuthorCommitment).
     private bool _loadFailed;
     private bool _initialLoadDone;
     private int _loadVersion;
@@ -254,7 +254,7 @@ public class Engagement : ComponentBase, IDisposable
 
     private async Task ReloadAsync()
     {
-        // #1341 — diagnostic breadcrumb (see AuthorCommitment.ReloadAsync).
+        // Diagnostic breadcrumb (see AuthorCommitment.ReloadAsync).
         bool wasLoggedInAtStart = AuthState.IsLoggedIn;
         Logger.LogInformation(
             "Engagement analytics load — fetching data signedIn={SignedIn} sub={Sub}",
@@ -283,7 +283,7 @@ public class Engagement : ComponentBase, IDisposable
             // On failure _rows and _chartConfig are left unchanged, so the page shows the error
             // strip above the last successful data, or above the empty state on the first load.
             _loadFailed = true;
-            // #1341 — log + telemetry capture so the stack is kept.
+            // Log + telemetry capture so the stack is kept.
             Logger.LogError(
                 ex,
                 "Engagement analytics load — failed signedIn={SignedIn} sub={Sub}",
@@ -304,13 +304,13 @@ public class Engagement : ComponentBase, IDisposable
         }
         finally
         {
-            // #1332 — single final re-render after both the success and the
+            // Single final re-render after both the success and the
             // catch path have settled state.
             StateHasChanged();
         }
     }
 
-    // #1332 — grouped bar chart, one series per engagement metric across
+    // Grouped bar chart, one series per engagement metric across
     // categories. Single source of truth: the table reads from the same
     // `_rows` cache so the two views cannot drift.
     private void BuildChart(IReadOnlyList<AnalyticsCategoryEngagementDto> rows)
@@ -322,7 +322,7 @@ public class Engagement : ComponentBase, IDisposable
         // in each series belongs to labels[i]. With three categories, each of the four series
         // holds three values.
         IReadOnlyList<string> labels = rows.Select(r => r.CategoryName).ToList();
-        // #1332 — series names sourced from `Analytics_Engagement_*` so the
+        // Series names sourced from `Analytics_Engagement_*` so the
         // legend labels are translatable.
         IReadOnlyList<AnalyticsSeries> series = new[]
         {

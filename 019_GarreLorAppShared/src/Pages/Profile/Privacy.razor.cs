@@ -11,7 +11,7 @@ using GarreLor.Shared.Http;
 using GarreLor.Domain.Entities.Legal;
 
 /// <summary>
-/// SOS-572 #7: the self-service personal-data page. The
+/// The self-service personal-data page. The
 /// <see cref="GarreLor.App.Shared.Components.AdPrivacyPanel"/> already carries
 /// the consent/privacy settings, so this page adds the GDPR Articles 15 / 17 /
 /// 20 links and, for a signed-in reader, the download + erase actions.
@@ -79,7 +79,7 @@ public partial class Privacy : IDisposable
         {
             _deletionStatusProbed = true;
             _ = AuthState.IsLoggedIn;
-            // SOS-572 #7: best-effort probe for a pending-deletion banner.
+            // Best-effort probe for a pending-deletion banner.
             // A failure here must not blank the page, so the panel just stays
             // hidden.
             try

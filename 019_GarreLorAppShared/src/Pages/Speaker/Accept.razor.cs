@@ -12,7 +12,7 @@ using GarreLor.Shared.DTOs;
 namespace GarreLor.App.Shared.Pages.Speaker;
 
 /// <summary>
-/// ODIN-109 — public deep-link landing page for a speaker invitation token.
+/// Public deep-link landing page for a speaker invitation token.
 /// Route: <c>/speaker/accept/{Token}</c>.
 ///
 /// If the user is already authenticated with the Speaker role, the page auto-redeems

@@ -128,7 +128,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
             Type = LayerEditType.Image,
             Id = Guid.NewGuid().ToString("n")[..8],
             ImageBlobName = blobName,
-            ImageSource = CoverImageSource.Generated, // the ✨AI Pictures pick (v1.3.3 — 3)
+            ImageSource = CoverImageSource.Generated, // the ✨AI Pictures pick
         }), coalesce: false);
         // This is read after ApplyEdit so the index points at the layer just appended.
         _selected = _layers.Count - 1;
@@ -721,7 +721,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
                 Type = LayerEditType.Image,
                 Id = Guid.NewGuid().ToString("n")[..8],
                 ImageBlobName = result.Payload.BlobName,
-                ImageSource = CoverImageSource.Upload, // a FILE from the author — never library/generated (v1.3.3 — 3)
+                ImageSource = CoverImageSource.Upload, // a FILE from the author — never library/generated
             }), coalesce: false);
             // The new image layer becomes the selection.
             _selected = _layers.Count - 1;

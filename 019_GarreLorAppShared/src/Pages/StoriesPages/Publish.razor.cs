@@ -66,7 +66,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
     private bool _slugChecking;
     private int _slugCheckSeq;
     /// <summary>
-    /// ADR-12: the canonical slug is immutable after version 1 is published.
+    /// The canonical slug is immutable after version 1 is published.
     /// </summary>
     private bool _isSlugLockedToVersion1;
     private bool _draftLoadAttempted;
@@ -104,7 +104,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
         // Anonymous users see only the login prompt, so nothing is loaded for them.
         if (!AuthState.IsLoggedIn) return;
 
-        // Offline/degraded Publish (WRITING_PWA_SPEC §17): the offline services are optional.
+        // Offline/degraded Publish: the offline services are optional.
         _authoring = Services.GetService<IOfflineAuthoring>();
         _offlineDrafts = Services.GetService<IOfflineDraftStore>();
         // RefreshAsync runs before OfflineSupported is read, so the support check sees current
@@ -114,7 +114,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
 
         _categories = await ApiClient.GetCategoriesAsync();
 
-        // Phase 2: gate authoritative writes until the local draft has synced.
+        // Gate authoritative writes until the local draft has synced.
         if (OfflineSupported && Id > 0)
             await StartSyncGateAsync(Id);
 
@@ -272,7 +272,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
         }
         if (_draft is null) return;
 
-        // VS-06 / ADR-12: once version 1 is published the slug is frozen.
+        // Once version 1 is published the slug is frozen.
         _isSlugLockedToVersion1 = _draft.Version > 1;
 
         _title = _draft.Title ?? string.Empty;
@@ -561,7 +561,7 @@ public partial class Publish : ComponentBase, IAsyncDisposable
         // Returns true without saving when there is no draft or when publishing is blocked, so
         // callers cannot tell a skipped save from a successful one.
         if (_draft is null) return true;
-        // Once Phase 2 has deferred an authoritative write, further edits must
+        // Once the gate has deferred an authoritative write, further edits must
         // not attempt another live PATCH.
         if (PublishBlocked) return true;
 

@@ -281,7 +281,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
         // selection's fields, so waiting for the debounce after the switch stamps
         // the previous chapter's HTML onto the newly-selected chapter on the
         // server. The re-seed below depends on this: it reads from _draft, which
-        // must already hold the outgoing edit. company/garrelor.app#511.
+        // must already hold the outgoing edit.
         var fromChapterId = _selectedChapterId;
         // This must run before FlushChapterAsync and before _selectedChapterId changes. The flush
         // and the re-seed below both read the outgoing text from _draft.
@@ -313,7 +313,6 @@ public partial class Write : ComponentBase, IAsyncDisposable
         // fromChapterId. The re-seed below reads from _draft (in-memory), which
         // SyncSelectedChapterIntoDraft already updated, so the member can walk
         // away from a chapter that looks up to date but isn't.
-        // company/garrelor.app#501.
         if (_saveState == SaveState.Error)
         {
             Logger.LogWarning(
@@ -337,7 +336,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
             _draft?.Id, chapterId, _chapterContent.Length, _saveState);
         // The parked edit has nothing live behind it until this chapter is
         // selected again: the timer was dropped, it was not flushed. So
-        // selecting it back must arm a save (#578).
+        // selecting it back must arm a save.
         if (_chapterSaveRequeued)
         {
             // The flag is cleared before scheduling, so a save is armed once per re-selection.
@@ -371,7 +370,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
     // Save now = cancel every pending debounce and flush both layers right
     // away. A flush failure sets _saveState = Error, so the author sees the
     // failure surface immediately — the indicator is the feedback channel
-    // throughout this editor, no parallel toast mechanism. company/garrelor.app#493.
+    // throughout this editor, no parallel toast mechanism.
     private async Task SaveNowAsync()
     {
         if (_draft is null) return;
@@ -457,7 +456,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
 
         // Last-chance flush: on in-app navigation the debounced saves would
         // otherwise die with the component, silently dropping up to
-        // _autosaveDebounceMs of edits. company/garrelor.app#501.
+        // _autosaveDebounceMs of edits.
         var hadPendingAutosave =
             (_metaDebounce is { IsCancellationRequested: false }) ||
             (_chapterDebounce is { IsCancellationRequested: false });
@@ -477,7 +476,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
 
         // The attempt-only flush below exists to catch the in-flight debounced
         // edit; when every edit is already on the server it fired one empty
-        // PUT per navigation (#778).
+        // PUT per navigation.
         if (AllEditsSavedToServer)
         {
             Logger.LogDebug(
@@ -502,7 +501,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
     // Await a prior flush without letting its failure poison the next one. FlushChapterAsync records the
     // outgoing chapter's text before launching its save and does not await it — the save settles
     // _saveState from a timer callback, BEYOND the synchronous guard — so flush #2 can queue behind
-    // flush #1; #1 having failed must not veto an edit that has since recovered. company/garrelor.app#520.
+    // flush #1; #1 having failed must not veto an edit that has since recovered.
     internal static async Task RunAfterAsync(Task previous, Func<Task> run)
     {
         // A failed earlier flush is swallowed on purpose so that it never cancels the one queued

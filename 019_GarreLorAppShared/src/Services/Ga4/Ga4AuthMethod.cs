@@ -2,8 +2,8 @@ namespace GarreLor.App.Shared.Services.Ga4;
 
 /// <summary>
 /// Derives the platform-neutral authentication method for <c>sign_up</c>
-/// and <c>login</c> from the Auth0 identity token (<c>specs/analytics.md</c>
-/// §2.3): <c>"email"</c> when the sub prefix is <c>auth0</c>, otherwise
+/// and <c>login</c> from the Auth0 identity token:
+/// <c>"email"</c> when the sub prefix is <c>auth0</c>, otherwise
 /// the prefix lower-cased (e.g. <c>"google-oauth2"</c>).
 /// </summary>
 public static class Ga4AuthMethod

@@ -9,8 +9,8 @@ public readonly record struct Ga4SanitizedParameters(
     IReadOnlyList<string> RejectedKeys);
 
 /// <summary>
-/// Parameter sanitization for the GA4 deep tracker (<c>issue.md</c> D18,
-/// AC-G1). Pure logic with no platform dependency.
+/// Parameter sanitization for the GA4 deep tracker.
+/// Pure logic with no platform dependency.
 /// </summary>
 /// <remarks>
 /// PII protection, enforced in code rather than by convention:
@@ -23,7 +23,7 @@ public readonly record struct Ga4SanitizedParameters(
 /// </remarks>
 public static class Ga4EventParameters
 {
-    /// <summary>Allow-listed parameter keys (GA4 names from <c>specs/ga4-frontend.md</c> §4).</summary>
+    /// <summary>Allow-listed parameter keys (GA4 names).</summary>
     public static readonly IReadOnlySet<string> Allowed = new HashSet<string>(StringComparer.Ordinal)
     {
         Method,
@@ -126,7 +126,7 @@ public static class Ga4EventParameters
 
     /// <summary>
     /// Rounds a monetary value to 2 dp for the <c>purchase</c> event
-    /// (<c>specs/analytics.md</c> §9 — both platforms send 2 dp).
+    /// (both platforms send 2 dp).
     /// </summary>
     public static decimal NormalizeValue(decimal value)
     {

@@ -3,8 +3,8 @@ using System.Globalization;
 namespace GarreLor.App.Shared.Services.Ga4;
 
 /// <summary>
-/// Typed helpers for the closed deep-tracker event list
-/// (<c>specs/ga4-frontend.md</c> §4). Every helper funnels through
+/// Typed helpers for the closed deep-tracker event list.
+/// Every helper funnels through
 /// <see cref="IGa4EventTracker.TrackAsync"/>.
 /// </summary>
 /// <remarks>
@@ -172,8 +172,7 @@ public static class Ga4EventTrackerExtensions
 
     /// <summary>
     /// Client-side <c>purchase</c> after verification grants the pack. Value
-    /// is rounded to 2 dp and the currency uppercased per
-    /// <c>specs/analytics.md</c> §9.
+    /// is rounded to 2 dp and the currency uppercased.
     /// </summary>
     public static Task TrackPurchaseAsync(
         this IGa4EventTracker tracker,

@@ -4,8 +4,7 @@ using System.Text;
 namespace GarreLor.App.Shared.Services.Iap;
 
 /// <summary>
-/// Salted, non-reversible correlation for IAP telemetry identifiers
-/// (<c>issue.md</c> D18 work item 11, AC-T3).
+/// Salted, non-reversible correlation for IAP telemetry identifiers.
 /// </summary>
 /// <remarks>
 /// A user id, transaction id or purchase token must never leave the device;

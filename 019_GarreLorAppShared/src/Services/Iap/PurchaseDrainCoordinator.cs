@@ -4,8 +4,7 @@ using Microsoft.Extensions.Logging;
 namespace GarreLor.App.Shared.Services.Iap;
 
 /// <summary>
-/// Drains unfinished store purchases on the right events (<c>issue.md</c> D18
-/// work item 8, <c>specs/wasm-audit.md</c> D5).
+/// Drains unfinished store purchases on the right events.
 /// </summary>
 /// <remarks>
 /// A credit grant needs a signed-in user, so a purchase that completes while
@@ -23,7 +22,7 @@ public sealed class PurchaseDrainCoordinator : IDisposable
 {
     /// <summary>
     /// Diagnostic reason attached to a drain that was skipped because nobody
-    /// was signed in — the silent failure D18 work item 8 exists to surface.
+    /// was signed in — the silent failure this reason surfaces.
     /// Exposed so the attach decision can be designed against a contract
     /// rather than a string literal, and so a test can assert the exact
     /// reason the Diagnostics page reports.
@@ -73,7 +72,7 @@ public sealed class PurchaseDrainCoordinator : IDisposable
     /// Subscribes to auth changes so a drain stranded by a launch without a
     /// user is retried the moment one signs in. Idempotent; does not drain —
     /// the caller decides when a drain is allowed to start (cold launch has a
-    /// strictly ordered boot sequence, AC-A3 item 3).
+    /// strictly ordered boot sequence).
     /// </summary>
     public void Start()
     {

@@ -87,8 +87,8 @@ public static class SamsungIapRules
     };
 
     /// <summary>
-    /// Stable, machine-readable reason for an error code (specs/wasm-audit.md
-    /// D11) the frontend keys its localised copy on.
+    /// Stable, machine-readable reason for an error code
+    /// the frontend keys its localised copy on.
     /// </summary>
     public static string ReasonFor(int errorCode) => errorCode switch
     {

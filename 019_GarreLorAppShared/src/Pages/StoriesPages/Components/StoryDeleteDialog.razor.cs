@@ -11,7 +11,7 @@ using GarreLor.Shared.Configuration;
 namespace GarreLor.App.Shared.Pages.StoriesPages.Components;
 
 /// <summary>
-/// ODIN-74 — Author confirmation modal for story deletion.
+/// Author confirmation modal for story deletion.
 /// Shows story title + deletion notice + Confirm/Cancel.
 /// On success: closes, emits OnDeleted(graceEndsUtc) so the parent can redirect.
 /// On blocked or failed deletes: shows an inline error without closing.
@@ -39,7 +39,7 @@ public class StoryDeleteDialog : ComponentBase, IAsyncDisposable
     public EventCallback<DateTime?> OnDeleted { get; set; }
 
     /// <summary>
-    /// Fired after a successful admin-mode immediate delete. Part of ODIN-77.
+    /// Fired after a successful admin-mode immediate delete.
     /// </summary>
     [Parameter]
     public EventCallback OnDeletedImmediate { get; set; }
@@ -411,7 +411,7 @@ public class StoryDeleteDialog : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>
-    /// ODIN-77 — Admin Mode immediate-delete confirm. Differs from the author path in that
+    /// Admin Mode immediate-delete confirm. Differs from the author path in that
     /// there is no grace window: the story is removed the moment the admin clicks confirm.
     /// On success the parent's <see cref="OnDeletedImmediate"/> is invoked.
     /// </summary>

@@ -105,7 +105,7 @@ public partial class Index
 
     private async Task LoadAsync()
     {
-        // BLAZOR-WASM-AUTH-WAKE-001: touch authority BEFORE the request.
+        // Touch authority BEFORE the request.
         _ = AuthState.IsLoggedIn;
         _loading = true;
         _loadFailed = false;
@@ -205,7 +205,6 @@ public partial class Index
             return;
         }
 
-        // BLAZOR-WASM-AUTH-WAKE-001
         _ = AuthState.IsLoggedIn;
         _saving = true;
         _formMessage = null;
@@ -269,7 +268,6 @@ public partial class Index
             return;
         }
 
-        // BLAZOR-WASM-AUTH-WAKE-001
         _ = AuthState.IsLoggedIn;
         _deleting = true;
         _deleteFailed = false;
@@ -328,7 +326,6 @@ public partial class Index
             _catMessage = L["Cat_NameRequired"];
             return;
         }
-        // BLAZOR-WASM-AUTH-WAKE-001
         _ = AuthState.IsLoggedIn;
         _catBusy = true;
         _catMessage = null;
@@ -366,7 +363,6 @@ public partial class Index
             _catMessage = L["Cat_NameRequired"];
             return;
         }
-        // BLAZOR-WASM-AUTH-WAKE-001
         _ = AuthState.IsLoggedIn;
         _catBusy = true;
         _catMessage = null;
@@ -397,7 +393,6 @@ public partial class Index
 
     private async Task DeleteCategoryAsync(LeadCategoryDto c)
     {
-        // BLAZOR-WASM-AUTH-WAKE-001
         _ = AuthState.IsLoggedIn;
         _catBusy = true;
         _catMessage = null;
@@ -577,7 +572,6 @@ public partial class Index
             return;
         }
 
-        // BLAZOR-WASM-AUTH-WAKE-001
         _ = AuthState.IsLoggedIn;
         _importing = true;
         _importMessage = null;
