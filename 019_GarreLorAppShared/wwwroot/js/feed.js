@@ -2,7 +2,7 @@
 //   garreLorLazyRails     - fills home rails when their skeleton nears the viewport
 //   garreLorInfiniteScroll- loads the next page when a list's sentinel comes into view
 //   garreLorPullToRefresh - the touch pull-down gesture on native form factors
-//   garreLorCarousel      - arrows and first-interaction report for TorsaZo rails
+//   garreLorCarousel      - arrows and first-interaction report for Carousel rails
 //   garreLorAnimatedBg    - the decorative background canvas of the layout
 (function () {
     function call(ref, method, ...args) {

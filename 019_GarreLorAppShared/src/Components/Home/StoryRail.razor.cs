@@ -16,7 +16,7 @@ public partial class StoryRail : ComponentBase
     public Func<int, (int ProgressPercent, bool Completed)?>? ReadingProgressLookup { get; set; }
 
     /// <summary>
-    /// Passed straight to TorsaZo; this class never raises it.
+    /// Passed straight to Carousel; this class never raises it.
     /// </summary>
     [Parameter]
     public EventCallback OnFirstInteraction { get; set; }

@@ -56,7 +56,7 @@ public class RecommendationRow : ComponentBase, IDisposable
             builder.AddContent(7, Title);
             builder.CloseElement();
             builder.AddMarkupContent(8, "\r\n        ");
-            builder.OpenComponent<TorsaZo<RecoItem>>(9);
+            builder.OpenComponent<Carousel<RecoItem>>(9);
             // Built from _items rather than the local snapshot; Idx is the zero-based slot that
             // click analytics report, so the first card is slot 0.
             IReadOnlyList<RecoItem> carouselItems = _items.Select((r, i) => new RecoItem(r, i)).ToList();

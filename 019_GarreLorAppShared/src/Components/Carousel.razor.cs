@@ -11,13 +11,13 @@ namespace GarreLor.App.Shared.Components;
 /// Looping card track driven by the garreLorCarousel page script; the real items sit between a run
 /// of tail clones and a run of head clones.
 /// </summary>
-public class TorsaZo<TItem> : ComponentBase, IAsyncDisposable
+public class Carousel<TItem> : ComponentBase, IAsyncDisposable
 {
     [Inject] private IJSRuntime JS { get; set; } = null!;
     [Inject] private IStringLocalizer<GeneralResource> L { get; set; } = null!;
     private ElementReference _track;
     private IJSObjectReference? _handle;
-    private DotNetObjectReference<TorsaZo<TItem>>? _selfRef;
+    private DotNetObjectReference<Carousel<TItem>>? _selfRef;
     private bool _firstInteractionRaised;
     private int _renderedCount;
 
