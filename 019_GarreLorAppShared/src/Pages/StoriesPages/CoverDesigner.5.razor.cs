@@ -418,23 +418,23 @@ public partial class CoverDesigner : IAsyncDisposable
         /// These members read and write the page's fields directly, with no copy. A change made
         /// through EditorState is seen by the page at once, and the reverse is also true.
         /// </summary>
-        public string BgColor { get => ore._bgColor; set => ore._bgColor = value; }
-        public CoverGradientType BgGradientType { get => ore._bgGradientType; set => ore._bgGradientType = value; }
-        public double BgGradientAngle { get => ore._bgGradientAngle; set => ore._bgGradientAngle = value; }
+        public string BgColor { get => _page._bgColor; set => _page._bgColor = value; }
+        public CoverGradientType BgGradientType { get => _page._bgGradientType; set => _page._bgGradientType = value; }
+        public double BgGradientAngle { get => _page._bgGradientAngle; set => _page._bgGradientAngle = value; }
         /// <summary>
         /// The list itself is handed out, so adding or removing stops through it changes the page's
         /// background gradient.
         /// </summary>
-        public List<GradientStopEdit> BgGradientStops => ore._bgGradientStops;
-        public bool PromptUseCategory { get => ore._promptUseCategory; set => ore._promptUseCategory = value; }
-        public bool PromptUseDescription { get => ore._promptUseDescription; set => ore._promptUseDescription = value; }
-        public string PromptCustom { get => ore._promptCustom; set => ore._promptCustom = value; }
+        public List<GradientStopEdit> BgGradientStops => _page._bgGradientStops;
+        public bool PromptUseCategory { get => _page._promptUseCategory; set => _page._promptUseCategory = value; }
+        public bool PromptUseDescription { get => _page._promptUseDescription; set => _page._promptUseDescription = value; }
+        public string PromptCustom { get => _page._promptCustom; set => _page._promptCustom = value; }
         /// <summary>
         /// This is the live layer list. Reordering it changes drawing order on the page, and
         /// callers must clone entries before keeping them as a snapshot.
         /// </summary>
-        public List<LayerEdit> Layers => ore._layers;
-        public CoverLogoCorner LogoCorner { get => ore._logoCorner; set => ore._logoCorner = value; }
-        public bool LogoHidden { get => ore._logoHidden; set => ore._logoHidden = value; }
+        public List<LayerEdit> Layers => _page._layers;
+        public CoverLogoCorner LogoCorner { get => _page._logoCorner; set => _page._logoCorner = value; }
+        public bool LogoHidden { get => _page._logoHidden; set => _page._logoHidden = value; }
     }
 }

@@ -75,12 +75,12 @@ public partial class CoverDesigner
     /// </summary>
     private sealed partial class EditorState
     {
-        private CoverDesigner ore;
+        private CoverDesigner _page;
 
-        public EditorState(CoverDesigner page) => ore = page;
+        public EditorState(CoverDesigner page) => _page = page;
 
-        public CoverBackgroundKind BgKind { get => ore._bgKind; set => ore._bgKind = value; }
-        public string? BgBlobName { get => ore._bgBlobName; set => ore._bgBlobName = value; }
+        public CoverBackgroundKind BgKind { get => _page._bgKind; set => _page._bgKind = value; }
+        public string? BgBlobName { get => _page._bgBlobName; set => _page._bgBlobName = value; }
     }
 
     /// <summary>
