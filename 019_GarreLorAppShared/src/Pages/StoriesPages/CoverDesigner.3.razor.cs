@@ -11,7 +11,6 @@ using GarreLor.Domain.Categories;
 using GarreLor.Shared.Configuration;
 using GarreLor.Shared.DTOs;
 using System.Text.Json;
-using FluentWebKeyboardEventArgs = Microsoft.AspNetCore.Components.Web.KeyboardEventArgs;
 
 namespace GarreLor.App.Shared.Pages.StoriesPages;
 
@@ -431,7 +430,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
     /// <see cref="NudgeStep"/> of the frame, <see cref="NudgeStepCoarse"/> with shift; clamped to
     /// the frame.
     /// </summary>
-    void HandleCanvasKeyDown(FluentWebKeyboardEventArgs e)
+    void HandleCanvasKeyDown(KeyboardEventArgs e)
     {
         if (TryArrowDelta(e.Key, out var dx, out var dy))
             NudgeSelectedLayer(dx, dy, e.ShiftKey);
