@@ -3,7 +3,7 @@ using GarreLor.Shared.Content;
 
 namespace GarreLor.App.Shared.Components;
 
-/// <summary>Flow/paging helpers for <see cref="ReaderModal"/>.
+/// <summary>Flow/paging helpers for <see cref="StoryReader"/>.
 /// The model render splices inline SVG views at their <see cref="Slices"/>
 /// boundaries; these helpers expose the same page geometry for page counts, the
 /// naive/synced chapter-start maps, and the backend offset → page resolver.</summary>

@@ -4,7 +4,7 @@ using GarreLor.Shared.Content;
 namespace GarreLor.App.Shared.Components;
 
 /// <summary>Text stats over chapter body text. Pure statics so they are unit
-/// testable without a component harness; <see cref="ReaderModal"/> feeds them
+/// testable without a component harness; <see cref="StoryReader"/> feeds them
 /// <see cref="ReaderChapter.Content"/> (prose) only — never title, dedication, or
 /// the EpubRenderer+ frame/header/corner/motif chrome.</summary>
 public static class ReaderTextStats
