@@ -10,9 +10,9 @@ namespace GarreLor.Tests.AppShared;
 
 /// <summary>
 /// Management, admin FAQ, moderation settings, story insights and speaker delivery screens
-/// (group 3), rendered through the router on group 2's app set-up and local JSON API.
+/// rendered through the router with credits and voice sharing on, 019's own services and a local JSON API.
 /// </summary>
-public sealed class PagesGroup3Tests : IAsyncLifetime
+public sealed class ManagementAndAdminPagesTests : IAsyncLifetime
 {
     private readonly AppPageHost _app = new(new StaticFeatureFlags(creditsEnabled: true, voiceSharingEnabled: true));
 

@@ -8,10 +8,10 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GarreLor.Tests.AppShared;
 
 /// <summary>
-/// The subscription and story diff views, rendered through the router on group 2's app set-up and
-/// local JSON API.
+/// The subscription, voice offer and story detail pages, rendered through the router with credits and voice
+/// sharing on, 019's own services and a local JSON API.
 /// </summary>
-public sealed class PagesGroup2ViewsTests : IAsyncLifetime
+public sealed class SubscriptionVoiceOfferAndStoryDetailPagesTests : IAsyncLifetime
 {
     private readonly AppPageHost _app = new(new StaticFeatureFlags(creditsEnabled: true, voiceSharingEnabled: true));
 

@@ -6,7 +6,7 @@ using GarreLor.Shared.Authors;
 namespace GarreLor.Tests.AppShared;
 
 /// <summary>Rules the reader, category and author pages rest on.</summary>
-public sealed class PagesGroup1RulesTests
+public sealed class ReaderAndPublicPageRulesTests
 {
     [Theory]
     [InlineData("fantasy/urban", "urban")]

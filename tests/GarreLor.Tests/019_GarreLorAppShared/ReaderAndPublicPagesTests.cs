@@ -8,7 +8,7 @@ namespace GarreLor.Tests.AppShared;
 /// Reader, account and public screens rendered through 019's own services and the GarreLor API
 /// client against a local handler that answers JSON by path (404 for anything else).
 /// </summary>
-public sealed class PagesGroup1Tests : IAsyncLifetime
+public sealed class ReaderAndPublicPagesTests : IAsyncLifetime
 {
     private readonly AppPageHost _app = new();
 

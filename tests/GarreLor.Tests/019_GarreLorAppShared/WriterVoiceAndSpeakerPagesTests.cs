@@ -8,10 +8,10 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GarreLor.Tests.AppShared;
 
 /// <summary>
-/// Writer, voice and speaker screens (group 2) rendered through the router with 019's own services,
+/// Writer, voice and speaker screens rendered through the router with 019's own services,
 /// the app's dev-mock sign-in and the GarreLor API client against a local JSON handler.
 /// </summary>
-public sealed class PagesGroup2Tests : IAsyncLifetime
+public sealed class WriterVoiceAndSpeakerPagesTests : IAsyncLifetime
 {
     private readonly AppPageHost _app = new(new StaticFeatureFlags(creditsEnabled: true, voiceSharingEnabled: true));
 
