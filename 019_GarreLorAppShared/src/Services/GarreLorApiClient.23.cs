@@ -13,7 +13,7 @@ using GarreLor.Shared.DTOs.Finance;
 namespace GarreLor.App.Shared.Services;
 
 /// <summary>
-/// Typed HTTP client used by every Blazor page to talk to obapi.
+/// Typed HTTP client used by every Blazor page to talk to the GarreLor API.
 /// Methods return null / false on transport or HTTP failures so the UI can
 /// show a friendly empty state instead of crashing the page.
 /// </summary>
