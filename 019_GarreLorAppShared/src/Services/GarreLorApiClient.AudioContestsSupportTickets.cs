@@ -11,7 +11,7 @@ using StoryAudioProvider = GarreLor.Domain.Entities.StoryAudioProvider;
 namespace GarreLor.App.Shared.Services;
 
 /// <summary>
-/// The members of <see cref="IGarreLorApiClient"/> that no other piece of the client holds:
+/// The <c>GetJson</c> and <c>GetList</c> read helpers, and the client's endpoints for
 /// profile details, reading progress, voices and story audio, audio discovery, the assistant,
 /// search-index administration, the test championship, contests, writer terms, support tickets,
 /// help categories and verified-voice requests. Like the rest of the client, reads answer

@@ -18,7 +18,7 @@ public sealed class ResourceKeysTests
     public void Every_literal_localizer_key_is_in_the_resx_of_its_class()
     {
         var src = Path.Combine(RepositoryRoot(), "019_GarreLorAppShared", "src");
-        // A component's pieces (X.razor, X.razor.cs, X.2.cs) share its localizers; a piece in another folder that
+        // A component's pieces (X.razor, X.razor.cs, X.Rendering.cs) share its localizers; a piece in another folder that
         // declares none takes those of the pieces of the same name.
         var pieces = Directory.EnumerateFiles(src, "*.*", SearchOption.AllDirectories)
             .Where(p => p.EndsWith(".cs") || p.EndsWith(".razor"))
