@@ -8,7 +8,7 @@ namespace GarreLor.App.Shared.Services;
 
 /// <summary>
 /// Merges this browser's locally-kept reading progress into the user's
-/// server-side <c>UserStoryProgress</c> rows — the #248 cross-device
+/// server-side <c>UserStoryProgress</c> rows — the cross-device
 /// merge. Additive-only on the server; see
 /// <see cref="MergeReadingProgressRequestDto"/>. A single bounded POST,
 /// safe to retry (the server clamps re-merged progress, it never
@@ -89,7 +89,7 @@ public partial class GarreLorApiClient
             // server's text and the mapped reason.
             var bodyExcerpt = await ReadBodyExcerptAsync(response, ct);
             // Name the most common non-success reasons explicitly so the
-            // 401s observed on /profile (#319) land with a clear cause —
+            // 401s observed on /profile land with a clear cause —
             // the bearer-token handler reads AuthState/HttpContext and
             // forwards `Bearer <jwt>`; a 401 here means that lookup
             // failed and the API treated us as anonymous.
@@ -177,7 +177,7 @@ public partial class GarreLorApiClient
             {
                 // Read the body once for log forensics — ASP.NET handler/policy
                 // exceptions during this call surface in Sentry as 500s
-                // (GARRELOR-WEB-4 family incident), but the user-visible toast
+                // but the user-visible toast
                 // still collapses to the inline "Something went wrong..." alert
                 // because the contract forbids leaking server error_code vocab
                 // to the page. The bodyExcerpt lands in Sentry breadcrumbs so
@@ -235,8 +235,8 @@ public partial class GarreLorApiClient
             if (!response.IsSuccessStatusCode)
             {
                 // Same forensics contract as CompleteProfileAsync — log only,
-                // page-level error mapping unchanged. See #340 GARRELOR-WEB-4
-                // family incident for why this matters.
+                // page-level error mapping unchanged. See CompleteProfileAsync
+                // for why this matters.
                 var bodyExcerpt = await SafeReadProfileBodyExcerptAsync(response, ct);
                 logger.LogWarning(
                     "UpdateExtendedProfileAsync non-success status={Status} bodyExcerpt={Body}. Returning null; UI will show generic error.",
@@ -315,7 +315,7 @@ public partial class GarreLorApiClient
     }
 
     /// <summary>
-    /// Reads the caller's current theme + mode over the wire (#360 v81.14.0).
+    /// Reads the caller's current theme + mode over the wire.
     /// Used on every WASM boot to detect a local↔server drift; the local
     /// boot script always wins for the first paint, so a null/throwing
     /// response simply leaves the page rendering locally. 401 (no session)
@@ -347,7 +347,7 @@ public partial class GarreLorApiClient
         // merge step. An unexpected exception (e.g. JSON shape mismatch, missing
         // column on a stale API deploy) is logged at Warning so silent
         // regressions surface in Sentry. Catch still returns null so the page
-        // keeps rendering the local-cookie paint — the outage scenario #360 defends.
+        // keeps rendering the local-cookie paint — the outage scenario it defends.
         catch (Exception ex)
         {
             // The catch-all runs after the transient filter, so only exceptions that filter
@@ -359,7 +359,7 @@ public partial class GarreLorApiClient
 
     /// <summary>
     /// Mirrors the chosen theme + mode into the server-side
-    /// <c>UserProfile.Theme</c> / <c>ThemeMode</c> columns (#360 v81.14.0).
+    /// <c>UserProfile.Theme</c> / <c>ThemeMode</c> columns.
     /// Symmetry partner of <see cref="UpdateExtendedProfileAsync"/> — same
     /// PutAsJsonAsync pattern, same transport-error swallow contract.
     /// Returns true on a 2xx response so the caller can stop retrying;
@@ -398,7 +398,7 @@ public partial class GarreLorApiClient
     }
 
     /// <summary>
-    /// Reads the caller's stored AI-content display preference (#787).
+    /// Reads the caller's stored AI-content display preference.
     /// Called once on Blazor WASM sign-in to reconcile the localStorage value
     /// against the server column (same pattern as <see cref="GetThemeAsync"/>).
     /// Returns null on any non-success or transport failure so the caller
@@ -434,8 +434,8 @@ public partial class GarreLorApiClient
     }
 
     /// <summary>
-    /// Writes the chosen AI-content display preference to the server column
-    /// (#787). Fire-and-forget on toggle — the next toggle re-attempts with the
+    /// Writes the chosen AI-content display preference to the server column.
+    /// Fire-and-forget on toggle — the next toggle re-attempts with the
     /// freshest local state. Returns true on 2xx so callers can stop retrying.
     /// </summary>
     public async Task<bool> PutAiContentPreferenceAsync(AiContentPreferenceDto request, CancellationToken ct = default)
@@ -467,7 +467,7 @@ public partial class GarreLorApiClient
     }
 
     /// <summary>
-    /// Reads the curated time-zone list (#774). A non-success response logs
+    /// Reads the curated time-zone list. A non-success response logs
     /// at Warning so Sentry sees a sustained outage; every failure returns
     /// an empty list so the picker degrades to "Auto (UTC)".
     /// </summary>
@@ -502,7 +502,7 @@ public partial class GarreLorApiClient
     }
 
     /// <summary>
-    /// Stamps the user's resolved IANA time-zone id (#774). Returns true on
+    /// Stamps the user's resolved IANA time-zone id. Returns true on
     /// a 2xx response so the caller can stop retrying; false on non-success
     /// / transport failure.
     /// </summary>
@@ -537,8 +537,8 @@ public partial class GarreLorApiClient
     }
 
     /// <summary>
-    /// Stamps the user's preferred language for outbound comms (#307 Step 4
-    /// DB half) via <c>PUT /api/profile/locale</c>. Returns true on 2xx,
+    /// Stamps the user's preferred language for outbound comms
+    /// via <c>PUT /api/profile/locale</c>. Returns true on 2xx,
     /// false on non-success / transport failure.
     /// </summary>
     public async Task<bool> SetPreferredLanguageAsync(string language, CancellationToken ct = default)
@@ -570,8 +570,8 @@ public partial class GarreLorApiClient
 
     /// <summary>
     /// Saves the user's name fields to the server-side
-    /// <c>UserProfile.FirstName/MiddleName/LastName</c> columns (#374
-    /// v82.1.0) behind PUT /api/profile/names. Returns true on a 2xx response.
+    /// <c>UserProfile.FirstName/MiddleName/LastName</c> columns
+    /// behind PUT /api/profile/names. Returns true on a 2xx response.
     /// </summary>
     public async Task<bool> UpdateNamesAsync(string firstName, string middleName, string lastName, CancellationToken ct = default)
     {
@@ -723,7 +723,7 @@ public partial class GarreLorApiClient
                     // reading the body goes to the outer catches and is classified like a send
                     // failure.
                     var result = await response.Content.ReadFromJsonAsync<TextCheckResultDto>(callCt);
-                    // The typed degraded answer (#799): the API answered 200 but the grammar
+                    // The typed degraded answer: the API answered 200 but the grammar
                     // check itself couldn't run. Treated like a 'no result' transient — the
                     // API-side tracker owns the alert.
                     if (result is { Unavailable: true })

@@ -214,7 +214,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
         }
         catch (Exception ex) when (IsTransientNetworkException(ex))
         {
-            // PRO-75 — network/abort failure is distinguishable from a real server error.
+            // Network/abort failure is distinguishable from a real server error.
             logger.LogWarning(ex, "{Op} transient network failure offerId={OfferId}", op, id);
             // Transient failures are warnings; anything unexpected falls through to the
             // error-level catch below.
