@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using GarreLor.Ads.Abstractions;
@@ -113,7 +114,7 @@ public class AdBanner : ComponentBase, IDisposable
 
     protected override async Task OnInitializedAsync()
     {
-        _authState = Services.GetService(typeof(IAuthState)) as IAuthState;
+        _authState = Services.GetService<IAuthState>();
         // This subscription is removed in Dispose. Without that, the auth service would keep this
         // instance alive and keep calling into it after it is gone.
         if (_authState is not null) _authState.OnAuthChanged += OnAuthChanged;
@@ -122,7 +123,7 @@ public class AdBanner : ComponentBase, IDisposable
 
     private async Task LoadAsync()
     {
-        var logger = Services.GetService(typeof(ILogger<AdBanner>)) as ILogger<AdBanner>;
+        var logger = Services.GetService<ILogger<AdBanner>>();
         // _shouldRender is set before any await, so the very first render already knows whether
         // the slot is gated off.
         _shouldRender = AdAudience.ShouldShowAds;
@@ -138,7 +139,7 @@ public class AdBanner : ComponentBase, IDisposable
         }
 
         // Tell the story context which story this slot belongs to.
-        (Services.GetService(typeof(IAdStoryContext)) as IAdStoryContext)?.Set(Placement, StoryId);
+        Services.GetService<IAdStoryContext>()?.Set(Placement, StoryId);
 
         // ??= keeps one token source per instance across reloads. It is nulled only when ads are
         // turned off, so a later reload creates a fresh one.

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
@@ -194,7 +195,7 @@ public class AdInterstitial : ComponentBase, IAsyncDisposable
     private async Task LoadAsync()
     {
         _isLoading = true;
-        var logger = Services.GetService(typeof(ILogger<AdInterstitial>)) as ILogger<AdInterstitial>;
+        var logger = Services.GetService<ILogger<AdInterstitial>>();
         try
         {
             if (!AdAudience.ShouldShowAds)
@@ -209,7 +210,7 @@ public class AdInterstitial : ComponentBase, IAsyncDisposable
                 return;
             }
 
-            (Services.GetService(typeof(IAdStoryContext)) as IAdStoryContext)?.Set(Placement, StoryId);
+            Services.GetService<IAdStoryContext>()?.Set(Placement, StoryId);
             // The deadline is owned by this method. The filter below swallows only its own
             // timeout, and other cancellations propagate to the caller.
             using var loadCts = new CancellationTokenSource(s_loadTimeout);

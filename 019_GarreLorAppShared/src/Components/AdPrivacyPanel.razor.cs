@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using GarreLor.App.Shared.Resources;
 using GarreLor.App.Shared.Services;
@@ -104,8 +105,8 @@ public class AdPrivacyPanel : ComponentBase
     {
         // GetService rather than injection: a missing registration yields null instead of failing
         // the component.
-        _consent = Services.GetService(typeof(IAdConsentService)) as IAdConsentService;
-        L = (Services.GetService(typeof(IStringLocalizer<AdPrivacyResource>)) as IStringLocalizer<AdPrivacyResource>)!;
+        _consent = Services.GetService<IAdConsentService>();
+        L = Services.GetService<IStringLocalizer<AdPrivacyResource>>()!;
     }
 
     /// <summary>

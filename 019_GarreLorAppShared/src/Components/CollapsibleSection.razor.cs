@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 
 namespace GarreLor.App.Shared.Components;
@@ -137,7 +138,7 @@ public class CollapsibleSection : ComponentBase
         _moduleLoadAttempted = true;
         // Resolved optionally so the component still renders where no IJSRuntime is registered;
         // the section then stays plain native details.
-        var jsRuntime = Services.GetService(typeof(IJSRuntime)) as IJSRuntime;
+        var jsRuntime = Services.GetService<IJSRuntime>();
         if (jsRuntime is null)
         {
             return;

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using GarreLor.App.Shared.Resources;
@@ -34,9 +35,9 @@ public class OfflineIndicator : ComponentBase, IDisposable
     {
         // All three services are optional; if any is unregistered it stays null, and the matching
         // feature turns off instead of throwing.
-        _connectivity = Services.GetService(typeof(IConnectivityState)) as IConnectivityState;
-        _probe = Services.GetService(typeof(IConnectivityProbe)) as IConnectivityProbe;
-        _authState = Services.GetService(typeof(IAuthState)) as IAuthState;
+        _connectivity = Services.GetService<IConnectivityState>();
+        _probe = Services.GetService<IConnectivityProbe>();
+        _authState = Services.GetService<IAuthState>();
 
         // With no connectivity state the banner never subscribes and never shows.
         if (_connectivity is null)

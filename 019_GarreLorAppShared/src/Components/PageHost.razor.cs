@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.DependencyInjection;
 using GarreLor.App.Shared.Services.Offline;
 
 namespace GarreLor.App.Shared.Components;
@@ -29,7 +30,7 @@ _boundary.Recover();
 return ReconnectOutcome.RecoveredFromError;
 }
 
-var signal = Services.GetService(typeof(PageReconnectSignal)) as PageReconnectSignal;
+var signal = Services.GetService<PageReconnectSignal>();
 if (signal?.HasFailedLoad == true)
 {
 // A new key value forces the whole page subtree to remount, rerunning its initial load.

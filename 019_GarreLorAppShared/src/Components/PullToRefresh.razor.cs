@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using GarreLor.App.Shared.Services;
 
@@ -59,7 +60,7 @@ public class PullToRefresh : ComponentBase, IAsyncDisposable
     protected override void OnInitialized()
     {
         // GetService returns null when no form factor is registered, which is treated as web.
-        var ff = Services.GetService(typeof(IFormFactor)) as IFormFactor;
+        var ff = Services.GetService<IFormFactor>();
         _native = ff is not null
             && !string.Equals(ff.GetFormFactor(), "Web", StringComparison.OrdinalIgnoreCase);
     }

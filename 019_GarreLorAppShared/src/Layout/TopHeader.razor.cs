@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using GarreLor.App.Shared.Components.Help;
 using GarreLor.App.Shared.Resources;
@@ -301,7 +302,7 @@ public class TopHeader : ComponentBase, IDisposable
 
         // Form-factor lookup for the Tip() gate. Web = the only platform
         // where `title` tooltips are rendered.
-        _isWeb = (Services.GetService(typeof(IFormFactor)) as IFormFactor)?.GetFormFactor() == "Web";
+        _isWeb = Services.GetService<IFormFactor>()?.GetFormFactor() == "Web";
 
         // Test mode is decided once, before first paint: external checkout
         // must be allowed and the configured publishable key a test key.

@@ -8,6 +8,7 @@ using System.Runtime.ExceptionServices;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using GarreLor.App.Shared.Components;
@@ -103,7 +104,7 @@ public partial class Index : ComponentBase, IDisposable
         AiFilter.OnChanged += HandleAiFilterChanged;
 
         // Refresh the offline shelf when more starter packs arrive.
-        _starterSet = Services.GetService(typeof(BundledStarterSet)) as BundledStarterSet;
+        _starterSet = Services.GetService<BundledStarterSet>();
         if (_starterSet is not null)
         {
             _starterSet.Imported += HandleStarterSetImported;
