@@ -139,8 +139,8 @@ public class GrantCreditsPanel : ComponentBase
         foreach (var amount in _options!.Amounts)
         {
             builder.OpenElement(11, "option");
-            builder.AddAttribute(12, "value", (object)amount);
-            builder.AddContent(13, (object)amount);
+            builder.AddAttribute(12, "value", amount);
+            builder.AddContent(13, amount);
             builder.CloseElement();
         }
 

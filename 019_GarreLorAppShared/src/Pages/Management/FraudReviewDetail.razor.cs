@@ -276,8 +276,8 @@ public class FraudReviewDetail : ComponentBase, IDisposable
             builder.CloseElement();
             builder.OpenElement(170, "div");
             builder.AddAttribute(171, "style", "font-family: monospace; font-size: 0.85em;");
-            builder.AddAttribute(172, "title", (object)proposalId);
-            builder.AddContent(174, (object)proposalId);
+            builder.AddAttribute(172, "title", proposalId);
+            builder.AddContent(174, proposalId);
             builder.CloseElement();
             builder.CloseElement();
         }

@@ -170,7 +170,7 @@ public class ReadAlong : ComponentBase, IAsyncDisposable
                     // data-s is the sentence's position in _sentences. setActive receives the same
                     // index, so the numbering must stay global across paragraphs, not restart per
                     // paragraph.
-                    builder.AddAttribute(65, "data-s", (object)sentence.GlobalIndex);
+                    builder.AddAttribute(65, "data-s", sentence.GlobalIndex);
                     builder.AddAttribute(66, CssScope);
                     builder.AddContent(67, sentence.Text);
                     builder.CloseElement();

@@ -987,7 +987,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
         builder.AddAttribute(582, "data-testid", "write-category-select-0");
         // The id is passed as an object so it renders as its number text, matching the option
         // values below. A path entry of 0 selects the default option.
-        builder.AddAttribute(583, "value", (object)_categoryPath[0]);
+        builder.AddAttribute(583, "value", _categoryPath[0]);
         builder.AddAttribute(584, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs e) => OnCategoryLevelChanged(0, e)));
         builder.AddAttribute(585, scope);
         builder.OpenElement(586, "option");
@@ -1000,7 +1000,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
         foreach (CategoryDto category in _categories.Where(c => c.ParentCategoryId == null))
         {
             builder.OpenElement(590, "option");
-            builder.AddAttribute(591, "value", (object)category.Id);
+            builder.AddAttribute(591, "value", category.Id);
             builder.AddAttribute(592, scope);
             builder.AddContent(593, category.Name);
             builder.CloseElement();
@@ -1049,7 +1049,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
             builder.AddAttribute(612, "data-testid", $"write-category-select-{lvl}");
             // The selected value comes from the path slot for this level. An id missing from the
             // options leaves the browser showing no match.
-            builder.AddAttribute(613, "value", (object)_categoryPath[lvl]);
+            builder.AddAttribute(613, "value", _categoryPath[lvl]);
             // The handler receives the copied lvl, not the loop variable. With the loop variable,
             // every select would report the final value of level.
             builder.AddAttribute(614, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs e) => OnCategoryLevelChanged(lvl, e)));
@@ -1062,7 +1062,7 @@ public partial class Write : ComponentBase, IAsyncDisposable
             foreach (CategoryDto option in options)
             {
                 builder.OpenElement(620, "option");
-                builder.AddAttribute(621, "value", (object)option.Id);
+                builder.AddAttribute(621, "value", option.Id);
                 builder.AddAttribute(622, scope);
                 builder.AddContent(623, option.Name);
                 builder.CloseElement();
