@@ -395,7 +395,7 @@ public class AudioPlayerState : IAudioPlayerState, IAsyncDisposable
     }
 
     private string? CurrentStoryArtworkUrl() =>
-        CurrentStory?.CoverUrl is { } cover ? CoverVariants.WithWidth(cover, 440) : null;
+        CurrentStory?.CoverUrl is { } cover ? CoverVariants.WithWidth(cover, CoverVariants.NativeArtworkWidth) : null;
 
     /// <summary>
     /// Source priority: a local file first, then ordered segments, then the per-chapter server URL.

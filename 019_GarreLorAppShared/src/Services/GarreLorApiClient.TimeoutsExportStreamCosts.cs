@@ -44,7 +44,7 @@ public partial class GarreLorApiClient : IGarreLorApiClient
     /// 200,000-character chapter.
     /// </summary>
     public static readonly TimeSpan MaxTextCheckClientBudget =
-        TextCheckClientBudgetFor(200000);
+        TextCheckClientBudgetFor(MaxAcceptedTextLength);
 
     /// <summary>
     /// Private response and payload shapes used to deserialize small JSON bodies elsewhere in this

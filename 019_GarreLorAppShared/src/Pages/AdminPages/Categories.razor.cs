@@ -1152,7 +1152,7 @@ public class Categories : ComponentBase
         // Optimistic local update: re-stamp the affected siblings' DisplayOrder
         // values (10, 20, ...) so the UI already reflects the new order before
         // the round trip.
-        for (var i = 0; i < siblings.Count; i++) siblings[i].DisplayOrder = (i + 1) * 10;
+        for (var i = 0; i < siblings.Count; i++) siblings[i].DisplayOrder = (i + 1) * DisplayOrderStep;
         StateHasChanged();
 
         _busy = true;

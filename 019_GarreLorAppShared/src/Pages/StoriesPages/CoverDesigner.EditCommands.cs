@@ -85,7 +85,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
     private void AddBgGradientStop()
     {
         // Stops are capped at 4. A new stop is appended white at position 1.0, the far end.
-        if (_bgGradientStops.Count >= 4)
+        if (_bgGradientStops.Count >= MaxGradientStops)
             return;
         ApplyEdit(s => s.BgGradientStops.Add(new GradientStopEdit { Color = "#FFFFFF", Pos = 1.0 }), coalesce: false);
     }
@@ -93,7 +93,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
     private void RemoveBgGradientStop(int index)
     {
         // At 2 stops removal is refused, as are out-of-range indexes.
-        if (_bgGradientStops.Count <= 2 || (uint)index >= (uint)_bgGradientStops.Count)
+        if (_bgGradientStops.Count <= MinGradientStops || (uint)index >= (uint)_bgGradientStops.Count)
             return; // a gradient stays ≥2 stops
         ApplyEdit(s => s.BgGradientStops.RemoveAt(index), coalesce: false);
     }
@@ -485,7 +485,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
 
     private void AddFillGradientStop()
     {
-        if (SelectedLayer is not LayerEdit layer || layer.FillGradientStops.Count >= 4)
+        if (SelectedLayer is not LayerEdit layer || layer.FillGradientStops.Count >= MaxGradientStops)
             return;
         var i = _selected;
         ApplyEdit(s => s.Layers[i].FillGradientStops.Add(
@@ -495,7 +495,7 @@ public partial class CoverDesigner : ComponentBase, IAsyncDisposable
     private void RemoveFillGradientStop(int index)
     {
         if (SelectedLayer is not LayerEdit layer
-            || layer.FillGradientStops.Count <= 2
+            || layer.FillGradientStops.Count <= MinGradientStops
             || (uint)index >= (uint)layer.FillGradientStops.Count)
             return; // a gradient stays ≥2 stops
         var i = _selected;

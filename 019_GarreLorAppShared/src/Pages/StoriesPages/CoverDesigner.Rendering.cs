@@ -428,7 +428,7 @@ public partial class CoverDesigner : IAsyncDisposable
                             // A gradient keeps at least two stops. Removing is disabled at two, so
                             // the remove handler is never offered a list that would drop below
                             // that.
-                            builder.AddAttribute(254, "disabled", _bgGradientStops.Count <= 2);
+                            builder.AddAttribute(254, "disabled", _bgGradientStops.Count <= MinGradientStops);
                             builder.AddAttribute(255, "aria-label", L["CoverDesigner_GradientStopRemove"].Value);
                             builder.AddAttribute(256, "data-testid", $"cover-designer-bg-gradient-stop-remove-{stopIndex}");
                             builder.AddAttribute(257, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoveBgGradientStop(stopIndex)));
@@ -440,7 +440,7 @@ public partial class CoverDesigner : IAsyncDisposable
                         builder.AddAttribute(260, "class", "os-btn os-btn-outline os-btn-sm");
                         builder.AddAttribute(261, "type", "button");
                         // At most four stops. The add button is disabled once four exist.
-                        builder.AddAttribute(262, "disabled", _bgGradientStops.Count >= 4);
+                        builder.AddAttribute(262, "disabled", _bgGradientStops.Count >= MaxGradientStops);
                         builder.AddAttribute(263, "data-testid", "cover-designer-bg-gradient-stop-add");
                         builder.AddAttribute(264, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddBgGradientStop));
                         builder.AddContent(265, L["CoverDesigner_GradientStopAdd"].Value);
@@ -1419,7 +1419,7 @@ public partial class CoverDesigner : IAsyncDisposable
                                     builder.OpenElement(873, "button");
                                     builder.AddAttribute(874, "class", "os-btn os-btn-ghost os-btn-sm");
                                     builder.AddAttribute(875, "type", "button");
-                                    builder.AddAttribute(876, "disabled", layerEdit.FillGradientStops.Count <= 2);
+                                    builder.AddAttribute(876, "disabled", layerEdit.FillGradientStops.Count <= MinGradientStops);
                                     builder.AddAttribute(877, "aria-label", L["CoverDesigner_GradientStopRemove"].Value);
                                     builder.AddAttribute(878, "data-testid", $"cover-designer-fill-gradient-stop-remove-{stopIndex}");
                                     builder.AddAttribute(879, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoveFillGradientStop(stopIndex)));
@@ -1430,7 +1430,7 @@ public partial class CoverDesigner : IAsyncDisposable
                                 builder.OpenElement(881, "button");
                                 builder.AddAttribute(882, "class", "os-btn os-btn-outline os-btn-sm");
                                 builder.AddAttribute(883, "type", "button");
-                                builder.AddAttribute(884, "disabled", layerEdit.FillGradientStops.Count >= 4);
+                                builder.AddAttribute(884, "disabled", layerEdit.FillGradientStops.Count >= MaxGradientStops);
                                 builder.AddAttribute(885, "data-testid", "cover-designer-fill-gradient-stop-add");
                                 builder.AddAttribute(886, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddFillGradientStop));
                                 builder.AddContent(887, L["CoverDesigner_GradientStopAdd"].Value);

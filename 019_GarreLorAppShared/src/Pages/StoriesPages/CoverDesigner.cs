@@ -273,7 +273,7 @@ public partial class CoverDesigner
             }
 
             // Safety guard: stop polling after 5 minutes so a timer never leaks.
-            if ((DateTime.UtcNow - _pollStartedUtc).TotalSeconds > 300 && _generating) StopPolling();
+            if ((DateTime.UtcNow - _pollStartedUtc).TotalSeconds > PollMaxSeconds && _generating) StopPolling();
 
             await InvokeAsync(StateHasChanged);
         }

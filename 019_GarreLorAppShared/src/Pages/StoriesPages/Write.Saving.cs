@@ -504,11 +504,11 @@ public partial class Write : ComponentBase, IAsyncDisposable
         _consecutiveSaveFailures++;
         Logger.LogInformation(
             "Write autosave attempt failed draftId={DraftId} attempt={Attempt}/{Limit} layer={Layer} alreadyPaused={Paused}.",
-            _draft?.Id, _consecutiveSaveFailures, 5, layer, _autosavePaused);
+            _draft?.Id, _consecutiveSaveFailures, AutosaveFailureLimit, layer, _autosavePaused);
 
         // Pausing happens exactly once when the streak reaches 5; later failures only keep
         // counting.
-        if (!_autosavePaused && _consecutiveSaveFailures >= 5)
+        if (!_autosavePaused && _consecutiveSaveFailures >= AutosaveFailureLimit)
         {
             _autosavePaused = true;
             Logger.LogWarning(
