@@ -90,19 +90,16 @@ public partial class RichTextEditor : ComponentBase, IAsyncDisposable
 
         // Only push back into the contenteditable when the incoming value differs
         // from the content last pushed to or read from the surface.
-        if (incoming != (_lastSetHtml ?? ""))
+        try
         {
-            try
-            {
-                await JS.InvokeVoidAsync("garrelorCampaignEditor.setRichTextHtml", _editorId, incoming);
-                // Updated only after a successful push, so a failed push is retried on the next
-                // render while Html still differs.
-                _lastSetHtml = incoming;
-            }
-            catch (JSException ex)
-            {
-                Logger.LogWarning(ex, "RichTextEditor: setRichTextHtml failed.");
-            }
+            await JS.InvokeVoidAsync("garrelorCampaignEditor.setRichTextHtml", _editorId, incoming);
+            // Updated only after a successful push, so a failed push is retried on the next
+            // render while Html still differs.
+            _lastSetHtml = incoming;
+        }
+        catch (JSException ex)
+        {
+            Logger.LogWarning(ex, "RichTextEditor: setRichTextHtml failed.");
         }
     }
 
