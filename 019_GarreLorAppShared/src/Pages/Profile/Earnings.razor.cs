@@ -15,8 +15,7 @@ namespace GarreLor.App.Shared.Pages.Profile;
 
 /// <summary>
 /// Authors-only earnings dashboard at <c>/profile/earnings</c>: locked and estimated balance
-/// tiles, monthly settlement statements with per-row PDF download, and processed payout batches
-/// (ADR-0050).
+/// tiles, monthly settlement statements with per-row PDF download, and processed payout batches.
 ///
 /// <para>
 /// The page loads the caller's author record first (not an author renders the access-denied
@@ -1293,7 +1292,7 @@ public class Earnings : ComponentBase, IDisposable
     /// </summary>
     private void HandleAuthChanged() => _ = InvokeAsync(() => LoadAsync());
 
-    // ADR-0055 — `showSkeleton: false` keeps the existing DOM visible during a
+    // `showSkeleton: false` keeps the existing DOM visible during a
     // pull-to-refresh reload; the full-page skeleton is reserved for the initial load.
     private async Task LoadAsync(bool showSkeleton = true)
     {
@@ -1731,7 +1730,7 @@ public class Earnings : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// ADR-0054 — top-level batches (not a predecessor of any other), newest batch date first.
+    /// Top-level batches (not a predecessor of any other), newest batch date first.
     /// The chain tip carries the live status; predecessors describe superseded attempts.
     /// </summary>
     private List<PayoutBatchDto> PayoutChainTips()

@@ -91,11 +91,11 @@ public class NarrationVoice : ComponentBase, IDisposable
     /// <summary>Reference to the delete confirmation dialog.</summary>
     private ElementReference _deleteDialog;
 
-    // ---- Add-voice Budget Flow state (Step 23) ----
+    // ---- Add-voice Budget Flow state ----
 
     /// <summary>
     /// Whether the user is currently composing a new voice (was "recording" in v1,
-    /// broadened to cover both record and upload in Step 18).
+    /// broadened to cover both record and upload).
     /// </summary>
     private bool _addingVoice;
 
@@ -1930,7 +1930,7 @@ public class NarrationVoice : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Handles the file-picker selection in the upload-first path (Step 18).
+    /// Handles the file-picker selection in the upload-first path.
     /// Reads the selected file into a <c>byte[]</c>, then feeds it into the same
     /// <see cref="SubmitSampleAsync"/> flow that recording uses.
     /// </summary>
