@@ -87,6 +87,17 @@ public sealed class ReaderAndPublicPagesTests : IAsyncLifetime
     }
 
     [Fact]
+    public void Search_links_a_found_category_to_its_own_page()
+    {
+        _app._answers["/api/search"] = """{"stories":[],"authors":[],"categories":[{"id":2,"name":"Urban","slug":"fantasy/urban","description":null,"storyCount":1}]}""";
+
+        var cut = _app.RenderAt("/search");
+        cut.Find("[data-testid=search-input]").Input("urban");
+
+        cut.WaitForAssertion(() => Assert.Equal("/category/fantasy/urban", cut.Find("a.category-card").GetAttribute("href")), TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
     public void Authors_lists_names_last_name_first_and_pages_on()
     {
         _app._answers["/api/authors/page"] = """
