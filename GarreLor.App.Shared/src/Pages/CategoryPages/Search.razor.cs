@@ -180,9 +180,9 @@ public partial class Search : ComponentBase, IDisposable
         Navigation.NavigateTo(target);
     }
 
-    private void NavigateToCategory(string name)
+    private void NavigateToCategory(string slug)
     {
-        Navigation.NavigateTo("/category");
+        Navigation.NavigateTo($"/category/{CategorySlugPath.EscapeSegments(slug)}");
     }
 
     /// <summary>
