@@ -1,4 +1,5 @@
 using Bunit;
+using GarreLor.App.Shared.Services.Offline;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -65,6 +66,17 @@ public sealed class ReaderAndPublicPagesTests : IAsyncLifetime
         });
         cut.Find("[data-testid=reader-layout-chapters-btn]").Click();
         cut.WaitForAssertion(() => Assert.Contains("Ash", cut.Find("[data-testid=reader-instalments-panel]").TextContent));
+    }
+
+    [Fact]
+    public async Task Reader_loader_serves_the_pinned_version_of_a_story_asked_for_by_id()
+    {
+        _app._answers["/api/stories/7"] = Story;
+        _app._answers["/api/stories/by-slug/the-lantern/v/2"] = Story.Replace("\"title\":\"The Lantern\"", "\"title\":\"The Lantern, second edition\"");
+
+        var result = await _app._ctx.Services.GetRequiredService<OfflineStoryLoader>().LoadAsync(7, null, 2);
+
+        Assert.Equal("The Lantern, second edition", result.Story?.Title);
     }
 
     [Fact]

@@ -59,8 +59,8 @@ public sealed class OfflineStoryLoader
         if (story is null)
         {
             // A genuine not-found is authoritative, so this path is allowed to
-            // drop a cached copy.
-            await EvictQuietlyAsync(id, ct);
+            // drop a cached copy; a missing pinned version says nothing of the current story.
+            await EvictQuietlyAsync(versionNumber is null ? id : null, ct);
             return new StoryLoadResult(null, FromCache: false, WasOffline: false);
         }
 
@@ -81,8 +81,20 @@ public sealed class OfflineStoryLoader
             return _api.GetStoryBySlugAsync(slug!, ct);
         }
 
+        // Only the slug route serves a pinned version, so an id alone is resolved to its slug first.
+        if (versionNumber is not null)
+        {
+            return FetchPinnedByIdAsync(id ?? 0, versionNumber.Value, ct);
+        }
+
         // A missing id is sent as 0 rather than skipping the request.
         return _api.GetStoryAsync(id ?? 0, ct);
+    }
+
+    private async Task<StoryDetailDto?> FetchPinnedByIdAsync(int id, int versionNumber, CancellationToken ct)
+    {
+        var current = await _api.GetStoryAsync(id, ct);
+        return current is null ? null : await _api.GetStoryBySlugAndVersionAsync(current.Slug, versionNumber, ct);
     }
 
     private async Task<StoryLoadResult> ServeFromCacheAsync(
