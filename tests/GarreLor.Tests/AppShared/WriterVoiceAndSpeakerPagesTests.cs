@@ -188,6 +188,26 @@ public sealed class WriterVoiceAndSpeakerPagesTests : IAsyncLifetime
         cut.WaitForAssertion(() => Assert.Contains("The Lantern", cut.Find("[data-testid=favorites-grid]").TextContent));
     }
 
+    [Theory]
+    [InlineData("", true)]
+    [InlineData("A new bio.", false)]
+    public async Task My_account_save_puts_a_cleared_bio_and_shows_a_refused_bio_as_an_error(string bio, bool accepted)
+    {
+        _app._answers["/api/authors/by-userid/auth0%7C000000000000000000000000"] = """{"id":9,"name":"Jordan Sample","bio":"Old bio.","slug":"jordan"}""";
+        _app._answers["/api/profile/completion-status"] = """{"isComplete":true,"missingFields":[],"firstName":"Jordan","lastName":"Sample"}""";
+        _app._answers["/api/profile/names"] = "{}";
+        if (accepted) _app._answers["/api/authors/9/bio"] = "{}";
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/profile/account");
+        cut.WaitForElement("#account-bio-v2").Change(bio);
+        cut.Find("form").Submit();
+
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll(accepted ? "[data-testid=account-save-success]" : ".my-account-page__field-error")));
+        Assert.Contains("PUT /api/authors/9/bio", _app._seen);
+        Assert.Empty(cut.FindAll(accepted ? ".my-account-page__field-error" : "[data-testid=account-save-success]"));
+    }
+
     /// <summary>The API cannot be reached for a write: every PUT fails in transport.</summary>
     private sealed class Unreachable : DelegatingHandler
     {

@@ -1519,9 +1519,14 @@ public class MyAccount : ComponentBase
             return;
         }
 
-        // The bio is sent only when it is non-empty.
-        if (!string.IsNullOrEmpty(_bio))
-            await ApiClient.UpdateAuthorBioAsync(_authorId, _bio);
+        // The bio is sent when it is non-empty or clears a saved bio. A refused update ends the save
+        // with the save error and no success toast.
+        if ((!string.IsNullOrEmpty(_bio) || !string.IsNullOrEmpty(_author?.Bio)) && !await ApiClient.UpdateAuthorBioAsync(_authorId, _bio))
+        {
+            _nameError = L["MyAccount_Error_SaveFailed"];
+            StateHasChanged();
+            return;
+        }
         // The slug is sent only when it differs from the saved one. A server error is shown as the
         // slug message and ends the save without a success toast.
         if (!string.Equals(_slug, _author?.Slug, StringComparison.Ordinal))
