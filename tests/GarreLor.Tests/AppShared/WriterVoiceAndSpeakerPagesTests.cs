@@ -38,6 +38,18 @@ public sealed class WriterVoiceAndSpeakerPagesTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Voices_marketplace_opened_before_the_sign_in_lists_the_shared_voices_after_it()
+    {
+        _app._answers["/api/shared-voices/marketplace"] = """[{"listingId":4,"displayName":"Warm Alto","language":"en","hasDemo":false,"creditsPerUse":3}]""";
+        var cut = _app.RenderAt("/voices/marketplace");
+        cut.WaitForElement("[data-testid=voice-marketplace-not-available]");
+
+        await _app.SignInAsync();
+
+        cut.WaitForAssertion(() => Assert.Equal("Warm Alto", cut.Find(".vm-page__card-name").TextContent));
+    }
+
+    [Fact]
     public async Task Speaker_screens_show_the_gate_to_a_user_without_the_speaker_role()
     {
         await _app.SignInAsync();

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace GarreLor.App.Shared.Pages.VoicesPages;
 
-public partial class Marketplace : ComponentBase
+public partial class Marketplace : ComponentBase, System.IDisposable
 {
     [Inject] private IGarreLorApiClient ApiClient { get; set; } = null!;
     [Inject] private IAuthState AuthState { get; set; } = null!;
@@ -21,9 +21,17 @@ public partial class Marketplace : ComponentBase
     private IReadOnlyList<MarketplaceVoiceDto> _voices = System.Array.Empty<MarketplaceVoiceDto>();
     private bool _loading = true;
 
+    // A role resolved after the first render (a restored session or a sign-in) runs the gating
+    // again.
+    protected override void OnInitialized() => AuthState.OnAuthChanged += HandleAuthChanged;
+
+    private void HandleAuthChanged() => _ = InvokeAsync(() => OnAfterRenderAsync(true));
+
+    public void Dispose() => AuthState.OnAuthChanged -= HandleAuthChanged;
+
     /// <summary>
-    /// All gating runs only on the first render, so a flag or role that changes later is not picked
-    /// up until the page is created again.
+    /// Gating runs on the first render and again on each auth change; a flag that changes later is
+    /// not picked up until the page is created again.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
