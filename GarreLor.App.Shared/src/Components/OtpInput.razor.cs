@@ -48,9 +48,18 @@ public class OtpInput : ComponentBase
         }
         else
         {
+            // A paste or one-time-code autofill brings more than one new char (the whole code) into
+            // this box: its digits fill this box and the ones after it, and the last one goes on
+            // below as the newest char.
+            var code = val.Length > (_digits[index] == default ? 1 : 2) ? val.Where(char.IsDigit).Take(Length - index).ToArray() : [];
+            if (code.Length > 1)
+            {
+                code.CopyTo(_digits, index);
+                index += code.Length - 1;
+            }
             // Mobile keyboards can deliver a multi-char change if the maxlength
             // attribute was ignored en route — take the newest input char.
-            char c = val[val.Length - 1];
+            char c = code.Length > 1 ? code[^1] : val[val.Length - 1];
             // A non-digit is rejected; re-rendering writes the stored digit back over what the
             // browser shows.
             if (!char.IsDigit(c))

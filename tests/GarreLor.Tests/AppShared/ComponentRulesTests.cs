@@ -107,6 +107,18 @@ public sealed class ComponentRulesTests : IAsyncLifetime
     }
 
     [Fact]
+    public void Otp_input_spreads_a_code_pasted_into_its_first_box_over_the_boxes()
+    {
+        var value = "";
+        var cut = _ctx.Render<OtpInput>(p => p.Add(o => o.ValueChanged, v => value = v));
+
+        cut.FindAll("input")[0].Input(new ChangeEventArgs { Value = "1234" });
+
+        Assert.Equal("1234", value);
+        Assert.Equal(["1", "2", "3", "4"], cut.FindAll("input").Select(i => i.GetAttribute("value")));
+    }
+
+    [Fact]
     public async Task Autocomplete_pick_by_Enter_is_not_undone_by_a_search_still_running()
     {
         var running = new TaskCompletionSource();
