@@ -85,11 +85,12 @@ public sealed class CoverBackgroundPrompt
 /// </summary>
 [System.Text.Json.Serialization.JsonPolymorphic(
     TypeDiscriminatorPropertyName = "type",
-    UnknownDerivedTypeHandling = System.Text.Json.Serialization.JsonUnknownDerivedTypeHandling.FallBackToNearestAncestor)]
+    UnknownDerivedTypeHandling = System.Text.Json.Serialization.JsonUnknownDerivedTypeHandling.FallBackToNearestAncestor,
+    IgnoreUnrecognizedTypeDiscriminators = true)]
 [System.Text.Json.Serialization.JsonDerivedType(typeof(CoverTextLayer), "text")]
 [System.Text.Json.Serialization.JsonDerivedType(typeof(CoverShapeLayer), "shape")]
 [System.Text.Json.Serialization.JsonDerivedType(typeof(CoverImageLayer), "image")]
-public abstract class CoverLayer
+public class CoverLayer
 {
     /// <summary>
     /// Document-scoped stable identity: 8 lowercase hex chars, minted at load when missing or duplicated.
@@ -124,12 +125,24 @@ public abstract class CoverLayer
 
     /// <summary>
     /// Protected so only the three derived layer types exist; JSON binds unknown type values to
-    /// this base through FallBackToNearestAncestor.
+    /// this base through IgnoreUnrecognizedTypeDiscriminators.
     /// </summary>
+    [System.Text.Json.Serialization.JsonConstructor]
     protected CoverLayer() { }
 
     /// <summary>Reconstructs this layer with a new id (<see cref="Id"/> is init-only); the load path uses it to backfill legacy documents.</summary>
-    public abstract CoverLayer WithId(string id);
+    public virtual CoverLayer WithId(string id) => new CoverLayer
+    {
+        Id = id,
+        Name = Name,
+        X = X,
+        Y = Y,
+        W = W,
+        Rotation = Rotation,
+        Hidden = Hidden,
+        Locked = Locked,
+        Opacity = Opacity,
+    };
 }
 
 public sealed class CoverTextLayer : CoverLayer
