@@ -50,8 +50,8 @@ public static class CoverDesignJson
             UpgradeV1ToV2(node);
         }
 
-        // Must run before binding: a layer without "type" would otherwise bind as the abstract
-        // base and fail.
+        // Must run before binding: a layer without "type" would otherwise bind as the base layer
+        // and be skipped rather than read as text.
         EnsureLayerTypeDiscriminators(node);
 
         var document = JsonSerializer.Deserialize<CoverDesignDocument>(node, s_options)
