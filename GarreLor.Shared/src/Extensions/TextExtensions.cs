@@ -5,13 +5,14 @@ namespace GarreLor.Shared.Extensions;
 public static partial class TextExtensions
 {
     private static readonly Regex _citationRegex = new(@"\[(\d+)\]", RegexOptions.Compiled);
-    private static readonly Regex _urlRegex = new(@"https?://[^\s<>\""]+", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+    private static readonly Regex _urlRegex = new(@"https?://(?:(?!&(?:quot|lt|gt);)[^\s<>\""])+", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
     // Common domains that should be auto-detected as URLs even without https://
     // Uses a [@\w.-] lookbehind exclusion to avoid re-matching TLDs within file paths (e.g. config.svelte)
+    // and a lookbehind for http(s):// URL text, so a domain inside a URL or its generated anchor is not linked again
     private static readonly Regex _domainRegex = TldMatchGenerator();
 
-    [GeneratedRegex(@"(?<![@\w.-])(?:[A-Za-z0-9](?:[A-Za-z0-9-]{0,61}[A-Za-z0-9])?\.)+(?-i:com|net|org|info|biz|io|co|de|ch|uk|eu|ru|xyz|ly|gg|app|site|online|shop|store|link|art|studio|page|dev|ai|tv|top|club|live|blog|pro|fr|nl|pl|ca|au|COM|NET|ORG|INFO|BIZ|IO|CO|DE|CH|UK|EU|RU|XYZ|LY|GG|APP|SITE|ONLINE|SHOP|STORE|LINK|ART|STUDIO|PAGE|DEV|AI|TV|TOP|CLUB|LIVE|BLOG|PRO|FR|NL|PL|CA|AU)(?![A-Za-z0-9-])", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant, 250)]
+    [GeneratedRegex(@"(?<![@\w.-])(?<!https?://[^\s<>""]*)(?:[A-Za-z0-9](?:[A-Za-z0-9-]{0,61}[A-Za-z0-9])?\.)+(?-i:com|net|org|info|biz|io|co|de|ch|uk|eu|ru|xyz|ly|gg|app|site|online|shop|store|link|art|studio|page|dev|ai|tv|top|club|live|blog|pro|fr|nl|pl|ca|au|COM|NET|ORG|INFO|BIZ|IO|CO|DE|CH|UK|EU|RU|XYZ|LY|GG|APP|SITE|ONLINE|SHOP|STORE|LINK|ART|STUDIO|PAGE|DEV|AI|TV|TOP|CLUB|LIVE|BLOG|PRO|FR|NL|PL|CA|AU)(?![A-Za-z0-9-])", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant, 250)]
     private static partial Regex TldMatchGenerator();
 
     public static string RemoveThinking(this string input)
@@ -154,13 +155,21 @@ public static partial class TextExtensions
             return input;
         }
 
-        // Convert <media:uuid> tags to <img> or <video> tags using the resolver.
+        // Convert <media:uuid> tags to <img> or <video> tags using the resolver. The markup goes
+        // into placeholders, restored at the end, so escaping and the URL regexes leave it intact.
+        var mediaPlaceholders = new List<string>();
         if (mediaResolver is not null)
         {
             input = _mediaTagRegex.Replace(input, match =>
             {
                 var resolved = mediaResolver(match.Groups[0].Value);
-                return resolved ?? match.Value;
+                if (resolved is null)
+                {
+                    return match.Value;
+                }
+
+                mediaPlaceholders.Add(resolved);
+                return $"\x00MEDIA{mediaPlaceholders.Count - 1}\x00";
             });
         }
 
@@ -293,6 +302,11 @@ public static partial class TextExtensions
             escaped = escaped.Replace($"\x00YT{i}\x00", youtubePlaceholders[i]);
         }
 
+        for (var i = 0; i < mediaPlaceholders.Count; i++)
+        {
+            escaped = escaped.Replace($"\x00MEDIA{i}\x00", mediaPlaceholders[i]);
+        }
+
         // Clean up any stray paragraph tags that crossed block boundaries
         escaped = _strayParagraphRegex.Replace(escaped, "$1");
         escaped = _openParagraphRegex.Replace(escaped, "<p>");
@@ -343,7 +357,8 @@ public static partial class TextExtensions
 
         while (pos < input.Length)
         {
-            if (FindTag(input, shadowOpen, pos, out _, out var openEnd))
+            if (FindTag(input, shadowOpen, pos, out var shadowOpenPos, out var openEnd)
+                && !(FindTag(input, intelligenceOpen, pos, out var intelOpenPos, out _) && intelOpenPos < shadowOpenPos))
             {
                 pos = openEnd;
                 if (FindTag(input, shadowClose, pos, out var shadowClosePos, out var closeEnd))
