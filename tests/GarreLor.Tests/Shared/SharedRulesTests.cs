@@ -55,6 +55,25 @@ public class SharedRulesTests
         Assert.Equal("see local", "see [local](http://127.0.0.1/admin)".ParseMarkdownToHtml().Replace("<p>", "").Replace("</p>", ""));
     }
 
+    [Fact]
+    public void Markdown_links_each_web_url_once_and_renders_resolved_media()
+    {
+        var html = "Visit https://example.com/page, \"https://example.org\" and [docs](https://docs.example.com/a)".ParseMarkdownToHtml();
+
+        Assert.Equal(3, html.Split("<a ").Length - 1);
+        Assert.Contains("href=\"https://example.com/page\"", html);
+        Assert.Contains("href=\"https://example.org\"", html);
+        Assert.Contains("href=\"https://docs.example.com/a\"", html);
+        Assert.Equal("<p>Look <img src=\"https://cdn.example.com/a.png\"></p>",
+            "Look <media:a>".ParseMarkdownToHtml(mediaResolver: _ => "<img src=\"https://cdn.example.com/a.png\">"));
+    }
+
+    [Theory]
+    [InlineData("<news-shadow>S</news-shadow><news-intelligence>I</news-intelligence>")]
+    [InlineData("<news-intelligence>I</news-intelligence>\n<news-shadow>S</news-shadow>")]
+    public void Intelligence_report_reads_both_sections_in_either_order(string report) =>
+        Assert.Equal(("S", "I"), report.ParseIntelligenceReport());
+
     [Theory]
     [InlineData(FlagState.Off, false, false, false, false)]
     [InlineData(FlagState.Preview, false, false, true, true)]
@@ -114,6 +133,16 @@ public class SharedRulesTests
 
         Assert.Contains("catcover-generic-1.png", CoverDesignBlobs.ExtractReferenced(document));
         Assert.Empty(CoverDesignBlobs.ExtractOwned(document));
+    }
+
+    [Fact]
+    public void A_cover_layer_of_an_unknown_type_binds_as_a_plain_layer_and_the_document_loads()
+    {
+        var document = CoverDesignJson.Deserialize("""{"v":2,"layers":[{"type":"sticker","x":0.2},{"type":"text","text":"Hi"}]}""");
+
+        Assert.Equal(0.2, Assert.IsType<CoverLayer>(document.Layers[0]).X);
+        Assert.NotEmpty(document.Layers[0].Id);
+        Assert.Equal("Hi", Assert.IsType<CoverTextLayer>(document.Layers[1]).Text);
     }
 
     [Fact]
