@@ -70,6 +70,25 @@ public sealed class ManagementAndAdminPagesTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Account_closure_closes_the_previewed_author_even_when_the_id_box_changed_since()
+    {
+        _app._answers["/api/admin/revenueshare/authors/777"] = """
+            {"authorId":777,"authorName":"Mara Quill","authorSlug":"mara","lockedBalanceCents":1250,"ledgerEntryCount":3,"payoutCount":0,"auditLogCount":0}
+            """;
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/management/revenue-share/account-closure");
+        cut.WaitForElement("[data-testid=closure-author-id]").Change("777");
+        cut.Find("[data-testid=closure-lookup]").Click();
+        cut.WaitForElement("[data-testid=closure-confirm]");
+        cut.Find("[data-testid=closure-author-id]").Change("778");
+        cut.Find("[data-testid=closure-confirm]").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("POST /api/admin/revenueshare/authors/777/close", _app._seen));
+        Assert.DoesNotContain("POST /api/admin/revenueshare/authors/778/close", _app._seen);
+    }
+
+    [Fact]
     public async Task New_campaign_save_posts_the_draft_and_moves_to_its_edit_route()
     {
         _app._answers["/api/admin/campaigns"] = """

@@ -91,12 +91,12 @@ public partial class AccountClosure : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Unlike lookup, this does not reject ids of zero or below; the confirm button only renders
-    /// after a balance loaded.
+    /// Closes the author whose balance is previewed, not whatever id the input holds by now; the
+    /// confirm button only renders after a balance loaded.
     /// </summary>
     private async Task ConfirmAsync()
     {
-        if (_authorId is not { } id) return;
+        if (_drillDown?.AuthorId is not { } id) return;
         _ = AuthState.IsLoggedIn;
 
         _submitting = true;
