@@ -1,3 +1,4 @@
+using System.Globalization;
 using Bunit;
 using GarreLor.App.Shared.Services;
 using GarreLor.Shared.Configuration;
@@ -268,6 +269,25 @@ public sealed class ManagementAndAdminPagesTests : IAsyncLifetime
 
         cut.WaitForElement(".moderation-page__error-strip");
         Assert.Contains("1 / 3", cut.Find(".moderation-page__pager").TextContent);
+    }
+
+    [Theory]
+    [InlineData("en-US", "Last updated: May 2026.")]
+    [InlineData("de-DE", "Stand: Mai 2026.")]
+    public void Revenue_share_policy_shows_its_revision_month_not_the_current_one(string culture, string stamp)
+    {
+        var before = CultureInfo.CurrentUICulture;
+        CultureInfo.CurrentUICulture = new CultureInfo(culture);
+        try
+        {
+            var cut = _app.RenderAt("/legal/revenue-share");
+
+            Assert.Contains(stamp, cut.WaitForElement("[data-testid=legal-revenue-share-page]").TextContent);
+        }
+        finally
+        {
+            CultureInfo.CurrentUICulture = before;
+        }
     }
 
     /// <summary>MPEG-1 Layer III frames (128 kbps, 44.1 kHz) with empty audio data: a valid MP3 of silence.</summary>

@@ -22,6 +22,12 @@ public class RevenueShare : ComponentBase
     private const string CssScope = "b-ioritjq22a";
 
     /// <summary>
+    /// The month the policy text below was last revised, shown as "Stand" / "Last updated" in both
+    /// languages. Change it together with the text.
+    /// </summary>
+    private static readonly DateTime LastRevised = new(2026, 5, 1);
+
+    /// <summary>
     /// Supplies only the page title and subtitle. The policy body is hard-coded markup in two
     /// languages and does not go through the localizer.
     /// </summary>
@@ -115,9 +121,9 @@ public class RevenueShare : ComponentBase
     }
 
     /// <summary>
-    /// Static because it reads only the CssScope constant and the builder argument. It opens one
-    /// section that is closed at the end of the date paragraph; each later block is a complete,
-    /// self-closed section passed as raw markup.
+    /// Static because it reads only the CssScope and LastRevised statics and the builder argument.
+    /// It opens one section that is closed at the end of the date paragraph; each later block is a
+    /// complete, self-closed section passed as raw markup.
     /// </summary>
     private static void BuildGerman(RenderTreeBuilder builder)
     {
@@ -143,10 +149,9 @@ public class RevenueShare : ComponentBase
         // The leading line break and indentation reproduce template whitespace. Inside the
         // paragraph, HTML collapses it to a single space before the label.
         builder.AddMarkupContent(35, "\r\n                    Stand: ");
-        // The month is taken from the current UTC time at each render, not stored. The de-DE
-        // culture gives German month names whatever the server culture is, for example "März 2025"
-        // rather than "March 2025".
-        builder.AddContent(36, DateTime.UtcNow.ToString("MMMM yyyy", new CultureInfo("de-DE")));
+        // The month is the fixed revision date in LastRevised. The de-DE culture gives German month
+        // names whatever the server culture is, for example "März 2025" rather than "March 2025".
+        builder.AddContent(36, LastRevised.ToString("MMMM yyyy", new CultureInfo("de-DE")));
         // This text starts with the period that ends the date sentence, so no markup may be added
         // between it and the date frame above.
         builder.AddMarkupContent(37, """
@@ -457,7 +462,7 @@ public class RevenueShare : ComponentBase
         builder.AddMarkupContent(64, "\r\n                    Last updated: ");
         // The invariant culture gives English month names with four-digit years, for example
         // "March 2025", independent of the server or request culture.
-        builder.AddContent(65, DateTime.UtcNow.ToString("MMMM yyyy", CultureInfo.InvariantCulture));
+        builder.AddContent(65, LastRevised.ToString("MMMM yyyy", CultureInfo.InvariantCulture));
         // Starts with the period that ends the "Last updated" sentence, so it has to follow the
         // date frame directly.
         builder.AddMarkupContent(66, """
