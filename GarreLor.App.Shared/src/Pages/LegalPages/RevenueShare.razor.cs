@@ -21,9 +21,9 @@ public partial class RevenueShare : ComponentBase
     private IStringLocalizer<RevenueShareResource> L { get; set; } = default!;
 
     /// <summary>
-    /// Computed on every render from the current UTC clock, so the shown month tracks today rather
-    /// than a fixed revision date; the month name follows CurrentUICulture.
+    /// The fixed month the terms were last revised, not today's; change it together with the text.
+    /// The month name follows CurrentUICulture.
     /// </summary>
     private string LastUpdated =>
-        L["RevenueShare_LastUpdatedFormat", DateTime.UtcNow.ToString("MMMM yyyy", System.Globalization.CultureInfo.CurrentUICulture)];
+        L["RevenueShare_LastUpdatedFormat", new DateTime(2026, 5, 1).ToString("MMMM yyyy", System.Globalization.CultureInfo.CurrentUICulture)];
 }
