@@ -271,6 +271,30 @@ public sealed class ManagementAndAdminPagesTests : IAsyncLifetime
         Assert.Contains("1 / 3", cut.Find(".moderation-page__pager").TextContent);
     }
 
+    [Fact]
+    public async Task Social_followers_keep_an_accounts_last_count_on_a_day_only_another_account_reported()
+    {
+        _app._answers["/api/admin/analytics/social/follower-series"] = """
+            [{"connectionId":1,"network":"telegram","locale":"en","points":[
+               {"day":"2026-03-01","followers":100},{"day":"2026-03-02","followers":110},{"day":"2026-03-03","followers":120}]},
+             {"connectionId":2,"network":"instagram","locale":"de","points":[
+               {"day":"2026-03-01","followers":500},{"day":"2026-03-03","followers":520}]}]
+            """;
+        _app._answers["/api/admin/analytics/social/channels"] = "[]";
+        _app._answers["/api/admin/analytics/social/post-activity"] = """{"days":[],"failureReasons":[],"inboundByNetwork":[]}""";
+        await _app.SignInAsync();
+
+        var cut = _app.RenderAt("/management/analytics/social");
+
+        cut.WaitForAssertion(() =>
+        {
+            var chart = _app._ctx.JSInterop.Invocations.Last(i => i.Identifier.StartsWith("garreLorAnalyticsCharts.", StringComparison.Ordinal)
+                && Equals(i.Arguments[0], "social-followers") && ((string)i.Arguments[1]!).Contains("instagram", StringComparison.Ordinal));
+            var series = System.Text.Json.Nodes.JsonNode.Parse((string)chart.Arguments[1]!)!["series"]!;
+            Assert.Equal("[500,500,520]", series[1]!["data"]!.ToJsonString());
+        });
+    }
+
     [Theory]
     [InlineData("en-US", "Last updated: May 2026.")]
     [InlineData("de-DE", "Stand: Mai 2026.")]

@@ -619,9 +619,12 @@ public class Social : ComponentBase, IDisposable
                 // ToDictionary throws if one series holds the same Day twice. That exception
                 // reaches the catch in ReloadAsync, so the whole page shows the load-failed state.
                 var byDay = s.Points.ToDictionary(p => p.Day, p => (double)p.Followers);
+                // A day this account has no observation for keeps its last known count (its first
+                // one before it starts), so another account's extra days do not plot as drops to 0.
+                var last = (double)s.Points.MinBy(p => p.Day)!.Followers;
                 return new AnalyticsSeries(
                     Name: $"{s.Network} · {s.Locale}",
-                    Data: days.Select(d => byDay.GetValueOrDefault(d)).ToList());
+                    Data: days.Select(d => last = byDay.GetValueOrDefault(d, last)).ToList());
             }).ToList());
 
         // Post activity (daily, for the bar chart).
